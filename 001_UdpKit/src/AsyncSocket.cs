@@ -1,0 +1,228 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using Microsoft.FSharp.Control;
+using Microsoft.FSharp.Core;
+using FSharp = Microsoft.FSharp.Core;
+
+public static partial class AsyncSocket
+{
+    /// <summary>
+    /// Exposes Socket.BeginAccept/EndAccept as an F# async. The accept starts only when the
+    /// workflow runs, not when this method is called.
+    /// </summary>
+    public static FSharpAsync<Socket> AcceptAsync(Socket socket)
+    {
+        // The null third argument gives no cancel action, so nothing here closes the socket or
+        // aborts the pending accept on cancellation.
+        return FSharpAsync.FromBeginEnd<Socket>(new AcceptBegin(socket), new AcceptEnd(socket), null);
+    }
+
+    /// <summary>
+    /// T is the state object handed through to the Begin call. ReceiveFromAsync uses object.
+    /// </summary>
+    internal static FSharpFunc<Tuple<AsyncCallback, T>, IAsyncResult> CreateSendToBegin<T>(Socket socket, EndPoint remoteEndPoint, byte[] buffer, int offset, int count)
+    {
+        return new SendToBegin<T>(socket, remoteEndPoint, buffer, offset, count);
+    }
+
+    internal static FSharpFunc<Tuple<AsyncCallback, T>, IAsyncResult> CreateReceiveFromBegin<T>(Socket socket, FSharpRef<EndPoint> remoteEndPoint, byte[] buffer, int offset, int count)
+    {
+        return new ReceiveFromBegin<T>(socket, remoteEndPoint, buffer, offset, count);
+    }
+
+    /// <summary>
+    /// An omitted offset becomes 0 and an omitted count becomes buffer.Length. A 1024-byte buffer
+    /// with neither given reads into bytes 0..1023.
+    /// </summary>
+    public static FSharpAsync<int> ReceiveFromAsync(Socket socket, byte[] buffer, FSharpRef<EndPoint> remoteEndPoint, [OptionalArgument] FSharpOption<int> offset, [OptionalArgument] FSharpOption<int> count)
+    {
+        int offset2 = Operators.DefaultArg(offset, 0);
+        int count2 = Operators.DefaultArg(count, buffer.Length);
+        // The same remoteEndPoint cell goes to both the begin and the end step. After the workflow
+        // completes, its contents hold the sender's address.
+        return FSharpAsync.FromBeginEnd<int>(CreateReceiveFromBegin<object>(socket, remoteEndPoint, buffer, offset2, count2), new ReceiveFromEnd(socket, remoteEndPoint), null);
+    }
+
+    internal static FSharpFunc<Tuple<AsyncCallback, T>, IAsyncResult> CreateReceiveBegin<T>(Socket socket, byte[] buffer, int offset, int count)
+    {
+        return new ReceiveBegin<T>(socket, buffer, offset, count);
+    }
+
+    internal static FSharpFunc<Tuple<AsyncCallback, T>, IAsyncResult> CreateSendBegin<T>(Socket socket, byte[] buffer, int offset, int count)
+    {
+        return new SendBegin<T>(socket, buffer, offset, count);
+    }
+
+    /// <summary>
+    /// Closures like this capture their arguments, so the socket call is deferred until
+    /// FromBeginEnd invokes it with its own callback and state.
+    /// </summary>
+    [Serializable]
+    internal sealed class AcceptBegin : FSharpFunc<Tuple<AsyncCallback, object>, IAsyncResult>
+    {
+        public Socket socket;
+
+        internal AcceptBegin(Socket socket)
+        {
+            this.socket = socket;
+        }
+
+        public override IAsyncResult Invoke(Tuple<AsyncCallback, object> tupledArg)
+        {
+            AsyncCallback item = tupledArg.Item1;
+            object item2 = tupledArg.Item2;
+            return socket.BeginAccept(item, item2);
+        }
+    }
+
+    [Serializable]
+    internal sealed class AcceptEnd : FSharpFunc<IAsyncResult, Socket>
+    {
+        public Socket socket;
+
+        internal AcceptEnd(Socket socket)
+        {
+            this.socket = socket;
+        }
+
+        public override Socket Invoke(IAsyncResult asyncResult)
+        {
+            return socket.EndAccept(asyncResult);
+        }
+    }
+
+    [Serializable]
+    internal sealed class SendToBegin<T> : FSharpFunc<Tuple<AsyncCallback, T>, IAsyncResult>
+    {
+        public Socket socket;
+        public EndPoint remoteEndPoint;
+        public byte[] buffer;
+        public int offset;
+        public int count;
+
+        internal SendToBegin(Socket socket, EndPoint remoteEndPoint, byte[] buffer, int offset, int count)
+        {
+            this.socket = socket;
+            this.remoteEndPoint = remoteEndPoint;
+            this.buffer = buffer;
+            this.offset = offset;
+            this.count = count;
+        }
+
+        public override IAsyncResult Invoke(Tuple<AsyncCallback, T> tupledArg)
+        {
+            AsyncCallback item = tupledArg.Item1;
+            T item2 = tupledArg.Item2;
+            return socket.BeginSendTo(buffer, offset, count, SocketFlags.None, remoteEndPoint, item, item2);
+        }
+    }
+
+    [Serializable]
+    internal sealed class ReceiveFromEnd : FSharpFunc<IAsyncResult, int>
+    {
+        public Socket socket;
+        public FSharpRef<EndPoint> remoteEndPoint;
+
+        internal ReceiveFromEnd(Socket socket, FSharpRef<EndPoint> remoteEndPoint)
+        {
+            this.socket = socket;
+            this.remoteEndPoint = remoteEndPoint;
+        }
+
+        /// <summary>
+        /// EndReceiveFrom needs a ref variable, so the cell's value is copied out and the sender
+        /// address is written back into the cell for the caller to read.
+        /// </summary>
+        public override int Invoke(IAsyncResult asyncResult)
+        {
+            EndPoint endPoint = remoteEndPoint.contents;
+            int received = socket.EndReceiveFrom(asyncResult, ref endPoint);
+            remoteEndPoint.contents = endPoint;
+            return received;
+        }
+    }
+
+    [Serializable]
+    internal sealed class ReceiveFromBegin<T> : FSharpFunc<Tuple<AsyncCallback, T>, IAsyncResult>
+    {
+        public Socket socket;
+        public FSharpRef<EndPoint> remoteEndPoint;
+        public byte[] buffer;
+        public int offset;
+        public int count;
+
+        internal ReceiveFromBegin(Socket socket, FSharpRef<EndPoint> remoteEndPoint, byte[] buffer, int offset, int count)
+        {
+            this.socket = socket;
+            this.remoteEndPoint = remoteEndPoint;
+            this.buffer = buffer;
+            this.offset = offset;
+            this.count = count;
+        }
+
+        /// <summary>
+        /// The cell must already hold an endpoint before this runs, because BeginReceiveFrom takes
+        /// it by ref as the address-family template.
+        /// </summary>
+        public override IAsyncResult Invoke(Tuple<AsyncCallback, T> tupledArg)
+        {
+            AsyncCallback item = tupledArg.Item1;
+            T item2 = tupledArg.Item2;
+            EndPoint endPoint = remoteEndPoint.contents;
+            IAsyncResult result = socket.BeginReceiveFrom(buffer, offset, count, SocketFlags.None, ref endPoint, item, item2);
+            // Writes back whatever BeginReceiveFrom left in the ref argument. The final sender
+            // address is set by ReceiveFromEnd.
+            remoteEndPoint.contents = endPoint;
+            return result;
+        }
+    }
+
+    [Serializable]
+    internal sealed class ReceiveBegin<T> : FSharpFunc<Tuple<AsyncCallback, T>, IAsyncResult>
+    {
+        public Socket socket;
+        public byte[] buffer;
+        public int offset;
+        public int count;
+
+        internal ReceiveBegin(Socket socket, byte[] buffer, int offset, int count)
+        {
+            this.socket = socket;
+            this.buffer = buffer;
+            this.offset = offset;
+            this.count = count;
+        }
+
+        public override IAsyncResult Invoke(Tuple<AsyncCallback, T> tupledArg)
+        {
+            AsyncCallback item = tupledArg.Item1;
+            T item2 = tupledArg.Item2;
+            return socket.BeginReceive(buffer, offset, count, SocketFlags.None, item, item2);
+        }
+    }
+
+    [Serializable]
+    internal sealed class SendBegin<T> : FSharpFunc<Tuple<AsyncCallback, T>, IAsyncResult>
+    {
+        public Socket socket;
+        public byte[] buffer;
+        public int offset;
+        public int count;
+
+        internal SendBegin(Socket socket, byte[] buffer, int offset, int count)
+        {
+            this.socket = socket;
+            this.buffer = buffer;
+            this.offset = offset;
+            this.count = count;
+        }
+
+        public override IAsyncResult Invoke(Tuple<AsyncCallback, T> tupledArg)
+        {
+            AsyncCallback item = tupledArg.Item1;
+            T item2 = tupledArg.Item2;
+            return socket.BeginSend(buffer, offset, count, SocketFlags.None, item, item2);
+        }
+    }
+}

@@ -1,0 +1,47 @@
+using UdpKit.Encryption;
+using AsyncSocket;
+using System;
+using Microsoft.FSharp.Core;
+using Microsoft.FSharp.Control;
+using System.Net.Sockets;
+using UdpKit;
+using System.Threading.Tasks;
+
+namespace UdpKit.Master
+{
+    internal partial class EncryptedTCPSocket : ISocketContext
+    {
+        internal async Task<Tuple<byte[], int, Guid>> ReceivePacketAsync() {
+            Tuple<byte[], int, Guid> received = await FSharpAsync.StartAsTask(this.socket.ReceivePacket(), null, null);
+            byte[] packet = received.Item1;
+            int size = received.Item2;
+            Guid peerId = received.Item3;
+            try {
+                Guid id = Guid.Empty;
+                // Decrypt fills id with the peer identifier found in the packet, so the returned
+                // Guid comes from the decrypted data and not from the transport.
+                byte[] decrypted = this.encryption.Decrypt(packet, size, ref id);
+                int decryptedSize = decrypted.Length;
+                return Tuple.Create(decrypted, decryptedSize, id);
+            }
+            catch(Exception e) {
+                UdpLog.Warn("[EncryptedTCPSocket.ReceivePacket] Failed to decrypt on channel EncryptedTCP with exception: {1}", e);
+                byte[] decrypted = new byte[0];
+                return Tuple.Create(decrypted, 0, peerId);
+            }
+        }
+        internal async Task<int> SendPacketAsync(byte[] buffer, int size, FSharpOption<Guid> identier) {
+            // In F# a None option is null here, so a missing identifier means there is no key to
+            // encrypt with and nothing is sent; 0 is returned.
+            if(identier != null) {
+                Guid id = identier.Value;
+                byte[] encrypted = BaseEncryption.Encrypt(this.encryption.GetEncryptor(id), id, buffer, size);
+                return await FSharpAsync.StartAsTask(this.socket.SendPacket(encrypted, encrypted.Length, null), null, null);
+            }
+            else {
+                UdpLog.Warn("[EncryptedTCPSocket.SendPacket] Failed to encrypt on channel EncryptedTCP no encryptor identifier supplied");
+                return 0;
+            }
+        }
+    }
+}

@@ -1,0 +1,84 @@
+namespace UdpKit.Master {
+  using System;
+  using System.Net;
+  using System.Threading.Tasks;
+
+  using Microsoft.FSharp.Control;
+  using Microsoft.FSharp.Core;
+
+  /// <summary>
+  ///   Handles UDP communication with sockets for native communication.
+  /// </summary>
+  partial class NativeUDPSocket {
+
+    public FSharpAsync<Unit> loop() {
+      return ExtraTopLevelOperators.DefaultAsyncBuilder.Delay(
+        FSharpFunc<Unit, FSharpAsync<Unit>>.FromConverter(_ => FSharpAsync.AwaitTask(loopAsync())));
+    }
+
+    async Task loopAsync() {
+      while (true) {
+        // New buffer per receive, since the posted packet refers to this array.
+        var buffer = new byte[2048];
+        var remoteEndpoint = new FSharpRef<EndPoint>(new IPEndPoint(IPAddress.Any, 0));
+
+        int part1;
+
+        try {
+          // ReceiveFromAsync fills remoteEndpoint with the sender's address.
+          part1 = await FSharpAsync.StartAsTask(AsyncSocket.ReceiveFromAsync(socket, buffer, remoteEndpoint, null, null), null, null);
+        }
+        catch (ObjectDisposedException) {
+          // Disposal means the socket was closed; -1 ends the loop below.
+          part1 = -1;
+        }
+        catch (Exception ex) {
+          UdpLog.Error("[NativeUDPSocket] Socket Error {0}", ex);
+          // Zero posts nothing, so other errors are logged and receiving goes on.
+          part1 = 0;
+        }
+
+        if (part1 > 0) {
+          // The buffer is posted with part1 as its length, not trimmed to it.
+          masterAgent.Post.Invoke(MasterAgentMessage.NewSocketPacket(buffer, part1, new NativeSendContext(this, remoteEndpoint)));
+        }
+        else if (part1 < 0) {
+          return;
+        }
+      }
+    }
+
+    sealed class NativeSendContext : AsyncSocket.ISocketSendContext {
+      readonly NativeUDPSocket owner;
+      readonly FSharpRef<EndPoint> remoteEndpoint;
+
+      public NativeSendContext(NativeUDPSocket owner, FSharpRef<EndPoint> remoteEndpoint) {
+        this.owner = owner;
+        this.remoteEndpoint = remoteEndpoint;
+      }
+
+      string AsyncSocket.ISocketProtocol.Protocol {
+        get { return "UDP"; }
+      }
+
+      UdpEndPoint AsyncSocket.ISocketSendContext.EndPoint {
+        get { return UdpEndPoint.ConvertEndPoint(remoteEndpoint.contents); }
+      }
+
+      /// <summary>
+      /// The id argument is ignored; native replies are sent unencrypted.
+      /// </summary>
+      FSharpAsync<int> AsyncSocket.ISocketSendContext.SendPacket(byte[] buffer, int size, FSharpOption<Guid> _) {
+        return ExtraTopLevelOperators.DefaultAsyncBuilder.Delay(
+          FSharpFunc<Unit, FSharpAsync<int>>.FromConverter(__ =>
+            AsyncSocket.SendToAsync(owner.socket, buffer, remoteEndpoint.contents, FSharpOption<int>.Some(0), FSharpOption<int>.Some(size))));
+      }
+
+      /// <summary>
+      /// No-op, as native sockets keep no encryptors.
+      /// </summary>
+      void AsyncSocket.ISocketSendContext.RemoveEncryptor(Guid id) {
+      }
+    }
+  }
+}

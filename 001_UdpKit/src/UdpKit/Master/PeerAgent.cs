@@ -1,0 +1,489 @@
+using Agent;
+using AgentWorkflows;
+using Microsoft.FSharp.Collections;
+using Microsoft.FSharp.Control;
+using Microsoft.FSharp.Core;
+using System;
+using System.Collections.Generic;
+using UdpKit;
+using UdpKit.Master;
+using UdpKit.Master.Messages;
+using UdpKit.Master.Models;
+using UdpKit.PubSub;
+using UdpKit.PubSub.Messages;
+using UdpKit.Redis;
+
+namespace UdpKit.Master
+{
+    [CompilationMapping(SourceConstructFlags.Closure)]
+    [Serializable]
+    public class PeerAgent
+    {
+        internal PushContext pushContext;
+
+        internal ProtocolNetworkContext protocolContext;
+
+        internal Guid peerId;
+
+        internal FSharpFunc<ClientAgentMessage, Unit> parentPost;
+
+        internal RedisHostPersistence hostPersistence;
+
+        internal EventQueueBroadcaster<EventQueueMessage> eventPublisher;
+
+        internal EventQueueListener<EventQueueMessage> eventListener;
+
+        internal string username;
+
+        internal FSharpList<Guid> groups;
+
+        internal AutoCancelAgent<PeerAgentMessage> mailbox;
+
+        public FSharpFunc<FSharpFunc<Exception, Unit>, Unit> AddErrorHandler
+        {
+            get
+            {
+                return this.mailbox.AddErrorHandler;
+            }
+        }
+
+        public FSharpFunc<PeerAgentMessage, Unit> Post
+        {
+            get
+            {
+                AutoCancelAgent<PeerAgentMessage> autoCancelAgent = this.mailbox;
+                return new PeerAgentWorkflows.AgentPostFunction(autoCancelAgent);
+            }
+        }
+
+        public FSharpAsync<FSharpOption<Reply>> PostAndTryAsyncReply<Reply>(FSharpFunc<FSharpAsyncReplyChannel<Reply>, PeerAgentMessage> buildMessage, [OptionalArgument] FSharpOption<int> timeout)
+        {
+            AutoCancelAgent<PeerAgentMessage> autoCancelAgent = this.mailbox;
+            return autoCancelAgent.mbox.PostAndTryAsyncReply<Reply>(buildMessage, timeout);
+        }
+
+        public FSharpFunc<Unit, Unit> Dispose
+        {
+            get
+            {
+                AutoCancelAgent<PeerAgentMessage> autoCancelAgent = this.mailbox;
+                return new PeerAgentWorkflows.AgentDisposeFunction(autoCancelAgent);
+            }
+        }
+
+        /// <summary>
+        /// Push is offered only when push is enabled, the host's device is not NonApple, and
+        /// persistence says the host still owns its device token. This keeps a notification from
+        /// going to a token that has moved to another host.
+        /// </summary>
+        internal bool pushAvailable(Host host)
+        {
+            if (this.pushContext.enabledFlag)
+            {
+                DeviceToken.DeviceOS deviceOS = host.DeviceOS;
+                if (!deviceOS.Equals((object)(DeviceToken.DeviceOS)DeviceToken.DeviceOS.NonApple))
+                {
+                    return this.hostPersistence.IsHostDeviceTokenCurrentOwner.Invoke(host);
+                }
+            }
+            return false;
+        }
+
+        internal UdpSession getUpdSession(Host host)
+        {
+            return new UdpSession(host.Id, host.LastSeen, host.ProtocolToken, host.Name, host.Status, host.ApplicationId, host.ApplicationVersion);
+        }
+
+        /// <summary>
+        /// Packs hosts into as few MultiHostInfo messages as needed. A host is popped only after
+        /// AddHost accepts it, so a host that does not fit stays on the stack and starts the next
+        /// message. With an empty list no message is sent at all. If AddHost refused a host even
+        /// into a fresh message, the outer loop would never end.
+        /// </summary>
+        internal void sendMultiHostInfos(IEnumerable<Host> hostList)
+        {
+            PeerAgent peerAgent = this;
+            // A Stack yields hosts in the reverse of the order the list gave them.
+            Stack<Host> stack = new Stack<Host>(hostList);
+            UdpLog.Debug("[PeerAgent.sendMultiHostInfos] Sending {0} hosts in MultiHostInfo packets", new object[]
+            {
+                stack.Count
+            });
+            while (stack.Count > 0)
+            {
+                UdpKit.Protocol.MultiHostInfo multiHostInfo = this.protocolContext.CreateMessage<UdpKit.Protocol.MultiHostInfo>();
+                while (true)
+                {
+                    bool flag;
+                    if (stack.Count > 0)
+                    {
+                        flag = multiHostInfo.AddHost(peerAgent.getUpdSession(stack.Peek()));
+                    }
+                    else
+                    {
+                        flag = false;
+                    }
+                    if (!flag)
+                    {
+                        break;
+                    }
+                    stack.Pop();
+                }
+                // Each filled message goes out before the next one is built, so the client
+                // receives hosts in several messages, not in one.
+                this.parentPost.Invoke(ClientAgentMessage.NewSendProtocolMessage(multiHostInfo));
+            }
+        }
+
+        /// <summary>
+        /// Sends the peer every host in the given groups that was seen within the last 14 days,
+        /// after FindHostById filters on this peer's id.
+        /// </summary>
+        internal void sendOtherHostsInGroups(IEnumerable<Guid> groups)
+        {
+            PeerAgent peerAgent = this;
+            FSharpFunc<Host, FSharpOption<Host>> p = PeerAgentWorkflows.FindHostById(this.peerId);
+            DateTime dateTime = DateTime.UtcNow;
+            // Cut-off in ticks: a host whose last-seen time is older than now minus 14 days is
+            // dropped by HostNewerThanFilter.
+            long ticks = dateTime.Subtract(TimeSpan.FromDays(14)).Ticks;
+            FSharpFunc<Host, FSharpOption<Host>> p2 = new PeerAgentWorkflows.HostNewerThanFilter(ticks);
+            Host[] source = this.hostPersistence.GetHostList.Invoke(groups);
+            UdpLog.Debug("[PeerAgent.sendOtherHostsInGroups] Found {0} hosts", new object[]
+            {
+                source.Length
+            });
+            // The age filter runs first and the id filter second. Both are lazy sequences, so the
+            // Length call in the log below walks them once and sendMultiHostInfos walks them
+            // again.
+            IEnumerable<Host> hostList = SeqModule.Choose<Host, Host>(p, SeqModule.Choose<Host, Host>(p2, source));
+            UdpLog.Info("[PeerAgent.sendOtherHostsInGroups] Sending filtered list of {0} hosts", new object[]
+            {
+                SeqModule.Length<Host>(hostList)
+            });
+            peerAgent.sendMultiHostInfos(hostList);
+        }
+
+        [CompilationArgumentCounts(new int[]
+        {
+            1,
+            1
+        })]
+        internal void processPeerConnect(FSharpMailboxProcessor<PeerAgentMessage> agent, UdpKit.Protocol.PeerConnect connectMessage)
+        {
+            UdpLog.Info("[PeerAgent.Protocol.PeerConnect] Peer {0} connected as user \"{1}\"", new object[]
+            {
+                this.peerId,
+                connectMessage.UserFullName
+            });
+            // Subscribes to this peer's own channel so that events other agents publish for it
+            // come back into this mailbox. unsubscribeEvents removes the subscription on shutdown.
+            FSharpFunc<string, FSharpFunc<EventQueueMessage, Unit>> action = new PeerAgentWorkflows.AgentEventForwarder(this.peerId, new PeerAgentWorkflows.PeerEventTranslator(), new PeerAgentWorkflows.PeerAgentPoster(agent));
+            this.eventListener.Subscribe(ChannelBuilder.PeerChannel(this.peerId), action);
+            this.parentPost.Invoke(ClientAgentMessage.NewSendProtocolMessage(this.protocolContext.CreateAckMessage<UdpKit.Protocol.Ack>(connectMessage)));
+        }
+
+        [CompilationArgumentCounts(new int[]
+        {
+            1,
+            1
+        })]
+        internal Guid processGroupRegister(FSharpMailboxProcessor<PeerAgentMessage> agent, UdpKit.Protocol.PeerGroupRegister registerMessage)
+        {
+            PeerAgent peerAgent = this;
+            UdpLog.Info("[PeerAgent.Protocol.PeerGroupRegister] Registering group {0} for peer {1}", new object[]
+            {
+                ((UdpKit.Protocol.GroupRegister)registerMessage).GroupId,
+                this.peerId
+            });
+            // GuidInequalityPredicate on this peer's id, so group events this peer raises are not
+            // echoed back to it.
+            FSharpFunc<string, FSharpFunc<EventQueueMessage, Unit>> action = new PeerAgentWorkflows.GroupEventForwarder(this.peerId, new PeerAgentWorkflows.GroupEventTranslator(new PeerAgentWorkflows.GuidInequalityPredicate(this.peerId)), new PeerAgentWorkflows.PeerAgentMessagePoster(agent));
+            this.eventListener.Subscribe(ChannelBuilder.GroupChannel(((UdpKit.Protocol.GroupRegister)registerMessage).GroupId), action);
+            this.parentPost.Invoke(ClientAgentMessage.NewSendProtocolMessage(this.protocolContext.CreateAckMessage<UdpKit.Protocol.Ack>(registerMessage)));
+            // Only the newly registered group is listed here, not all of this.groups, so the reply
+            // covers that group alone. The returned id is left for the caller to record.
+            FSharpList<Guid> groups = FSharpList<Guid>.Cons(((UdpKit.Protocol.GroupRegister)registerMessage).GroupId, FSharpList<Guid>.Empty);
+            peerAgent.sendOtherHostsInGroups(groups);
+            return ((UdpKit.Protocol.GroupRegister)registerMessage).GroupId;
+        }
+
+        internal void processHostUpdate(HostUpdate message)
+        {
+            PeerAgent peerAgent = this;
+            UdpLog.Info("[AgentMessage.HostUpdate] Peer {0} received notification of host {1} update", new object[]
+            {
+                this.peerId,
+                message.hostKey
+            });
+            FSharpOption<Host> fSharpOption = this.hostPersistence.FindHost(message.hostKey);
+            // Options are compared with null because FSharpOption's None is represented as null.
+            if (fSharpOption == null)
+            {
+                UdpLog.Error("[PeerAgent.processHostUpdate] Host not found {0}", new object[]
+                {
+                    message.hostKey
+                });
+                return;
+            }
+            FSharpOption<Host> fSharpOption2 = fSharpOption;
+            Host v = fSharpOption2.Value;
+            UdpKit.Protocol.HostInfo hostInfo = this.protocolContext.CreateMessage<UdpKit.Protocol.HostInfo>();
+            hostInfo.Host = peerAgent.getUpdSession(v);
+            this.parentPost.Invoke(ClientAgentMessage.NewSendProtocolMessage(hostInfo));
+        }
+
+        internal void processHostDisconnect(HostDisconnect message)
+        {
+            UdpLog.Info("[AgentMessage.HostDisconnect] Peer {0} received notification of host {1} disconnect", new object[]
+            {
+                this.peerId,
+                message.hostKey
+            });
+            UdpKit.Protocol.HostDisconnected hostDisconnected = this.protocolContext.CreateMessage<UdpKit.Protocol.HostDisconnected>();
+            hostDisconnected.DisconnectedHostId = message.hostKey;
+            this.parentPost.Invoke(ClientAgentMessage.NewSendProtocolMessage(hostDisconnected));
+        }
+
+        internal void processHostListRequest(UdpKit.Protocol.GetHostList requestMessage)
+        {
+            PeerAgent peerAgent = this;
+            UdpLog.Info("[Protocol.GetHostList] Host list requested by peer {0}", new object[]
+            {
+                this.peerId
+            });
+            // The Ack is sent before the host list, so the client sees the acknowledgement first.
+            this.parentPost.Invoke(ClientAgentMessage.NewSendProtocolMessage(this.protocolContext.CreateAckMessage<UdpKit.Protocol.Ack>(requestMessage)));
+            // Uses the groups held on this agent. With an empty list, GetHostList decides what
+            // comes back.
+            FSharpList<Guid> groups = this.groups;
+            peerAgent.sendOtherHostsInGroups(groups);
+        }
+
+        internal void processEndSession(UdpKit.Master.Messages.EndSession message)
+        {
+            UdpLog.Info("[AgentMessage.CancelCallSession] from: {0} {1} {2}", new object[]
+            {
+                message.remotePeerKey,
+                message.callSessionKey,
+                message.terminationReason
+            });
+            UdpKit.Protocol.EndSession endSession = this.protocolContext.CreateMessage<UdpKit.Protocol.EndSession>();
+            endSession.RemotePeerId = message.remotePeerKey;
+            endSession.CallSessionId = message.callSessionKey;
+            endSession.Reason = message.terminationReason;
+            this.parentPost.Invoke(ClientAgentMessage.NewSendProtocolMessage(endSession));
+        }
+
+        internal void processSendEndSession(UdpKit.Protocol.EndSession endSessionMessage)
+        {
+            UdpLog.Info("[Protocol.EndSession] Peer {0} sending cancel session {1}", new object[]
+            {
+                this.peerId,
+                endSessionMessage.CallSessionId
+            });
+            // Forwarded to the remote peer's channel. The sender's id goes in as the originator so
+            // the receiver knows who ended the session.
+            this.eventPublisher.Publish(ChannelBuilder.PeerChannel(endSessionMessage.RemotePeerId), EventQueueMessage.NewEndSession(new UdpKit.PubSub.Messages.EndSession(endSessionMessage.CallSessionId, this.peerId, endSessionMessage.Reason)));
+            this.parentPost.Invoke(ClientAgentMessage.NewSendProtocolMessage(this.protocolContext.CreateAckMessage<UdpKit.Protocol.Ack>(endSessionMessage)));
+        }
+
+        /// <summary>
+        /// The cancel always reaches the remote peer's channel when the host exists. A push cancel
+        /// is added only when the host is Online and push is available. The Ack is sent even when
+        /// the host is not found.
+        /// </summary>
+        internal void processCancelOutGoingSession(UdpKit.Protocol.CancelOutgoingSession cancelSessionMessage)
+        {
+            PeerAgent peerAgent = this;
+            UdpLog.Info("[Protocol.CancelOutgoingSession] Peer {0} sending cancel session {1}", new object[]
+            {
+                this.peerId,
+                cancelSessionMessage.CallSessionId
+            });
+            FSharpOption<Host> fSharpOption = this.hostPersistence.FindHost(cancelSessionMessage.RemotePeerId);
+            if (fSharpOption == null)
+            {
+                UdpLog.Error("[PeerAgent.processCancelOutGoingSession] Host not found {0}", new object[]
+                {
+                    cancelSessionMessage.RemotePeerId
+                });
+            }
+            else
+            {
+                FSharpOption<Host> fSharpOption2 = fSharpOption;
+                Host v = fSharpOption2.Value;
+                bool flag = peerAgent.pushAvailable(v);
+                UdpSession updSession = peerAgent.getUpdSession(v);
+                bool flag2;
+                OnlineState onlineState = updSession.OnlineState;
+                flag2 = onlineState.Equals((OnlineState)OnlineState.Online);
+                if (flag && flag2)
+                {
+                    UdpLog.Info("[Protocol.CancelOutgoingSession] Dispatched CallCancelNotification to PushService DeviceOS={0} DeviceToken={1}", new object[]
+                    {
+                        v.DeviceOS,
+                        Util.BytesToHex(v.DeviceToken)
+                    });
+                    this.eventPublisher.Publish(this.pushContext.channelName, EventQueueMessage.NewPushCallCancelNotification(new PushCallCancelNotification(v.ApplicationId, v.DeviceOS, v.DeviceToken, cancelSessionMessage.CallSessionId, cancelSessionMessage.PeerId)));
+                }
+                this.eventPublisher.Publish(ChannelBuilder.PeerChannel(cancelSessionMessage.RemotePeerId), EventQueueMessage.NewEndSession(new UdpKit.PubSub.Messages.EndSession(cancelSessionMessage.CallSessionId, this.peerId, cancelSessionMessage.Reason)));
+            }
+            this.parentPost.Invoke(ClientAgentMessage.NewSendProtocolMessage(this.protocolContext.CreateAckMessage<UdpKit.Protocol.Ack>(cancelSessionMessage)));
+        }
+
+        [CompilationArgumentCounts(new int[]
+        {
+            1,
+            1
+        })]
+        internal void processCallerInitiate(FSharpMailboxProcessor<PeerAgentMessage> agent, UdpKit.Protocol.CallerInitiate callerInitiateMessage)
+        {
+            PeerAgent peerAgent = this;
+            UdpLog.Info("[Protocol.CallerInitiate] Peer {0} sending SDP and requesting call initiation to host {1}", new object[]
+            {
+                this.peerId,
+                callerInitiateMessage.RemotePeerId
+            });
+            FSharpOption<Host> fSharpOption = this.hostPersistence.FindHost(callerInitiateMessage.RemotePeerId);
+            if (fSharpOption == null)
+            {
+                UdpLog.Error("[Protocol.processCallerInitiate] Host not found {0}", new object[]
+                {
+                    callerInitiateMessage.RemotePeerId
+                });
+            }
+            else
+            {
+                FSharpOption<Host> fSharpOption2 = fSharpOption;
+                Host v = fSharpOption2.Value;
+                bool flag = peerAgent.pushAvailable(v);
+                UdpSession updSession = peerAgent.getUpdSession(v);
+                bool flag2 = !this.pushContext.pushLookupStore.HasNotificationBeenSent(callerInitiateMessage.CallSessionId, callerInitiateMessage.RemotePeerId);
+                bool flag3;
+                OnlineState onlineState = updSession.OnlineState;
+                // The push needs the callee to be Online, or, when offline, to be on an Apple
+                // device. An offline non-Apple callee gets no push.
+                if (onlineState.Equals((OnlineState)OnlineState.Online))
+                {
+                    flag3 = true;
+                }
+                else
+                {
+                    DeviceToken.DeviceOS deviceOS = v.DeviceOS;
+                    flag3 = deviceOS.Equals((DeviceToken.DeviceOS)DeviceToken.DeviceOS.Apple);
+                }
+                bool flag4 = flag3;
+                if (flag && flag4 && flag2)
+                {
+                    UdpLog.Info("[Protocol.CallerInitiate] Dispatched PushCallNotification to PushService DeviceOS={0} DeviceToken={1}", new object[]
+                    {
+                        v.DeviceOS,
+                        Util.BytesToHex(v.DeviceToken)
+                    });
+                    this.eventPublisher.Publish(this.pushContext.channelName, EventQueueMessage.NewPushCallNotification(new PushCallNotification(v.ApplicationId, v.DeviceOS, v.DeviceToken, this.username, callerInitiateMessage.CallSessionId, this.peerId, callerInitiateMessage.RemotePeerId, callerInitiateMessage.Token, callerInitiateMessage.SDP.String, callerInitiateMessage.ApplicationVersion)));
+                    // Records that the notification went out, so a repeated CallerInitiate for the
+                    // same session and callee does not push a second time.
+                    bool flag5 = this.pushContext.pushLookupStore.NotificationSent(callerInitiateMessage.CallSessionId, callerInitiateMessage.RemotePeerId);
+                }
+                this.eventPublisher.Publish(ChannelBuilder.PeerChannel(callerInitiateMessage.RemotePeerId), EventQueueMessage.NewCallerConnectionInitiation(new CallerConnectionInitiation(callerInitiateMessage.CallSessionId, this.peerId, callerInitiateMessage.SDP.String, callerInitiateMessage.Token, callerInitiateMessage.ApplicationVersion)));
+            }
+            this.parentPost.Invoke(ClientAgentMessage.NewSendProtocolMessage(this.protocolContext.CreateAckMessage<UdpKit.Protocol.Ack>(callerInitiateMessage)));
+        }
+
+        internal void processICECandidateSend(UdpKit.Protocol.AddICECandidate sendICECandidatemessage)
+        {
+            UdpLog.Info("[Protocol.processICECandidateSend] Peer {0} sending ice candidate {1} for call session {2}", new object[]
+            {
+                this.peerId,
+                sendICECandidatemessage.ICECandidate,
+                sendICECandidatemessage.CallSessionId
+            });
+            // This Ack goes out before the candidate is published, unlike the call paths, where
+            // publishing comes first.
+            this.parentPost.Invoke(ClientAgentMessage.NewSendProtocolMessage(this.protocolContext.CreateAckMessage<UdpKit.Protocol.Ack>(sendICECandidatemessage)));
+            this.eventPublisher.Publish(ChannelBuilder.PeerChannel(sendICECandidatemessage.RemotePeerId), EventQueueMessage.NewICECandidateSend(new ICECandidateSend(sendICECandidatemessage.CallSessionId, this.peerId, sendICECandidatemessage.SDPMlineIndex, sendICECandidatemessage.SDPMid, sendICECandidatemessage.ICECandidate)));
+        }
+
+        internal void processRelayClientError(UdpKit.Protocol.RelayClientError relayClientErrorMessage)
+        {
+            this.parentPost.Invoke(ClientAgentMessage.NewSendProtocolMessage(this.protocolContext.CreateAckMessage<UdpKit.Protocol.Ack>(relayClientErrorMessage)));
+            this.eventPublisher.Publish(ChannelBuilder.PeerChannel(relayClientErrorMessage.RemotePeerId), EventQueueMessage.NewRelayClientError(new UdpKit.PubSub.Messages.RelayClientError(this.peerId, relayClientErrorMessage.ErrorId)));
+        }
+
+        internal void processReceivedCalleeConnectionAccept(ReceivedCalleeConnectionAccept message)
+        {
+            UdpLog.Info("[AgentMessage.ReceivedCalleeConnectionAccept] Peer {0} received call initiation accept and SDP from host {1}", new object[]
+            {
+                this.peerId,
+                message.PeerGuid
+            });
+            this.parentPost.Invoke(ClientAgentMessage.NewSendProtocolMessage(AgentMessageTranslation.BuildProtocolCalleeAccept(this.protocolContext, message)));
+        }
+
+        internal void processReceivedErrorTrigger(ReceivedErrorTrigger message)
+        {
+            UdpLog.Info("[AgentMessage.ReceivedErrorTrigger] Peer {0} received error trigger from peer {1} with ErrorId {2}", new object[]
+            {
+                this.peerId,
+                message.TriggerGuid,
+                message.ErrorGuid
+            });
+            FSharpFunc<ClientAgentMessage, Unit> post = this.parentPost;
+            ProtocolNetworkContext context = this.protocolContext;
+            UdpKit.Protocol.RelayedClientError relayedClientError = context.CreateMessage<UdpKit.Protocol.RelayedClientError>();
+            relayedClientError.ErrorId = message.ErrorGuid;
+            post.Invoke(ClientAgentMessage.NewSendProtocolMessage(relayedClientError));
+        }
+
+        internal void processICECandidateReceived(ICECandidateReceived message)
+        {
+            UdpLog.Info("[AgentMessage.ICECandidateReceived] Peer {0} received ICE candidate from peer {1} with candidate {2}", new object[]
+            {
+                this.peerId,
+                message.sendingPeerValue,
+                message.candidateText
+            });
+            this.parentPost.Invoke(ClientAgentMessage.NewSendProtocolMessage(AgentMessageTranslation.BuildProtocolICECandidationReceived(this.protocolContext, message)));
+        }
+
+        internal void unsubscribeEvents()
+        {
+            EventQueueListener<EventQueueMessage> listener = this.eventListener;
+            PeerAgentWorkflows.EventQueueUnsubscriber action = new PeerAgentWorkflows.EventQueueUnsubscriber(listener);
+            string[] array = new string[]
+            {
+                ChannelBuilder.PeerChannel(this.peerId)
+            };
+            // Removes every group channel and then this peer's own channel, the same set that
+            // connect and group register subscribed to.
+            SeqModule.Iterate<string>(action, SeqModule.Append<string>(SeqModule.Map<Guid, string>(new PeerAgentWorkflows.GroupChannelNameBuilder(), this.groups), array));
+        }
+
+        /// <summary>
+        /// Always replies, true on success or false after logging, so a caller waiting with
+        /// PostAndTryAsyncReply is not left until its timeout.
+        /// </summary>
+        internal void processShutdown(FSharpAsyncReplyChannel<bool> replyOn)
+        {
+            PeerAgent peerAgent = this;
+            try
+            {
+                UdpLog.Info("[PeerAgent.ProcessShutdown] Shutting down peer agent {0}", new object[]
+                {
+                    this.peerId
+                });
+                peerAgent.unsubscribeEvents();
+                replyOn.Reply(true);
+            }
+            catch (Exception ex)
+            {
+                UdpLog.Error("[PeerAgent] Error shutting down {0}", new object[]
+                {
+                    ex
+                });
+                replyOn.Reply(false);
+            }
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace UdpKit
+{
+	/// <summary>
+	/// Switches broadcasting on and off.
+	/// </summary>
+	public interface IBroadcastToggler
+	{
+		void EnableBroadcast();
+		void DisableBroadcast();
+	}
+}

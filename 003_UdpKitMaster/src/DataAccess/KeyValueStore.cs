@@ -1,0 +1,63 @@
+namespace UdpKit.Master.DataAccess
+{
+    using System;
+    using System.Collections.Generic;
+    using Microsoft.FSharp.Core;
+
+    /// <summary>
+    /// The key-value store contract that the data access code relies on. Keys are the strings built
+    /// by KeyBuilder.
+    /// </summary>
+    [CompilationMapping(SourceConstructFlags.ObjectType)]
+    public interface KeyValueStore
+    {
+        [CompilationArgumentCounts(new int[]
+        { 
+            1, 
+            1
+        })]
+        bool Add<T_>(string p0, T_ p1);
+
+        FSharpOption<T_> Get<T_>(string p0);
+
+        /// <summary>
+        /// Pairs each requested key with its value, or None when no value is stored for that key.
+        /// </summary>
+        IEnumerable<Tuple<string, FSharpOption<T_>>> GetAll<T_>(IEnumerable<string> p0);
+
+        bool Remove(string p0);
+
+        bool Exists(string p0);
+
+        /// <summary>
+        /// Takes a pattern such as KeyBuilder.HostWildcard and returns the matching keys.
+        /// </summary>
+        IEnumerable<string> Search(string p0);
+
+        [CompilationArgumentCounts(new int[]
+        { 
+            1, 
+            1
+        })]
+        bool AddToSet<T_>(string p0, T_ p1) where T_ : class;
+
+        [CompilationArgumentCounts(new int[]
+        { 
+            1, 
+            1
+        })]
+        bool RemoveFromSet<T_>(string p0, T_ p1) where T_ : class;
+
+        IEnumerable<T_> GetAllFromSet<T_>(string p0);
+    }
+
+    [CompilationMapping(SourceConstructFlags.ObjectType)]
+    [Serializable]
+    public class HostDataAccess
+    {
+        /// <summary>
+        /// The store that host reads and writes go through.
+        /// </summary>
+        internal UdpKit.Master.DataAccess.KeyValueStore storage;
+    }
+}

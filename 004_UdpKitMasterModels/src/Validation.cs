@@ -1,0 +1,30 @@
+namespace UdpKit.Master.Models
+{
+    using System;
+    using System.Linq;
+    using Microsoft.FSharp.Core;
+    using Microsoft.FSharp.Collections;
+
+    public static class Validation
+    {
+        /// <summary>
+        /// Returns Some when every element equals the given one, else null for None; an empty array
+        /// counts as all equal and yields Some.
+        /// </summary>
+        internal static FSharpOption<Unit> AllElementsEqual<a>(a element, a[] array)
+        {
+            if (array.All(elem => elem.Equals(element)))
+            {
+                return FSharpOption<Unit>.Some(null);
+            }
+
+            return null;
+        }
+
+        internal static class ZeroByteCheck
+        {
+            internal static bool Invoke(byte elem) => elem == 0;
+        }
+
+    }
+}

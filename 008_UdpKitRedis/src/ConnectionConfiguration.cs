@@ -1,0 +1,183 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Net;
+using Microsoft.FSharp.Core;
+
+namespace UdpKit.Redis
+{
+    /// <summary>
+    /// Immutable after construction: the fields are set only in the constructor, so hash and
+    /// equality stay stable while an instance sits in a dictionary or set.
+    /// </summary>
+    [Serializable]
+    public sealed class ConnectionConfiguration : IEquatable<ConnectionConfiguration>, IStructuralEquatable
+    {
+        
+        internal int databaseIndex;
+        
+        internal IEnumerable<DnsEndPoint> endPointList;
+        
+        internal string passwordText;
+        
+        public int Database
+        {
+            get
+            {
+                return this.databaseIndex;
+            }
+        }
+        
+        public IEnumerable<DnsEndPoint> EndPoints
+        {
+            get
+            {
+                return this.endPointList;
+            }
+        }
+        
+        public string Password
+        {
+            get
+            {
+                return this.passwordText;
+            }
+        }
+        
+        public ConnectionConfiguration(int database, IEnumerable<DnsEndPoint> endPoints, string password)
+        {
+            this.databaseIndex = database;
+            this.endPointList = endPoints;
+            this.passwordText = password;
+        }
+        
+        public override string ToString()
+        {
+            // Formats with F# "%+A" structured printing, so the output includes every field, the
+            // password among them.
+            return ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<ConnectionConfiguration,string>>(new PrintfFormat<FSharpFunc<ConnectionConfiguration,string>,Unit,string,string,ConnectionConfiguration>("%+A")).Invoke(this);
+        }
+        
+        public int GetHashCode(IEqualityComparer comp)
+        {
+            if (this != null)
+            {
+                int e = 0;
+                // Fixed seed mixed in before each field, so field order affects the hash.
+                int @as = -1640531527;
+                string x = this.passwordText;
+                int by;
+                if (x != null)
+                {
+                    by = x.GetHashCode();
+                }
+                else
+                {
+                    by = 0;
+                }
+                // Each field is folded in as e = seed + fieldHash + (e << 6) + (e >> 2); starting
+                // from e = 0 the first step reduces to seed + password hash, with a null password
+                // counting as 0.
+                e = (@as + by + ((e << 6) + (e >> 2)));
+                // Hashes the end point sequence through the supplied comparer, so two
+                // configurations compare equal only if their sequences are equal under that same
+                // comparer.
+                e = (-1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<IEnumerable<DnsEndPoint>>(comp, this.endPointList)) + ((e << 6) + (e >> 2)));
+                e = (-1640531527 + this.databaseIndex + ((e << 6) + (e >> 2)));
+                return e;
+            }
+            return 0;
+        }
+        
+        public sealed override int GetHashCode()
+        {
+            // Uses the generic comparer so the hash agrees with Equals(ConnectionConfiguration).
+            return GetHashCode(LanguagePrimitives.GenericEqualityComparer);
+        }
+        
+        public bool Equals(object obj, IEqualityComparer comp)
+        {
+            if (this != null)
+            {
+                ConnectionConfiguration e = obj as ConnectionConfiguration;
+                if (e != null)
+                {
+                    if (this.databaseIndex == e.databaseIndex)
+                    {
+                        if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<IEnumerable<DnsEndPoint>>(comp, this.endPointList, e.endPointList))
+                        {
+                            // Password comparison is ordinal and case-sensitive; two null
+                            // passwords are equal, null and any non-null text are not.
+                            return string.Equals(this.passwordText, e.passwordText);
+                        }
+                        else
+                        {
+                            return false;
+                        }
+                    }
+                    else
+                    {
+                        return false;
+                    }
+                }
+                else
+                {
+                    return false;
+                }
+            }
+            else
+            {
+                return obj == null;
+            }
+        }
+        
+        public bool Equals(ConnectionConfiguration obj)
+        {
+            if (this != null)
+            {
+                if (obj != null)
+                {
+                    if (this.databaseIndex == obj.databaseIndex)
+                    {
+                        // Fields are checked from cheapest to dearest: database number first, then
+                        // end points, then password, stopping at the first mismatch.
+                        if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<IEnumerable<DnsEndPoint>>(this.endPointList, obj.endPointList))
+                        {
+                            return string.Equals(this.passwordText, obj.passwordText);
+                        }
+                        else
+                        {
+                            return false;
+                        }
+                    }
+                    else
+                    {
+                        return false;
+                    }
+                }
+                else
+                {
+                    return false;
+                }
+            }
+            else
+            {
+                return obj == null;
+            }
+        }
+        
+        public sealed override bool Equals(object obj)
+        {
+            // Any other type, or null, is never equal.
+            ConnectionConfiguration e = obj as ConnectionConfiguration;
+            if (e != null)
+            {
+                return this.Equals(e);
+            }
+            else
+            {
+                return false;
+            }
+        }
+    }
+}

@@ -1,0 +1,27 @@
+using StackExchange.Redis;
+using StackExchange.Redis.Extensions.Core;
+using System;
+
+namespace UdpKit.Redis
+{
+    /// <summary>
+    /// Holds the database and serializer used for push-notification state.
+    /// </summary>
+    [Serializable]
+    public class RedisPushStatePersistence
+    {
+        internal IDatabase storage;
+        internal ISerializer serializer;
+
+        /// <summary>
+        /// The peer id is stored as its serialized string form, so lookups must serialize the same
+        /// way to match.
+        /// </summary>
+        internal RedisValue callSessionValue(Guid remotePeerId)
+        {
+            string result = remotePeerId.ToString();
+            var value = this.serializer.Serialize(result);
+            return value;
+        }
+    }
+}

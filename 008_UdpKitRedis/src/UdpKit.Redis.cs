@@ -1,0 +1,225 @@
+namespace UdpKit.Redis
+{
+    using Microsoft.FSharp.Core;
+    using StackExchange.Redis;
+    using System;
+    using System.Diagnostics;
+    using System.Runtime.CompilerServices;
+    using System.Threading.Tasks;
+    using UdpKit.Master.DataAccess;
+    using UdpKit.Master.DataAccess.SessionLock;
+
+    [CompilationMapping(SourceConstructFlags.Module)]
+    public static partial class RedisIntegerSessionLock
+    {
+        /// <summary>
+        /// Returns a curried function that takes a session id, then a session number, and yields a
+        /// Result. Values are converted to and from RedisValue as longs.
+        /// </summary>
+        public static FSharpFunc<Guid, FSharpFunc<long, Result<long>>> TryAcquireLock(IDatabase db)
+        {
+            return RedisSessionLock.TryAcquireLock<long>(db, new RedisIntegerSessionLock.LongToRedisValue(), new RedisIntegerSessionLock.RedisValueToLong());
+        }
+
+        [Serializable]
+        internal sealed class LongToRedisValue : FSharpFunc<long, RedisValue>
+        {
+            internal LongToRedisValue()
+            {
+            }
+
+            public override RedisValue Invoke(long arg00)
+            {
+                // This uses RedisValue's implicit conversion from long.
+                return (RedisValue) arg00;
+            }
+        }
+
+        [Serializable]
+        internal sealed partial class RedisValueToLong : FSharpFunc<RedisValue, long>
+        {
+            internal RedisValueToLong()
+            {
+            }
+        }
+
+        [Serializable]
+        internal sealed partial class RedisValueWriter : FSharpFunc<long, RedisValue>
+        {
+            internal RedisValueWriter()
+            {
+            }
+        }
+
+        [Serializable]
+        internal sealed partial class LockAcquirer : OptimizedClosures.FSharpFunc<Guid, long, FSharpFunc<ITransaction, Task<bool>>, bool>
+        {
+            public IDatabase Database;
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            public FSharpFunc<long, RedisValue> toRedisValue;
+
+            internal LockAcquirer(IDatabase db, FSharpFunc<long, RedisValue> toRedisValue)
+            {
+                this.Database = db;
+                this.toRedisValue = toRedisValue;
+            }
+        }
+    }
+
+    [CompilationMapping(SourceConstructFlags.Module)]
+    public static partial class RedisSessionLock
+    {
+        [Serializable]
+        internal sealed partial class SessionNumberReader<T> : FSharpFunc<Guid, FSharpOption<T>>
+        {
+            public IDatabase Database;
+            public FSharpFunc<RedisValue, T> fromRedisValue;
+
+            internal SessionNumberReader(IDatabase db, FSharpFunc<RedisValue, T> fromRedisValue)
+            {
+                this.Database = db;
+                this.fromRedisValue = fromRedisValue;
+            }
+        }
+
+        [Serializable]
+        internal sealed partial class SessionNumberIfValueSetter<T> : OptimizedClosures.FSharpFunc<Guid, T, FSharpOption<T>, bool>
+        {
+            public IDatabase Database;
+            public FSharpFunc<T, RedisValue> toRedisValue;
+
+            internal SessionNumberIfValueSetter(IDatabase db, FSharpFunc<T, RedisValue> toRedisValue)
+            {
+                this.Database = db;
+                this.toRedisValue = toRedisValue;
+            }
+        }
+
+        [Serializable]
+        internal sealed partial class SessionLockOperations<T> : OptimizedClosures.FSharpFunc<Guid, T, Result<T>>
+        {
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            public FSharpFunc<Guid, FSharpOption<T>> getSessionNumber;
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            public FSharpFunc<Guid, FSharpFunc<T, FSharpFunc<FSharpOption<T>, bool>>> setSessionNumberIfValue;
+
+            internal SessionLockOperations(FSharpFunc<Guid, FSharpOption<T>> getSessionNumber, FSharpFunc<Guid, FSharpFunc<T, FSharpFunc<FSharpOption<T>, bool>>> setSessionNumberIfValue)
+            {
+                this.getSessionNumber = getSessionNumber;
+                this.setSessionNumberIfValue = setSessionNumberIfValue;
+            }
+        }
+    }
+
+    [CompilationMapping(SourceConstructFlags.Module)]
+    public static partial class RedisSessionTransactions
+    {
+        /// <summary>
+        /// The argument counts mark each parameter as its own curried group for F# callers.
+        /// </summary>
+        [CompilationArgumentCounts(new int[] { 1, 1, 1 })]
+        public static FSharpOption<T> GetCurrentSessionNumber<T>(IDatabase db, FSharpFunc<RedisValue, T> fromRedisValue, Guid sessionId)
+        {
+            RedisValue value = db.StringGet((RedisKey) KeyBuilder.SessionKey(sessionId), CommandFlags.None);
+            // A missing key gives HasValue false and yields None, so fromRedisValue is only ever
+            // called on a stored value.
+            if (value.HasValue)
+            {
+                return FSharpOption<T>.Some(fromRedisValue.Invoke(value));
+            }
+            // A null return is F#'s None for the option type.
+            return null;
+        }
+
+        [CompilationArgumentCounts(new int[] { 1, 1, 1, 1, 1 })]
+        public static bool SetSessionNumberIfValue<T>(IDatabase db, FSharpFunc<T, RedisValue> toRedisValue, Guid sessionId, T newSession, FSharpOption<T> existingSessionValue)
+        {
+            RedisKey key = KeyBuilder.SessionKey(sessionId);
+            // An existingSessionValue of None (null in F#) means no stored number is expected, so
+            // the no-value constraint is used. Some means the update may only apply while the
+            // stored value still equals that number.
+            Tuple<ITransaction, ConditionResult> tuple = (existingSessionValue == null ? CreateTransactionWithSessionConstraint(db, key) : CreateTransactionWithExistingSessionConstraint<T>(db, toRedisValue, key, existingSessionValue.Value));
+            ITransaction item = tuple.Item1;
+            ConditionResult result = tuple.Item2;
+            RedisValue internalRedisValue = toRedisValue.Invoke(newSession);
+            // The set is only queued inside the transaction. Nothing is sent until Execute runs,
+            // so the task must not be read before then.
+            Task<bool> task = item.StringSetAsync(key, internalRedisValue, null, When.Always, CommandFlags.None);
+            // Execute returns false when a transaction condition fails. WasSatisfied is checked as
+            // well, so a write counts only when the expected value held at commit time.
+            if (item.Execute(CommandFlags.None) && result.WasSatisfied)
+            {
+                // The task has completed by this point because the transaction has already
+                // executed.
+                return task.Result;
+            }
+            return false;
+        }
+    }
+}
+
+namespace App.RedisHelpers
+{
+    using Microsoft.FSharp.Core;
+    using StackExchange.Redis;
+    using System;
+    using System.Collections.Generic;
+    using System.Runtime.CompilerServices;
+    using System.Runtime.InteropServices;
+    using UdpKit.Redis;
+
+    internal static partial class KeyValueStoreHelpers
+    {
+        [Serializable]
+        internal sealed partial class KeyValueToTupleMapper<T> : FSharpFunc<KeyValuePair<string, T>, Tuple<string, FSharpOption<T>>>
+        {
+            public RedisKeyValueStore Store;
+
+            internal KeyValueToTupleMapper(RedisKeyValueStore x)
+            {
+                this.Store = x;
+            }
+        }
+
+        [Serializable]
+        internal sealed class HasValueFilter<T> : FSharpFunc<Tuple<string, FSharpOption<T>>, bool>
+        {
+            internal HasValueFilter()
+            {
+            }
+
+            public override bool Invoke(Tuple<string, FSharpOption<T>> tupledArg)
+            {
+                // None is represented as null, so this keeps only the pairs whose value is Some.
+                return tupledArg.Item2 != null;
+            }
+        }
+    }
+
+    internal static class EventListenerHelpers
+    {
+        [Serializable, SpecialName, StructLayout(LayoutKind.Auto, CharSet=CharSet.Auto), CompilationMapping(SourceConstructFlags.Closure)]
+        internal sealed class ListenerEventHandler<T>
+        {
+            public RedisEventQueueListener<T> Listener;
+            public FSharpFunc<string, FSharpFunc<T, Unit>> onEvent;
+
+            public ListenerEventHandler(RedisEventQueueListener<T> x, FSharpFunc<string, FSharpFunc<T, Unit>> onEvent)
+            {
+                this.Listener = x;
+                this.onEvent = onEvent;
+            }
+
+            internal void Invoke(RedisChannel channel, RedisValue value)
+            {
+                // The channel payload is treated as serialized bytes and is cast to byte[] before
+                // the listener's serializer decodes it.
+                T local = this.Listener.serializer.Deserialize<T>((byte[]) value);
+                // The handler is curried: it is applied to the channel name first, then the
+                // resulting function receives the decoded event.
+                FSharpFunc<T, Unit> func = this.onEvent.Invoke((string) channel);
+                func.Invoke(local);
+            }
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+
+namespace UdpKit.Encryption
+{
+    public class MissingEncryptorException : Exception
+    {
+        public MissingEncryptorException(Guid identifier)
+            : base($"Missing Encryptor for Peer: {identifier}")
+        {
+
+        }
+    }
+}

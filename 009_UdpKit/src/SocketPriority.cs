@@ -1,0 +1,13 @@
+namespace UdpKit
+{
+	/// <summary>
+	/// Starts at one, so a default zero value matches no named priority.
+	/// </summary>
+	public enum SocketPriority
+	{
+		High = 1,
+		Medium,
+		Low,
+		Lowest,
+	}
+}
