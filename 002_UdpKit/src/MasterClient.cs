@@ -272,7 +272,7 @@ namespace UdpKit {
           this.Send<PeerDisconnect>(primaryNetworkChannel);
         }
 
-        SessionStatus.Clear(UdpSessionSource.Photon);
+        SessionStatus.Clear(UdpSessionSource.Master);
         this.NetworkChannelConnectAttempts.Clear();
         this.Groups.Clear();
 
@@ -432,7 +432,7 @@ namespace UdpKit {
     /// </summary>
     public void ConnectToSession(Guid callSessionId, string SDP, byte[] token, IConnectableUserSession RemoteSession) {
       if (IsConnectedPeer) {
-        Guid[] remotePeerIds = RemoteSession.RemotePeerIds(UdpSessionSource.Photon);
+        Guid[] remotePeerIds = RemoteSession.RemotePeerIds(UdpSessionSource.Master);
         foreach (var peer in remotePeerIds) {
           this.Send<CallerInitiate>(primaryNetworkChannel, m => {
             m.CallSessionId = callSessionId;
@@ -645,9 +645,9 @@ namespace UdpKit {
 
       this.connectionTimeout.Reset(TimestampProvider.GetPrecisionTime());
       UdpLog.Info($"[{nameof(OnHostInfo)}]: host {hostInfo.Host.Id} info updated\n[{hostInfo.Host}]");
-      // The session is tagged with its source so that SessionStatus.Clear(Photon) on disconnect
+      // The session is tagged with its source so that SessionStatus.Clear(Master) on disconnect
       // removes it.
-      hostInfo.Host._source = UdpSessionSource.Photon;
+      hostInfo.Host._source = UdpSessionSource.Master;
       SessionStatus.UpdateSession(hostInfo.Host);
     }
 
@@ -659,7 +659,7 @@ namespace UdpKit {
       connectionTimeout.Reset(TimestampProvider.GetPrecisionTime());
       foreach (var host in multiHostInfo.Hosts) {
         UdpLog.Info($"[{nameof(OnMultiHostInfo)}]: host {host.Id} info updated\n[{host}]");
-        host._source = UdpSessionSource.Photon;
+        host._source = UdpSessionSource.Master;
         SessionStatus.UpdateSession(host);
       }
     }

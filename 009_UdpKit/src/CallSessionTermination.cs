@@ -13,6 +13,7 @@ namespace UdpKit
 		ConnectionTimeout,
 		FailedToConnect,
 		Cancelled,
-		Incompatible
+		Incompatible,
+		None
 	}
 }

@@ -29,7 +29,7 @@ namespace UdpKit {
       // InvalidCastException.
       if (ep.Address is UdpIPv4Address) {
         var ip = ((UdpIPv4Address)ep.Address);
-        bytes = new byte[] { ip.Byte0, ip.Byte1, ip.Byte2, ip.Byte3 };
+        bytes = new byte[] { ip.Byte3, ip.Byte2, ip.Byte1, ip.Byte0 };
       } else {
         bytes = ((UdpIPv6Address)ep.Address).Bytes;
       }
@@ -60,7 +60,7 @@ namespace UdpKit {
 
       if (surrogate.Bytes != null) {
         if (surrogate.Bytes.Length == 4)
-          addr = new UdpIPv4Address(surrogate.Bytes[3], surrogate.Bytes[2], surrogate.Bytes[1], surrogate.Bytes[0]);
+          addr = new UdpIPv4Address(surrogate.Bytes[0], surrogate.Bytes[1], surrogate.Bytes[2], surrogate.Bytes[3]);
         else if (surrogate.Bytes.Length == 16) {
           addr = new UdpIPv6Address(surrogate.Bytes);
         }

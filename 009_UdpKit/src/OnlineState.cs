@@ -11,6 +11,12 @@ namespace UdpKit
     Invisible,
 
     Offline,
-    Incompatible
+    Incompatible,
+    Away,
+    Unavailable,
+    UpdateAvailable,
+
+    // The server's name for a host whose client went away: it stays listed in the background.
+    OnlineDisconnected = Background
   }
 }

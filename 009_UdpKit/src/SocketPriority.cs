@@ -6,8 +6,8 @@ namespace UdpKit
 	public enum SocketPriority
 	{
 		High = 1,
-		Medium,
-		Low,
+		MEDIUM,
+		LOW,
 		Lowest,
 	}
 }
