@@ -57,7 +57,7 @@ namespace UdpKit {
       // NOTE: The built-in predicate dequeue is non-blocking, so no need to worry about waiting or timeouts.
       Func<Query, bool> sameSender = e => e.Sender.Equals(sender) && message.AddAck(e);
       Query unused = default(Query);
-      while ( QueriesToAck.TryNonBlockingDequeue(ref unused, sameSender) ) {}
+      while ( QueriesToAck.TryNonBlockingDequeue(out unused, sameSender) ) {}
 
       ProtocolMessageSender.Send(message, sender);
       UdpLog.Debug("[{0}] Sent MultiAck {1} with {2} Acks: {3}", GetType().Name, message.MessageId, message.Acks.Count(), string.Join(",", message.Acks.Select(g => g.ToString()).ToArray()) );

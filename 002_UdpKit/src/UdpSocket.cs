@@ -214,7 +214,7 @@ namespace UdpKit {
 				}
 			}
 
-			if (length > 0) {
+			if (len > 0) {
 				incomingReads.Enqueue(new IncomingData(responseContext, buffer, len));
 			}
 		}
@@ -798,7 +798,7 @@ namespace UdpKit {
 		void OnEvent_MasterServer_Connect(MasterServerConnectEvent ev) {
 			if (masterClient == null) {
 				masterClient = new MasterClient(this, platform, this, this, protocolMessageClient, this.encryption, sessionManager, this, platform, this,
-					ev.TCPEnabled ? SocketPriority.LOW : SocketPriority.MEDIUM, this.Config.HostKeepAliveInterval, this.Config.HostTimeOut);
+					ev.TCPEnabled ? SocketPriority.Low : SocketPriority.Medium, this.Config.HostKeepAliveInterval, this.Config.HostTimeOut);
 			}
 
 			if (ev.TCPEnabled) {
@@ -964,7 +964,7 @@ namespace UdpKit {
 				private INativeSocket socket;
                 public Guid Identifier => Guid.Empty;
                 public UdpEndPoint EndPoint { get; }
-                public SocketPriority Priority => SocketPriority.MEDIUM;
+                public SocketPriority Priority => SocketPriority.Medium;
 				public string Protocol => "UDP Broadcast";
 				public bool PeerToPeer => true;
 				public bool PeerToServer => false;
@@ -1021,7 +1021,7 @@ namespace UdpKit {
 					var host = session.Sender.EndPoint.Address;
 					var port = session.Port;
 
-					session.Host._lanEndPoint = new UdpEndPoint(host, port);
+					session.Host._lanEndPoint = new UdpEndPoint(host, (ushort)port);
 					session.Host._source = UdpSessionSource.Lan;
 					session.Host._lastSeen = (ulong)DateTime.UtcNow.Ticks;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using UdpKit;
-using UdpKit.Events;
 
 namespace udpkit.zeus.healthcheck {
 	using NLog;
@@ -48,13 +47,13 @@ namespace udpkit.zeus.healthcheck {
 
 		public async Task StartSocketAsync() {
 			UdpEndPoint ep = AllowIPv6 ? new UdpEndPoint(UdpIPv6Address.Any, 0) : new UdpEndPoint(UdpIPv4Address.Any, 0);
-			socket.Start(ep);
-			await WaitForEventAsync(ApplicationEventType.SocketStarted);
+			socket.Start(ep, null);
+			await WaitForEventAsync(ApplicationEventType.SocketStartupDone);
 		}
 
 		public async Task ConnectToMasterAsync(UdpEndPoint masterEndPoint, Guid[] groups, string publicKey) {
 			socket.MasterServerConnect(masterEndPoint, groups, false, publicKey);
-			await WaitForEventAsync(ApplicationEventType.ConnectedToMasterServer);
+			await WaitForEventAsync(ApplicationEventType.MasterServerPeerConnected);
 		}
 
 		public void RegisterHost(string hostName) {
@@ -95,7 +94,7 @@ namespace udpkit.zeus.healthcheck {
 			ApplicationEvent result = default;
 			// The loop ends only when the socket stops delivering events; the last event, possibly
 			// of another type, is then returned.
-			while (socket.TryWaitForEvent(ref result)) {
+			while (socket.TryWaitForEvent(out result)) {
 				if (result.Type == eventType) {
 					logger.Trace("Peer {0} received event of type {1}; done waiting", peerId, eventType);
 					return result;
