@@ -9,7 +9,7 @@ namespace UdpKit {
     /// <summary>
     /// Medium priority, compared with the low priority used by UDP response contexts.
     /// </summary>
-    public const SocketPriority TCPPriority = SocketPriority.Medium;
+    public const SocketPriority TCPPriority = SocketPriority.MEDIUM;
 
     private ITcpNativeSocket socket;
 

@@ -7,7 +7,7 @@ namespace UdpKit {
   /// Adapts a native datagram socket and can talk to both peers and servers.
   /// </summary>
   class UdpPlatformSocket : ISocketHandler {
-    public const SocketPriority UDPPriority = SocketPriority.Low;
+    public const SocketPriority UDPPriority = SocketPriority.LOW;
 
     /// <summary>
     /// Internal events go to the kit itself, while public events such as fatal errors reach the

@@ -109,6 +109,7 @@ namespace UdpKit {
 				return masterClient != null && masterClient.IsConnected;
 			}
 		}
+		UdpSessionSource SessionSource => masterClient != null ? UdpSessionSource.Master : UdpSessionSource.Lan;
 		public ISocketHandler PlatformSocket { get; }
 		public int SocketDataQueueCount {
 			get {
@@ -338,7 +339,7 @@ namespace UdpKit {
 		}
 
 		public void MasterServerRelayClientError(IUserSession session, Guid errorId) {
-			var e = this.sessionManager.Sessions[session.UserIdentifier].RemotePeerIds();
+			var e = this.sessionManager.Sessions[session.UserIdentifier].RemotePeerIds(UdpSessionSource.Master);
 			foreach (Guid peerId in e) {
 				RaiseInternal(new MasterRelayClientErrorEvent {
 					RemotePeerId = peerId,
@@ -717,10 +718,10 @@ namespace UdpKit {
 				SDP = ev.SDP
 			});
 
-            var info = sessionManager.Sessions.Values.Where(session => session.RemotePeerIds().Contains(ev.RemotePeerId));
+            var info = sessionManager.Sessions.Values.Where(session => session.RemotePeerIds(SessionSource).Contains(ev.RemotePeerId));
 			if (masterClient != null) {
 				foreach (var session in info) {
-					var ids = session.RemotePeerIds().Where(e => !e.Equals(ev.RemotePeerId));
+					var ids = session.RemotePeerIds(UdpSessionSource.Master).Where(e => !e.Equals(ev.RemotePeerId));
 					foreach (Guid peerId in ids) {
 						masterClient.CancelOutgoingSession(ev.CallSessionId, peerId, CallSessionTermination.None);
 					}
@@ -750,11 +751,11 @@ namespace UdpKit {
 		}
 
 		void OnEventSessionCancel(SessionCancelEvent ev) {
-			var info = sessionManager.Sessions.Values.Where(session => session.RemotePeerIds().Contains(ev.RemotePeerId));
+			var info = sessionManager.Sessions.Values.Where(session => session.RemotePeerIds(SessionSource).Contains(ev.RemotePeerId));
 
 			if (masterClient != null) {
 				foreach (var session in info) {
-					foreach (Guid peerId in session.RemotePeerIds()) {
+					foreach (Guid peerId in session.RemotePeerIds(UdpSessionSource.Master)) {
 						masterClient.CancelOutgoingSession(ev.CallSessionId, peerId, ev.Reason);
 					}
 				}
@@ -798,7 +799,7 @@ namespace UdpKit {
 		void OnEvent_MasterServer_Connect(MasterServerConnectEvent ev) {
 			if (masterClient == null) {
 				masterClient = new MasterClient(this, platform, this, this, protocolMessageClient, this.encryption, sessionManager, this, platform, this,
-					ev.TCPEnabled ? SocketPriority.Low : SocketPriority.Medium, this.Config.HostKeepAliveInterval, this.Config.HostTimeOut);
+					ev.TCPEnabled ? SocketPriority.LOW : SocketPriority.MEDIUM, this.Config.HostKeepAliveInterval, this.Config.HostTimeOut);
 			}
 
 			if (ev.TCPEnabled) {
@@ -964,7 +965,7 @@ namespace UdpKit {
 				private INativeSocket socket;
                 public Guid Identifier => Guid.Empty;
                 public UdpEndPoint EndPoint { get; }
-                public SocketPriority Priority => SocketPriority.Medium;
+                public SocketPriority Priority => SocketPriority.MEDIUM;
 				public string Protocol => "UDP Broadcast";
 				public bool PeerToPeer => true;
 				public bool PeerToServer => false;

@@ -5,3 +5,6 @@ namespace UdpKit.Protocol {
     public interface IProtocolMessager : IProtocolMessageHandler, IProtocolMessageSender, IProtocolMessageFactory {
     }
 }
+
+namespace UdpKit.Token {
+}
