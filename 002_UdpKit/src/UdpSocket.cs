@@ -109,6 +109,7 @@ namespace UdpKit {
 				return masterClient != null && masterClient.IsConnected;
 			}
 		}
+		UdpSessionSource SessionSource => masterClient != null ? UdpSessionSource.Master : UdpSessionSource.Lan;
 		public ISocketHandler PlatformSocket { get; }
 		public int SocketDataQueueCount {
 			get {
@@ -214,7 +215,7 @@ namespace UdpKit {
 				}
 			}
 
-			if (length > 0) {
+			if (len > 0) {
 				incomingReads.Enqueue(new IncomingData(responseContext, buffer, len));
 			}
 		}
@@ -338,7 +339,7 @@ namespace UdpKit {
 		}
 
 		public void MasterServerRelayClientError(IUserSession session, Guid errorId) {
-			var e = this.sessionManager.Sessions[session.UserIdentifier].RemotePeerIds();
+			var e = this.sessionManager.Sessions[session.UserIdentifier].RemotePeerIds(UdpSessionSource.Master);
 			foreach (Guid peerId in e) {
 				RaiseInternal(new MasterRelayClientErrorEvent {
 					RemotePeerId = peerId,
@@ -717,10 +718,10 @@ namespace UdpKit {
 				SDP = ev.SDP
 			});
 
-            var info = sessionManager.Sessions.Values.Where(session => session.RemotePeerIds().Contains(ev.RemotePeerId));
+            var info = sessionManager.Sessions.Values.Where(session => session.RemotePeerIds(SessionSource).Contains(ev.RemotePeerId));
 			if (masterClient != null) {
 				foreach (var session in info) {
-					var ids = session.RemotePeerIds().Where(e => !e.Equals(ev.RemotePeerId));
+					var ids = session.RemotePeerIds(UdpSessionSource.Master).Where(e => !e.Equals(ev.RemotePeerId));
 					foreach (Guid peerId in ids) {
 						masterClient.CancelOutgoingSession(ev.CallSessionId, peerId, CallSessionTermination.None);
 					}
@@ -750,11 +751,11 @@ namespace UdpKit {
 		}
 
 		void OnEventSessionCancel(SessionCancelEvent ev) {
-			var info = sessionManager.Sessions.Values.Where(session => session.RemotePeerIds().Contains(ev.RemotePeerId));
+			var info = sessionManager.Sessions.Values.Where(session => session.RemotePeerIds(SessionSource).Contains(ev.RemotePeerId));
 
 			if (masterClient != null) {
 				foreach (var session in info) {
-					foreach (Guid peerId in session.RemotePeerIds()) {
+					foreach (Guid peerId in session.RemotePeerIds(UdpSessionSource.Master)) {
 						masterClient.CancelOutgoingSession(ev.CallSessionId, peerId, ev.Reason);
 					}
 				}
@@ -1021,7 +1022,7 @@ namespace UdpKit {
 					var host = session.Sender.EndPoint.Address;
 					var port = session.Port;
 
-					session.Host._lanEndPoint = new UdpEndPoint(host, port);
+					session.Host._lanEndPoint = new UdpEndPoint(host, (ushort)port);
 					session.Host._source = UdpSessionSource.Lan;
 					session.Host._lastSeen = (ulong)DateTime.UtcNow.Ticks;
 
