@@ -10,11 +10,10 @@ namespace UdpKit.Master.Models
     using Microsoft.FSharp.Collections;
 
     using ProtoBuf;
-    using UdpKit.Utils;
 
     using HostComparers;
 
-    [Serializable, CLIMutable, ProtoContract]
+    [Serializable, CLIMutable, ProtoContract, CompilationMapping(SourceConstructFlags.RecordType)]
     public sealed class Host : IEquatable<Host>, IStructuralEquatable
     {
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -47,14 +46,14 @@ namespace UdpKit.Master.Models
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         internal byte[] protocolTokenBytes;
 
-        [ProtoMember(1)]
+        [ProtoMember(1), CompilationMapping(SourceConstructFlags.Field, 0)]
         public Guid Id
         {
             get => hostId;
             set => hostId = value;
         }
 
-        [ProtoMember(2)]
+        [ProtoMember(2), CompilationMapping(SourceConstructFlags.Field, 1)]
         public ulong LastSeen
         {
             get => lastSeenTicks;
@@ -65,56 +64,56 @@ namespace UdpKit.Master.Models
         /// OverwriteList replaces the group set on deserialization instead of merging into an
         /// existing one.
         /// </summary>
-        [ProtoMember(3, OverwriteList = true)]
+        [ProtoMember(3, OverwriteList = true), CompilationMapping(SourceConstructFlags.Field, 2)]
         public PeerGroups Groups
         {
             get => peerGroups;
             set => peerGroups = value;
         }
 
-        [ProtoMember(4)]
+        [ProtoMember(4), CompilationMapping(SourceConstructFlags.Field, 3)]
         public OnlineState Status
         {
             get => onlineStatus;
             set => onlineStatus = value;
         }
 
-        [ProtoMember(5)]
+        [ProtoMember(5), CompilationMapping(SourceConstructFlags.Field, 4)]
         public DeviceToken.DeviceOS DeviceOS
         {
             get => deviceOs;
             set => deviceOs = value;
         }
 
-        [ProtoMember(6)]
+        [ProtoMember(6), CompilationMapping(SourceConstructFlags.Field, 5)]
         public byte[] DeviceToken
         {
             get => deviceTokenBytes;
             set => deviceTokenBytes = value;
         }
 
-        [ProtoMember(7)]
+        [ProtoMember(7), CompilationMapping(SourceConstructFlags.Field, 6)]
         public string Name
         {
             get => displayName;
             set => displayName = value;
         }
 
-        [ProtoMember(8)]
+        [ProtoMember(8), CompilationMapping(SourceConstructFlags.Field, 7)]
         public string ApplicationId
         {
             get => appId;
             set => appId = value;
         }
 
-        [ProtoMember(9)]
+        [ProtoMember(9), CompilationMapping(SourceConstructFlags.Field, 8)]
         public string ApplicationVersion
         {
             get => appVersion;
             set => appVersion = value;
         }
 
-        [ProtoMember(10)]
+        [ProtoMember(10), CompilationMapping(SourceConstructFlags.Field, 9)]
         public byte[] ProtocolToken
         {
             get => protocolTokenBytes;

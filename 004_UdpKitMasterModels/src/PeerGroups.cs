@@ -26,7 +26,15 @@ namespace UdpKit.Master.Models
 
                 return groups.AsEnumerable();
             }
+            set => groups = SetModule.OfSeq(value);
         }
+
+        /// <summary>
+        /// A new group set with groupId in it; this one is left as it is.
+        /// </summary>
+        public PeerGroups Add(Guid groupId) => new PeerGroups { groups = SetModule.Add(groupId, (FSharpSet<Guid>)Enumerable) };
+
+        public override int GetHashCode() => Enumerable.GetHashCode();
 
         /// <summary>
         /// Compares the two Enumerable values with Equals, which for sets is decided by the set

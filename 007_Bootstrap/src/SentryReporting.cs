@@ -57,6 +57,11 @@ public static partial class SentryReporting
         SentrySdk.ConfigureScope(scope => { scope.SetExtra("full_error", errorMessage); });
         LogSentryId(SentrySdk.CaptureMessage(errorSummary));
     }
+
+    internal static void LogSentryId(SentryId id)
+    {
+        UdpLog.Info("Sentry event id {0}", id);
+    }
 }
 
 namespace Bootstrap
@@ -77,7 +82,8 @@ namespace Bootstrap
         {
             // Must come first: the next lines read DefaultOptions back through
             // SentryReporting.Options, which would be null before this assignment.
-            DefaultOptions = new SentryOptions();
+            // An empty DSN turns reporting off; without SENTRY_DSN, Init would throw on a null one.
+            DefaultOptions = new SentryOptions { Dsn = "" };
             SentryReporting.Options.Release = UdpKit.Version.Current.ToString();
             SentryReporting.SetEnvironmentDefaults(SentryReporting.Options);
             // Same object as DefaultOptions, so both properties expose the release and environment

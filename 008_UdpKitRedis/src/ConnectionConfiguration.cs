@@ -10,7 +10,7 @@ namespace UdpKit.Redis
     /// Immutable after construction: the fields are set only in the constructor, so hash and
     /// equality stay stable while an instance sits in a dictionary or set.
     /// </summary>
-    [Serializable]
+    [Serializable, CompilationMapping(SourceConstructFlags.RecordType)]
     public sealed class ConnectionConfiguration : IEquatable<ConnectionConfiguration>, IStructuralEquatable
     {
         
@@ -20,6 +20,7 @@ namespace UdpKit.Redis
         
         internal string passwordText;
         
+        [CompilationMapping(SourceConstructFlags.Field, 0)]
         public int Database
         {
             get
@@ -28,6 +29,7 @@ namespace UdpKit.Redis
             }
         }
         
+        [CompilationMapping(SourceConstructFlags.Field, 1)]
         public IEnumerable<DnsEndPoint> EndPoints
         {
             get
@@ -53,8 +55,8 @@ namespace UdpKit.Redis
         
         public override string ToString()
         {
-            // Formats with F# "%+A" structured printing, so the output includes every field, the
-            // password among them.
+            // Formats with F# "%+A" structured printing; the password has no field mapping, so it
+            // is left out.
             return ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<ConnectionConfiguration,string>>(new PrintfFormat<FSharpFunc<ConnectionConfiguration,string>,Unit,string,string,ConnectionConfiguration>("%+A")).Invoke(this);
         }
         

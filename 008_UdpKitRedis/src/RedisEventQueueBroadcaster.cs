@@ -13,6 +13,12 @@ namespace UdpKit.Redis
         internal ISerializer serializer;
         internal StackExchange.Redis.ConnectionMultiplexer redisConnectionMultiplexer;
 
+        public RedisEventQueueBroadcaster(StackExchange.Redis.ConnectionMultiplexer redisConnectionMultiplexer, ISerializer serializer)
+        {
+            this.redisConnectionMultiplexer = redisConnectionMultiplexer;
+            this.serializer = serializer;
+        }
+
         void PubSub.EventQueueBroadcaster<T>.Publish(string channel, T message)
         {
             var client = redisConnectionMultiplexer.GetSubscriber();

@@ -24,6 +24,13 @@ namespace UdpKit.Redis
         /// </summary>
         internal Dictionary<string, Action<RedisChannel, RedisValue>> subscribedCallbacks;
 
+        public RedisEventQueueListener(StackExchange.Redis.ConnectionMultiplexer redisConnectionMultiplexer, ISerializer serializer)
+        {
+            this.redisConnectionMultiplexer = redisConnectionMultiplexer;
+            this.serializer = serializer;
+            this.subscribedCallbacks = new Dictionary<string, Action<RedisChannel, RedisValue>>();
+        }
+
         internal FSharpOption<Action<RedisChannel, RedisValue>> GetCurrentListener(string channel)
         {
             Action<RedisChannel, RedisValue> result = null;

@@ -172,8 +172,8 @@ namespace UdpKit.Redis
         /// <summary>
         /// Keys that do not parse as a Guid are skipped rather than failing.
         /// </summary>
-        public IEnumerable<Guid> AllGroups() => SeqModule.Choose(FSharpFunc<string, FSharpOption<Guid>>.FromConverter((id) => Converter.ParseGuid(id)), storage.Search(KeyBuilder.GroupWildcard));
-        public IEnumerable<Guid> AllHosts() => SeqModule.Choose(FSharpFunc<string, FSharpOption<Guid>>.FromConverter((id) => Converter.ParseGuid(id)), storage.Search(KeyBuilder.HostWildcard));
+        public IEnumerable<Guid> AllGroups() => SeqModule.Choose(FSharpFunc<string, FSharpOption<Guid>>.FromConverter((id) => Converter.ParseGuid(id.Replace("group:", ""))), storage.Search(KeyBuilder.GroupWildcard));
+        public IEnumerable<Guid> AllHosts() => SeqModule.Choose(FSharpFunc<string, FSharpOption<Guid>>.FromConverter((id) => Converter.ParseGuid(id.Replace("host:", ""))), storage.Search(KeyBuilder.HostWildcard));
 
         /// <summary>
         /// Group members are the serialized string form of the host id, matching what GetHostList

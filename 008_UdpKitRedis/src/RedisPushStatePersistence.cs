@@ -23,5 +23,17 @@ namespace UdpKit.Redis
             var value = this.serializer.Serialize(result);
             return value;
         }
+
+        /// <summary>
+        /// Each call session key holds the set of callees already pushed for it.
+        /// </summary>
+        public bool HasNotificationBeenSent(Guid callSessionId, Guid remotePeerId) =>
+            storage.SetContains(UdpKit.Master.DataAccess.KeyBuilder.CallSessionKey(callSessionId), callSessionValue(remotePeerId));
+
+        /// <summary>
+        /// True when this records the push; false when it was already recorded.
+        /// </summary>
+        public bool NotificationSent(Guid callSessionId, Guid remotePeerId) =>
+            storage.SetAdd(UdpKit.Master.DataAccess.KeyBuilder.CallSessionKey(callSessionId), callSessionValue(remotePeerId));
     }
 }

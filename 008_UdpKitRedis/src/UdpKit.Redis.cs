@@ -7,7 +7,7 @@ namespace UdpKit.Redis
     using System.Runtime.CompilerServices;
     using System.Threading.Tasks;
     using UdpKit.Master.DataAccess;
-    using UdpKit.Master.DataAccess.SessionLock;
+    using static UdpKit.Master.DataAccess.SessionLock;
 
     [CompilationMapping(SourceConstructFlags.Module)]
     public static partial class RedisIntegerSessionLock
@@ -41,6 +41,8 @@ namespace UdpKit.Redis
             internal RedisValueToLong()
             {
             }
+
+            public override long Invoke(RedisValue value) => (long)value;
         }
 
         [Serializable]
@@ -49,6 +51,8 @@ namespace UdpKit.Redis
             internal RedisValueWriter()
             {
             }
+
+            public override RedisValue Invoke(long value) => (RedisValue)value;
         }
 
         [Serializable]
@@ -63,12 +67,23 @@ namespace UdpKit.Redis
                 this.Database = db;
                 this.toRedisValue = toRedisValue;
             }
+
+            public override bool Invoke(Guid hostId, long session, FSharpFunc<ITransaction, Task<bool>> setupOperation) =>
+                RedisSessionTransactions.ExecuteIfOwner<long>(Database, toRedisValue, hostId, session, setupOperation);
         }
     }
 
     [CompilationMapping(SourceConstructFlags.Module)]
     public static partial class RedisSessionLock
     {
+        /// <summary>
+        /// Curried lock function over the session keys of db: host id, then session number.
+        /// </summary>
+        public static FSharpFunc<Guid, FSharpFunc<T, Result<T>>> TryAcquireLock<T>(IDatabase db, FSharpFunc<T, RedisValue> toRedisValue, FSharpFunc<RedisValue, T> fromRedisValue)
+        {
+            return new SessionLockOperations<T>(new SessionNumberReader<T>(db, fromRedisValue), new SessionNumberIfValueSetter<T>(db, toRedisValue));
+        }
+
         [Serializable]
         internal sealed partial class SessionNumberReader<T> : FSharpFunc<Guid, FSharpOption<T>>
         {
@@ -80,6 +95,9 @@ namespace UdpKit.Redis
                 this.Database = db;
                 this.fromRedisValue = fromRedisValue;
             }
+
+            public override FSharpOption<T> Invoke(Guid sessionId) =>
+                RedisSessionTransactions.GetCurrentSessionNumber<T>(Database, fromRedisValue, sessionId);
         }
 
         [Serializable]
@@ -93,6 +111,9 @@ namespace UdpKit.Redis
                 this.Database = db;
                 this.toRedisValue = toRedisValue;
             }
+
+            public override bool Invoke(Guid sessionId, T newSession, FSharpOption<T> existingSessionValue) =>
+                RedisSessionTransactions.SetSessionNumberIfValue<T>(Database, toRedisValue, sessionId, newSession, existingSessionValue);
         }
 
         [Serializable]
@@ -108,12 +129,45 @@ namespace UdpKit.Redis
                 this.getSessionNumber = getSessionNumber;
                 this.setSessionNumberIfValue = setSessionNumberIfValue;
             }
+
+            public override Result<T> Invoke(Guid sessionId, T newSession) =>
+                SessionLock.TryAcquireLock<Guid, T>(getSessionNumber, setSessionNumberIfValue, sessionId, newSession);
         }
     }
 
     [CompilationMapping(SourceConstructFlags.Module)]
     public static partial class RedisSessionTransactions
     {
+        /// <summary>
+        /// A transaction that commits only while no session is stored under key.
+        /// </summary>
+        public static Tuple<ITransaction, ConditionResult> CreateTransactionWithSessionConstraint(IDatabase db, RedisKey key)
+        {
+            ITransaction transaction = db.CreateTransaction();
+            return Tuple.Create(transaction, transaction.AddCondition(Condition.KeyNotExists(key)));
+        }
+
+        /// <summary>
+        /// A transaction that commits only while key still holds session.
+        /// </summary>
+        public static Tuple<ITransaction, ConditionResult> CreateTransactionWithExistingSessionConstraint<T>(IDatabase db, FSharpFunc<T, RedisValue> toRedisValue, RedisKey key, T session)
+        {
+            ITransaction transaction = db.CreateTransaction();
+            return Tuple.Create(transaction, transaction.AddCondition(Condition.StringEqual(key, toRedisValue.Invoke(session))));
+        }
+
+        /// <summary>
+        /// Runs the operations set up on the transaction only while session owns the host's lock;
+        /// true when the transaction committed.
+        /// </summary>
+        [CompilationArgumentCounts(new int[] { 1, 1, 1, 1, 1 })]
+        public static bool ExecuteIfOwner<T>(IDatabase db, FSharpFunc<T, RedisValue> toRedisValue, Guid hostId, T session, FSharpFunc<ITransaction, Task<bool>> setupOperation)
+        {
+            Tuple<ITransaction, ConditionResult> tuple = CreateTransactionWithExistingSessionConstraint<T>(db, toRedisValue, KeyBuilder.SessionKey(hostId), session);
+            Task<bool> _ = setupOperation.Invoke(tuple.Item1);
+            return tuple.Item1.Execute(CommandFlags.None) && tuple.Item2.WasSatisfied;
+        }
+
         /// <summary>
         /// The argument counts mark each parameter as its own curried group for F# callers.
         /// </summary>
@@ -158,6 +212,20 @@ namespace UdpKit.Redis
     }
 }
 
+namespace UdpKit.Redis
+{
+    using Microsoft.FSharp.Core;
+    using System;
+
+    public static class Converter
+    {
+        /// <summary>
+        /// None for text that is not a Guid.
+        /// </summary>
+        public static FSharpOption<Guid> ParseGuid(string text) => Guid.TryParse(text, out Guid id) ? FSharpOption<Guid>.Some(id) : null;
+    }
+}
+
 namespace App.RedisHelpers
 {
     using Microsoft.FSharp.Core;
@@ -179,6 +247,9 @@ namespace App.RedisHelpers
             {
                 this.Store = x;
             }
+
+            public override Tuple<string, FSharpOption<T>> Invoke(KeyValuePair<string, T> kv) =>
+                Tuple.Create(kv.Key, Store.NullToOption(kv.Value));
         }
 
         [Serializable]

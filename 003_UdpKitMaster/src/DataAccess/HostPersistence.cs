@@ -21,7 +21,7 @@ namespace UdpKit.Master.DataAccess
 
         public string Data0 => errorText;
 
-        public HostPersistenceError(string data0)
+        public HostPersistenceError(string data0) : base(data0)
         {
             this.errorText = data0;
         }
@@ -160,7 +160,7 @@ namespace UdpKit.Master.DataAccess
             // returned.
             if (isValidToken && hostDataAccess.DeviceTokenExists(host.DeviceOS, host.DeviceToken))
             {
-                bool removed = hostDataAccess.RemoveDeviceHostReference(updated);
+                bool removed = hostDataAccess.RemoveDeviceHostReference(host);
                 return removed ? AddOrUpdateHost(addHost, addGroup, updated) : false;
             }
             else
@@ -181,11 +181,11 @@ namespace UdpKit.Master.DataAccess
             HostPersistence self = this;
 
             byte[] deviceTokenBytes = self.DeviceTokenBytesOrEmpty(deviceToken);
-            // The lookup finds whichever host currently owns this token. That host entry is
+            // The lookup finds whichever host currently owns this token. Another host owning it is
             // deleted below so the token ends up referenced by one host only.
             FSharpOption<Guid> optionHostId = findDeviceHost.Invoke(deviceToken.OS).Invoke(deviceToken.Bytes);
 
-            if (optionHostId != null)
+            if (optionHostId != null && optionHostId.Value != hostId)
             {
                 FSharpOption<Guid> hostIdOfDevice = optionHostId;
                 Guid dhostId = hostIdOfDevice.Value;

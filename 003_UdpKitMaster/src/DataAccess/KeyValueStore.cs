@@ -59,5 +59,29 @@ namespace UdpKit.Master.DataAccess
         /// The store that host reads and writes go through.
         /// </summary>
         internal UdpKit.Master.DataAccess.KeyValueStore storage;
+
+        /// <summary>
+        /// The device index maps KeyBuilder.DeviceKey to the owning host id, stored as its string.
+        /// An invalid token has no key: it never exists and cannot be added or removed.
+        /// </summary>
+        public bool DeviceTokenExists(UdpKit.DeviceToken.DeviceOS os, byte[] token)
+        {
+            FSharpOption<string> key = KeyBuilder.DeviceKey(os, token);
+            return key != null && storage.Exists(key.Value);
+        }
+
+        public bool AddDeviceHostReference(UdpKit.DeviceToken.DeviceOS os, byte[] token, Guid hostId)
+        {
+            FSharpOption<string> key = KeyBuilder.DeviceKey(os, token);
+            return key != null && storage.Add(key.Value, hostId.ToString());
+        }
+
+        public bool RemoveDeviceHostReference(UdpKit.DeviceToken.DeviceOS os, byte[] token)
+        {
+            FSharpOption<string> key = KeyBuilder.DeviceKey(os, token);
+            return key != null && storage.Remove(key.Value);
+        }
+
+        public bool RemoveDeviceHostReference(UdpKit.Master.Models.Host host) => RemoveDeviceHostReference(host.DeviceOS, host.DeviceToken);
     }
 }

@@ -605,6 +605,31 @@ namespace UdpKit.PubSub.Messages {
       // Exactly one marker byte is always consumed, so the caller advances its offset by 1.
       return new global::System.Tuple<bool, int>(tag != 0, 1);
     }
+
+    /// <summary>
+    /// The null tag alone for null; else the non-null tag, the UTF-8 byte count (int32) and the bytes.
+    /// </summary>
+    public static byte[] SerializeNullableString(string value) {
+      if (value == null) {
+        return serializeNullTag;
+      }
+      byte[] text = global::System.Text.Encoding.UTF8.GetBytes(value);
+      return global::System.Linq.Enumerable.ToArray(global::System.Linq.Enumerable.Concat(global::System.Linq.Enumerable.Concat(serializeNonNullTag, global::System.BitConverter.GetBytes(text.Length)), text));
+    }
+
+    /// <summary>
+    /// Reads the form SerializeNullableString writes from the start of bytes; gives the string and
+    /// the number of bytes it took.
+    /// </summary>
+    public static global::System.Tuple<string, int> DeserializeNullableString(byte[] bytes) {
+      global::System.Tuple<bool, int> tag = deserializeNullableTag(bytes);
+      if (tag.Item1) {
+        return new global::System.Tuple<string, int>(null, tag.Item2);
+      }
+      int length = global::System.BitConverter.ToInt32(bytes, tag.Item2);
+      string text = global::System.Text.Encoding.UTF8.GetString(bytes, tag.Item2 + 4, length);
+      return new global::System.Tuple<string, int>(text, tag.Item2 + 4 + length);
+    }
   }
 }
 

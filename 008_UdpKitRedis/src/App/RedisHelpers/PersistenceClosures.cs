@@ -10,7 +10,6 @@ namespace App.RedisHelpers
     using System.Runtime.InteropServices;
     using System.Threading.Tasks;
     using UdpKit;
-    using UdpKit.Common;
     using UdpKit.Master.DataAccess;
     using UdpKit.Master.Models;
     using UdpKit.PubSub;
