@@ -1,6 +1,10 @@
 using System;
 using System.Linq;
 using System.Net;
+using System.Threading.Tasks;
+using Microsoft.FSharp.Core;
+using StackExchange.Redis.Extensions.Core;
+using UdpKit.PubSub;
 using UdpKit;
 using UdpKit.Master.DataAccess;
 using UdpKit.Master.Models;
@@ -128,5 +132,29 @@ public class PersistenceTests
         Assert.Null(Environment.GetEnvironmentVariable("SENTRY_DSN"));
         Assert.NotNull(SentryReporting.InitializeSentry);
         SentryReporting.LogAndReportError("summary", "detail {0}", 1);
+    }
+
+    [Fact]
+    public async Task EventPublishedOnOneConnectionIsReceivedDecodedOnAnother()
+    {
+        SerializationSurrogateBuilder.BuildSerializers();
+        EventQueueListener<EventQueueMessage> listener = ((EventQueue<EventQueueMessage>)Connect().EventQueue).ConnectAsSubscriber();
+        EventQueueBroadcaster<EventQueueMessage> publisher = ((EventQueue<EventQueueMessage>)Connect().EventQueue).ConnectAsPublisher();
+        string channel = ChannelBuilder.PeerChannel(Guid.NewGuid());
+        var received = new TaskCompletionSource<EventQueueMessage>();
+        listener.Subscribe(channel, FuncConvert.FromAction<string, EventQueueMessage>((_, message) => received.TrySetResult(message)));
+
+        var sent = EventQueueMessage.NewPushCallNotification(new PushCallNotification("app", DeviceToken.DeviceOS.iOS, Token, "caller", Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid(), null, "sdp", null));
+        publisher.Publish(channel, sent);
+        Assert.Equal(sent, await received.Task.WaitAsync(TimeSpan.FromSeconds(5)));
+    }
+
+    [Fact]
+    public void EventsGoOnTheWireAsTypeAndPayload()
+    {
+        SerializationSurrogateBuilder.BuildSerializers();
+        Guid host = Guid.NewGuid();
+        byte[] bytes = new ProtobufSerializer().Serialize(EventQueueMessage.NewHostDisconnect(new HostDisconnect(host)));
+        Assert.Equal(new byte[] { 0x08, 2, 0x12, 16 }.Concat(host.ToByteArray()), bytes);
     }
 }

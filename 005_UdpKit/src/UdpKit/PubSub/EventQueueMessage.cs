@@ -201,6 +201,24 @@ namespace UdpKit.PubSub
         internal readonly int _tag;
 
         /// <summary>
+        /// The case tags, as Tag reads them.
+        /// </summary>
+        public static class Tags
+        {
+            public const int HostUpdated = 0;
+            public const int HostDisconnect = 1;
+            public const int CallerConnectionInitiation = 2;
+            public const int CalleeConnectionAccept = 3;
+            public const int ICECandidateSend = 4;
+            public const int RelayClientError = 5;
+            public const int EndSession = 6;
+            public const int PushCallNotification = 7;
+            public const int PushCallCancelNotification = 8;
+            public const int PushServiceHealthCheck = 9;
+            public const int PushServiceHealthCheckResult = 10;
+        }
+
+        /// <summary>
         /// Only case classes in this assembly may supply a tag, which keeps the set of kinds closed
         /// for outside code.
         /// </summary>

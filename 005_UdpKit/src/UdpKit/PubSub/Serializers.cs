@@ -6,7 +6,6 @@ namespace UdpKit.PubSub
     using System.Net;
     using Microsoft.FSharp.Core;
     using ProtoBuf.Meta;
-    using UdpKit.Common;
     using UdpKit.PubSub.Messages;
     using EventQueueHelpers;
 
@@ -149,6 +148,24 @@ namespace UdpKit.PubSub
         {
             get { return SerializerState.Initialized; }
             set { SerializerState.Initialized = value; }
+        }
+
+        static readonly object buildLock = new object();
+
+        /// <summary>
+        /// Registers the surrogates with protobuf-net once per process; later calls do nothing.
+        /// </summary>
+        public static void BuildSerializers()
+        {
+            lock (buildLock)
+            {
+                if (!initialized)
+                {
+                    buildEndPointSerializers();
+                    buildEventQueueMessageSerializer();
+                    initialized = true;
+                }
+            }
         }
 
         ///<summary>
