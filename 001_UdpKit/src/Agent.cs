@@ -14,6 +14,27 @@ public static partial class Agent
         internal CancellationTokenSource cts;
         internal FSharpMailboxProcessor<T> mbox;
 
+        internal AutoCancelAgent(CancellationTokenSource cts, FSharpMailboxProcessor<T> mbox)
+        {
+            this.cts = cts;
+            this.mbox = mbox;
+        }
+
+        /// <summary>
+        /// Starts the mailbox with its own token, so disposing the agent also cancels its body.
+        /// </summary>
+        public static AutoCancelAgent<T> Start(FSharpFunc<FSharpMailboxProcessor<T>, FSharpAsync<Unit>> body)
+        {
+            CancellationTokenSource cts = new CancellationTokenSource();
+            return new AutoCancelAgent<T>(cts, FSharpMailboxProcessor<T>.Start(body, FSharpOption<CancellationToken>.Some(cts.Token)));
+        }
+
+        void IDisposable.Dispose()
+        {
+            ((IDisposable)this.mbox).Dispose();
+            this.cts.Cancel();
+        }
+
         /// <summary>
         /// Every read builds a new event view over mbox.Error and returns a function that
         /// subscribes a handler. The subscription token from AddToObservable is dropped, so a

@@ -3,6 +3,7 @@ using System.Net;
 using System.Net.Sockets;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
+using UdpKit;
 using FSharp = Microsoft.FSharp.Core;
 
 public static partial class AsyncSocket
@@ -223,6 +224,156 @@ public static partial class AsyncSocket
             AsyncCallback item = tupledArg.Item1;
             T item2 = tupledArg.Item2;
             return socket.BeginSend(buffer, offset, count, SocketFlags.None, item, item2);
+        }
+    }
+
+    /// <summary>
+    /// Replies to one peer through an existing send context. Every send is tagged with peerId.
+    /// </summary>
+    [Serializable]
+    [CompilationMapping(SourceConstructFlags.ObjectType)]
+    public class FakeReponseContext : IResponseContext
+    {        
+        internal ISocketSendContext sendContext;
+        internal Guid peerId;
+
+        public FakeReponseContext(Guid peerId, ISocketSendContext sendContext)
+        {
+            this.sendContext = sendContext;
+            this.peerId = peerId;
+        }
+
+        /// <summary>
+        /// Both PeerToPeer and PeerToServer report true.
+        /// </summary>
+        bool ISocketBase.PeerToPeer
+        {
+            get
+            {
+                return true;
+            }
+        }
+
+        bool ISocketBase.PeerToServer
+        {
+            get
+            {
+                return true;
+            }
+        }
+
+        string ISocketBase.Protocol
+        {
+            get
+            {
+                return this.sendContext.Protocol;
+            }
+        }
+
+        UdpEndPoint IResponseContext.EndPoint
+        {
+            get
+            {
+                return this.sendContext.EndPoint;
+            }
+        }
+
+        /// <summary>
+        /// Blocks the calling thread until the async send finishes, then returns its result.
+        /// </summary>
+        int IResponseContext.Send(byte[] data, int length)
+        {
+            FSharpAsync<int> a = this.sendContext.SendPacket(data, length, FSharpOption<Guid>.Some(this.peerId));
+            return FSharpAsync.RunSynchronously<int>(a, null, null);
+        }
+
+        SocketPriority IResponseContext.Priority
+        {
+            get
+            {
+                // Always reports High priority.
+                return UdpKit.SocketPriority.High;
+            }
+        }
+    }
+
+    /// <summary>
+    /// A connected socket: receives and sends whole packets and is closed by Dispose.
+    /// </summary>
+    [CompilationMapping(SourceConstructFlags.ObjectType)]
+    public interface ISocketContext : ISocketReceiveContext, ISocketSendContext, IDisposable
+    {
+    }
+
+    [CompilationMapping(SourceConstructFlags.ObjectType)]
+    public interface ITCPClientAgent : IDisposable
+    {
+    }
+
+    /// <summary>
+    /// Socket.BeginSendTo/EndSendTo as an F# async. An omitted offset becomes 0 and an omitted
+    /// count becomes buffer.Length, as in ReceiveFromAsync.
+    /// </summary>
+    public static FSharpAsync<int> SendToAsync(Socket socket, byte[] buffer, EndPoint remoteEndPoint, [OptionalArgument] FSharpOption<int> offset, [OptionalArgument] FSharpOption<int> count)
+    {
+        return FSharpAsync.FromBeginEnd<int>(CreateSendToBegin<object>(socket, remoteEndPoint, buffer, Operators.DefaultArg(offset, 0), Operators.DefaultArg(count, buffer.Length)), new SendToEnd(socket), null);
+    }
+
+    public static FSharpAsync<int> AsyncReceive(Socket socket, byte[] buffer, [OptionalArgument] FSharpOption<int> offset, [OptionalArgument] FSharpOption<int> count)
+    {
+        return FSharpAsync.FromBeginEnd<int>(CreateReceiveBegin<object>(socket, buffer, Operators.DefaultArg(offset, 0), Operators.DefaultArg(count, buffer.Length)), new ReceiveEnd(socket), null);
+    }
+
+    public static FSharpAsync<int> AsyncSend(Socket socket, byte[] buffer, [OptionalArgument] FSharpOption<int> offset, [OptionalArgument] FSharpOption<int> count)
+    {
+        return FSharpAsync.FromBeginEnd<int>(CreateSendBegin<object>(socket, buffer, Operators.DefaultArg(offset, 0), Operators.DefaultArg(count, buffer.Length)), new SendEnd(socket), null);
+    }
+
+    [Serializable]
+    internal sealed class SendToEnd : FSharpFunc<IAsyncResult, int>
+    {
+        public Socket socket;
+
+        internal SendToEnd(Socket socket)
+        {
+            this.socket = socket;
+        }
+
+        public override int Invoke(IAsyncResult asyncResult)
+        {
+            return socket.EndSendTo(asyncResult);
+        }
+    }
+
+    [Serializable]
+    internal sealed class ReceiveEnd : FSharpFunc<IAsyncResult, int>
+    {
+        public Socket socket;
+
+        internal ReceiveEnd(Socket socket)
+        {
+            this.socket = socket;
+        }
+
+        public override int Invoke(IAsyncResult asyncResult)
+        {
+            return socket.EndReceive(asyncResult);
+        }
+    }
+
+    [Serializable]
+    internal sealed class SendEnd : FSharpFunc<IAsyncResult, int>
+    {
+        public Socket socket;
+
+        internal SendEnd(Socket socket)
+        {
+            this.socket = socket;
+        }
+
+        public override int Invoke(IAsyncResult asyncResult)
+        {
+            return socket.EndSend(asyncResult);
         }
     }
 }

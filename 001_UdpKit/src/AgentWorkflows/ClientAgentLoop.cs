@@ -35,6 +35,12 @@ internal static partial class ClientAgentLoop{
     public UdpKit.Master.ClientAgent @this;
     
     public int timeoutMilliseconds;
+
+    internal TimedLoopInvoker(UdpKit.Master.ClientAgent @this, int timeoutMilliseconds)
+    {
+      this.@this = @this;
+      this.timeoutMilliseconds = timeoutMilliseconds;
+    }
     
     /// <summary>
     /// Entry point used by the mailbox start. The first pass measures inactivity from the moment
@@ -54,6 +60,11 @@ internal static partial class ClientAgentLoop{
     
     [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
     public UdpKit.Master.ClientAgent @this;
+
+    internal ClientErrorHandler(UdpKit.Master.ClientAgent @this)
+    {
+      this.@this = @this;
+    }
     
     /// <summary>
     /// An unhandled error in the client loop is logged with the client's peer id, and the client
@@ -103,6 +114,13 @@ internal static partial class ClientAgentLoop{
     
     [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
     public global::Microsoft.FSharp.Control.FSharpMailboxProcessor<UdpKit.Master.ClientAgentMessage> inbox;
+
+    internal LoopRestarter(UdpKit.Master.ClientAgent @this, int timeoutMilliseconds, global::Microsoft.FSharp.Control.FSharpMailboxProcessor<UdpKit.Master.ClientAgentMessage> inbox)
+    {
+      this.@this = @this;
+      this.timeoutMilliseconds = timeoutMilliseconds;
+      this.inbox = inbox;
+    }
     
     /// <summary>
     /// Restart used after a stream disconnect. UtcNow is read when the delayed async runs, not when
@@ -220,6 +238,15 @@ internal static partial class ClientAgentLoop{
     public UdpKit.Master.ClientAgent this0;
     
     public AsyncSocket.ISocketSendContext newContext;
+
+    internal ContextAssigningLoop(UdpKit.Master.ClientAgent @this, int timeoutMilliseconds, global::Microsoft.FSharp.Control.FSharpMailboxProcessor<UdpKit.Master.ClientAgentMessage> inbox, UdpKit.Master.ClientAgent this0, AsyncSocket.ISocketSendContext newContext)
+    {
+      this.@this = @this;
+      this.timeoutMilliseconds = timeoutMilliseconds;
+      this.inbox = inbox;
+      this.this0 = this0;
+      this.newContext = newContext;
+    }
     
     public override global::Microsoft.FSharp.Control.FSharpAsync<global::Microsoft.FSharp.Core.Unit> Invoke(global::Microsoft.FSharp.Core.Unit unitVar) {
       // This assignment happens after the routed work finishes, so replies go to the endpoint the
@@ -312,6 +339,15 @@ internal static partial class ClientAgentLoop{
     
     [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
     public UdpKit.Master.ClientAgent this0;
+
+    internal MessageDispatcher(UdpKit.Master.ClientAgent @this, int timeoutMilliseconds, global::Microsoft.FSharp.Control.FSharpMailboxProcessor<UdpKit.Master.ClientAgentMessage> inbox, long lastActive, UdpKit.Master.ClientAgent this0)
+    {
+      this.@this = @this;
+      this.timeoutMilliseconds = timeoutMilliseconds;
+      this.inbox = inbox;
+      this.lastActive = lastActive;
+      this.this0 = this0;
+    }
     
     /// <summary>
     /// Handles one receive result. Every branch either ends the loop by returning a plain completed
@@ -594,6 +630,15 @@ internal static partial class ClientAgentLoop{
     
     [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
     public UdpKit.Master.ClientAgent this0;
+
+    internal ReceiveLoop(UdpKit.Master.ClientAgent @this, int timeoutMilliseconds, global::Microsoft.FSharp.Control.FSharpMailboxProcessor<UdpKit.Master.ClientAgentMessage> inbox, long lastActive, UdpKit.Master.ClientAgent this0)
+    {
+      this.@this = @this;
+      this.timeoutMilliseconds = timeoutMilliseconds;
+      this.inbox = inbox;
+      this.lastActive = lastActive;
+      this.this0 = this0;
+    }
     
     public override global::Microsoft.FSharp.Control.FSharpAsync<global::Microsoft.FSharp.Core.Unit> Invoke(global::Microsoft.FSharp.Core.Unit unitVar) {
       // TryReceive returns None when no message arrives within timeoutMilliseconds. The dispatcher
@@ -740,6 +785,12 @@ internal static partial class ClientAgentLoop{
     public UdpKit.Master.ClientAgent @this;
     
     public UdpKit.Master.HostAgent agent;
+
+    internal HostDisposeContinuation(UdpKit.Master.ClientAgent @this, UdpKit.Master.HostAgent agent)
+    {
+      this.@this = @this;
+      this.agent = agent;
+    }
     
     public override global::Microsoft.FSharp.Control.FSharpAsync<bool> Invoke(global::Microsoft.FSharp.Core.FSharpOption<bool> reply) {
       // Dispose runs whether the reply came back or the 5000 ms wait ran out. A handler that does
@@ -786,6 +837,12 @@ internal static partial class ClientAgentLoop{
     public UdpKit.Master.ClientAgent @this;
     
     public UdpKit.Master.HostAgent agent;
+
+    internal HostReplyRequester(UdpKit.Master.ClientAgent @this, UdpKit.Master.HostAgent agent)
+    {
+      this.@this = @this;
+      this.agent = agent;
+    }
     
     public override global::Microsoft.FSharp.Control.FSharpAsync<bool> Invoke(global::Microsoft.FSharp.Core.Unit unitVar) {
       // The host handler gets at most 5000 ms to answer the Shutdown request. A missing reply
@@ -830,6 +887,11 @@ internal static partial class ClientAgentLoop{
     
     [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
     public UdpKit.Master.ClientAgent @this;
+
+    internal HostShutdownStep(UdpKit.Master.ClientAgent @this)
+    {
+      this.@this = @this;
+    }
     
     /// <summary>
     /// Shuts down the host handler if one exists. With no handler there is nothing to stop, which
@@ -952,6 +1014,12 @@ internal static partial class ClientAgentLoop{
     public UdpKit.Master.ClientAgent @this;
     
     public UdpKit.Master.PeerAgent agent;
+
+    internal PeerDisposeContinuation(UdpKit.Master.ClientAgent @this, UdpKit.Master.PeerAgent agent)
+    {
+      this.@this = @this;
+      this.agent = agent;
+    }
     
     public override global::Microsoft.FSharp.Control.FSharpAsync<bool> Invoke(global::Microsoft.FSharp.Core.FSharpOption<bool> reply) {
       // Dispose always follows a reply or a timeout.
@@ -997,6 +1065,12 @@ internal static partial class ClientAgentLoop{
     public UdpKit.Master.ClientAgent @this;
     
     public UdpKit.Master.PeerAgent agent;
+
+    internal PeerReplyRequester(UdpKit.Master.ClientAgent @this, UdpKit.Master.PeerAgent agent)
+    {
+      this.@this = @this;
+      this.agent = agent;
+    }
     
     public override global::Microsoft.FSharp.Control.FSharpAsync<bool> Invoke(global::Microsoft.FSharp.Core.Unit unitVar) {
       // The peer handler also gets 5000 ms to reply to Shutdown. On timeout the result is None.
@@ -1040,6 +1114,11 @@ internal static partial class ClientAgentLoop{
     
     [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
     public UdpKit.Master.ClientAgent @this;
+
+    internal PeerShutdownStep(UdpKit.Master.ClientAgent @this)
+    {
+      this.@this = @this;
+    }
     
     /// <summary>
     /// Peer counterpart of the host step. With no peer handler the result is true.
@@ -1113,6 +1192,11 @@ internal static partial class ClientAgentLoop{
     
     [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
     public UdpKit.Master.ClientAgent @this;
+
+    internal PeerErrorLogger(UdpKit.Master.ClientAgent @this)
+    {
+      this.@this = @this;
+    }
     
     /// <summary>
     /// A fault in the peer handler is logged and takes the whole client down with it.
@@ -1129,6 +1213,11 @@ internal static partial class ClientAgentLoop{
     
     [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
     public UdpKit.Master.ClientAgent @this;
+
+    internal HostErrorLogger(UdpKit.Master.ClientAgent @this)
+    {
+      this.@this = @this;
+    }
     
     /// <summary>
     /// A fault in the host handler is logged and takes the whole client down with it.

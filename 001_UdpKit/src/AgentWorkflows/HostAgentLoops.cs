@@ -39,6 +39,11 @@ namespace AgentWorkflows
 		{
 			public HostAgent hostAgent;
 
+			internal HostAgentLoopStarter(HostAgent hostAgent)
+			{
+				this.hostAgent = hostAgent;
+			}
+
 			public override FSharpAsync<Unit> Invoke(FSharpMailboxProcessor<HostAgentMessage> inbox)
 			{
 				// Each inbox starts under the agent's current session field, read when the
@@ -50,6 +55,11 @@ namespace AgentWorkflows
 		internal sealed class UnsubscribeOnErrorHandler : FSharpFunc<Exception, Unit>
 		{
 			public HostAgent hostAgent;
+
+			internal UnsubscribeOnErrorHandler(HostAgent hostAgent)
+			{
+				this.hostAgent = hostAgent;
+			}
 
 			public override Unit Invoke(Exception e)
 			{
@@ -78,6 +88,13 @@ namespace AgentWorkflows
 			public HostAgent hostAgent;
 			public FSharpMailboxProcessor<HostAgentMessage> inbox;
 			public long sessionNumber;
+
+			internal SessionLoopDelay(HostAgent hostAgent, FSharpMailboxProcessor<HostAgentMessage> inbox, long sessionNumber)
+			{
+				this.hostAgent = hostAgent;
+				this.inbox = inbox;
+				this.sessionNumber = sessionNumber;
+			}
 
 			public override FSharpAsync<Unit> Invoke(Unit unitVar)
 			{
@@ -123,6 +140,14 @@ namespace AgentWorkflows
 			public FSharpMailboxProcessor<HostAgentMessage> inbox;
 			public long sessionNumber;
 			public HostAgent self;
+
+			internal HostMessageDispatcher(HostAgent hostAgent, FSharpMailboxProcessor<HostAgentMessage> inbox, long sessionNumber, HostAgent self)
+			{
+				this.hostAgent = hostAgent;
+				this.inbox = inbox;
+				this.sessionNumber = sessionNumber;
+				this.self = self;
+			}
 
 			public override FSharpAsync<Unit> Invoke(HostAgentMessage message)
 			{
@@ -211,6 +236,14 @@ namespace AgentWorkflows
 			public FSharpMailboxProcessor<HostAgentMessage> inbox;
 			public long sessionNumber;
 			public HostAgent self;
+
+			internal ReceiveLoop(HostAgent hostAgent, FSharpMailboxProcessor<HostAgentMessage> inbox, long sessionNumber, HostAgent self)
+			{
+				this.hostAgent = hostAgent;
+				this.inbox = inbox;
+				this.sessionNumber = sessionNumber;
+				this.self = self;
+			}
 
 			public override FSharpAsync<Unit> Invoke(Unit unitVar)
 			{
@@ -465,6 +498,12 @@ namespace AgentWorkflows
 		{
 			public HostAgent hostAgent;
 			public UdpKit.OnlineState newStatus;
+
+			internal StatusChangeEventFactory(HostAgent hostAgent, UdpKit.OnlineState newStatus)
+			{
+				this.hostAgent = hostAgent;
+				this.newStatus = newStatus;
+			}
 
 			public override EventQueueMessage Invoke(Host host)
 			{

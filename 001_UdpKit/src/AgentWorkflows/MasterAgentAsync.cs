@@ -4,8 +4,8 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
-using Agent;
-using AsyncSocket;
+using static Agent;
+using static AsyncSocket;
 using Microsoft.FSharp.Collections;
 using UdpKit;
 using UdpKit.Master;
@@ -54,6 +54,11 @@ namespace AgentWorkflows {
     {
       [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
       public MasterAgent @this;
+
+      internal AgentLoopStarter(MasterAgent @this)
+      {
+        this.@this = @this;
+      }
 
       /// <summary>
       /// Entry point for the mailbox body. It starts the loop with the inbox the mailbox hands in.
@@ -108,10 +113,10 @@ namespace AgentWorkflows {
     [Serializable]
     internal sealed class SocketDisposer : FSharpFunc<Unit, FSharpAsync<Unit>>
     {
-      public ISocketContext socketContext;
+      public AsyncSocket.ISocketContext socketContext;
 
       [DebuggerNonUserCode]
-      internal SocketDisposer(ISocketContext socketContext)
+      internal SocketDisposer(AsyncSocket.ISocketContext socketContext)
       {
         this.socketContext = socketContext;
       }
@@ -197,6 +202,12 @@ namespace AgentWorkflows {
       [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
       public MasterAgent @this;
 
+      internal MasterMessageHandler(FSharpMailboxProcessor<MasterAgentMessage> inbox, MasterAgent @this)
+      {
+        this.inbox = inbox;
+        this.@this = @this;
+      }
+
       /// <summary>
       /// Tag 0 is Shutdown, 1 is a UDP packet, 2 is TCP data and 3 is ShutDownClient. Any other tag
       /// is ignored.
@@ -263,7 +274,7 @@ namespace AgentWorkflows {
             return global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
           case 2:
             MasterAgentMessage.TCPConnection connection = (MasterAgentMessage.TCPConnection) message;
-            ISocketContext tcpContext = connection.item1;
+            AsyncSocket.ISocketContext tcpContext = connection.item1;
             int tcpLength = connection.item3;
             Guid tcpPeerId = connection.item4;
             byte[] tcpData = connection.item2;
@@ -282,7 +293,7 @@ namespace AgentWorkflows {
                 // clientSockets entry to remove.
                 if (!(global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Guid>(tcpPeerId, emptyGuid)))
                 {
-                  ISocketContext existingSocket = (ISocketContext) null;
+                  AsyncSocket.ISocketContext existingSocket = (AsyncSocket.ISocketContext) null;
                   // The entry is removed before the socket is disposed, so no other code can look
                   // up a socket that is being closed. If TryRemove fails, nothing is disposed
                   // here.
@@ -394,6 +405,12 @@ namespace AgentWorkflows {
       [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
       public MasterAgent @this;
 
+      internal ReceiveStep(FSharpMailboxProcessor<MasterAgentMessage> inbox, MasterAgent @this)
+      {
+        this.inbox = inbox;
+        this.@this = @this;
+      }
+
       public override FSharpAsync<Unit> Invoke(Unit unitVar)
       {
         // Passing None as the timeout waits for a message with no time limit.
@@ -447,6 +464,12 @@ namespace AgentWorkflows {
       public MasterAgent @this;
       [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
       public FSharpMailboxProcessor<MasterAgentMessage> inbox;
+
+      internal DelayedAgentLoop(MasterAgent @this, FSharpMailboxProcessor<MasterAgentMessage> inbox)
+      {
+        this.@this = @this;
+        this.inbox = inbox;
+      }
 
       public override FSharpAsync<TResult> Invoke(Unit unitVar)
       {
@@ -502,6 +525,13 @@ namespace AgentWorkflows {
       public FSharpMailboxProcessor<MasterAgentMessage> inbox;
       [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
       public MasterAgent this0;
+
+      internal AgentLoopComputation(MasterAgent @this, FSharpMailboxProcessor<MasterAgentMessage> inbox, MasterAgent this0)
+      {
+        this.@this = @this;
+        this.inbox = inbox;
+        this.this0 = this0;
+      }
 
       public override FSharpAsync<TResult> Invoke(Unit unitVar)
       {
@@ -569,6 +599,14 @@ namespace AgentWorkflows {
       public ISocketSendContext sendContext;
       public FSharpFunc<MasterAgentMessage, Unit> post;
 
+      internal ClientAgentFactory(MasterAgent @this, Guid peerId, ISocketSendContext sendContext, FSharpFunc<MasterAgentMessage, Unit> post)
+      {
+        this.@this = @this;
+        this.peerId = peerId;
+        this.sendContext = sendContext;
+        this.post = post;
+      }
+
       /// <summary>
       /// The log shows the peerId field, but the client is built with the guid argument. Keep these
       /// equal when calling.
@@ -591,9 +629,9 @@ namespace AgentWorkflows {
     internal sealed class ExistingSocketReplacer
     {
       public Message message;
-      public ISocketContext socketContext;
+      public AsyncSocket.ISocketContext socketContext;
 
-      public ExistingSocketReplacer(Message message, ISocketContext socketContext)
+      public ExistingSocketReplacer(Message message, AsyncSocket.ISocketContext socketContext)
       {
         this.message = message;
         this.socketContext = socketContext;
@@ -604,7 +642,7 @@ namespace AgentWorkflows {
       /// new context is returned to be stored, so only one socket per peer stays open. The key k is
       /// not used.
       /// </summary>
-      internal ISocketContext Invoke(Guid k, ISocketContext v)
+      internal AsyncSocket.ISocketContext Invoke(Guid k, AsyncSocket.ISocketContext v)
       {
         UdpLog.Info("[MasterAgent] Dispose existing socket for {0}", new object[1] {
           (object) this.message.PeerId
@@ -633,7 +671,7 @@ namespace AgentWorkflows {
     }
 
     [Serializable]
-    internal sealed class SendContextCurrier : FSharpFunc<ISocketContext, FSharpFunc<FSharpFunc<MasterAgentMessage, Unit>, ClientAgent>>
+    internal sealed class SendContextCurrier : FSharpFunc<AsyncSocket.ISocketContext, FSharpFunc<FSharpFunc<MasterAgentMessage, Unit>, ClientAgent>>
     {
       [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
       public FSharpFunc<ISocketSendContext, FSharpFunc<FSharpFunc<MasterAgentMessage, Unit>, ClientAgent>> Closure;
@@ -644,7 +682,7 @@ namespace AgentWorkflows {
         this.Closure = closure;
       }
 
-      public override FSharpFunc<FSharpFunc<MasterAgentMessage, Unit>, ClientAgent> Invoke(ISocketContext socketContext)
+      public override FSharpFunc<FSharpFunc<MasterAgentMessage, Unit>, ClientAgent> Invoke(AsyncSocket.ISocketContext socketContext)
       {
         // The cast requires that every ISocketContext given here also implements
         // ISocketSendContext, or it throws InvalidCastException.
@@ -654,12 +692,17 @@ namespace AgentWorkflows {
     }
 
     [Serializable]
-    internal sealed class PeerCurrier : FSharpFunc<Guid, FSharpFunc<ISocketContext, FSharpFunc<FSharpFunc<MasterAgentMessage, Unit>, ClientAgent>>>
+    internal sealed class PeerCurrier : FSharpFunc<Guid, FSharpFunc<AsyncSocket.ISocketContext, FSharpFunc<FSharpFunc<MasterAgentMessage, Unit>, ClientAgent>>>
     {
       [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
       public MasterAgent @this;
 
-      public override FSharpFunc<ISocketContext, FSharpFunc<FSharpFunc<MasterAgentMessage, Unit>, ClientAgent>> Invoke(Guid peerId)
+      internal PeerCurrier(MasterAgent @this)
+      {
+        this.@this = @this;
+      }
+
+      public override FSharpFunc<AsyncSocket.ISocketContext, FSharpFunc<FSharpFunc<MasterAgentMessage, Unit>, ClientAgent>> Invoke(Guid peerId)
       {
         FSharpFunc<ISocketSendContext, FSharpFunc<FSharpFunc<MasterAgentMessage, Unit>, ClientAgent>> withPeer = MasterAgentAsync.CreateClientAgent(this.@this, peerId);
         return new SendContextCurrier(withPeer);
@@ -673,6 +716,12 @@ namespace AgentWorkflows {
       public Guid peerId;
       [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
       public MasterAgent @this;
+
+      internal ClientAgentCreator(Guid peerId, MasterAgent @this)
+      {
+        this.peerId = peerId;
+        this.@this = @this;
+      }
 
       public override ClientAgent Invoke(ISocketSendContext sendContext, FSharpFunc<MasterAgentMessage, Unit> post)
       {
@@ -789,14 +838,14 @@ namespace AgentWorkflows {
     }
 
     [Serializable]
-    internal sealed class SocketDisposeFunc : FSharpFunc<ISocketContext, Unit>
+    internal sealed class SocketDisposeFunc : FSharpFunc<AsyncSocket.ISocketContext, Unit>
     {
       [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
       internal SocketDisposeFunc()
       {
       }
 
-      public override Unit Invoke(ISocketContext s)
+      public override Unit Invoke(AsyncSocket.ISocketContext s)
       {
         // Disposes one socket. It suits being mapped over all stored client sockets during
         // shutdown.

@@ -43,6 +43,11 @@ internal static partial class PeerAgentWorkflows
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         public PeerAgent @this;
 
+        internal ReceiveLoopClosure(PeerAgent @this)
+        {
+            this.@this = @this;
+        }
+
         public override FSharpAsync<Unit> Invoke(FSharpMailboxProcessor<PeerAgentMessage> inbox)
         {
             return PeerAgentWorkflows.RunAgentLoop(@this, inbox, null);
@@ -58,6 +63,11 @@ internal static partial class PeerAgentWorkflows
     {
         [DebuggerBrowsableAttribute(DebuggerBrowsableState.Never)]
         public PeerAgent @this;
+
+        internal UnsubscribeOnErrorHandler(PeerAgent @this)
+        {
+            this.@this = @this;
+        }
 
         public override Unit Invoke(Exception e)
         {
@@ -91,6 +101,12 @@ internal static partial class PeerAgentWorkflows
 
         [DebuggerBrowsableAttribute(DebuggerBrowsableState.Never)]
         public FSharpMailboxProcessor<PeerAgentMessage> inbox;
+
+        internal ReceiveLoopRestart(PeerAgent @this, FSharpMailboxProcessor<PeerAgentMessage> inbox)
+        {
+            this.@this = @this;
+            this.inbox = inbox;
+        }
 
         public override FSharpAsync<Unit> Invoke(Unit unitVar)
         {
@@ -157,6 +173,13 @@ internal static partial class PeerAgentWorkflows
 
         [DebuggerBrowsableAttribute(DebuggerBrowsableState.Never)]
         public PeerAgent this0;
+
+        internal PeerAgentMessageHandler(PeerAgent @this, FSharpMailboxProcessor<PeerAgentMessage> inbox, PeerAgent this0)
+        {
+            this.@this = @this;
+            this.inbox = inbox;
+            this.this0 = this0;
+        }
 
         /// <summary>
         /// Turns one mailbox message into the async work for it, followed by a restart of the
@@ -316,6 +339,13 @@ internal static partial class PeerAgentWorkflows
 
         [DebuggerBrowsableAttribute(DebuggerBrowsableState.Never)]
         public PeerAgent this0;
+
+        internal ReceiveMessageStep(PeerAgent @this, FSharpMailboxProcessor<PeerAgentMessage> inbox, PeerAgent this0)
+        {
+            this.@this = @this;
+            this.inbox = inbox;
+            this.this0 = this0;
+        }
 
         public override FSharpAsync<Unit> Invoke(Unit unitVar)
         {

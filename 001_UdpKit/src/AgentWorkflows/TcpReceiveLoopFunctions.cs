@@ -26,6 +26,13 @@ namespace AgentWorkflows
             public AsyncSocket.ISocketContext socketContext;
             public UdpKit.Master.ProtocolNetworkContext protocolContext;
 
+            internal ReceivePacketHandler(UdpKit.Master.TcpClientAgentProcess @this, AsyncSocket.ISocketContext socketContext, UdpKit.Master.ProtocolNetworkContext protocolContext)
+            {
+                this.@this = @this;
+                this.socketContext = socketContext;
+                this.protocolContext = protocolContext;
+            }
+
             public override FSharpAsync<Unit> Invoke(System.Tuple<byte[], int, System.Guid> packet)
             {
                 int length = packet.Item2;
@@ -117,6 +124,13 @@ namespace AgentWorkflows
             public AsyncSocket.ISocketContext socketContext;
             public UdpKit.Master.ProtocolNetworkContext protocolContext;
 
+            internal ReceiveLoopStep(UdpKit.Master.TcpClientAgentProcess @this, AsyncSocket.ISocketContext socketContext, UdpKit.Master.ProtocolNetworkContext protocolContext)
+            {
+                this.@this = @this;
+                this.socketContext = socketContext;
+                this.protocolContext = protocolContext;
+            }
+
             /// <summary>
             /// Each step waits for one packet from the socket and passes the received buffer, its
             /// length and the Guid to ReceivePacketHandler.
@@ -137,6 +151,11 @@ namespace AgentWorkflows
             [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
             public UdpKit.Master.TcpClientAgentProcess @this;
 
+            internal ReceiveErrorHandler(UdpKit.Master.TcpClientAgentProcess @this)
+            {
+                this.@this = @this;
+            }
+
             /// <summary>
             /// Always returns Some, so every exception is treated as handled and none propagates
             /// out of the receive loop.
@@ -155,6 +174,12 @@ namespace AgentWorkflows
             [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
             public FSharpAsync<Unit> computation;
 
+            internal TryWithReceiveLoop(UdpKit.Master.TcpClientAgentProcess @this, FSharpAsync<Unit> computation)
+            {
+                this.@this = @this;
+                this.computation = computation;
+            }
+
             /// <summary>
             /// Runs the delayed receive step under a try-with whose handler is ReceiveErrorHandler.
             /// </summary>
@@ -171,6 +196,13 @@ namespace AgentWorkflows
             public UdpKit.Master.TcpClientAgentProcess @this;
             public AsyncSocket.ISocketContext socketContext;
             public UdpKit.Master.ProtocolNetworkContext protocolContext;
+
+            internal ContinueReceiveLoop(UdpKit.Master.TcpClientAgentProcess @this, AsyncSocket.ISocketContext socketContext, UdpKit.Master.ProtocolNetworkContext protocolContext)
+            {
+                this.@this = @this;
+                this.socketContext = socketContext;
+                this.protocolContext = protocolContext;
+            }
 
             public override FSharpAsync<Unit> Invoke(Unit unitVar)
             {
@@ -240,6 +272,13 @@ namespace AgentWorkflows
             public UdpKit.Master.TcpClientAgentProcess @this;
             public AsyncSocket.ISocketContext socketContext;
             public UdpKit.Master.ProtocolNetworkContext protocolContext;
+
+            internal TcpReceiveLoopComputation(UdpKit.Master.TcpClientAgentProcess @this, AsyncSocket.ISocketContext socketContext, UdpKit.Master.ProtocolNetworkContext protocolContext)
+            {
+                this.@this = @this;
+                this.socketContext = socketContext;
+                this.protocolContext = protocolContext;
+            }
 
             /// <summary>
             /// Builds one iteration as: receive and handle a packet inside a try-with, then check

@@ -1,6 +1,6 @@
 using System;
 using System.Collections;
-using AsyncSocket;
+using static AsyncSocket;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
 using UdpKit.Master;
@@ -48,7 +48,7 @@ namespace AgentWorkflows
                         num = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<Guid>(comp, tcpConnection.item4) + ((num << 6) + (num >> 2)));
                         num = -1640531527 + (tcpConnection.item3 + ((num << 6) + (num >> 2)));
                         num = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<byte[]>(comp, tcpConnection.item2) + ((num << 6) + (num >> 2)));
-                        num = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<ISocketContext>(comp, tcpConnection.item1) + ((num << 6) + (num >> 2)));
+                        num = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<AsyncSocket.ISocketContext>(comp, tcpConnection.item1) + ((num << 6) + (num >> 2)));
                         return num;
                     }
                     case 3:
@@ -97,7 +97,7 @@ namespace AgentWorkflows
                     {
                         MasterAgentMessage.TCPConnection tcpConnection1 = (MasterAgentMessage.TCPConnection)@this;
                         MasterAgentMessage.TCPConnection tcpConnection2 = (MasterAgentMessage.TCPConnection)that;
-                        if (HashCompare.GenericEqualityWithComparerIntrinsic<ISocketContext>(comp, tcpConnection1.item1, tcpConnection2.item1))
+                        if (HashCompare.GenericEqualityWithComparerIntrinsic<AsyncSocket.ISocketContext>(comp, tcpConnection1.item1, tcpConnection2.item1))
                         {
                             if (HashCompare.GenericEqualityWithComparerIntrinsic<byte[]>(comp, tcpConnection1.item2, tcpConnection2.item2))
                             {
@@ -152,7 +152,7 @@ namespace AgentWorkflows
                     {
                         MasterAgentMessage.TCPConnection tcpConnection1 = (MasterAgentMessage.TCPConnection)@this;
                         MasterAgentMessage.TCPConnection tcpConnection2 = (MasterAgentMessage.TCPConnection)obj;
-                        if (HashCompare.GenericEqualityERIntrinsic<ISocketContext>(tcpConnection1.item1, tcpConnection2.item1))
+                        if (HashCompare.GenericEqualityERIntrinsic<AsyncSocket.ISocketContext>(tcpConnection1.item1, tcpConnection2.item1))
                         {
                             if (HashCompare.GenericEqualityERIntrinsic<byte[]>(tcpConnection1.item2, tcpConnection2.item2))
                             {
@@ -310,7 +310,7 @@ namespace AgentWorkflows
                         // item2 is folded in before item1, the reverse of the order used by
                         // equality.
                         hash = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<Message>(comp, tcpConnect.item2) + ((hash << 6) + (hash >> 2)));
-                        hash = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<ISocketContext>(comp, tcpConnect.item1) + ((hash << 6) + (hash >> 2)));
+                        hash = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<AsyncSocket.ISocketContext>(comp, tcpConnect.item1) + ((hash << 6) + (hash >> 2)));
                         return hash;
                     }
                     case 2:
@@ -367,7 +367,7 @@ namespace AgentWorkflows
                         ClientAgentMessage.TCPConnect tcpConnect2 = (ClientAgentMessage.TCPConnect)that;
                         // The socket context is checked before the message, and a mismatch there
                         // skips comparing the message.
-                        if (HashCompare.GenericEqualityWithComparerIntrinsic<ISocketContext>(comp, tcpConnect1.item1, tcpConnect2.item1))
+                        if (HashCompare.GenericEqualityWithComparerIntrinsic<AsyncSocket.ISocketContext>(comp, tcpConnect1.item1, tcpConnect2.item1))
                             return HashCompare.GenericEqualityWithComparerIntrinsic<Message>(comp, tcpConnect1.item2, tcpConnect2.item2);
                         return false;
                     }
@@ -422,7 +422,7 @@ namespace AgentWorkflows
                         {
                             ClientAgentMessage.TCPConnect tcpConnect1 = (ClientAgentMessage.TCPConnect)@this;
                             ClientAgentMessage.TCPConnect tcpConnect2 = (ClientAgentMessage.TCPConnect)obj;
-                            if (HashCompare.GenericEqualityERIntrinsic<ISocketContext>(tcpConnect1.item1, tcpConnect2.item1))
+                            if (HashCompare.GenericEqualityERIntrinsic<AsyncSocket.ISocketContext>(tcpConnect1.item1, tcpConnect2.item1))
                                 return HashCompare.GenericEqualityERIntrinsic<Message>(tcpConnect1.item2, tcpConnect2.item2);
                             return false;
                         }

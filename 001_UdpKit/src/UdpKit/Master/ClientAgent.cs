@@ -3,7 +3,7 @@ using System.Runtime.CompilerServices;
 using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Collections;
-using Agent;
+using static Agent;
 using System.Net;
 using UdpKit.Redis;
 using UdpKit.PubSub;
@@ -29,6 +29,19 @@ namespace UdpKit.Master
     internal FSharpOption<AsyncSocket.ITCPClientAgent> tcpAgent;
     internal AutoCancelAgent<ClientAgentMessage> mailbox;
 
+    public ClientAgent(Guid peerId, AsyncSocket.ISocketSendContext context, ProtocolNetworkContext protocolContext, RedisHostPersistence hostPersistence, EventQueue<EventQueueMessage> eventQueue, PushContext pushContext, int timeoutMilliseconds, FSharpFunc<MasterAgentMessage, Unit> parentPost)
+    {
+      this.pushContext = pushContext;
+      this.protocolContext = protocolContext;
+      this.peerId = peerId;
+      this.parentPost = parentPost;
+      this.hostPersistence = hostPersistence;
+      this.eventQueue = eventQueue;
+      this.context = context;
+      this.mailbox = AutoCancelAgent<ClientAgentMessage>.Start(new AgentWorkflows.ClientAgentLoop.TimedLoopInvoker(this, timeoutMilliseconds));
+      this.mailbox.AddErrorHandler.Invoke(new AgentWorkflows.ClientAgentLoop.ClientErrorHandler(this));
+    }
+
     /// <summary>Specialised Functions for the Agent in F#</summary>
     public FSharpFunc<ClientAgentMessage, Unit> Post
     {
@@ -37,7 +50,7 @@ namespace UdpKit.Master
         // The mailbox is read into a local once so the returned poster keeps the mailbox that was
         // current when Post was read.
         var _mailbox = mailbox;
-        return new EqualityHelpers.ClientAgentLoop.AgentPoster(_mailbox);
+        return new AgentWorkflows.ClientAgentLoop.AgentPoster(_mailbox);
       }
     }
     /// <summary>Specialised Functions for the Agent in F#</summary>
@@ -54,7 +67,7 @@ namespace UdpKit.Master
       get
       {
         var _mailbox = mailbox;
-        return new EqualityHelpers.ClientAgentLoop.AgentDisposer(_mailbox);
+        return new AgentWorkflows.ClientAgentLoop.AgentDisposer(_mailbox);
       }
     }
     internal void processChannelConnect(FSharpMailboxProcessor<ClientAgentMessage> agent, UdpKit.Protocol.NetworkChannelConnect message)
@@ -102,12 +115,12 @@ namespace UdpKit.Master
       // The TCP agent is disposed first and synchronously, so no more TCP traffic reaches this
       // client while the other agents stop.
       _this0.disposeTCPAgent(this.tcpAgent);
-      var hostShutdown = ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<bool>(new EqualityHelpers.ClientAgentLoop.HostShutdownStep(this));
-      var peerShutdown = ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<bool>(new EqualityHelpers.ClientAgentLoop.PeerShutdownStep(this));
+      var hostShutdown = ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<bool>(new AgentWorkflows.ClientAgentLoop.HostShutdownStep(this));
+      var peerShutdown = ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<bool>(new AgentWorkflows.ClientAgentLoop.PeerShutdownStep(this));
       // Both steps run in parallel and this call blocks the calling thread until both finish, so
       // it must not be called from a context that those steps wait on.
       var array = Microsoft.FSharp.Control.FSharpAsync.RunSynchronously<bool[]>(Microsoft.FSharp.Control.FSharpAsync.Parallel<bool>(new FSharpAsync<bool>[] { peerShutdown, hostShutdown }), null, null);
-      var result = Microsoft.FSharp.Collections.SeqModule.Fold<bool, bool>(new EqualityHelpers.ClientAgentLoop.AndCombiner(), true, array);
+      var result = Microsoft.FSharp.Collections.SeqModule.Fold<bool, bool>(new AgentWorkflows.ClientAgentLoop.AndCombiner(), true, array);
       UdpLog.Info("[ClientAgent.ProcessShutdown] peerId={0} Response={1}", new object[] { this.peerId, result });
       return result;
     }
@@ -139,7 +152,7 @@ namespace UdpKit.Master
       UdpLog.Info("[ClientAgent] CreatePeerAgent {0}", new object[] { msg.PeerId });
       // Each agent gets its own subscriber and publisher connection to the event queue.
       var agent = new PeerAgent(msg.PeerId, this.protocolContext, this.hostPersistence, this.eventQueue.ConnectAsSubscriber(), this.eventQueue.ConnectAsPublisher(), this.pushContext, postback);
-      FSharpFunc<Exception, Unit> error_handler = new EqualityHelpers.ClientAgentLoop.PeerErrorLogger(this);
+      FSharpFunc<Exception, Unit> error_handler = new AgentWorkflows.ClientAgentLoop.PeerErrorLogger(this);
       agent.mailbox.AddErrorHandler.Invoke(error_handler);
       return agent;
     }
@@ -148,7 +161,7 @@ namespace UdpKit.Master
       UdpLog.Info("[ClientAgent] CreateHostAgent {0}", new object[] { msg.PeerId });
       // The session number is widened to long to match the host agent's constructor.
       var agent = new HostAgent(msg.PeerId, (long)(msg.SessionNumber), this.protocolContext, this.hostPersistence, this.eventQueue.ConnectAsSubscriber(), this.eventQueue.ConnectAsPublisher(), postback);
-      FSharpFunc<Exception, Unit> error_handler = new EqualityHelpers.ClientAgentLoop.HostErrorLogger(this);
+      FSharpFunc<Exception, Unit> error_handler = new AgentWorkflows.ClientAgentLoop.HostErrorLogger(this);
       agent.mailbox.AddErrorHandler.Invoke(error_handler);
       return agent;
     }
@@ -158,7 +171,7 @@ namespace UdpKit.Master
       // Any previous TCP agent is disposed before a new one is made, so a reconnect leaves at most
       // one TCP agent per client.
       _this0.disposeTCPAgent(this.tcpAgent);
-      var agent = new TcpClientAgentProcess(this.peerId, socket, this.protocolContext, new EqualityHelpers.ClientAgentLoop.InboxPosterB(inbox));
+      var agent = new TcpClientAgentProcess(this.peerId, socket, this.protocolContext, new AgentWorkflows.ClientAgentLoop.InboxPosterB(inbox));
       UdpLog.Info("[ClientAgent] TCPAgent started on {0}", new object[] { socket.EndPoint });
       // The first message that came in on the new socket is fed back into the inbox so it is
       // handled like any other protocol message.

@@ -7,7 +7,7 @@ using System.Runtime.InteropServices;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
-using AsyncSocket;
+using static AsyncSocket;
 using UdpKit.Protocol;
 
 namespace UdpKit.Master
@@ -46,7 +46,7 @@ namespace UdpKit.Master
         /// handler sees both together.
         /// </summary>
         [CompilationMapping(SourceConstructFlags.UnionCase, 1)]
-        public static ClientAgentMessage NewTCPConnect(ISocketContext item1, Message item2)
+        public static ClientAgentMessage NewTCPConnect(AsyncSocket.ISocketContext item1, Message item2)
         {
             return new TCPConnect(item1, item2);
         }
@@ -282,12 +282,12 @@ namespace UdpKit.Master
         public class TCPConnect : ClientAgentMessage
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            internal readonly ISocketContext item1;
+            internal readonly AsyncSocket.ISocketContext item1;
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
             internal readonly Message item2;
 
             [DebuggerNonUserCode]
-            internal TCPConnect(ISocketContext item1, Message item2)
+            internal TCPConnect(AsyncSocket.ISocketContext item1, Message item2)
                 : base(1)
             {
                 this.item1 = item1;
@@ -296,7 +296,7 @@ namespace UdpKit.Master
 
             [CompilationMapping(SourceConstructFlags.Field, 1, 0)]
             [DebuggerNonUserCode]
-            public ISocketContext Item1
+            public AsyncSocket.ISocketContext Item1
             {
                 [DebuggerNonUserCode]
                 get { return item1; }
@@ -442,7 +442,7 @@ namespace UdpKit.Master
 
             [CompilationMapping(SourceConstructFlags.Field, 1, 0)]
             [DebuggerNonUserCode]
-            public ISocketContext Item1
+            public AsyncSocket.ISocketContext Item1
             {
                 [DebuggerNonUserCode]
                 get { return _obj.item1; }

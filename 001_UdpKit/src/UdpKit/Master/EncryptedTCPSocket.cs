@@ -1,5 +1,5 @@
 using UdpKit.Encryption;
-using AsyncSocket;
+using static AsyncSocket;
 using System;
 using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Control;
@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 
 namespace UdpKit.Master
 {
-    internal partial class EncryptedTCPSocket : ISocketContext
+    partial class EncryptedTCPSocket
     {
         internal async Task<Tuple<byte[], int, Guid>> ReceivePacketAsync() {
             Tuple<byte[], int, Guid> received = await FSharpAsync.StartAsTask(this.socket.ReceivePacket(), null, null);
@@ -20,12 +20,12 @@ namespace UdpKit.Master
                 Guid id = Guid.Empty;
                 // Decrypt fills id with the peer identifier found in the packet, so the returned
                 // Guid comes from the decrypted data and not from the transport.
-                byte[] decrypted = this.encryption.Decrypt(packet, size, ref id);
+                byte[] decrypted = this.encryption.Decrypt(packet, size, out id);
                 int decryptedSize = decrypted.Length;
                 return Tuple.Create(decrypted, decryptedSize, id);
             }
             catch(Exception e) {
-                UdpLog.Warn("[EncryptedTCPSocket.ReceivePacket] Failed to decrypt on channel EncryptedTCP with exception: {1}", e);
+                UdpLog.Warn("[EncryptedTCPSocket.ReceivePacket] Failed to decrypt on channel EncryptedTCP with exception: {0}", e);
                 byte[] decrypted = new byte[0];
                 return Tuple.Create(decrypted, 0, peerId);
             }

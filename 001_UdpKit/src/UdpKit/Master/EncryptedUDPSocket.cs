@@ -46,22 +46,24 @@ namespace UdpKit.Master {
           part1 = 0;
         }
 
-        // A received count of 7 is only logged and never decrypted or posted.
-        if (part1 == 7) {
-          UdpLog.Info("[EncryptedUDPSocket] Processed encryptor from {0}", remoteEndpoint.contents);
-          continue;
-        }
-        else if (part1 > 0) {
+        if (part1 > 0) {
           var eid = Guid.Empty;
           byte[] data;
 
           try {
             // Decrypt fills eid; data may differ in length from part1, so data.Length is posted.
-            data = ((BaseEncryption)encryption).Decrypt(buffer, part1, ref eid);
+            data = ((BaseEncryption)encryption).Decrypt(buffer, part1, out eid);
           }
           catch (Exception ex) {
             UdpLog.Warn("[EncryptedUDPSocket] Failed to decrypt packet from {0}: {1}", remoteEndpoint.contents, ex.Message);
             // A packet that fails to decrypt is dropped and receiving goes on.
+            continue;
+          }
+
+          // The 7-byte marker that Decrypt returns for an installed key is only logged, never
+          // posted.
+          if (data.Length == UdpKit.Protocol.Constants.EncryptorFlagLength) {
+            UdpLog.Info("[EncryptedUDPSocket] Processed encryptor from {0}", remoteEndpoint.contents);
             continue;
           }
 

@@ -2,8 +2,6 @@ using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
 using System;
 using UdpKit.PubSub;
-using UdpKit.Common;
-using UdpKit.Models;
 using UdpKit.Master.Messages;
 
 namespace UdpKit.Master
@@ -41,6 +39,18 @@ namespace UdpKit.Master
                     // message" to F# callers rather than a missing value.
                     return null;
             }
+        }
+        /// <summary>
+        /// A caller's initiation is the one queue event a host agent takes; other tags give None.
+        /// </summary>
+        public static FSharpOption<HostAgentMessage> TranslateHostEventToAgentMessage(EventQueueMessage message)
+        {
+            if (EventQueueMessage.Tags.CallerConnectionInitiation == message.Tag)
+            {
+                UdpKit.PubSub.Messages.CallerConnectionInitiation initiation = ((EventQueueMessage.CallerConnectionInitiation)message).Item;
+                return FSharpOption<HostAgentMessage>.Some(HostAgentMessage.NewCallerConnectionInitiation(new CallerConnectionInitiation(initiation.CallSessionId, initiation.CallerPeerId, initiation.PeerSDP, initiation.ProtocolToken, initiation.ApplicationVersion)));
+            }
+            return null;
         }
         /// <summary>
         /// Only HostUpdated and HostDisconnect can produce a message here, and only when the filter

@@ -10,7 +10,8 @@ using UdpKit.Master.Models;
 using UdpKit.Master.DataAccess;
 using UdpKit.Master.Messages;
 using UdpKit.Redis;
-using Agent;
+using static Agent;
+using AgentWorkflows;
 
 namespace UdpKit.Master
 {
@@ -20,11 +21,24 @@ namespace UdpKit.Master
         internal long session;
         internal ProtocolNetworkContext protocolContext;
         internal Guid peerId;
-        internal Func<ClientAgentMessage, Unit> parentPost;
+        internal FSharpFunc<ClientAgentMessage, Unit> parentPost;
         internal RedisHostPersistence hostPersistence;
         internal EventQueueBroadcaster<EventQueueMessage> eventPublisher;
         internal EventQueueListener<EventQueueMessage> eventListener;
         internal AutoCancelAgent<HostAgentMessage> mailbox;
+
+        public HostAgent(Guid peerId, long session, ProtocolNetworkContext protocolContext, RedisHostPersistence hostPersistence, EventQueueListener<EventQueueMessage> eventListener, EventQueueBroadcaster<EventQueueMessage> eventPublisher, FSharpFunc<ClientAgentMessage, Unit> parentPost)
+        {
+            this.session = session;
+            this.protocolContext = protocolContext;
+            this.peerId = peerId;
+            this.parentPost = parentPost;
+            this.hostPersistence = hostPersistence;
+            this.eventPublisher = eventPublisher;
+            this.eventListener = eventListener;
+            this.mailbox = AutoCancelAgent<HostAgentMessage>.Start(new HostAgentLoops.HostAgentLoopStarter(this));
+            this.mailbox.AddErrorHandler.Invoke(new HostAgentLoops.UnsubscribeOnErrorHandler(this));
+        }
 
         public FSharpFunc<FSharpFunc<Exception, Unit>, Unit> AddErrorHandler
         {
@@ -41,7 +55,7 @@ namespace UdpKit.Master
             {
                 var objectArg = this.mailbox;
                 // Each read of Post returns a new F# function wrapping the mailbox's post.
-                return FuncConvert.FromAction<HostAgentMessage>((it) => objectArg.post(it));
+                return new HostAgentLoops.PostToAutoCancelAgent(objectArg);
             }
         }
 
@@ -61,7 +75,7 @@ namespace UdpKit.Master
                 var objectArg = this.mailbox;
                 // Disposes the mailbox's disposable when invoked; reading the property alone does
                 // nothing.
-                return FuncConvert.FromAction<Unit>((it) => objectArg.disposable.Dispose());
+                return new HostAgentLoops.DisposeAutoCancelAgent(objectArg);
             }
         }
 
@@ -90,7 +104,7 @@ namespace UdpKit.Master
         }
 
         /// <summary>
-        /// Maps an online state to the event group members receive. OnlineDisconnected becomes
+        /// Maps an online state to the event group members receive. Background becomes
         /// HostUpdated only when the host can still be woken by push; without a usable token it is
         /// announced as a disconnect, the same as Offline. Every other state is an update.
         /// </summary>
@@ -98,11 +112,11 @@ namespace UdpKit.Master
         {
             switch (newStatus)
             {
-                case OnlineState.OnlineDisconnected:
+                case OnlineState.Background:
 
                     return this.hostSupportsBackgroundNotifications(host)
                         ? EventQueueMessage.NewHostUpdated(new HostUpdated(host.Id))
-                        : EventQueueMessage.NewHostDisconnect(new HostDisconnect(host.Id));
+                        : EventQueueMessage.NewHostDisconnect(new UdpKit.PubSub.Messages.HostDisconnect(host.Id));
 
                 default:
 
@@ -110,7 +124,7 @@ namespace UdpKit.Master
                     {
                         case OnlineState.Offline:
 
-                            return EventQueueMessage.NewHostDisconnect(new HostDisconnect(host.Id));
+                            return EventQueueMessage.NewHostDisconnect(new UdpKit.PubSub.Messages.HostDisconnect(host.Id));
 
                         default:
 
@@ -122,7 +136,7 @@ namespace UdpKit.Master
         internal void publishStateChange(EventQueueBroadcaster<EventQueueMessage> publisher, Host host, OnlineState newStatus)
         {
             EventQueueMessage changeMessage = this.stateChangeMessage(newStatus, host);
-            SeqModule.Iterate(FuncConvert.FromAction<string>((it) => publisher.Publish(it, changeMessage)), SeqModule.Map(FuncConvert.FromFunc<Guid, string>((gid) => ChannelBuilder.GroupChannel(gid)), host.Groups.Enumerable));
+            SeqModule.Iterate(new HostAgentLoops.PublishToChannel(publisher, changeMessage), SeqModule.Map(new HostAgentLoops.GroupChannelSelector(), host.Groups.Enumerable));
         }
 
         /// <summary>
@@ -131,9 +145,9 @@ namespace UdpKit.Master
         /// publishGroupFilter. If the record is not found nothing is published and no exception is
         /// raised.
         /// </summary>
-        internal void updateHostAndLastSeen(long sessionNumber, RedisHostPersistence hostPersistence, EventQueueBroadcaster<EventQueueMessage> eventPublisher, Func<Host, Host> hostUpdater, Func<Host, EventQueueMessage> createPublishMessage, Func<Guid, bool> publishGroupFilter)
+        internal void updateHostAndLastSeen(long sessionNumber, RedisHostPersistence hostPersistence, EventQueueBroadcaster<EventQueueMessage> eventPublisher, FSharpFunc<Host, Host> hostUpdater, FSharpFunc<Host, EventQueueMessage> createPublishMessage, FSharpFunc<Guid, bool> publishGroupFilter)
         {
-            var updateWithLastSeenUpdated = FuncConvert.FromFunc(hostUpdater);
+            var updateWithLastSeenUpdated = new HostAgentLoops.HostUpdateWrapper(hostUpdater);
             var updatedHostOption = FSharpFunc<Guid, FSharpFunc<Host, Host>>.InvokeFast<FSharpOption<Host>>(hostPersistence.FindAndUpdateHost(sessionNumber), peerId, updateWithLastSeenUpdated);
 
             if (updatedHostOption == null)
@@ -146,9 +160,9 @@ namespace UdpKit.Master
 
             // The message is built once from the updated host and the same instance is sent to
             // every channel.
-            var pubilshMessage = createPublishMessage(updatedHostOptionValue);
+            var pubilshMessage = createPublishMessage.Invoke(updatedHostOptionValue);
 
-            SeqModule.Iterate(FuncConvert.FromAction<FSharpFunc<EventQueueMessage, Unit>>((it) => it.Invoke(pubilshMessage)), SeqModule.Map(FuncConvert.FromFunc<string, FSharpFunc<EventQueueMessage, Unit>>((groupChannel) => FuncConvert.FromAction<EventQueueMessage>((message) => eventPublisher.Publish(groupChannel, message))), SeqModule.Map(FuncConvert.FromFunc<Guid, string>((gid) => ChannelBuilder.GroupChannel(gid)), SeqModule.Filter(FuncConvert.FromFunc(publishGroupFilter), updatedHostOptionValue.Groups.Enumerable))));
+            SeqModule.Iterate(new HostAgentLoops.ApplyPublisher(pubilshMessage), SeqModule.Map<string, FSharpFunc<EventQueueMessage, Unit>>(new HostAgentLoops.PublishCurried(eventPublisher), SeqModule.Map(new HostAgentLoops.GroupChannelKeyFactory(), SeqModule.Filter(publishGroupFilter, updatedHostOptionValue.Groups.Enumerable))));
         }
 
         internal void persistHostRecord(long sessionNumber, HostRegister registerMessage)
@@ -165,14 +179,7 @@ namespace UdpKit.Master
             // Each event arriving on the peer channel is translated for this peer and posted to
             // the agent's mailbox without waiting, so processing happens on the agent's own loop
             // rather than on the listener's thread.
-            FSharpFunc<string, FSharpFunc<EventQueueMessage, Unit>> subscribeCallback = FuncConvert.FromFunc<string, FSharpFunc<EventQueueMessage, Unit>>((channel) =>
-            {
-                Func<EventQueueMessage, HostAgentMessage> protocolMessageMapping = HostAgentTranslation.BuildGroupMessage(this.peerId);
-
-                Func<EventQueueMessage, Unit> groupMessageCallback = (message) => ActorEx.postAndForget(agent, (msg) => msg.Post(protocolMessageMapping(message)));
-
-                return FuncConvert.FromFunc(groupMessageCallback);
-            });
+            FSharpFunc<string, FSharpFunc<EventQueueMessage, Unit>> subscribeCallback = new HostAgentLoops.AgentEventSubscriptionHandler(this.peerId, new HostAgentLoops.TranslateEventToAgentMessage(), new HostAgentLoops.PostToAgent(agent));
 
             this.eventListener.Subscribe(ChannelBuilder.PeerChannel(this.peerId), subscribeCallback);
         }
@@ -219,7 +226,7 @@ namespace UdpKit.Master
                 {
                     persistHostRecord((long) registerMessage.SessionNumber, registerMessage);
                     subscribeHostAgentEventListeners(agent);
-                    parentPost(ClientAgentMessage.NewSendProtocolMessage(protocolContext.CreateAckMessage<Ack>(registerMessage)));
+                    parentPost.Invoke(ClientAgentMessage.NewSendProtocolMessage(protocolContext.CreateAckMessage<Ack>(registerMessage)));
                 }
                 else
                 {
@@ -244,7 +251,7 @@ namespace UdpKit.Master
                 }
                 else
                 {
-                    var e = exc;
+                    var e = exc1;
                     SentryReporting.LogAndReportException(e, "Unhandled exception in agent with key {0}: {1}", peerId, e);
                 }
 
@@ -260,14 +267,14 @@ namespace UdpKit.Master
         {
             UdpLog.Info("[Protocol.HostGroupRegister] Registering group {0} for host {1} session {2}", registerMessage.GroupId, this.peerId, sessionNumber);
 
-            this.parentPost(ClientAgentMessage.NewSendProtocolMessage(this.protocolContext.CreateAckMessage<Ack>(registerMessage)));
+            this.parentPost.Invoke(ClientAgentMessage.NewSendProtocolMessage(this.protocolContext.CreateAckMessage<Ack>(registerMessage)));
 
             try
             {
                 // Acknowledged before persisting, so the peer gets its Ack even if the update
-                // fails. The filter skips the group just registered, so only the host's other
-                // groups hear about it.
-                this.updateHostAndLastSeen(sessionNumber, this.hostPersistence, this.eventPublisher, ((Host subject) => subject.RegisterGroup(registerMessage.GroupId)), ((Host host) => HostUpdateTranslation.BuildHostRegisterGroup(host, registerMessage)), ((targetGroupId) => targetGroupId != registerMessage.GroupId));
+                // fails. The filter selects the group just registered, so its members hear about
+                // the host.
+                this.updateHostAndLastSeen(sessionNumber, this.hostPersistence, this.eventPublisher, new HostAgentLoops.AddGroupToHost(registerMessage), new HostAgentLoops.HostUpdatedEventFactory(), new HostAgentLoops.GuidEqualityPredicate(registerMessage.GroupId));
             }
             catch (Exception exc1)
             {
@@ -280,7 +287,7 @@ namespace UdpKit.Master
                 }
                 else
                 {
-                    var e = exc;
+                    var e = exc1;
                     SentryReporting.LogAndReportException(e, "Unhandled exception in agent with key {0}: {1}", peerId, e);
                 }
             }
@@ -293,7 +300,7 @@ namespace UdpKit.Master
             try
             {
                 // All of the host's groups are notified here, unlike group registration.
-                this.updateHostAndLastSeen(sessionNumber, this.hostPersistence, this.eventPublisher, ((Host subject) => subject.SetOnlineState(statusChangeMessage.OnlineState)), ((host) => this.stateChangeMessage(statusChangeMessage.OnlineState, host)), ((gid) => true));
+                this.updateHostAndLastSeen(sessionNumber, this.hostPersistence, this.eventPublisher, new HostAgentLoops.ApplyStatusChange(statusChangeMessage), new HostAgentLoops.StatusChangeEventFactory(this, statusChangeMessage.OnlineState), new HostAgentLoops.AlwaysTruePredicate());
             }
             catch (Exception exc1)
             {
@@ -306,21 +313,21 @@ namespace UdpKit.Master
                 }
                 else
                 {
-                    var e = exc;
+                    var e = exc1;
                     SentryReporting.LogAndReportException(e, "Unhandled exception in agent with key {0}: {1}", peerId, e);
                 }
             }
 
             // Unlike the other handlers, this Ack is sent after the update, but still regardless
             // of whether it failed.
-            this.parentPost(ClientAgentMessage.NewSendProtocolMessage(this.protocolContext.CreateAckMessage<Ack>(statusChangeMessage)));
+            this.parentPost.Invoke(ClientAgentMessage.NewSendProtocolMessage(this.protocolContext.CreateAckMessage<Ack>(statusChangeMessage)));
         }
 
         internal void processDeviceTokenRegister(long sessionNumber, DeviceTokenRegister deviceRegisterMessage)
         {
             UdpLog.Info("[Protocol.DeviceTokenRegister] Registering device token on host {0} session {1}", this.peerId, sessionNumber);
 
-            this.parentPost(ClientAgentMessage.NewSendProtocolMessage(this.protocolContext.CreateAckMessage<Ack>(deviceRegisterMessage)));
+            this.parentPost.Invoke(ClientAgentMessage.NewSendProtocolMessage(this.protocolContext.CreateAckMessage<Ack>(deviceRegisterMessage)));
 
             try
             {
@@ -338,7 +345,7 @@ namespace UdpKit.Master
                 }
                 else
                 {
-                    var e = exc;
+                    var e = exc1;
                     SentryReporting.LogAndReportException(e, "Unhandled exception in agent with key {0}: {1}", peerId, e);
                 }
             }
@@ -348,7 +355,7 @@ namespace UdpKit.Master
         {
             UdpLog.Info("[Protocol.UnregisterDevice] Unregistering device from host {0} session {1}", this.peerId, sessionNumber);
 
-            this.parentPost(ClientAgentMessage.NewSendProtocolMessage(this.protocolContext.CreateAckMessage<Ack>(unregisterDeviceMessage)));
+            this.parentPost.Invoke(ClientAgentMessage.NewSendProtocolMessage(this.protocolContext.CreateAckMessage<Ack>(unregisterDeviceMessage)));
 
             try
             {
@@ -365,7 +372,7 @@ namespace UdpKit.Master
                 }
                 else
                 {
-                    var e = exc;
+                    var e = exc1;
                     SentryReporting.LogAndReportException(e, "Unhandled exception in agent with key {0}: {1}", peerId, e);
                 }
             }
@@ -375,18 +382,18 @@ namespace UdpKit.Master
         {
             UdpLog.Info("[Protocol.CalleeAccept] Call session {0}; forwarding host {1} SDP to caller {2}", calleeAcceptMessage.CallSessionId, this.peerId, calleeAcceptMessage.RemotePeerId);
 
-            this.parentPost(ClientAgentMessage.NewSendProtocolMessage(this.protocolContext.CreateAckMessage<Ack>(calleeAcceptMessage)));
+            this.parentPost.Invoke(ClientAgentMessage.NewSendProtocolMessage(this.protocolContext.CreateAckMessage<Ack>(calleeAcceptMessage)));
 
             // The accepting host's SDP is forwarded to the caller's peer channel, tagged with this
             // host's id as the sender.
             this.eventPublisher.Publish(ChannelBuilder.PeerChannel(calleeAcceptMessage.RemotePeerId), EventQueueMessage.NewCalleeConnectionAccept(new CalleeConnectionAccept(calleeAcceptMessage.CallSessionId, this.peerId, calleeAcceptMessage.SDP.String)));
         }
 
-        internal void processCallerConnectionInitiation(FSharpMailboxProcessor<HostAgentMessage> agent, CallerConnectionInitiation message)
+        internal void processCallerConnectionInitiation(FSharpMailboxProcessor<HostAgentMessage> agent, UdpKit.Master.Messages.CallerConnectionInitiation message)
         {
             UdpLog.Info("[AgentMessage.CallerConnectionInitiation] Call session {0}; caller {1}", message.SessionGuid, message.PeerGuid);
 
-            this.parentPost(ClientAgentMessage.NewSendProtocolMessage(AgentMessageTranslation.BuildProtocolCallerInitiate(this.protocolContext, message)));
+            this.parentPost.Invoke(ClientAgentMessage.NewSendProtocolMessage(AgentMessageTranslation.BuildProtocolCallerInitiate(this.protocolContext, message)));
         }
 
         internal void processCancelIncomingSession(CancelIncomingSession cancelSessionMessage)
@@ -396,7 +403,7 @@ namespace UdpKit.Master
             // The cancel is published to the remote peer before this host is acknowledged.
             this.eventPublisher.Publish(ChannelBuilder.PeerChannel(cancelSessionMessage.RemotePeerId), ProtocolMessageTranslation.BuildEventCancelSession(this.peerId, cancelSessionMessage));
 
-            this.parentPost(ClientAgentMessage.NewSendProtocolMessage(this.protocolContext.CreateAckMessage<Ack>(cancelSessionMessage)));
+            this.parentPost.Invoke(ClientAgentMessage.NewSendProtocolMessage(this.protocolContext.CreateAckMessage<Ack>(cancelSessionMessage)));
         }
 
         internal void unsubscribeEvents()
@@ -436,7 +443,7 @@ namespace UdpKit.Master
                 var host = hostOption.Value;
 
                 OnlineState newState;
-                // Hosts reachable by push are kept with the state OnlineDisconnected so members
+                // Hosts reachable by push are kept with the state Background so members
                 // can still call them; others are deleted outright.
                 if (@this.hostSupportsBackgroundNotifications(host))
                 {
@@ -445,9 +452,9 @@ namespace UdpKit.Master
 
                     // The record is rebuilt from the one just read, so LastSeen, groups and token
                     // are kept unchanged and only the state differs.
-                    @this.hostPersistence.UpdateHost(sessionNumber).Invoke(new Host(host.Id, host.LastSeen, host.Groups, OnlineState.OnlineDisconnected, host.DeviceOS, host.DeviceToken, host.Name, host.ApplicationId, host.ApplicationVersion, host.ProtocolToken));
+                    @this.hostPersistence.UpdateHost(sessionNumber).Invoke(new Host(host.Id, host.LastSeen, host.Groups, OnlineState.Background, host.DeviceOS, host.DeviceToken, host.Name, host.ApplicationId, host.ApplicationVersion, host.ProtocolToken));
 
-                    newState = OnlineState.OnlineDisconnected;
+                    newState = OnlineState.Background;
                 }
                 else
                 {
@@ -477,7 +484,7 @@ namespace UdpKit.Master
                 }
                 else
                 {
-                    var e = exc;
+                    var e = exc1;
                     SentryReporting.LogAndReportException(e, "Unhandled exception in agent with key {0}: {1}", peerId, e);
                 }
 

@@ -3,10 +3,10 @@ using System.Runtime.CompilerServices;
 using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Collections;
-using Agent;
+using static Agent;
 using System.Net;
 using System.Net.Sockets;
-using AsyncSocket;
+using static AsyncSocket;
 using System.Collections.Concurrent;
 using UdpKit.Encryption;
 using UdpKit.Interfaces.Socket;
@@ -32,13 +32,25 @@ namespace UdpKit.Master
     internal ConcurrentDictionary<Guid, AsyncSocket.ISocketContext> clientSockets;
     internal AutoCancelAgent<MasterAgentMessage> mailbox;
 
+    public MasterAgent(int timeoutMilliseconds, PushContext pushContext, ProtocolNetworkContext protocolContext, RedisHostPersistence hostPersistence, EventQueue<EventQueueMessage> eventQueue)
+    {
+      this.timeoutMilliseconds = timeoutMilliseconds;
+      this.pushContext = pushContext;
+      this.protocolContext = protocolContext;
+      this.hostPersistence = hostPersistence;
+      this.eventQueue = eventQueue;
+      this.clients = new ConcurrentDictionary<Guid, ClientAgent>();
+      this.clientSockets = new ConcurrentDictionary<Guid, AsyncSocket.ISocketContext>();
+      this.mailbox = AutoCancelAgent<MasterAgentMessage>.Start(new AgentWorkflows.MasterAgentAsync.AgentLoopStarter(this));
+    }
+
     /// <summary>Specialised Functions for the Agent in F#</summary>
     public FSharpFunc<MasterAgentMessage, Unit> Post
     {
       get
       {
         var _mailbox = mailbox;
-        return new EqualityHelpers.MasterAgentAsync.AutoCancelPoster(_mailbox);
+        return new AgentWorkflows.MasterAgentAsync.AutoCancelPoster(_mailbox);
       }
     }
     /// <summary>Specialised Functions for the Agent in F#</summary>
@@ -53,14 +65,14 @@ namespace UdpKit.Master
       get
       {
         var _mailbox = mailbox;
-        return new EqualityHelpers.MasterAgentAsync.AutoCancelDisposer(_mailbox);
+        return new AgentWorkflows.MasterAgentAsync.AutoCancelDisposer(_mailbox);
       }
     }
     internal ClientAgent getClientAgent(Guid peerId, AsyncSocket.ISocketSendContext sendContext, FSharpFunc<MasterAgentMessage, Unit> post)
     {
       // GetOrAdd can call the factory more than once under a race, but only one agent is stored,
       // so concurrent first messages from one peer end up at the same agent.
-      return this.clients.GetOrAdd(peerId, new Func<Guid, ClientAgent>(new EqualityHelpers.MasterAgentAsync.ClientAgentFactory(this, peerId, sendContext, post).Invoke));
+      return this.clients.GetOrAdd(peerId, new Func<Guid, ClientAgent>(new AgentWorkflows.MasterAgentAsync.ClientAgentFactory(this, peerId, sendContext, post).Invoke));
     }
     internal FSharpOption<ClientAgent> getAgent(Guid peerId)
     {
@@ -86,9 +98,9 @@ namespace UdpKit.Master
       if (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Guid>(message.PeerId, System.Guid.Empty) == false)
       {
         // A reconnect for a known peer replaces the stored socket with the new one.
-        this.clientSockets.AddOrUpdate(message.PeerId, socketContext, new Func<Guid, AsyncSocket.ISocketContext, AsyncSocket.ISocketContext>(new EqualityHelpers.MasterAgentAsync.ExistingSocketReplacer(message, socketContext).Invoke));
+        this.clientSockets.AddOrUpdate(message.PeerId, socketContext, new Func<Guid, AsyncSocket.ISocketContext, AsyncSocket.ISocketContext>(new AgentWorkflows.MasterAgentAsync.ExistingSocketReplacer(message, socketContext).Invoke));
       }
-      var agent = FSharpFunc<Guid, AsyncSocket.ISocketContext>.InvokeFast<FSharpFunc<MasterAgentMessage, Unit>, ClientAgent>(new EqualityHelpers.MasterAgentAsync.PeerCurrier(this), message.PeerId, socketContext, post);
+      var agent = FSharpFunc<Guid, AsyncSocket.ISocketContext>.InvokeFast<FSharpFunc<MasterAgentMessage, Unit>, ClientAgent>(new AgentWorkflows.MasterAgentAsync.PeerCurrier(this), message.PeerId, socketContext, post);
       agent.Post.Invoke(ClientAgentMessage.NewTCPConnect(socketContext, message));
     }
     internal void shutdownClient(Guid id)
@@ -111,11 +123,11 @@ namespace UdpKit.Master
     {
       // Blocks until every client has answered its shutdown request. A None answer (no reply) is
       // combined with the rest by the reply combiner into the single bool sent back.
-      var resultArr = Microsoft.FSharp.Control.FSharpAsync.RunSynchronously<FSharpOption<bool>[]>(Microsoft.FSharp.Control.FSharpAsync.Parallel<FSharpOption<bool>>(Microsoft.FSharp.Collections.SeqModule.Map<ClientAgent, FSharpAsync<FSharpOption<bool>>>(new EqualityHelpers.MasterAgentAsync.ShutdownRequestStarter(), this.clients.Values)), null, null);
+      var resultArr = Microsoft.FSharp.Control.FSharpAsync.RunSynchronously<FSharpOption<bool>[]>(Microsoft.FSharp.Control.FSharpAsync.Parallel<FSharpOption<bool>>(Microsoft.FSharp.Collections.SeqModule.Map<ClientAgent, FSharpAsync<FSharpOption<bool>>>(new AgentWorkflows.MasterAgentAsync.ShutdownRequestStarter(), this.clients.Values)), null, null);
       // Sockets are disposed only after every client has answered, so clients can still send
       // during their own shutdown.
-      Microsoft.FSharp.Collections.SeqModule.Iterate<AsyncSocket.ISocketContext>(new EqualityHelpers.MasterAgentAsync.SocketDisposeFunc(), this.clientSockets.Values);
-      replyTo.Reply(Microsoft.FSharp.Collections.SeqModule.Fold<FSharpOption<bool>, bool>(new EqualityHelpers.MasterAgentAsync.ValidReplyCombiner(), true, resultArr));
+      Microsoft.FSharp.Collections.SeqModule.Iterate<AsyncSocket.ISocketContext>(new AgentWorkflows.MasterAgentAsync.SocketDisposeFunc(), this.clientSockets.Values);
+      replyTo.Reply(Microsoft.FSharp.Collections.SeqModule.Fold<FSharpOption<bool>, bool>(new AgentWorkflows.MasterAgentAsync.ValidReplyCombiner(), true, resultArr));
     }
   }
 }

@@ -1,4 +1,4 @@
-using AsyncSocket;
+using static AsyncSocket;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
 using System;
@@ -54,7 +54,7 @@ namespace UdpKit.Master
 		}
 
 		[CompilationMapping(SourceConstructFlags.UnionCase, 2)]
-		public static MasterAgentMessage NewTCPConnection(ISocketContext item1, byte[] item2, int item3, global::System.Guid item4)
+		public static MasterAgentMessage NewTCPConnection(AsyncSocket.ISocketContext item1, byte[] item2, int item3, global::System.Guid item4)
 		{
 			return new MasterAgentMessage.TCPConnection(item1, item2, item3, item4);
 		}
@@ -232,7 +232,7 @@ namespace UdpKit.Master
 		public class TCPConnection : MasterAgentMessage
 		{
 			[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-			internal readonly ISocketContext item1;
+			internal readonly AsyncSocket.ISocketContext item1;
 			[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 			internal readonly byte[] item2;
 			[DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -240,7 +240,7 @@ namespace UdpKit.Master
 			[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 			internal readonly global::System.Guid item4;
 
-			internal TCPConnection(ISocketContext item1, byte[] item2, int item3, global::System.Guid item4)
+			internal TCPConnection(AsyncSocket.ISocketContext item1, byte[] item2, int item3, global::System.Guid item4)
 				: base(2)
 			{
 				this.item1 = item1;
@@ -250,7 +250,7 @@ namespace UdpKit.Master
 			}
 
 			[CompilationMapping(SourceConstructFlags.Field, 2, 0)]
-			public ISocketContext Item1
+			public AsyncSocket.ISocketContext Item1
 			{
 				get
 				{
@@ -387,7 +387,7 @@ namespace UdpKit.Master
 			}
 
 			[CompilationMapping(SourceConstructFlags.Field, 2, 0)]
-			public ISocketContext Item1
+			public AsyncSocket.ISocketContext Item1
 			{
 				get
 				{

@@ -14,6 +14,16 @@ namespace UdpKit.Master
 	{
 		internal Context protocolContext;
 		internal QueryManagerWrapper queryHandler;
+
+		public MasterNetworkContext(Context protocolContext)
+		{
+			this.protocolContext = protocolContext;
+			// The query manager re-sends through this context, so it is built here with it.
+			this.queryHandler = new QueryManagerWrapper(
+				new QueryManager(new global::AgentWorkflows.QueryManagerHelpers.RetrySendHandler(this).Invoke, global::AgentWorkflows.QueryManagerHelpers.QueryFailureLogger.Invoke),
+				DateTime.UtcNow.Ticks / 10000L, new System.Threading.CancellationTokenSource());
+		}
+
 		public void Stop()
 		{
 			queryHandler.cancellationToken.Cancel();

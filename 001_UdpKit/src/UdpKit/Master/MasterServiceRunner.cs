@@ -10,7 +10,7 @@ using UdpKit.Encryption;
 using UdpKit.Interfaces.Socket;
 using UdpKit.PubSub;
 using UdpKit.Redis;
-using MasterConfiguration;
+using static MasterConfiguration;
 
 
 namespace UdpKit.Master

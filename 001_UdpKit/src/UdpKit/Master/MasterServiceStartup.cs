@@ -5,7 +5,7 @@ using UdpKit.Encryption;
 using UdpKit.Interfaces.Socket;
 using UdpKit.PubSub;
 using UdpKit.Redis;
-using MasterConfiguration;
+using static MasterConfiguration;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
 using UdpKit.Interfaces;
@@ -24,6 +24,17 @@ namespace UdpKit.Master
 		internal MasterNetworkContext networkContext;
 		internal MasterAgent masterAgent;
 		internal FSharpOption<ServerEncryption> serverEncyrption;
+
+		public MasterServiceStartup(ClientConnection redisClientConnection, int peerTimeout, FSharpOption<string> pushChannel, FSharpOption<ServerEncryption> serverEncyrption)
+		{
+			this.redisClientConnection = redisClientConnection;
+			this.networkContext = new MasterNetworkContext(new Protocol.Context(Guid.NewGuid()));
+			this.networkContext.queryHandler.Start();
+			// Push is on only when a push channel is given.
+			var pushContext = new PushContext(pushChannel != null, redisClientConnection.PushPersistence, pushChannel == null ? null : pushChannel.Value);
+			this.masterAgent = new MasterAgent(peerTimeout, pushContext, this.networkContext, redisClientConnection.HostPersistence, redisClientConnection.EventQueue);
+			this.serverEncyrption = serverEncyrption;
+		}
 		
 		public IMinimalSocket StartUdpSocket(IPEndPoint endpoint)
 		{

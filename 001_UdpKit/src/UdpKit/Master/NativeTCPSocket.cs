@@ -1,4 +1,4 @@
-using AsyncSocket;
+using static AsyncSocket;
 using System;
 using System.Net.Sockets;
 using UdpKit;
@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 
 namespace UdpKit.Master
 {
-    internal partial class NativeTCPSocket : ISocketContext
+    partial class NativeTCPSocket
     {
         internal async Task<bool> ReceiveExactly(byte[] buffer, int offset, int size, int count) {
             // A count of zero or less stops the read and reports failure.
@@ -39,7 +39,7 @@ namespace UdpKit.Master
                                     // The pause gives the peer time to send the rest of the frame
                                     // before the next read.
                                     await Task.Delay(300);
-                                    return await this.ReceiveExactly(buffer, offset + received, size - received, count);
+                                    return await this.ReceiveExactly(buffer, offset + received, size - received, count - 1);
                                 }
                                 else {
                                     return true;
@@ -107,18 +107,19 @@ namespace UdpKit.Master
         }
     }
 
-    internal partial class NativeTCPSocketListener {
+    partial class NativeTCPSocketListener {
         internal async Task<T> loop<T>() {
-            Socket connectedSocket = await FSharpAsync.StartAsTask(AsyncSocket.AcceptAsync(this.listenSocket), null, null);
-            ISocketContext context = this.wrapper.Invoke(new NativeTCPSocket(connectedSocket));
-            // Each connection's first read runs on its own task, so a slow peer does not hold up
-            // the accept loop. Cancelling cts only stops tasks that have not started yet.
-            Task.Run(() => this.firstPacket(context, 0), this.cts.Token);
-            // The loop recurses after every accept and only ends if AcceptAsync throws.
-            return await this.loop<T>();
+            // The loop goes on after every accept and only ends if AcceptAsync throws.
+            while(true) {
+                Socket connectedSocket = await FSharpAsync.StartAsTask(AsyncSocket.AcceptAsync(this.listenSocket), null, null);
+                AsyncSocket.ISocketContext context = this.wrapper.Invoke(new NativeTCPSocket(connectedSocket));
+                // Each connection's first read runs on its own task, so a slow peer does not hold up
+                // the accept loop. Cancelling cts only stops tasks that have not started yet.
+                Task.Run(() => this.firstPacket(context, 0), this.cts.Token);
+            }
         }
 
-        internal async Task<Tuple<byte[], int, Guid>> FirstPacketReceiveAsync(ISocketContext socket) {
+        internal async Task<Tuple<byte[], int, Guid>> FirstPacketReceiveAsync(AsyncSocket.ISocketContext socket) {
             try {
                 return await FSharpAsync.StartAsTask(socket.ReceivePacket(), null, null);
             }
@@ -130,7 +131,7 @@ namespace UdpKit.Master
             }
         }
 
-        internal async Task firstPacket(ISocketContext socket, int attempts) {
+        internal async Task firstPacket(AsyncSocket.ISocketContext socket, int attempts) {
             UdpLog.Info("[NativeTCPSocketListener]: firstPacket on {0}", socket.EndPoint);
             Tuple<byte[], int, Guid> packet = await this.FirstPacketReceiveAsync(socket);
             var id = packet.Item3;

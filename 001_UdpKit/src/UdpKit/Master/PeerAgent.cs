@@ -1,4 +1,4 @@
-using Agent;
+using static Agent;
 using AgentWorkflows;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Control;
@@ -39,6 +39,20 @@ namespace UdpKit.Master
 
         internal AutoCancelAgent<PeerAgentMessage> mailbox;
 
+        public PeerAgent(Guid peerId, ProtocolNetworkContext protocolContext, RedisHostPersistence hostPersistence, EventQueueListener<EventQueueMessage> eventListener, EventQueueBroadcaster<EventQueueMessage> eventPublisher, PushContext pushContext, FSharpFunc<ClientAgentMessage, Unit> parentPost)
+        {
+            this.pushContext = pushContext;
+            this.protocolContext = protocolContext;
+            this.peerId = peerId;
+            this.parentPost = parentPost;
+            this.hostPersistence = hostPersistence;
+            this.eventPublisher = eventPublisher;
+            this.eventListener = eventListener;
+            this.groups = FSharpList<Guid>.Empty;
+            this.mailbox = AutoCancelAgent<PeerAgentMessage>.Start(new PeerAgentWorkflows.ReceiveLoopClosure(this));
+            this.mailbox.AddErrorHandler.Invoke(new PeerAgentWorkflows.UnsubscribeOnErrorHandler(this));
+        }
+
         public FSharpFunc<FSharpFunc<Exception, Unit>, Unit> AddErrorHandler
         {
             get
@@ -72,7 +86,7 @@ namespace UdpKit.Master
         }
 
         /// <summary>
-        /// Push is offered only when push is enabled, the host's device is not NonApple, and
+        /// Push is offered only when push is enabled, the host's device has a push platform (not Unknown), and
         /// persistence says the host still owns its device token. This keeps a notification from
         /// going to a token that has moved to another host.
         /// </summary>
@@ -81,7 +95,7 @@ namespace UdpKit.Master
             if (this.pushContext.enabledFlag)
             {
                 DeviceToken.DeviceOS deviceOS = host.DeviceOS;
-                if (!deviceOS.Equals((object)(DeviceToken.DeviceOS)DeviceToken.DeviceOS.NonApple))
+                if (!deviceOS.Equals((object)(DeviceToken.DeviceOS)DeviceToken.DeviceOS.Unknown))
                 {
                     return this.hostPersistence.IsHostDeviceTokenCurrentOwner.Invoke(host);
                 }
@@ -233,7 +247,7 @@ namespace UdpKit.Master
             this.parentPost.Invoke(ClientAgentMessage.NewSendProtocolMessage(hostInfo));
         }
 
-        internal void processHostDisconnect(HostDisconnect message)
+        internal void processHostDisconnect(UdpKit.Master.Messages.HostDisconnect message)
         {
             UdpLog.Info("[AgentMessage.HostDisconnect] Peer {0} received notification of host {1} disconnect", new object[]
             {
@@ -371,7 +385,7 @@ namespace UdpKit.Master
                 else
                 {
                     DeviceToken.DeviceOS deviceOS = v.DeviceOS;
-                    flag3 = deviceOS.Equals((DeviceToken.DeviceOS)DeviceToken.DeviceOS.Apple);
+                    flag3 = deviceOS.Equals((DeviceToken.DeviceOS)DeviceToken.DeviceOS.iOS);
                 }
                 bool flag4 = flag3;
                 if (flag && flag4 && flag2)
@@ -386,7 +400,7 @@ namespace UdpKit.Master
                     // same session and callee does not push a second time.
                     bool flag5 = this.pushContext.pushLookupStore.NotificationSent(callerInitiateMessage.CallSessionId, callerInitiateMessage.RemotePeerId);
                 }
-                this.eventPublisher.Publish(ChannelBuilder.PeerChannel(callerInitiateMessage.RemotePeerId), EventQueueMessage.NewCallerConnectionInitiation(new CallerConnectionInitiation(callerInitiateMessage.CallSessionId, this.peerId, callerInitiateMessage.SDP.String, callerInitiateMessage.Token, callerInitiateMessage.ApplicationVersion)));
+                this.eventPublisher.Publish(ChannelBuilder.PeerChannel(callerInitiateMessage.RemotePeerId), EventQueueMessage.NewCallerConnectionInitiation(new UdpKit.PubSub.Messages.CallerConnectionInitiation(callerInitiateMessage.CallSessionId, this.peerId, callerInitiateMessage.SDP.String, callerInitiateMessage.Token, callerInitiateMessage.ApplicationVersion)));
             }
             this.parentPost.Invoke(ClientAgentMessage.NewSendProtocolMessage(this.protocolContext.CreateAckMessage<UdpKit.Protocol.Ack>(callerInitiateMessage)));
         }

@@ -63,7 +63,7 @@ namespace UdpKit.Master
 
         public int GetHashCode(IEqualityComparer comp)
         {
-            return EqualityHelpers.MessageComparers.HashPeerAgentMessage(comp, this, null);
+            return AgentWorkflows.MessageComparers.HashPeerAgentMessage(comp, this, null);
         }
 
         /// <summary>
@@ -81,7 +81,7 @@ namespace UdpKit.Master
             // the helper only compares payloads of the same case.
             if (obj is PeerAgentMessage other && _tag == other._tag)
             {
-                return EqualityHelpers.MessageComparers.PeerAgentMessageEqualWith(this, other, comp, null);
+                return AgentWorkflows.MessageComparers.PeerAgentMessageEqualWith(this, other, comp, null);
             }
             return false;
         }
@@ -92,7 +92,7 @@ namespace UdpKit.Master
             // helper's default payload comparison.
             if (obj != null && _tag == obj._tag)
             {
-                return EqualityHelpers.MessageComparers.PeerAgentMessageEquals(this, obj, null);
+                return AgentWorkflows.MessageComparers.PeerAgentMessageEquals(this, obj, null);
             }
             return false;
         }

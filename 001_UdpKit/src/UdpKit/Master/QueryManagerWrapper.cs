@@ -18,6 +18,13 @@ namespace UdpKit.Master
         internal long startTime;
         internal CancellationTokenSource cancellationToken;
 
+        public QueryManagerWrapper(QueryManager queryManager, long startTime, CancellationTokenSource cancellationToken)
+        {
+            this.queryManager = queryManager;
+            this.startTime = startTime;
+            this.cancellationToken = cancellationToken;
+        }
+
         #region Start Stop
 
         public void Start()

@@ -3,11 +3,11 @@ using System.Runtime.CompilerServices;
 using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Collections;
-using Agent;
+using static Agent;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
-using AsyncSocket;
+using static AsyncSocket;
 using System.Collections.Concurrent;
 using UdpKit.Encryption;
 using UdpKit.Interfaces.Socket;
@@ -22,12 +22,21 @@ namespace UdpKit.Master
   /// UDP listener that decrypts datagrams before they are passed to the master agent.
   /// </summary>
   [Serializable]
-  public class EncryptedUDPSocket : IDisposable, IMinimalSocket
+  public partial class EncryptedUDPSocket : IDisposable, IMinimalSocket
   {
     internal MasterAgent masterAgent;
     internal ServerEncryption encryption;
     internal System.Net.Sockets.Socket socket;
     internal CancellationTokenSource cts;
+
+    public EncryptedUDPSocket(IPEndPoint endPoint, ServerEncryption encryption, MasterAgent masterAgent)
+    {
+      this.masterAgent = masterAgent;
+      this.encryption = encryption;
+      this.socket = NativeUDPSocket.Bind(endPoint);
+      this.cts = new CancellationTokenSource();
+      FSharpAsync.Start(this.loop(), FSharpOption<CancellationToken>.Some(this.cts.Token));
+    }
 
     #region Implements IMinimalSocket
     UdpEndPoint ISocketEndpoint.LocalEndPoint
@@ -46,11 +55,6 @@ namespace UdpKit.Master
       this.cts.Dispose();
       this.socket.Dispose();
     }
-    internal FSharpAsync<Unit> loop()
-    {
-      // Delayed, so no receive happens until the returned workflow is started.
-      return ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<Unit>(new EqualityHelpers.SocketAsyncHelpers.EncryptedReceiveLoopStart(this));
-    }
   }
   #endregion
   #region NativeUDPSocket
@@ -58,11 +62,32 @@ namespace UdpKit.Master
   /// Plain UDP listener that forwards datagrams to the master agent without encryption.
   /// </summary>
   [Serializable]
-  public class NativeUDPSocket : IDisposable, IMinimalSocket
+  public partial class NativeUDPSocket : IDisposable, IMinimalSocket
   {
     internal MasterAgent masterAgent;
     internal System.Net.Sockets.Socket socket;
     internal CancellationTokenSource cts;
+
+    public NativeUDPSocket(IPEndPoint endPoint, MasterAgent masterAgent)
+    {
+      this.masterAgent = masterAgent;
+      this.socket = Bind(endPoint);
+      this.cts = new CancellationTokenSource();
+      FSharpAsync.Start(this.loop(), FSharpOption<CancellationToken>.Some(this.cts.Token));
+    }
+
+    /// <summary>
+    /// An IPv6 endpoint is bound in dual mode, so IPv4 clients reach it too; where that is not
+    /// supported the exception lets the caller fall back to IPv4.
+    /// </summary>
+    internal static System.Net.Sockets.Socket Bind(IPEndPoint endPoint)
+    {
+      var socket = new System.Net.Sockets.Socket(endPoint.AddressFamily, SocketType.Dgram, ProtocolType.Udp);
+      if (endPoint.AddressFamily == AddressFamily.InterNetworkV6)
+        socket.DualMode = true;
+      socket.Bind(endPoint);
+      return socket;
+    }
 
     #region Implements IMinimalSocket
     UdpEndPoint ISocketEndpoint.LocalEndPoint
@@ -79,10 +104,6 @@ namespace UdpKit.Master
       this.cts.Dispose();
       this.socket.Dispose();
     }
-    internal FSharpAsync<T> loop<T>()
-    {
-      return ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<T>(new EqualityHelpers.SocketAsyncHelpers.NativeReceiveWorkflowGeneric<T>(this));
-    }
   }
   #endregion
   #region EncryptedTCPSocket
@@ -91,10 +112,16 @@ namespace UdpKit.Master
   /// endpoint and dispose through to the inner socket.
   /// </summary>
   [Serializable]
-  public class EncryptedTCPSocket : IDisposable, IMinimalSocket, ISocketContext, ISocketProtocol
+  public partial class EncryptedTCPSocket : IDisposable, IMinimalSocket, AsyncSocket.ISocketContext, ISocketProtocol
   {
-    internal ISocketContext socket;
+    internal AsyncSocket.ISocketContext socket;
     internal ServerEncryption encryption;
+
+    public EncryptedTCPSocket(ServerEncryption encryption, AsyncSocket.ISocketContext socket)
+    {
+      this.socket = socket;
+      this.encryption = encryption;
+    }
 
     #region Implements ISocketProtocol
     String ISocketProtocol.Protocol
@@ -118,13 +145,13 @@ namespace UdpKit.Master
     #region Implements ISocketReceiveContext
     FSharpAsync<Tuple<Byte[], Int32, Guid>> ISocketReceiveContext.ReceivePacket()
     {
-      return ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<Tuple<Byte[], Int32, Guid>>(new EqualityHelpers.AsyncSocketWorkflows.ReceivePacketStart(this));
+      return ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<Tuple<Byte[], Int32, Guid>>(FSharpFunc<Unit, FSharpAsync<Tuple<Byte[], Int32, Guid>>>.FromConverter(_ => FSharpAsync.AwaitTask(this.ReceivePacketAsync())));
     }
     #endregion
     #region Implements ISocketSendContext
     FSharpAsync<Int32> ISocketSendContext.SendPacket(Byte[] buffer, Int32 size, FSharpOption<Guid> identier)
     {
-      return ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<Int32>(new EqualityHelpers.AsyncSocketWorkflows.EncryptAndSend(this, buffer, size, identier));
+      return ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<Int32>(FSharpFunc<Unit, FSharpAsync<Int32>>.FromConverter(_ => FSharpAsync.AwaitTask(this.SendPacketAsync(buffer, size, identier))));
     }
     void ISocketSendContext.RemoveEncryptor(Guid id)
     {
@@ -153,20 +180,19 @@ namespace UdpKit.Master
   /// size prefix for reads and for writes.
   /// </summary>
   [Serializable]
-  public class NativeTCPSocket : IDisposable, IMinimalSocket, ISocketContext, ISocketProtocol
+  public partial class NativeTCPSocket : IDisposable, IMinimalSocket, AsyncSocket.ISocketContext, ISocketProtocol
   {
     internal System.Net.Sockets.Socket connectedTcpSocket;
     internal byte[] readFrameSize;
     internal byte[] writeFrameSize;
 
-    /// <summary>
-    /// Completes with whether the requested bytes were filled, reading in a loop because a single
-    /// receive may return fewer bytes than asked for.
-    /// </summary>
-    internal FSharpAsync<bool> ReceiveExactly(Byte[] buffer, Int32 offset, Int32 size, Int32 count)
+    public NativeTCPSocket(System.Net.Sockets.Socket connectedTcpSocket)
     {
-      return ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<bool>(new EqualityHelpers.AsyncSocketWorkflows.ReceiveExactlyWorkflow(this, buffer, offset, size, count));
+      this.connectedTcpSocket = connectedTcpSocket;
+      this.readFrameSize = new byte[2];
+      this.writeFrameSize = new byte[2];
     }
+
     #region Implements ISocketProtocol
     String ISocketProtocol.Protocol
     {
@@ -190,14 +216,14 @@ namespace UdpKit.Master
     {
       // Each packet is read as a size prefix followed by exactly that many bytes, which rebuilds
       // message boundaries on the TCP stream.
-      return ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<Tuple<Byte[], Int32, Guid>>(new EqualityHelpers.AsyncSocketWorkflows.ReadFrameSizeWorkflow(this));
+      return ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<Tuple<Byte[], Int32, Guid>>(FSharpFunc<Unit, FSharpAsync<Tuple<Byte[], Int32, Guid>>>.FromConverter(_ => FSharpAsync.AwaitTask(this.ReceiveUnsafeAsync())));
     }
     #endregion
     #region Implements ISocketSendContext
     FSharpAsync<Int32> ISocketSendContext.SendPacket(Byte[] buffer, Int32 size, FSharpOption<Guid> identifier)
     {
       // The send is checked against the buffer bounds before the frame is written.
-      return ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<Int32>(new EqualityHelpers.AsyncSocketWorkflows.BufferOverrunCheck(this, buffer, size));
+      return ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<Int32>(FSharpFunc<Unit, FSharpAsync<Int32>>.FromConverter(_ => FSharpAsync.AwaitTask(this.SendPacketAsync(buffer, size, identifier))));
     }
     /// <summary>
     /// Nothing to do, because this socket keeps no per-peer encryption state.
@@ -228,25 +254,26 @@ namespace UdpKit.Master
   /// and hands its first packet to the master agent.
   /// </summary>
   [Serializable]
-  public class NativeTCPSocketListener : IMinimalSocket
+  public partial class NativeTCPSocketListener : IMinimalSocket
   {
-    internal FSharpFunc<ISocketContext, ISocketContext> wrapper;
+    internal FSharpFunc<AsyncSocket.ISocketContext, AsyncSocket.ISocketContext> wrapper;
     internal MasterAgent masterAgent;
     internal System.Net.Sockets.Socket listenSocket;
     internal CancellationTokenSource cts;
 
-    /// <summary>
-    /// The attempts count limits how often reading the first packet is tried before the connection
-    /// is given up.
-    /// </summary>
-    internal FSharpAsync<Unit> firstPacket(ISocketContext socket, Int32 attempts)
+    public NativeTCPSocketListener(MasterAgent masterAgent, IPEndPoint endPoint, FSharpFunc<AsyncSocket.ISocketContext, AsyncSocket.ISocketContext> wrapper)
     {
-      return ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<Unit>(new EqualityHelpers.AsyncSocketWorkflows.FirstPacketWorkflow(this, socket, attempts));
+      this.wrapper = wrapper;
+      this.masterAgent = masterAgent;
+      this.listenSocket = new System.Net.Sockets.Socket(endPoint.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
+      if (endPoint.AddressFamily == AddressFamily.InterNetworkV6)
+        this.listenSocket.DualMode = true;
+      this.listenSocket.Bind(endPoint);
+      this.listenSocket.Listen(100);
+      this.cts = new CancellationTokenSource();
+      this.loop<Unit>();
     }
-    internal FSharpAsync<T> loop<T>()
-    {
-      return ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<T>(new EqualityHelpers.AsyncSocketWorkflows.AcceptLoopWorkflow<T>(this));
-    }
+
     #region Implements IMinimalSocket
     UdpEndPoint ISocketEndpoint.LocalEndPoint
     {

@@ -1,5 +1,5 @@
 using AgentWorkflows;
-using AsyncSocket;
+using static AsyncSocket;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
 using System;
@@ -24,6 +24,18 @@ namespace UdpKit.Master
         internal bool terminated;
 
         internal int initState;
+
+        public TcpClientAgentProcess(Guid peerId, AsyncSocket.ISocketContext socket, ProtocolNetworkContext protocolContext, FSharpFunc<ClientAgentMessage, Unit> post)
+        {
+            this.selfRef = new FSharpRef<TcpClientAgentProcess>(null);
+            this.post = post;
+            this.peerId = peerId;
+            this.selfRef.contents = this;
+            this.cts = new CancellationTokenSource();
+            this.initState = 1;
+            // The receive loop runs until Dispose cancels cts.
+            FSharpAsync.Start(this.tcpReceiveLoop(socket, protocolContext), FSharpOption<CancellationToken>.Some(this.cts.Token));
+        }
 
         void System.IDisposable.Dispose()
         {
@@ -70,7 +82,7 @@ namespace UdpKit.Master
             this.terminated = true;
         }
 
-        internal FSharpAsync<Unit> tcpReceiveLoop(ISocketContext socketContext, ProtocolNetworkContext protocolContext)
+        internal FSharpAsync<Unit> tcpReceiveLoop(AsyncSocket.ISocketContext socketContext, ProtocolNetworkContext protocolContext)
         {
             FSharpAsyncBuilder defaultAsyncBuilder = ExtraTopLevelOperators.DefaultAsyncBuilder;
             // Delay wraps the loop, so nothing runs until the returned async is started.

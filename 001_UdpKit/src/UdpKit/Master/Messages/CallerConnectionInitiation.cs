@@ -73,7 +73,7 @@ namespace UdpKit.Master.Messages
 
         /// <summary>
         /// A null instance orders before any non-null one; field-by-field ordering is delegated to
-        /// EqualityHelpers.
+        /// AgentWorkflows.
         /// </summary>
         public int CompareTo(CallerConnectionInitiation obj)
         {
@@ -96,7 +96,7 @@ namespace UdpKit.Master.Messages
                 }
                 else
                 {
-                    return EqualityHelpers.CallerConnectionInitiationComparer.CompareWithDefaultComparer(this, obj, null);
+                    return AgentWorkflows.CallerConnectionInitiationComparer.CompareWithDefaultComparer(this, obj, null);
                 }
             }
         }
@@ -130,7 +130,7 @@ namespace UdpKit.Master.Messages
                 }
                 else
                 {
-                    return EqualityHelpers.CallerConnectionInitiationComparer.CompareWithComparer(comp, this, obj2, null);
+                    return AgentWorkflows.CallerConnectionInitiationComparer.CompareWithComparer(comp, this, obj2, null);
                 }
             }
         }
