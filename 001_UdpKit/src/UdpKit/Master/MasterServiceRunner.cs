@@ -35,6 +35,19 @@ namespace UdpKit.Master
 		
 		
 		/// <summary>
+		/// None when no certificate is set; otherwise the server's side of the key exchange, from the
+		/// certificate with its private key.
+		/// </summary>
+		internal static FSharpOption<ServerEncryption> createEncryptor(FSharpOption<EncryptionConfiguration> encryptionConfiguration)
+		{
+			if (encryptionConfiguration == null)
+				return null;
+			var configuration = encryptionConfiguration.Value;
+			var rsaEncryptor = new PrivateCertificateRSAEncryptor(configuration.CertificatePath, configuration.Password == null ? null : configuration.Password.Value);
+			return FSharpOption<ServerEncryption>.Some(new ServerEncryption(new AgentWorkflows.MasterBindings.AesEncryptorFactory(), rsaEncryptor));
+		}
+
+		/// <summary>
 		/// Returns the startup object plus the UDP and TCP sockets, each None (null) when that
 		/// transport is disabled. Note that the tuple order is UDP then TCP.
 		/// </summary>
