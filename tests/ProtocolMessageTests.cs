@@ -10,7 +10,8 @@ public class ProtocolMessageTests
 	internal class FakeContext : IResponseContext
 	{
 		public UdpEndPoint EndPoint { get; set; }
-		public int Send(byte[] data, int length) => length;
+		public readonly List<byte[]> Sent = new List<byte[]>();
+		public int Send(byte[] data, int length) { Sent.Add(data[..length]); return length; }
 		public SocketPriority Priority => SocketPriority.LOW;
 		public string Protocol => "UDP";
 		public bool PeerToPeer => false;

@@ -214,7 +214,7 @@ namespace UdpKit
         public int CompareTo(Object obj)
         {
             var o = obj as UdpKit.Version;
-            if(obj != null)
+            if(o != null)
             {
                 return CompareTo(o);
             }

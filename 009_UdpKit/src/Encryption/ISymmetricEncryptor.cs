@@ -3,15 +3,11 @@ namespace UdpKit.Encryption
     /// <summary>
     /// Interface which contains all methods for a symetric encryptor.
     /// </summary>
-		public interface ISymmetricEncryptor
+		public interface ISymmetricEncryptor : IEncryptor
 		{
         /// <summary>
-        /// Decrypts the given buffer.
+        /// The key, as sent to the other end in the key message.
         /// </summary>
-        int Decrypt(byte[] buffer, int bufferlength);
-        /// <summary>
-        /// Encrypts the given buffer.
-        /// </summary>
-        int Encrypt(byte[] buffer, int bufferlength);
+        byte[] Key { get; }
     }
 }
