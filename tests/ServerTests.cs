@@ -1,0 +1,178 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Microsoft.FSharp.Core;
+using UdpKit;
+using UdpKit.Master;
+using UdpKit.Protocol;
+using UdpKit.Redis;
+using Xunit;
+using static MasterConfiguration;
+
+namespace UdpKit.Tests
+{
+    /// <summary>
+    /// A master on a free UDP port of this machine, over the Redis on 127.0.0.1:6379.
+    /// </summary>
+    sealed class TestMaster : IDisposable
+    {
+        public readonly int Port;
+        readonly Tuple<MasterServiceStartup, FSharpOption<UdpKit.Interfaces.Socket.IMinimalSocket>, FSharpOption<UdpKit.Interfaces.Socket.IMinimalSocket>> started;
+
+        public TestMaster(int peerTimeout = 30000)
+        {
+            using (var probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+                Port = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+            started = MasterServiceRunner.Start(
+                new MasterServiceConfiguration(true, false, false, peerTimeout, null, new IPEndPoint(IPAddress.Loopback, Port)),
+                Store, null, null);
+        }
+
+        public static ConnectionConfiguration Store => new ConnectionConfiguration(0, new[] { new DnsEndPoint("127.0.0.1", 6379) }, null);
+
+        public void Dispose() => MasterServiceRunner.Stop(started.Item1, started.Item2, started.Item3, new ManualResetEvent(false));
+    }
+
+    /// <summary>
+    /// A client that speaks the protocol by hand, so a test decides exactly what it sends and when
+    /// it goes silent.
+    /// </summary>
+    sealed class RawClient : IDisposable
+    {
+        public readonly Guid Id = Guid.NewGuid();
+        readonly Context context;
+        readonly UdpClient udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+
+        public RawClient(TestMaster master)
+        {
+            context = new Context(Id);
+            udp.Connect(IPAddress.Loopback, master.Port);
+            Send<NetworkChannelConnect>(m => m.Version = UdpKit.Version.Current.ToString());
+            Receive<NetworkChannelConnectResult>(_ => true);
+        }
+
+        public T Send<T>(Action<T> fill) where T : Message
+        {
+            var message = context.CreateMessage<T>();
+            fill(message);
+            var buffer = new byte[2048];
+            udp.Send(buffer, context.WriteMessage(message, buffer));
+            return message;
+        }
+
+        /// <summary>
+        /// The first message of type T that matches, or null after the wait. With keepAlive the
+        /// client sends PeerKeepAlive while it waits, as a live client does.
+        /// </summary>
+        public T Receive<T>(Func<T, bool> match, int milliseconds = 5000, bool keepAlive = false) where T : Message
+        {
+            var deadline = DateTime.UtcNow.AddMilliseconds(milliseconds);
+            while (DateTime.UtcNow < deadline)
+            {
+                if (keepAlive)
+                    Send<PeerKeepAlive>(_ => { });
+                var receive = udp.ReceiveAsync();
+                if (!receive.Wait(200))
+                    continue;
+                var data = receive.Result.Buffer;
+                if (context.ParseMessage(data, data.Length) is T message && match(message))
+                    return message;
+            }
+            return null;
+        }
+
+        public void RegisterPeer(Guid group)
+        {
+            Send<PeerConnect>(m => m.UserFullName = "peer");
+            var register = Send<PeerGroupRegister>(m => m.GroupId = group);
+            // The Ack comes once the peer listens on the group's channel.
+            Receive<Ack>(a => a.Query == register.MessageId);
+        }
+
+        public Query RegisterHost(Guid group, ulong session)
+        {
+            var register = Send<HostRegister>(m =>
+            {
+                m.Host = new UdpSession(Id, 0, new byte[0], "host", OnlineState.Online, "app", "1.0");
+                m.DeviceToken = new DeviceToken();
+                m.SessionNumber = session;
+            });
+            if (Receive<Ack>(a => a.Query == register.MessageId, 2000) == null)
+                return null;
+            return Send<HostGroupRegister>(m => m.GroupId = group);
+        }
+
+        public void Dispose() => udp.Dispose();
+    }
+
+    public class ServerTests
+    {
+        static bool SeesHost(RawClient peer, Guid host, bool keepAlive = false) =>
+            peer.Receive<HostInfo>(m => m.Host.Id == host, 5000, keepAlive) != null;
+
+        [Fact]
+        public void HostThatDisconnectsIsReportedToThePeer()
+        {
+            var group = Guid.NewGuid();
+            using (var master = new TestMaster())
+            using (var peer = new RawClient(master))
+            using (var host = new RawClient(master))
+            {
+                peer.RegisterPeer(group);
+                Assert.NotNull(host.RegisterHost(group, (ulong)DateTime.UtcNow.Ticks));
+                Assert.True(SeesHost(peer, host.Id));
+                host.Send<PeerDisconnect>(_ => { });
+                Assert.NotNull(peer.Receive<HostDisconnected>(m => m.DisconnectedHostId == host.Id));
+            }
+        }
+
+        [Fact]
+        public void HostThatGoesSilentIsRemovedAfterThePeerTimeout()
+        {
+            var group = Guid.NewGuid();
+            using (var master = new TestMaster(peerTimeout: 1500))
+            using (var peer = new RawClient(master))
+            using (var host = new RawClient(master))
+            {
+                peer.RegisterPeer(group);
+                Assert.NotNull(host.RegisterHost(group, (ulong)DateTime.UtcNow.Ticks));
+                Assert.True(SeesHost(peer, host.Id, keepAlive: true));
+                Assert.NotNull(peer.Receive<HostDisconnected>(m => m.DisconnectedHostId == host.Id, 6000, keepAlive: true));
+                using (var store = new ClientConnection(TestMaster.Store))
+                    Assert.Null(store.HostPersistence.FindHost(host.Id));
+            }
+        }
+
+        [Fact]
+        public void HostRegisteringWithAnOlderSessionIsRefused()
+        {
+            var group = Guid.NewGuid();
+            var session = DateTime.UtcNow.Ticks;
+            using (var master = new TestMaster())
+            using (var host = new RawClient(master))
+            using (var store = new ClientConnection(TestMaster.Store))
+            {
+                Assert.True(store.HostPersistence.LockSession(session, host.Id).Success);
+                Assert.Null(host.RegisterHost(group, (ulong)(session - 1)));
+                Assert.NotNull(host.RegisterHost(group, (ulong)(session + 1)));
+            }
+        }
+
+        [Fact]
+        public void HostOnOneMasterIsSeenByAPeerOnAnotherSharingTheStore()
+        {
+            var group = Guid.NewGuid();
+            using (var first = new TestMaster())
+            using (var second = new TestMaster())
+            using (var peer = new RawClient(first))
+            using (var host = new RawClient(second))
+            {
+                peer.RegisterPeer(group);
+                Assert.NotNull(host.RegisterHost(group, (ulong)DateTime.UtcNow.Ticks));
+                Assert.True(SeesHost(peer, host.Id));
+            }
+        }
+    }
+}
