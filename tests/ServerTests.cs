@@ -44,6 +44,7 @@ namespace UdpKit.Tests
         public readonly Guid Id = Guid.NewGuid();
         readonly Context context;
         readonly UdpClient udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+        System.Threading.Tasks.Task<UdpReceiveResult> pending;
 
         public RawClient(TestMaster master)
         {
@@ -73,10 +74,11 @@ namespace UdpKit.Tests
             {
                 if (keepAlive)
                     Send<PeerKeepAlive>(_ => { });
-                var receive = udp.ReceiveAsync();
-                if (!receive.Wait(200))
+                pending = pending ?? udp.ReceiveAsync();
+                if (!pending.Wait(500))
                     continue;
-                var data = receive.Result.Buffer;
+                var data = pending.Result.Buffer;
+                pending = null;
                 if (context.ParseMessage(data, data.Length) is T message && match(message))
                     return message;
             }

@@ -59,18 +59,20 @@ namespace Bootstrap
             using (SentryReporting.InitializeSentry)
             {
                 var started = MasterServiceRunner.Start(service, store, encryption, pushChannel == null ? null : FSharpOption<string>.Some(pushChannel));
-                var stopped = new ManualResetEvent(false);
-                Action<PosixSignalContext> stop = context =>
+                // A signal only wakes this thread, so a second Ctrl-C or SIGTERM cannot stop twice.
+                var signalled = new ManualResetEvent(false);
+                Action<PosixSignalContext> onSignal = context =>
                 {
                     context.Cancel = true;
-                    UdpLog.Info("Stopping the master server");
-                    MasterServiceRunner.Stop(started.Item1, started.Item2, started.Item3, stopped);
+                    signalled.Set();
                 };
-                using (PosixSignalRegistration.Create(PosixSignal.SIGINT, stop))
-                using (PosixSignalRegistration.Create(PosixSignal.SIGTERM, stop))
+                using (PosixSignalRegistration.Create(PosixSignal.SIGINT, onSignal))
+                using (PosixSignalRegistration.Create(PosixSignal.SIGTERM, onSignal))
                 {
-                    stopped.WaitOne();
+                    signalled.WaitOne();
                 }
+                UdpLog.Info("Stopping the master server");
+                MasterServiceRunner.Stop(started.Item1, started.Item2, started.Item3, signalled);
             }
             return 0;
         }

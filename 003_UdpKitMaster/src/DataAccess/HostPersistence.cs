@@ -346,10 +346,9 @@ namespace UdpKit.Master.DataAccess
                 FSharpOption<Host> some = op;
                 Host host = some.Value;
 
-                self.AddHost(addHost, addGroup, hostUpdater.Invoke(host));
-                // This returns the host as it was found, before hostUpdater was applied, not the
-                // stored updated one.
-                return FSharpOption<Host>.Some(host);
+                Host updated = hostUpdater.Invoke(host);
+                self.AddHost(addHost, addGroup, updated);
+                return FSharpOption<Host>.Some(updated);
             }
             else
             {

@@ -36,6 +36,10 @@ namespace UdpKit.Master {
         try {
           part1 = await FSharpAsync.StartAsTask(AsyncSocket.ReceiveFromAsync(socket, buffer, remoteEndpoint, null, null), null, null);
         }
+        catch (System.Net.Sockets.SocketException ex) when (ex.SocketErrorCode == System.Net.Sockets.SocketError.OperationAborted) {
+          // A receive pending when the socket is closed ends this way.
+          part1 = -1;
+        }
         catch (ObjectDisposedException) {
           // A disposed socket means the socket was closed; -1 ends the loop below.
           part1 = -1;

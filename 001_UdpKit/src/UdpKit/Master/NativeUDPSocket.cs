@@ -28,6 +28,10 @@ namespace UdpKit.Master {
           // ReceiveFromAsync fills remoteEndpoint with the sender's address.
           part1 = await FSharpAsync.StartAsTask(AsyncSocket.ReceiveFromAsync(socket, buffer, remoteEndpoint, null, null), null, null);
         }
+        catch (System.Net.Sockets.SocketException ex) when (ex.SocketErrorCode == System.Net.Sockets.SocketError.OperationAborted) {
+          // A receive pending when the socket is closed ends this way.
+          part1 = -1;
+        }
         catch (ObjectDisposedException) {
           // Disposal means the socket was closed; -1 ends the loop below.
           part1 = -1;
