@@ -316,64 +316,16 @@ public static partial class AsyncSocket
     /// </summary>
     public static FSharpAsync<int> SendToAsync(Socket socket, byte[] buffer, EndPoint remoteEndPoint, [OptionalArgument] FSharpOption<int> offset, [OptionalArgument] FSharpOption<int> count)
     {
-        return FSharpAsync.FromBeginEnd<int>(CreateSendToBegin<object>(socket, remoteEndPoint, buffer, Operators.DefaultArg(offset, 0), Operators.DefaultArg(count, buffer.Length)), new SendToEnd(socket), null);
+        return FSharpAsync.FromBeginEnd<int>(CreateSendToBegin<object>(socket, remoteEndPoint, buffer, Operators.DefaultArg(offset, 0), Operators.DefaultArg(count, buffer.Length)), FSharpFunc<IAsyncResult, int>.FromConverter(socket.EndSendTo), null);
     }
 
     public static FSharpAsync<int> AsyncReceive(Socket socket, byte[] buffer, [OptionalArgument] FSharpOption<int> offset, [OptionalArgument] FSharpOption<int> count)
     {
-        return FSharpAsync.FromBeginEnd<int>(CreateReceiveBegin<object>(socket, buffer, Operators.DefaultArg(offset, 0), Operators.DefaultArg(count, buffer.Length)), new ReceiveEnd(socket), null);
+        return FSharpAsync.FromBeginEnd<int>(CreateReceiveBegin<object>(socket, buffer, Operators.DefaultArg(offset, 0), Operators.DefaultArg(count, buffer.Length)), FSharpFunc<IAsyncResult, int>.FromConverter(socket.EndReceive), null);
     }
 
     public static FSharpAsync<int> AsyncSend(Socket socket, byte[] buffer, [OptionalArgument] FSharpOption<int> offset, [OptionalArgument] FSharpOption<int> count)
     {
-        return FSharpAsync.FromBeginEnd<int>(CreateSendBegin<object>(socket, buffer, Operators.DefaultArg(offset, 0), Operators.DefaultArg(count, buffer.Length)), new SendEnd(socket), null);
-    }
-
-    [Serializable]
-    internal sealed class SendToEnd : FSharpFunc<IAsyncResult, int>
-    {
-        public Socket socket;
-
-        internal SendToEnd(Socket socket)
-        {
-            this.socket = socket;
-        }
-
-        public override int Invoke(IAsyncResult asyncResult)
-        {
-            return socket.EndSendTo(asyncResult);
-        }
-    }
-
-    [Serializable]
-    internal sealed class ReceiveEnd : FSharpFunc<IAsyncResult, int>
-    {
-        public Socket socket;
-
-        internal ReceiveEnd(Socket socket)
-        {
-            this.socket = socket;
-        }
-
-        public override int Invoke(IAsyncResult asyncResult)
-        {
-            return socket.EndReceive(asyncResult);
-        }
-    }
-
-    [Serializable]
-    internal sealed class SendEnd : FSharpFunc<IAsyncResult, int>
-    {
-        public Socket socket;
-
-        internal SendEnd(Socket socket)
-        {
-            this.socket = socket;
-        }
-
-        public override int Invoke(IAsyncResult asyncResult)
-        {
-            return socket.EndSend(asyncResult);
-        }
+        return FSharpAsync.FromBeginEnd<int>(CreateSendBegin<object>(socket, buffer, Operators.DefaultArg(offset, 0), Operators.DefaultArg(count, buffer.Length)), FSharpFunc<IAsyncResult, int>.FromConverter(socket.EndSend), null);
     }
 }
