@@ -1,0 +1,72 @@
+using System;
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using UdpKit;
+using UdpKit.Protocol;
+using udpkit.zeus.healthcheck;
+using Xunit;
+
+public class ClientSocketTests
+{
+	// The health check's own platform, as the program builds its sockets.
+	static UdpSocket NewSocket(Guid peerId)
+	{
+		return new UdpSocket(new MinimalDotNetPlatform(false), new UserDetails("client test", peerId), HealthCheckVersion.Current);
+	}
+
+	static ApplicationEvent WaitFor(UdpSocket socket, ApplicationEventType type)
+	{
+		var clock = Stopwatch.StartNew();
+		while (clock.ElapsedMilliseconds < 5000)
+		{
+			if (socket.Poll(out ApplicationEvent ev) && ev.Type == type)
+			{
+				return ev;
+			}
+		}
+		throw new TimeoutException($"no {type} event");
+	}
+
+	[Fact]
+	public void StartRaisesStartupDoneWithTheBoundPort()
+	{
+		var socket = NewSocket(Guid.NewGuid());
+		socket.Start(new UdpEndPoint(UdpIPv4Address.Any, 0), null);
+		var done = (StartDoneEvent)WaitFor(socket, ApplicationEventType.SocketStartupDone);
+		Assert.NotEqual(0, done.EndPoint.Port);
+		socket.Close();
+		Assert.True(socket.shutdownEvent.WaitOne(5000));
+	}
+
+	[Fact]
+	public void StartOnAPortInUseRaisesStartupFailed()
+	{
+		using var taken = new UdpClient(new IPEndPoint(IPAddress.Any, 0));
+		var port = (ushort)((IPEndPoint)taken.Client.LocalEndPoint).Port;
+		var socket = NewSocket(Guid.NewGuid());
+		socket.Start(new UdpEndPoint(UdpIPv4Address.Any, port), null);
+		WaitFor(socket, ApplicationEventType.SocketStartupFailed);
+	}
+
+	[Fact]
+	public void MasterConnectSendsANetworkChannelConnectToTheMaster()
+	{
+		using var master = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+		master.Client.ReceiveTimeout = 5000;
+		var peerId = Guid.NewGuid();
+		var socket = NewSocket(peerId);
+		socket.Start(new UdpEndPoint(UdpIPv4Address.Any, 0), null);
+		WaitFor(socket, ApplicationEventType.SocketStartupDone);
+
+		var port = (ushort)((IPEndPoint)master.Client.LocalEndPoint).Port;
+		socket.MasterServerConnect(new UdpEndPoint(UdpIPv4Address.Parse("127.0.0.1"), port), new[] { Guid.NewGuid() }, false);
+		IPEndPoint from = null;
+		var packet = master.Receive(ref from);
+
+		var connect = Assert.IsType<NetworkChannelConnect>(new Context(Guid.NewGuid()).ParseMessage(packet, packet.Length));
+		Assert.Equal(peerId, connect.PeerId);
+		Assert.Equal(UdpKit.Version.Current.ToString(), connect.Version);
+		socket.Close();
+	}
+}
