@@ -49,24 +49,49 @@ public class ClientSocketTests
 		WaitFor(socket, ApplicationEventType.SocketStartupFailed);
 	}
 
+	static NetworkChannelConnect ReceiveConnect(UdpClient master)
+	{
+		IPEndPoint from = null;
+		var packet = master.Receive(ref from);
+		return Assert.IsType<NetworkChannelConnect>(new Context(Guid.NewGuid()).ParseMessage(packet, packet.Length));
+	}
+
+	static UdpSocket ConnectToSilentMaster(Guid peerId, UdpClient master)
+	{
+		master.Client.ReceiveTimeout = 5000;
+		var socket = NewSocket(peerId);
+		socket.Start(new UdpEndPoint(UdpIPv4Address.Any, 0), null);
+		WaitFor(socket, ApplicationEventType.SocketStartupDone);
+		var port = (ushort)((IPEndPoint)master.Client.LocalEndPoint).Port;
+		socket.MasterServerConnect(new UdpEndPoint(UdpIPv4Address.Parse("127.0.0.1"), port), new[] { Guid.NewGuid() }, false);
+		return socket;
+	}
+
 	[Fact]
 	public void MasterConnectSendsANetworkChannelConnectToTheMaster()
 	{
 		using var master = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
-		master.Client.ReceiveTimeout = 5000;
 		var peerId = Guid.NewGuid();
-		var socket = NewSocket(peerId);
-		socket.Start(new UdpEndPoint(UdpIPv4Address.Any, 0), null);
-		WaitFor(socket, ApplicationEventType.SocketStartupDone);
+		var socket = ConnectToSilentMaster(peerId, master);
 
-		var port = (ushort)((IPEndPoint)master.Client.LocalEndPoint).Port;
-		socket.MasterServerConnect(new UdpEndPoint(UdpIPv4Address.Parse("127.0.0.1"), port), new[] { Guid.NewGuid() }, false);
-		IPEndPoint from = null;
-		var packet = master.Receive(ref from);
-
-		var connect = Assert.IsType<NetworkChannelConnect>(new Context(Guid.NewGuid()).ParseMessage(packet, packet.Length));
+		var connect = ReceiveConnect(master);
 		Assert.Equal(peerId, connect.PeerId);
 		Assert.Equal(UdpKit.Version.Current.ToString(), connect.Version);
+		socket.Close();
+	}
+
+	[Fact]
+	public void AnUnansweredConnectIsResentAndTheClientKeepsWaiting()
+	{
+		using var master = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+		var socket = ConnectToSilentMaster(Guid.NewGuid(), master);
+
+		var first = ReceiveConnect(master);
+		Assert.Equal(first.MessageId, ReceiveConnect(master).MessageId);
+		while (socket.Poll(out ApplicationEvent ev))
+		{
+			Assert.NotEqual(ApplicationEventType.MasterServerDisconnected, ev.Type);
+		}
 		socket.Close();
 	}
 }

@@ -241,12 +241,12 @@ namespace UdpKit.Protocol
 
         public bool IsTimedOut(uint now)
         {
-            return now - sendTime >= timeoutMs;
+            return (int)(now - sendTime) >= timeoutMs;
         }
 
         public bool ShouldResend(uint now)
         {
-            return Resend && now - sendTime >= resendMs * ((1u << Math.Min(Attempts, 16)) - 1);
+            return Resend && (int)(now - sendTime) >= resendMs * ((1u << Math.Min(Attempts, 16)) - 1);
         }
 
         public bool SendTo(UdpEndPoint endPoint)
