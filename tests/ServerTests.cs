@@ -21,13 +21,13 @@ namespace UdpKit.Tests
         public readonly int Port;
         readonly Tuple<MasterServiceStartup, FSharpOption<UdpKit.Interfaces.Socket.IMinimalSocket>, FSharpOption<UdpKit.Interfaces.Socket.IMinimalSocket>> started;
 
-        public TestMaster(int peerTimeout = 30000)
+        public TestMaster(int peerTimeout = 30000, string pushChannel = null)
         {
             using (var probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
                 Port = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
             started = MasterServiceRunner.Start(
                 new MasterServiceConfiguration(true, false, false, peerTimeout, null, new IPEndPoint(IPAddress.Loopback, Port)),
-                Store, null, null);
+                Store, null, pushChannel == null ? null : FSharpOption<string>.Some(pushChannel));
         }
 
         public static ConnectionConfiguration Store => new ConnectionConfiguration(0, new[] { new DnsEndPoint("127.0.0.1", 6379) }, null);

@@ -487,7 +487,7 @@ internal static partial class ClientAgentLoop{
                 || payload is UdpKit.Protocol.GetHostList
                 || payload is UdpKit.Protocol.CallerInitiate
                 || payload is UdpKit.Protocol.AddICECandidate
-                || payload is UdpKit.Protocol.EndSession
+                || (payload is UdpKit.Protocol.EndSession && !(payload is UdpKit.Protocol.CancelIncomingSession))
                 || payload is UdpKit.Protocol.RelayClientError) {
               // These messages belong to the peer role. Before any PeerConnect has been seen they
               // are logged and dropped, not queued.
@@ -506,7 +506,8 @@ internal static partial class ClientAgentLoop{
                 || payload is UdpKit.Protocol.DeviceTokenRegister
                 || payload is UdpKit.Protocol.UnregisterDevice
                 || payload is UdpKit.Protocol.HostGroupRegister
-                || payload is UdpKit.Protocol.CalleeAccept) {
+                || payload is UdpKit.Protocol.CalleeAccept
+                || payload is UdpKit.Protocol.CancelIncomingSession) {
               // These messages belong to the host role. Before any HostRegister has been seen they
               // are logged and dropped.
               global::Microsoft.FSharp.Core.FSharpOption<UdpKit.Master.HostAgent> runningHost = this.this0.hostAgent;

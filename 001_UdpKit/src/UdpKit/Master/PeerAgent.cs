@@ -304,8 +304,8 @@ namespace UdpKit.Master
 
         /// <summary>
         /// The cancel always reaches the remote peer's channel when the host exists. A push cancel
-        /// is added only when the host is Online and push is available. The Ack is sent even when
-        /// the host is not found.
+        /// is added when push is available and a push went out for this call session. The Ack is
+        /// sent even when the host is not found.
         /// </summary>
         internal void processCancelOutGoingSession(UdpKit.Protocol.CancelOutgoingSession cancelSessionMessage)
         {
@@ -328,10 +328,9 @@ namespace UdpKit.Master
                 FSharpOption<Host> fSharpOption2 = fSharpOption;
                 Host v = fSharpOption2.Value;
                 bool flag = peerAgent.pushAvailable(v);
-                UdpSession updSession = peerAgent.getUpdSession(v);
-                bool flag2;
-                OnlineState onlineState = updSession.OnlineState;
-                flag2 = onlineState.Equals((OnlineState)OnlineState.Online);
+                // Cancels the push that CallerInitiate sent for this session, whatever the
+                // callee's state is now.
+                bool flag2 = this.pushContext.pushLookupStore.HasNotificationBeenSent(cancelSessionMessage.CallSessionId, cancelSessionMessage.RemotePeerId);
                 if (flag && flag2)
                 {
                     UdpLog.Info("[Protocol.CancelOutgoingSession] Dispatched CallCancelNotification to PushService DeviceOS={0} DeviceToken={1}", new object[]
