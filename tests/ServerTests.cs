@@ -21,13 +21,25 @@ namespace UdpKit.Tests
         public readonly int Port;
         readonly Tuple<MasterServiceStartup, FSharpOption<UdpKit.Interfaces.Socket.IMinimalSocket>, FSharpOption<UdpKit.Interfaces.Socket.IMinimalSocket>> started;
 
-        public TestMaster(int peerTimeout = 30000)
+        /// <summary>
+        /// With tcp the master listens on TCP instead of UDP; a certificate turns encryption on.
+        /// </summary>
+        public TestMaster(int peerTimeout = 30000, bool tcp = false, string certificate = null, string password = null)
         {
-            using (var probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
-                Port = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+            if (tcp)
+            {
+                var probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                Port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+            }
+            else
+                using (var probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+                    Port = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
             started = MasterServiceRunner.Start(
-                new MasterServiceConfiguration(true, false, false, peerTimeout, null, new IPEndPoint(IPAddress.Loopback, Port)),
-                Store, null, null);
+                new MasterServiceConfiguration(!tcp, tcp, false, peerTimeout, null, new IPEndPoint(IPAddress.Loopback, Port)),
+                Store, certificate == null ? null : FSharpOption<EncryptionConfiguration>.Some(
+                    new EncryptionConfiguration(certificate, FSharpOption<string>.Some(password))), null);
         }
 
         public static ConnectionConfiguration Store => new ConnectionConfiguration(0, new[] { new DnsEndPoint("127.0.0.1", 6379) }, null);

@@ -103,7 +103,7 @@ namespace udpkit.zeus.healthcheck {
 		/// One timeout task is shared by both phases, so the whole test, registration plus waiting
 		/// for the host, is bounded by a single timeout in milliseconds, not by one per phase.
 		/// </summary>
-		private static async Task<bool> RunTestAsync(string publickey, UdpEndPoint server, int timeout, bool allowIPv6) {
+		internal static async Task<bool> RunTestAsync(string publickey, UdpEndPoint server, int timeout, bool allowIPv6) {
 			var logger = LogManager.GetLogger("RunTestAsync");
 			UserDetails      peerDetails = new UserDetails("HEALTHCHECK-PEER", Guid.NewGuid());
 			UserDetails      hostDetails = new UserDetails("HEALTHCHECK-HOST", Guid.NewGuid());
