@@ -702,12 +702,20 @@ namespace UdpKit {
         void OnEvent_Call_SendEnd(SessionSendEndEvent ev) {
             if (masterClient != null) {
                 masterClient.EndSession(ev.CallSessionId, ev.RemotePeerId, ev.Reason);
+            } else if (peerClient.LanCalls.Remove(ev.CallSessionId, out IResponseContext rctxt)) {
+                peerClient.Send<LanEndSession>(rctxt, (msg) => {
+                    msg.CallSessionId = ev.CallSessionId;
+                    msg.RemotePeerId = ev.RemotePeerId;
+                    msg.Reason = ev.Reason;
+                });
             }
         }
 
 		void OnEventAccept(SessionAcceptEvent ev) {
 			if (masterClient != null) {
 				masterClient.Accept(ev.CallSessionId, ev.RemotePeerId, ev.SDP);
+			} else if (peerClient.LanCalls.TryGetValue(ev.CallSessionId, out IResponseContext rctxt)) {
+				LanAccept(ev.CallSessionId, ev.RemotePeerId, ev.SDP, rctxt);
 			}
 		}
 
@@ -1049,6 +1057,8 @@ namespace UdpKit {
 			private readonly IEventRaiser<UdpKitEvent> UdpKitEventRaiser;
             IUnsolicatedEndpoints UnsolicatedEndpoints;
 			Guid PeerId;
+			// The remote peer's context of each LAN call, by call session id.
+			internal readonly Dictionary<Guid, IResponseContext> LanCalls = new Dictionary<Guid, IResponseContext>();
 
             public PeerClient(Guid peerId, UdpConfig config, IEventRaiser<ApplicationEvent> applicationEventRaiser, IEventRaiser<UdpKitEvent> udpKitEventRaiser, Protocol.IProtocolMessager client, IUnsolicatedEndpoints unsolicatedEndpoints)
             : base(client) {
@@ -1070,12 +1080,19 @@ namespace UdpKit {
 			}
 
 			private void OnLanCalleeAccept(Protocol.LanCalleeAccept lanCalleeAccept) {
+				LanCalls[lanCalleeAccept.CallSessionId] = lanCalleeAccept.Sender;
+				UdpKitEventRaiser.Raise(new SessionAcceptedEvent {
+					CallSessionId = lanCalleeAccept.CallSessionId,
+					RemotePeerId = lanCalleeAccept.PeerId,
+					SDP = lanCalleeAccept.SDP.String
+				});
 			}
 
 			void OnLanCallerInitiate(Protocol.LanCallerInitiate lanCallerInitiate) {
+				LanCalls[lanCallerInitiate.CallSessionId] = lanCallerInitiate.Sender;
 				ApplicationEventRaiser.Raise(new SessionConnectRequestEvent {
 					CallSessionId = lanCallerInitiate.CallSessionId,
-					RemotePeerId = lanCallerInitiate.RemotePeerId,
+					RemotePeerId = lanCallerInitiate.PeerId,
 					Token = lanCallerInitiate.Token,
 					RemoteSDP = lanCallerInitiate.SDP.String,
 					lanContext = lanCallerInitiate.Sender
@@ -1083,6 +1100,12 @@ namespace UdpKit {
 			}
 
 			private void OnLanSessionCancel(Protocol.LanEndSession evt) {
+				LanCalls.Remove(evt.CallSessionId);
+				UdpKitEventRaiser.Raise(new SessionTerminatedEvent {
+					CallSessionId = evt.CallSessionId,
+					RemotePeerId = evt.PeerId,
+					Reason = evt.Reason
+				});
 			}
 		}
 	}
