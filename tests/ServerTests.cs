@@ -3,11 +3,13 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 using Microsoft.FSharp.Core;
 using UdpKit;
 using UdpKit.Master;
 using UdpKit.Protocol;
 using UdpKit.Redis;
+using udpkit.zeus.healthcheck;
 using Xunit;
 using static MasterConfiguration;
 
@@ -126,6 +128,28 @@ namespace UdpKit.Tests
         static bool SeesHost(RawClient peer, Guid host, bool keepAlive = false) =>
             peer.Receive<HostInfo>(m => m.Host.Id == host, 5000, keepAlive) != null;
 
+        static async Task Register(HealthCheckClient client, UdpEndPoint server, Guid[] groups)
+        {
+            await client.StartSocketAsync();
+            await client.ConnectToMasterAsync(server, groups, null);
+        }
+
+        [Fact]
+        public void HealthCheckJobPeerSeesTheHostOfItsGroup()
+        {
+            var groups = new[] { Guid.NewGuid() };
+            var hostDetails = new UserDetails("host", Guid.NewGuid());
+            using (var master = new TestMaster())
+            using (var peer = new HealthCheckClient(new UserDetails("peer", Guid.NewGuid()), false))
+            using (var host = new HealthCheckClient(hostDetails, false))
+            {
+                var server = new UdpEndPoint(UdpIPv4Address.Parse("127.0.0.1"), (ushort)master.Port);
+                Assert.True(Task.WhenAll(Register(peer, server, groups), Register(host, server, groups)).Wait(10000));
+                host.RegisterHost(hostDetails.FullName);
+                Assert.True(peer.WaitForHostUpdateAsync(hostDetails.PeerId).Wait(10000));
+            }
+        }
+
         [Fact]
         public void HostThatDisconnectsIsReportedToThePeer()
         {
@@ -156,6 +180,33 @@ namespace UdpKit.Tests
                 Assert.NotNull(peer.Receive<HostDisconnected>(m => m.DisconnectedHostId == host.Id, 6000, keepAlive: true));
                 using (var store = new ClientConnection(TestMaster.Store))
                     Assert.Null(store.HostPersistence.FindHost(host.Id));
+            }
+        }
+
+        [Fact]
+        public void CallSignalingPassesBetweenCallerAndHost()
+        {
+            var group = Guid.NewGuid();
+            var call = Guid.NewGuid();
+            using (var master = new TestMaster())
+            using (var caller = new RawClient(master))
+            using (var host = new RawClient(master))
+            {
+                caller.RegisterPeer(group);
+                host.RegisterPeer(group);
+                Assert.NotNull(host.RegisterHost(group, (ulong)DateTime.UtcNow.Ticks));
+                caller.Send<CallerInitiate>(m => { m.CallSessionId = call; m.RemotePeerId = host.Id; m.SDP = new SDP("offer"); m.Token = new byte[0]; m.ApplicationVersion = "1.0"; });
+                var initiate = host.Receive<CallerInitiate>(m => m.CallSessionId == call);
+                Assert.Equal(caller.Id, initiate.RemotePeerId);
+                Assert.Equal("offer", initiate.SDP.String);
+                host.Send<CalleeAccept>(m => { m.CallSessionId = call; m.RemotePeerId = caller.Id; m.SDP = new SDP("answer"); });
+                var accept = caller.Receive<CalleeAccept>(m => m.CallSessionId == call);
+                Assert.Equal(host.Id, accept.RemotePeerId);
+                Assert.Equal("answer", accept.SDP.String);
+                caller.Send<AddICECandidate>(m => { m.CallSessionId = call; m.RemotePeerId = host.Id; m.SDPMid = "0"; m.SDPMlineIndex = 1; m.ICECandidate = "candidate"; });
+                var candidate = host.Receive<AddICECandidate>(m => m.CallSessionId == call);
+                Assert.Equal(caller.Id, candidate.RemotePeerId);
+                Assert.Equal("candidate", candidate.ICECandidate);
             }
         }
 
