@@ -4,6 +4,8 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using Microsoft.FSharp.Core;
 using UdpKit;
 using UdpKit.Master;
@@ -23,13 +25,13 @@ namespace UdpKit.Tests
         public readonly int Port;
         readonly Tuple<MasterServiceStartup, FSharpOption<UdpKit.Interfaces.Socket.IMinimalSocket>, FSharpOption<UdpKit.Interfaces.Socket.IMinimalSocket>> started;
 
-        public TestMaster(int peerTimeout = 30000)
+        public TestMaster(int peerTimeout = 30000, FSharpOption<EncryptionConfiguration> encryption = null)
         {
             using (var probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
                 Port = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
             started = MasterServiceRunner.Start(
                 new MasterServiceConfiguration(true, false, false, peerTimeout, null, new IPEndPoint(IPAddress.Loopback, Port)),
-                Store, null, null);
+                Store, encryption, null);
         }
 
         public static ConnectionConfiguration Store => new ConnectionConfiguration(0, new[] { new DnsEndPoint("127.0.0.1", 6379) }, null);
@@ -116,23 +118,37 @@ namespace UdpKit.Tests
         static bool SeesHost(RawClient peer, Guid host, bool keepAlive = false) =>
             peer.Receive<HostInfo>(m => m.Host.Id == host, 5000, keepAlive) != null;
 
-        static async Task Register(HealthCheckClient client, UdpEndPoint server, Guid[] groups)
+        static async Task Register(HealthCheckClient client, UdpEndPoint server, Guid[] groups, string publicKey)
         {
             await client.StartSocketAsync();
-            await client.ConnectToMasterAsync(server, groups, null);
+            await client.ConnectToMasterAsync(server, groups, publicKey);
         }
 
-        [Fact]
-        public void HealthCheckJobPeerSeesTheHostOfItsGroup()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void HealthCheckJobPeerSeesTheHostOfItsGroup(bool encrypted)
         {
             var groups = new[] { Guid.NewGuid() };
             var hostDetails = new UserDetails("host", Guid.NewGuid());
-            using (var master = new TestMaster())
+            string publicKey = null;
+            FSharpOption<EncryptionConfiguration> encryption = null;
+            if (encrypted)
+            {
+                // A self-signed certificate: the master gets it with its private key, the clients its public key.
+                var request = new CertificateRequest("CN=master", RSA.Create(2048), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+                var certificate = request.CreateSelfSigned(DateTimeOffset.UtcNow, DateTimeOffset.UtcNow.AddDays(1));
+                var path = System.IO.Path.GetTempFileName();
+                System.IO.File.WriteAllBytes(path, certificate.Export(X509ContentType.Pkcs12, "secret"));
+                publicKey = Convert.ToBase64String(certificate.GetRSAPublicKey().ExportSubjectPublicKeyInfo());
+                encryption = FSharpOption<EncryptionConfiguration>.Some(new EncryptionConfiguration(path, FSharpOption<string>.Some("secret")));
+            }
+            using (var master = new TestMaster(encryption: encryption))
             using (var peer = new HealthCheckClient(new UserDetails("peer", Guid.NewGuid()), false))
             using (var host = new HealthCheckClient(hostDetails, false))
             {
                 var server = new UdpEndPoint(UdpIPv4Address.Parse("127.0.0.1"), (ushort)master.Port);
-                Assert.True(Task.WhenAll(Register(peer, server, groups), Register(host, server, groups)).Wait(10000));
+                Assert.True(Task.WhenAll(Register(peer, server, groups, publicKey), Register(host, server, groups, publicKey)).Wait(10000));
                 host.RegisterHost(hostDetails.FullName);
                 Assert.True(peer.WaitForHostUpdateAsync(hostDetails.PeerId).Wait(10000));
             }
