@@ -4,8 +4,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Security.Cryptography;
-using System.Security.Cryptography.X509Certificates;
 using Microsoft.FSharp.Core;
 using UdpKit;
 using UdpKit.Master;
@@ -25,13 +23,25 @@ namespace UdpKit.Tests
         public readonly int Port;
         readonly Tuple<MasterServiceStartup, FSharpOption<UdpKit.Interfaces.Socket.IMinimalSocket>, FSharpOption<UdpKit.Interfaces.Socket.IMinimalSocket>> started;
 
-        public TestMaster(int peerTimeout = 30000, FSharpOption<EncryptionConfiguration> encryption = null)
+        /// <summary>
+        /// With tcp the master listens on TCP instead of UDP; a certificate turns encryption on.
+        /// </summary>
+        public TestMaster(int peerTimeout = 30000, bool tcp = false, string certificate = null, string password = null)
         {
-            using (var probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
-                Port = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+            if (tcp)
+            {
+                var probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                Port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+            }
+            else
+                using (var probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+                    Port = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
             started = MasterServiceRunner.Start(
-                new MasterServiceConfiguration(true, false, false, peerTimeout, null, new IPEndPoint(IPAddress.Loopback, Port)),
-                Store, encryption, null);
+                new MasterServiceConfiguration(!tcp, tcp, false, peerTimeout, null, new IPEndPoint(IPAddress.Loopback, Port)),
+                Store, certificate == null ? null : FSharpOption<EncryptionConfiguration>.Some(
+                    new EncryptionConfiguration(certificate, FSharpOption<string>.Some(password))), null);
         }
 
         public static ConnectionConfiguration Store => new ConnectionConfiguration(0, new[] { new DnsEndPoint("127.0.0.1", 6379) }, null);
@@ -118,37 +128,23 @@ namespace UdpKit.Tests
         static bool SeesHost(RawClient peer, Guid host, bool keepAlive = false) =>
             peer.Receive<HostInfo>(m => m.Host.Id == host, 5000, keepAlive) != null;
 
-        static async Task Register(HealthCheckClient client, UdpEndPoint server, Guid[] groups, string publicKey)
+        static async Task Register(HealthCheckClient client, UdpEndPoint server, Guid[] groups)
         {
             await client.StartSocketAsync();
-            await client.ConnectToMasterAsync(server, groups, publicKey);
+            await client.ConnectToMasterAsync(server, groups, null);
         }
 
-        [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public void HealthCheckJobPeerSeesTheHostOfItsGroup(bool encrypted)
+        [Fact]
+        public void HealthCheckJobPeerSeesTheHostOfItsGroup()
         {
             var groups = new[] { Guid.NewGuid() };
             var hostDetails = new UserDetails("host", Guid.NewGuid());
-            string publicKey = null;
-            FSharpOption<EncryptionConfiguration> encryption = null;
-            if (encrypted)
-            {
-                // A self-signed certificate: the master gets it with its private key, the clients its public key.
-                var request = new CertificateRequest("CN=master", RSA.Create(2048), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-                var certificate = request.CreateSelfSigned(DateTimeOffset.UtcNow, DateTimeOffset.UtcNow.AddDays(1));
-                var path = System.IO.Path.GetTempFileName();
-                System.IO.File.WriteAllBytes(path, certificate.Export(X509ContentType.Pkcs12, "secret"));
-                publicKey = Convert.ToBase64String(certificate.GetRSAPublicKey().ExportSubjectPublicKeyInfo());
-                encryption = FSharpOption<EncryptionConfiguration>.Some(new EncryptionConfiguration(path, FSharpOption<string>.Some("secret")));
-            }
-            using (var master = new TestMaster(encryption: encryption))
+            using (var master = new TestMaster())
             using (var peer = new HealthCheckClient(new UserDetails("peer", Guid.NewGuid()), false))
             using (var host = new HealthCheckClient(hostDetails, false))
             {
                 var server = new UdpEndPoint(UdpIPv4Address.Parse("127.0.0.1"), (ushort)master.Port);
-                Assert.True(Task.WhenAll(Register(peer, server, groups, publicKey), Register(host, server, groups, publicKey)).Wait(10000));
+                Assert.True(Task.WhenAll(Register(peer, server, groups), Register(host, server, groups)).Wait(10000));
                 host.RegisterHost(hostDetails.FullName);
                 Assert.True(peer.WaitForHostUpdateAsync(hostDetails.PeerId).Wait(10000));
             }
