@@ -186,15 +186,20 @@ namespace UdpKit.Tests
 
 		bool OwnsToken(DeviceToken token)
 		{
+			var host = f.Store.HostPersistence.FindHost(f.HostId);
+			return host != null && host.Value.DeviceOS == token.OS && f.Store.HostPersistence.IsHostDeviceTokenCurrentOwner.Invoke(host.Value);
+		}
+
+		static bool Eventually(Func<bool> condition)
+		{
 			var clock = Stopwatch.StartNew();
-			while (clock.ElapsedMilliseconds < 5000)
+			while (!condition())
 			{
-				var host = f.Store.HostPersistence.FindHost(f.HostId);
-				if (host != null && host.Value.DeviceOS == token.OS && f.Store.HostPersistence.IsHostDeviceTokenCurrentOwner.Invoke(host.Value))
-					return true;
+				if (clock.ElapsedMilliseconds > 5000)
+					return false;
 				Thread.Sleep(50);
 			}
-			return false;
+			return true;
 		}
 
 		static DeviceToken NewToken() => new DeviceToken(DeviceToken.DeviceOS.iOS, Guid.NewGuid().ToByteArray());
@@ -204,10 +209,9 @@ namespace UdpKit.Tests
 		{
 			var token = NewToken();
 			f.Host.MasterClient.SetDeviceToken(token);
-			Assert.True(OwnsToken(token));
+			Assert.True(Eventually(() => OwnsToken(token)));
 			f.Host.MasterClient.UnregisterDevice();
-			Thread.Sleep(1000);
-			Assert.False(OwnsToken(token));
+			Assert.True(Eventually(() => !OwnsToken(token)));
 		}
 
 		[Fact]
@@ -215,7 +219,7 @@ namespace UdpKit.Tests
 		{
 			var token = NewToken();
 			f.Host.MasterClient.SetDeviceToken(token);
-			Assert.True(OwnsToken(token));
+			Assert.True(Eventually(() => OwnsToken(token)));
 			// Away on iOS: pushed although not Online, so the cancel must follow too.
 			SetStatus(OnlineState.Away, f.Caller);
 			while (f.Pushed.TryTake(out _)) { }
