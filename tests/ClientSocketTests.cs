@@ -15,10 +15,10 @@ public class ClientSocketTests
 		return new UdpSocket(new MinimalDotNetPlatform(false), new UserDetails("client test", peerId), HealthCheckVersion.Current);
 	}
 
-	static ApplicationEvent WaitFor(UdpSocket socket, ApplicationEventType type)
+	internal static ApplicationEvent WaitFor(UdpSocket socket, ApplicationEventType type, int milliseconds = 5000)
 	{
 		var clock = Stopwatch.StartNew();
-		while (clock.ElapsedMilliseconds < 5000)
+		while (clock.ElapsedMilliseconds < milliseconds)
 		{
 			if (socket.Poll(out ApplicationEvent ev) && ev.Type == type)
 			{

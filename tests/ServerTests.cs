@@ -44,6 +44,8 @@ namespace UdpKit.Tests
                     new EncryptionConfiguration(certificate, FSharpOption<string>.Some(password))), null);
         }
 
+        public MasterAgent Agent => started.Item1.masterAgent;
+
         public static ConnectionConfiguration Store => new ConnectionConfiguration(0, new[] { new DnsEndPoint("127.0.0.1", 6379) }, null);
 
         public void Dispose() => MasterServiceRunner.Stop(started.Item1, started.Item2, started.Item3, new ManualResetEvent(false));

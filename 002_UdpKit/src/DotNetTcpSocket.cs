@@ -44,11 +44,12 @@ namespace UdpKit {
     private async Task InitializeAsync(UdpEndPoint remoteEndpoint) {
       try {
         RemoteEndPoint = remoteEndpoint;
-        var endpoint = UdpEndPoint.ConvertEndPoint(remoteEndpoint, false);
+        var endpoint = UdpEndPoint.ConvertEndPoint(remoteEndpoint, true);
         UdpLog.Info($"[{nameof(DotNetTcpSocket)}]:Connect to {endpoint}");
 
-        // An IPv6 client, so the remote address is converted before connecting.
+        // An IPv6 client, so an IPv4 remote address is converted to its IPv4-mapped form before connecting.
         tcpClient = new TcpClient(AddressFamily.InterNetworkV6);
+        tcpClient.Client.DualMode = true;
         await tcpClient.ConnectAsync(endpoint.Address, endpoint.Port);
         netStream = tcpClient.GetStream();
         connected = true;
