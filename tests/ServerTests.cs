@@ -24,9 +24,10 @@ namespace UdpKit.Tests
         readonly Tuple<MasterServiceStartup, FSharpOption<UdpKit.Interfaces.Socket.IMinimalSocket>, FSharpOption<UdpKit.Interfaces.Socket.IMinimalSocket>> started;
 
         /// <summary>
-        /// With tcp the master listens on TCP instead of UDP; a certificate turns encryption on.
+        /// With tcp the master listens on TCP instead of UDP; a certificate turns encryption on;
+        /// a push channel turns push on.
         /// </summary>
-        public TestMaster(int peerTimeout = 30000, bool tcp = false, string certificate = null, string password = null)
+        public TestMaster(int peerTimeout = 30000, bool tcp = false, string certificate = null, string password = null, string pushChannel = null)
         {
             if (tcp)
             {
@@ -41,7 +42,8 @@ namespace UdpKit.Tests
             started = MasterServiceRunner.Start(
                 new MasterServiceConfiguration(!tcp, tcp, false, peerTimeout, null, new IPEndPoint(IPAddress.Loopback, Port)),
                 Store, certificate == null ? null : FSharpOption<EncryptionConfiguration>.Some(
-                    new EncryptionConfiguration(certificate, FSharpOption<string>.Some(password))), null);
+                    new EncryptionConfiguration(certificate, FSharpOption<string>.Some(password))),
+                pushChannel == null ? null : FSharpOption<string>.Some(pushChannel));
         }
 
         public MasterAgent Agent => started.Item1.masterAgent;
