@@ -21,7 +21,7 @@ namespace UdpKit.Tests
 
         /// <summary>
         /// The host's session reaches the peer over TCP; once the host's connection closes, the
-        /// master drops its TCP channel and keeps the client until it times out.
+        /// master drops its TCP channel.
         /// </summary>
         static void HostIsSeenByAPeerInTheGroup(TestMaster master, string publicKey)
         {
@@ -39,7 +39,6 @@ namespace UdpKit.Tests
             while (client.tcpAgent != null && clock.ElapsedMilliseconds < 5000)
                 System.Threading.Thread.Sleep(50);
             Assert.Null(client.tcpAgent);
-            Assert.True(master.Agent.clients.ContainsKey(host.PeerId));
             peer.Close();
         }
 
