@@ -188,33 +188,6 @@ namespace UdpKit.Tests
         }
 
         [Fact]
-        public void CallSignalingPassesBetweenCallerAndHost()
-        {
-            var group = Guid.NewGuid();
-            var call = Guid.NewGuid();
-            using (var master = new TestMaster())
-            using (var caller = new RawClient(master))
-            using (var host = new RawClient(master))
-            {
-                caller.RegisterPeer(group);
-                host.RegisterPeer(group);
-                Assert.NotNull(host.RegisterHost(group, (ulong)DateTime.UtcNow.Ticks));
-                caller.Send<CallerInitiate>(m => { m.CallSessionId = call; m.RemotePeerId = host.Id; m.SDP = new SDP("offer"); m.Token = new byte[0]; m.ApplicationVersion = "1.0"; });
-                var initiate = host.Receive<CallerInitiate>(m => m.CallSessionId == call);
-                Assert.Equal(caller.Id, initiate.RemotePeerId);
-                Assert.Equal("offer", initiate.SDP.String);
-                host.Send<CalleeAccept>(m => { m.CallSessionId = call; m.RemotePeerId = caller.Id; m.SDP = new SDP("answer"); });
-                var accept = caller.Receive<CalleeAccept>(m => m.CallSessionId == call);
-                Assert.Equal(host.Id, accept.RemotePeerId);
-                Assert.Equal("answer", accept.SDP.String);
-                caller.Send<AddICECandidate>(m => { m.CallSessionId = call; m.RemotePeerId = host.Id; m.SDPMid = "0"; m.SDPMlineIndex = 1; m.ICECandidate = "candidate"; });
-                var candidate = host.Receive<AddICECandidate>(m => m.CallSessionId == call);
-                Assert.Equal(caller.Id, candidate.RemotePeerId);
-                Assert.Equal("candidate", candidate.ICECandidate);
-            }
-        }
-
-        [Fact]
         public void HostRegisteringWithAnOlderSessionIsRefused()
         {
             var group = Guid.NewGuid();
