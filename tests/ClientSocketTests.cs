@@ -56,37 +56,21 @@ public class ClientSocketTests
 		return Assert.IsType<NetworkChannelConnect>(new Context(Guid.NewGuid()).ParseMessage(packet, packet.Length));
 	}
 
-	static UdpSocket ConnectToSilentMaster(Guid peerId, UdpClient master)
+	[Fact]
+	public void AnUnansweredConnectIsResentAndTheClientKeepsWaiting()
 	{
+		using var master = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
 		master.Client.ReceiveTimeout = 5000;
+		var peerId = Guid.NewGuid();
 		var socket = NewSocket(peerId);
 		socket.Start(new UdpEndPoint(UdpIPv4Address.Any, 0), null);
 		WaitFor(socket, ApplicationEventType.SocketStartupDone);
 		var port = (ushort)((IPEndPoint)master.Client.LocalEndPoint).Port;
 		socket.MasterServerConnect(new UdpEndPoint(UdpIPv4Address.Parse("127.0.0.1"), port), new[] { Guid.NewGuid() }, false);
-		return socket;
-	}
-
-	[Fact]
-	public void MasterConnectSendsANetworkChannelConnectToTheMaster()
-	{
-		using var master = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
-		var peerId = Guid.NewGuid();
-		var socket = ConnectToSilentMaster(peerId, master);
-
-		var connect = ReceiveConnect(master);
-		Assert.Equal(peerId, connect.PeerId);
-		Assert.Equal(UdpKit.Version.Current.ToString(), connect.Version);
-		socket.Close();
-	}
-
-	[Fact]
-	public void AnUnansweredConnectIsResentAndTheClientKeepsWaiting()
-	{
-		using var master = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
-		var socket = ConnectToSilentMaster(Guid.NewGuid(), master);
 
 		var first = ReceiveConnect(master);
+		Assert.Equal(peerId, first.PeerId);
+		Assert.Equal(UdpKit.Version.Current.ToString(), first.Version);
 		Assert.Equal(first.MessageId, ReceiveConnect(master).MessageId);
 		while (socket.Poll(out ApplicationEvent ev))
 		{

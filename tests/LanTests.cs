@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 using UdpKit;
@@ -7,6 +6,7 @@ using UdpKit.Interfaces;
 using UdpKit.Interfaces.Socket;
 using udpkit.zeus.healthcheck;
 using Xunit;
+using static ClientSocketTests;
 
 public class LanTests
 {
@@ -33,19 +33,6 @@ public class LanTests
 		socket.Start(new UdpEndPoint(UdpIPv4Address.Any, 0), null);
 		WaitFor(socket, ApplicationEventType.SocketStartupDone);
 		return socket;
-	}
-
-	static ApplicationEvent WaitFor(UdpSocket socket, ApplicationEventType type, int timeoutMs = 5000)
-	{
-		var clock = Stopwatch.StartNew();
-		while (clock.ElapsedMilliseconds < timeoutMs)
-		{
-			if (socket.Poll(out ApplicationEvent ev) && ev.Type == type)
-			{
-				return ev;
-			}
-		}
-		throw new TimeoutException($"no {type} event");
 	}
 
 	static ushort FreeUdpPort()

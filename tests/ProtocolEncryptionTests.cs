@@ -1,29 +1,19 @@
 using System;
-using System.Collections.Generic;
-using System.IO;
-using System.Security.Cryptography;
-using System.Security.Cryptography.X509Certificates;
 using UdpKit;
 using UdpKit.Encryption;
+using UdpKit.Tests;
+using udpkit.zeus.healthcheck;
 using Xunit;
 
 public class ProtocolEncryptionTests
 {
-	class AesFactory : ISymmetricEncryptorFactory
-	{
-		public ISymmetricEncryptor Create() => new AES256();
-		public ISymmetricEncryptor Create(byte[] key) => new AES256(key);
-	}
+	// The health check's AES factory, as its platform hands it to the socket.
+	static readonly ISymmetricEncryptorFactory Aes = new MinimalDotNetPlatform(false).EncryptorFactory;
 
 	static (string publicKey, ServerEncryption server) MakeServer()
 	{
-		using var rsa = RSA.Create(2048);
-		var cert = new CertificateRequest("CN=master", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1).CreateSelfSigned(DateTimeOffset.Now, DateTimeOffset.Now.AddDays(1));
-		var path = Path.GetTempFileName();
-		File.WriteAllBytes(path, cert.Export(X509ContentType.Pkcs12, "pw"));
-		var server = new ServerEncryption(new AesFactory(), new PrivateCertificateRSAEncryptor(path, "pw"));
-		File.Delete(path);
-		return (Convert.ToBase64String(cert.PublicKey.ExportSubjectPublicKeyInfo()), server);
+		using var certificate = new TestCertificate();
+		return (certificate.PublicKey, new ServerEncryption(Aes, new PrivateCertificateRSAEncryptor(certificate.Path, TestCertificate.Password)));
 	}
 
 	static byte[] Read(ServerEncryption server, byte[] packet, out Guid id) => server.Decrypt((byte[])packet.Clone(), packet.Length, out id);
@@ -34,7 +24,7 @@ public class ProtocolEncryptionTests
 		var (publicKey, server) = MakeServer();
 		var (_, stranger) = MakeServer();
 		var peer = Guid.NewGuid();
-		var client = new ClientEncryption(new AesFactory(), peer);
+		var client = new ClientEncryption(Aes, peer);
 		client.Enable(publicKey);
 		var wire = new ProtocolMessageTests.FakeContext();
 		var packet = new byte[] { 0xFF, 1, 2, 3 };

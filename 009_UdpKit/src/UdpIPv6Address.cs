@@ -14,12 +14,10 @@ namespace UdpKit
 
 		public UdpIPv6Address(byte[] bytes)
 		{
-			if (bytes == null || bytes.Length != 16)
-				throw new ArgumentException("An IPv6 address has 16 bytes", "bytes");
-			this.bytes = (byte[])bytes.Clone();
+			this.bytes = bytes;
 		}
 
-		public byte[] Bytes => (byte[])bytes.Clone();
+		public byte[] Bytes => bytes;
 
 		public bool IsIPv4Mapped => bytes.Take(10).All(b => b == 0) && bytes[10] == 0xFF && bytes[11] == 0xFF;
 

@@ -10,7 +10,3 @@ namespace UdpKit
 		}
 	}
 }
-
-namespace UdpKit.Utils
-{
-}

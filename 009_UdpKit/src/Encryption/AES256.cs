@@ -40,10 +40,6 @@ namespace UdpKit.Encryption
 
         public byte[] Decrypt(byte[] buffer, int length)
         {
-            if (length < NonceSize + TagSize)
-            {
-                throw new CryptographicException($"Encrypted packet too short ({length} bytes)");
-            }
             var output = new byte[length - NonceSize - TagSize];
             lock (aes)
             {

@@ -23,7 +23,7 @@ namespace UdpKit.Encryption
 
         protected PublicCertificateRSAEncryptor(RSA rsa)
         {
-            this.rsa = rsa ?? throw new CryptographicException("The certificate has no RSA key");
+            this.rsa = rsa;
         }
 
         public byte[] Encrypt(byte[] buffer, int length)

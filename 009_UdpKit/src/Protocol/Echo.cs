@@ -1,4 +1,5 @@
 using UdpKit;
+using UdpKit.Platform;
 
 namespace UdpKit.Protocol {
   /// <summary>

@@ -227,7 +227,6 @@ namespace UdpKit.Protocol
         public int Attempts { get; private set; }
         public bool IsFirstAttempt => Attempts == 1;
         public virtual bool IsUnique => false;
-        public virtual bool Resend => true;
 
         public void IterateAttempts()
         {
@@ -246,7 +245,7 @@ namespace UdpKit.Protocol
 
         public bool ShouldResend(uint now)
         {
-            return Resend && (int)(now - sendTime) >= resendMs * ((1u << Math.Min(Attempts, 16)) - 1);
+            return (int)(now - sendTime) >= resendMs * ((1u << Math.Min(Attempts, 16)) - 1);
         }
 
         public bool SendTo(UdpEndPoint endPoint)
