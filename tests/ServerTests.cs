@@ -1,9 +1,7 @@
 using System;
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
-using System.Threading.Tasks;
 using Microsoft.FSharp.Core;
 using UdpKit;
 using UdpKit.Master;
@@ -132,25 +130,13 @@ namespace UdpKit.Tests
         static bool SeesHost(RawClient peer, Guid host, bool keepAlive = false) =>
             peer.Receive<HostInfo>(m => m.Host.Id == host, 5000, keepAlive) != null;
 
-        static async Task Register(HealthCheckClient client, UdpEndPoint server, Guid[] groups)
-        {
-            await client.StartSocketAsync();
-            await client.ConnectToMasterAsync(server, groups, null);
-        }
-
         [Fact]
         public void HealthCheckJobPeerSeesTheHostOfItsGroup()
         {
-            var groups = new[] { Guid.NewGuid() };
-            var hostDetails = new UserDetails("host", Guid.NewGuid());
             using (var master = new TestMaster())
-            using (var peer = new HealthCheckClient(new UserDetails("peer", Guid.NewGuid()), false))
-            using (var host = new HealthCheckClient(hostDetails, false))
             {
                 var server = new UdpEndPoint(UdpIPv4Address.Parse("127.0.0.1"), (ushort)master.Port);
-                Assert.True(Task.WhenAll(Register(peer, server, groups), Register(host, server, groups)).Wait(10000));
-                host.RegisterHost(hostDetails.FullName);
-                Assert.True(peer.WaitForHostUpdateAsync(hostDetails.PeerId).Wait(10000));
+                Assert.True(Program.RunTestAsync(null, server, 20000, false).Result);
             }
         }
 
