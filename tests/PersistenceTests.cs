@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
 using System.Net;
+using System.Threading.Tasks;
+using Microsoft.FSharp.Core;
 using StackExchange.Redis.Extensions.Core;
 using UdpKit.PubSub;
 using UdpKit;
@@ -15,19 +17,36 @@ public class PersistenceTests
     internal static ClientConnection Connect() =>
         new ClientConnection(new ConnectionConfiguration(0, new[] { new DnsEndPoint("127.0.0.1", 6379) }, null));
 
-    static Host NewHost() =>
-        new Host(Guid.NewGuid(), 42, new PeerGroups(), OnlineState.Online, DeviceToken.DeviceOS.Unknown, null, "name", "app", "1.0", new byte[] { 7 });
+    static Host NewHost(PeerGroups groups) =>
+        new Host(Guid.NewGuid(), 42, groups, OnlineState.Online, DeviceToken.DeviceOS.Unknown, null, "name", "app", "1.0", new byte[] { 7 });
 
     static readonly byte[] Token = Guid.NewGuid().ToByteArray();
+
+    [Fact]
+    public void HostIsStoredAndListedByItsGroup()
+    {
+        var store = Connect().HostPersistence;
+        Guid group = Guid.NewGuid();
+        Host host = NewHost(new PeerGroups().Add(group));
+        store.LockSession(1, host.Id);
+        store.AddHost(1, host);
+
+        Assert.Equal(new[] { host }, store.GetHostList.Invoke(new[] { group }));
+        Assert.Contains(host.Id, store.AllHosts());
+        Assert.Contains(group, store.AllGroups());
+    }
 
     [Fact]
     public void NewerSessionTakesTheLockAndTheOlderCannotWrite()
     {
         var store = Connect().HostPersistence;
-        Host host = NewHost();
+        Host host = NewHost(new PeerGroups());
         Assert.True(store.LockSession(100, host.Id).Success);
         Assert.True(store.LockSession(200, host.Id).Success);
 
+        var older = store.LockSession(100, host.Id);
+        Assert.False(older.Success);
+        Assert.Equal(200, older.ExistingSession.Value);
         var error = Assert.Throws<HostPersistenceError>(() => store.AddHost(100, host));
         Assert.Contains(host.Id.ToString(), error.Message);
         store.AddHost(200, host);
@@ -35,10 +54,38 @@ public class PersistenceTests
     }
 
     [Fact]
+    public void DeviceTokenIsRegisteredOwnedAndUnregistered()
+    {
+        var store = Connect().HostPersistence;
+        Host host = NewHost(new PeerGroups());
+        store.LockSession(1, host.Id);
+        store.AddHost(1, host);
+        store.RegisterDevice(1).Invoke(host.Id).Invoke(new DeviceToken(DeviceToken.DeviceOS.Android, Token));
+        Host registered = store.FindHost(host.Id).Value;
+        Assert.True(store.IsHostDeviceTokenCurrentOwner.Invoke(registered));
+
+        store.UnregisterDevice(1).Invoke(host.Id);
+        Assert.Null(store.FindHost(host.Id).Value.DeviceToken);
+        Assert.False(store.IsHostDeviceTokenCurrentOwner.Invoke(registered));
+    }
+
+    [Fact]
+    public void PushNotificationIsRecordedOncePerCallSession()
+    {
+        var push = Connect().PushPersistence;
+        Guid call = Guid.NewGuid(), callee = Guid.NewGuid();
+        Assert.False(push.HasNotificationBeenSent(call, callee));
+        Assert.True(push.NotificationSent(call, callee));
+        Assert.True(push.HasNotificationBeenSent(call, callee));
+        Assert.False(push.NotificationSent(call, callee));
+        Assert.False(push.HasNotificationBeenSent(Guid.NewGuid(), callee));
+    }
+
+    [Fact]
     public void RegisteringATokenAgainKeepsTheHostAndAnotherHostReplacesIt()
     {
         var store = Connect().HostPersistence;
-        Host first = NewHost(), second = NewHost();
+        Host first = NewHost(new PeerGroups()), second = NewHost(new PeerGroups());
         var token = new DeviceToken(DeviceToken.DeviceOS.iOS, Guid.NewGuid().ToByteArray());
         foreach (Host host in new[] { first, second })
         {
@@ -66,7 +113,7 @@ public class PersistenceTests
     [Fact]
     public void RecordsPrintTheirFieldsButNotThePassword()
     {
-        Assert.Contains("Name = \"name\"", NewHost().ToString());
+        Assert.Contains("Name = \"name\"", NewHost(new PeerGroups()).ToString());
         string text = new ConnectionConfiguration(3, new[] { new DnsEndPoint("localhost", 6379) }, "secret").ToString();
         Assert.Contains("Database = 3", text);
         Assert.DoesNotContain("secret", text);
@@ -85,6 +132,21 @@ public class PersistenceTests
         Assert.Null(Environment.GetEnvironmentVariable("SENTRY_DSN"));
         Assert.NotNull(SentryReporting.InitializeSentry);
         SentryReporting.LogAndReportError("summary", "detail {0}", 1);
+    }
+
+    [Fact]
+    public async Task EventPublishedOnOneConnectionIsReceivedDecodedOnAnother()
+    {
+        SerializationSurrogateBuilder.BuildSerializers();
+        EventQueueListener<EventQueueMessage> listener = ((EventQueue<EventQueueMessage>)Connect().EventQueue).ConnectAsSubscriber();
+        EventQueueBroadcaster<EventQueueMessage> publisher = ((EventQueue<EventQueueMessage>)Connect().EventQueue).ConnectAsPublisher();
+        string channel = ChannelBuilder.PeerChannel(Guid.NewGuid());
+        var received = new TaskCompletionSource<EventQueueMessage>();
+        listener.Subscribe(channel, FuncConvert.FromAction<string, EventQueueMessage>((_, message) => received.TrySetResult(message)));
+
+        var sent = EventQueueMessage.NewPushCallNotification(new PushCallNotification("app", DeviceToken.DeviceOS.iOS, Token, "caller", Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid(), null, "sdp", null));
+        publisher.Publish(channel, sent);
+        Assert.Equal(sent, await received.Task.WaitAsync(TimeSpan.FromSeconds(5)));
     }
 
     [Fact]
