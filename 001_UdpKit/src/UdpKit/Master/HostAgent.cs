@@ -104,7 +104,7 @@ namespace UdpKit.Master
         }
 
         /// <summary>
-        /// Maps an online state to the event group members receive. Background becomes
+        /// Maps an online state to the event group members receive. OnlineDisconnected becomes
         /// HostUpdated only when the host can still be woken by push; without a usable token it is
         /// announced as a disconnect, the same as Offline. Every other state is an update.
         /// </summary>
@@ -112,7 +112,7 @@ namespace UdpKit.Master
         {
             switch (newStatus)
             {
-                case OnlineState.Background:
+                case OnlineState.OnlineDisconnected:
 
                     return this.hostSupportsBackgroundNotifications(host)
                         ? EventQueueMessage.NewHostUpdated(new HostUpdated(host.Id))
@@ -443,7 +443,7 @@ namespace UdpKit.Master
                 var host = hostOption.Value;
 
                 OnlineState newState;
-                // Hosts reachable by push are kept with the state Background so members
+                // Hosts reachable by push are kept with the state OnlineDisconnected so members
                 // can still call them; others are deleted outright.
                 if (@this.hostSupportsBackgroundNotifications(host))
                 {
@@ -452,9 +452,9 @@ namespace UdpKit.Master
 
                     // The record is rebuilt from the one just read, so LastSeen, groups and token
                     // are kept unchanged and only the state differs.
-                    @this.hostPersistence.UpdateHost(sessionNumber).Invoke(new Host(host.Id, host.LastSeen, host.Groups, OnlineState.Background, host.DeviceOS, host.DeviceToken, host.Name, host.ApplicationId, host.ApplicationVersion, host.ProtocolToken));
+                    @this.hostPersistence.UpdateHost(sessionNumber).Invoke(new Host(host.Id, host.LastSeen, host.Groups, OnlineState.OnlineDisconnected, host.DeviceOS, host.DeviceToken, host.Name, host.ApplicationId, host.ApplicationVersion, host.ProtocolToken));
 
-                    newState = OnlineState.Background;
+                    newState = OnlineState.OnlineDisconnected;
                 }
                 else
                 {
