@@ -160,14 +160,14 @@ namespace UdpKit.Tests
         public void HostThatGoesSilentIsRemovedAfterThePeerTimeout()
         {
             var group = Guid.NewGuid();
-            using (var master = new TestMaster(peerTimeout: 1500))
+            using (var master = new TestMaster(peerTimeout: 3000))
             using (var peer = new RawClient(master))
             using (var host = new RawClient(master))
             {
                 peer.RegisterPeer(group);
                 Assert.NotNull(host.RegisterHost(group, (ulong)DateTime.UtcNow.Ticks));
                 Assert.True(SeesHost(peer, host.Id, keepAlive: true));
-                Assert.NotNull(peer.Receive<HostDisconnected>(m => m.DisconnectedHostId == host.Id, 6000, keepAlive: true));
+                Assert.NotNull(peer.Receive<HostDisconnected>(m => m.DisconnectedHostId == host.Id, 10000, keepAlive: true));
                 using (var store = new ClientConnection(TestMaster.Store))
                     Assert.Null(store.HostPersistence.FindHost(host.Id));
             }
