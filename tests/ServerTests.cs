@@ -117,7 +117,7 @@ namespace UdpKit.Tests
                 m.DeviceToken = new DeviceToken();
                 m.SessionNumber = session;
             });
-            if (Receive<Ack>(a => a.Query == register.MessageId, 2000) == null)
+            if (Receive<Ack>(a => a.Query == register.MessageId) == null)
                 return null;
             return Send<HostGroupRegister>(m => m.GroupId = group);
         }
