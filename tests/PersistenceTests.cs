@@ -32,6 +32,7 @@ public class PersistenceTests
         store.AddHost(1, host);
 
         Assert.Equal(new[] { host }, store.GetHostList.Invoke(new[] { group }));
+        Assert.Single(new[] { host, store.FindHost(host.Id).Value }.Distinct());
         Assert.Contains(host.Id, store.AllHosts());
         Assert.Contains(group, store.AllGroups());
     }

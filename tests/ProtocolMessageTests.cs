@@ -124,6 +124,17 @@ public class ProtocolMessageTests
 	}
 
 	[Fact]
+	public void VersionsCompareWithOrWithoutAnAppName()
+	{
+		var unnamed = new VersionBase("", 3, 2, 12);
+		Assert.True(unnamed == new VersionBase("beta", 3, 2, 12));
+		Assert.False(unnamed.Equals(UdpKit.Version.Current));
+		Assert.True(unnamed.CompareTo(new VersionBase("", 3, 1, 0)) > 0);
+		Assert.Equal(0, UdpKit.Version.Current.CompareTo((object)new UdpKit.Version(3, 2, 0)));
+		Assert.Throws<InvalidOperationException>(() => UdpKit.Version.Current.CompareTo((object)new VersionBase(UdpKit.Version.appName, "", 9, 0, 0)));
+	}
+
+	[Fact]
 	public void QueryIsResentThenTimesOutUnlessAcked()
 	{
 		var resent = new List<Message>();

@@ -105,7 +105,7 @@ namespace UdpKit
 
             // A different app name, or an IVersion that is not a VersionBase, throws
             // ArgumentException.
-            if (o != null && AppName.Equals(o.AppName))
+            if (o != null && string.Equals(AppName, o.AppName))
             {
                 int major = Major.CompareTo(other.Major);
                 int minor = Minor.CompareTo(other.Minor);
@@ -134,7 +134,7 @@ namespace UdpKit
                 return false;
             }
 
-            if (AppName.Equals(o.AppName) &&
+            if (string.Equals(AppName, o.AppName) &&
                 Major.Equals(o.Major) &&
                 Minor.Equals(o.Minor) &&
                 Maintenance.Equals(o.Maintenance)) {
