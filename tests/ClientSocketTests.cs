@@ -49,6 +49,14 @@ public class ClientSocketTests
 		WaitFor(socket, ApplicationEventType.SocketStartupFailed);
 	}
 
+	[Fact]
+	public void ASessionWhoseVersionDoesNotParseIsNotStored()
+	{
+		var user = new UserSession("host", HealthCheckVersion.Current);
+		user.UpdateDeviceSession(new UdpSession(Guid.NewGuid(), 0, new byte[0], "host", OnlineState.Online, "app", "1.0"));
+		Assert.Equal(0, user.DeviceCount);
+	}
+
 	static NetworkChannelConnect ReceiveConnect(UdpClient master)
 	{
 		IPEndPoint from = null;

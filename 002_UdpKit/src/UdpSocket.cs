@@ -568,6 +568,9 @@ namespace UdpKit {
 				if (ev.Type == UdpKitEventType.Start) {
 					OnEventStart((StartEvent)ev);
 					break;
+				} else if (ev.Type == UdpKitEventType.Close) {
+					ChangeState(UdpSocketState.Created, UdpSocketState.Shutdown);
+					break;
 				} else {
 					UdpLog.Warn("[{0}] Can not send event of type {1} before socket has started", nameof(ProcessStartEvent), ev.Type);
 				}

@@ -157,13 +157,14 @@ namespace UdpKit
             // Attempt to test the application version. If the version number is invalid, ignore it.
             try
             {
-                // Only an exception from this call matters, and it is logged; the result is
-                // discarded.
+                // Only an exception from this call matters: it is logged and the session is not
+                // stored; the result is discarded.
                 ApplicationVersion.CompareTo(session.ApplicationVersion);
             }
             catch (Exception )
             {
                 UdpLog.Error(string.Format("{0}: Ignoring Session with invalid ApplicationVersion {1} ", ApplicationVersion, session.ApplicationVersion));
+                return;
             }
 
             lock (mutex)

@@ -92,8 +92,7 @@ namespace udpkit.zeus.healthcheck {
 		private ApplicationEvent WaitForEventSynchronous(ApplicationEventType eventType) {
 			logger.Trace("Peer {0} waiting for event of type {1}", peerId, eventType);
 			ApplicationEvent result = default;
-			// The loop ends only when the socket stops delivering events; the last event, possibly
-			// of another type, is then returned.
+			// The loop ends only when the socket stops delivering events, and the wait then fails.
 			while (socket.TryWaitForEvent(out result)) {
 				if (result.Type == eventType) {
 					logger.Trace("Peer {0} received event of type {1}; done waiting", peerId, eventType);
@@ -102,7 +101,7 @@ namespace udpkit.zeus.healthcheck {
 				logger.Trace("Peer {0} received event of type {1}; still waiting for event of type {2}", peerId, result.Type, eventType);
 			}
 			logger.Trace("Peer {0} unexpectedly exiting wait for event of type {1}", peerId, eventType);
-			return result;
+			throw new InvalidOperationException($"Socket stopped before an event of type {eventType}");
 		}
 
 		#endregion

@@ -127,14 +127,18 @@ namespace udpkit.zeus.healthcheck {
 
 					// if WhenAny yields the timeout task, we have timed out:
 					if (await Task.WhenAny(peerAndHostRegistrationsCompleteTask, timeoutTask) != timeoutTask) {
-						// registrations completed successfully; host must now register itself:
+						// registrations completed; a failed one rethrows here, else host must now register itself:
+						await peerAndHostRegistrationsCompleteTask;
 						logger.Trace("Peer registrations completed (task: {0})", nameof(peerAndHostRegistrationsCompleteTask));
 						// The host is announced only after the peer is connected to the master
 						// server, so the peer is in the group when the update is sent.
 						hostClient.RegisterHost(hostDetails.FullName);
 
-						// peer must receive an update indicating the host has been placed in a session:
-						if (await Task.WhenAny(peerClient.WaitForHostUpdateAsync(hostDetails.PeerId), timeoutTask) != timeoutTask) {
+						// peer must receive an update indicating the host has been placed in a session;
+						// a wait that ended in an exception rethrows it here:
+						Task hostUpdateTask = peerClient.WaitForHostUpdateAsync(hostDetails.PeerId);
+						if (await Task.WhenAny(hostUpdateTask, timeoutTask) != timeoutTask) {
+							await hostUpdateTask;
 							logger.Trace("{0} returning true", nameof(RunTestAsync));
 							return true;
 						}
