@@ -2,6 +2,7 @@ using System;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
 using UdpKit;
 using UdpKit.Master;
@@ -153,6 +154,21 @@ namespace UdpKit.Tests
                 Assert.True(SeesHost(peer, host.Id));
                 host.Send<PeerDisconnect>(_ => { });
                 Assert.NotNull(peer.Receive<HostDisconnected>(m => m.DisconnectedHostId == host.Id));
+            }
+        }
+
+        [Fact]
+        public void ClientReadsNoMoreOfItsInboxAfterShutdown()
+        {
+            var group = Guid.NewGuid();
+            using (var master = new TestMaster())
+            using (var client = new RawClient(master))
+            {
+                client.RegisterPeer(group);
+                Assert.NotNull(client.RegisterHost(group, (ulong)DateTime.UtcNow.Ticks));
+                var shutdown = master.Agent.clients[client.Id].PostAndTryAsyncReply(new AgentWorkflows.MasterAgentAsync.ShutdownMessageFactory(), FSharpOption<int>.Some(30000));
+                Assert.True(FSharpAsync.RunSynchronously(shutdown, null, null).Value);
+                Assert.Null(client.Receive<PeerKeepAliveAck>(_ => true, 2000, keepAlive: true));
             }
         }
 

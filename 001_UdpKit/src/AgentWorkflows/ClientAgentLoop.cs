@@ -437,8 +437,7 @@ internal static partial class ClientAgentLoop{
               global::UdpKit.UdpLog.Info("[ClientAgent] NetworkChannelConnect Peer {0} {1} {2}", this.this0.peerId, this.this0.context.EndPoint, this.this0.context.Protocol);
               this.this0.processChannelConnect(this.inbox, channelConnect);
               this.this0.context = newContext;
-              global::System.DateTime now = global::System.DateTime.UtcNow;
-              handled = ClientAgentLoop.RunLoop(this.@this, this.timeoutMilliseconds, this.inbox, now.Ticks);
+              handled = global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
             }
             else if (payload is UdpKit.Protocol.PeerConnect peerConnect) {
               global::Microsoft.FSharp.Core.FSharpOption<UdpKit.Master.PeerAgent> existingPeer = this.this0.peerAgent;
@@ -453,8 +452,7 @@ internal static partial class ClientAgentLoop{
                 peer.Post.Invoke(UdpKit.Master.PeerAgentMessage.NewProtocolMessage(peerConnect));
                 this.this0.peerAgent = global::Microsoft.FSharp.Core.FSharpOption<UdpKit.Master.PeerAgent>.Some(peer);
                 this.this0.context = newContext;
-                global::System.DateTime now = global::System.DateTime.UtcNow;
-                handled = ClientAgentLoop.RunLoop(this.@this, this.timeoutMilliseconds, this.inbox, now.Ticks);
+                handled = global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
               }
               else {
                 UdpKit.Master.PeerAgent peer = existingPeer.Value;
@@ -473,8 +471,7 @@ internal static partial class ClientAgentLoop{
                 host.Post.Invoke(UdpKit.Master.HostAgentMessage.NewProtocolMessage(hostRegister));
                 this.this0.hostAgent = global::Microsoft.FSharp.Core.FSharpOption<UdpKit.Master.HostAgent>.Some(host);
                 this.this0.context = newContext;
-                global::System.DateTime now = global::System.DateTime.UtcNow;
-                handled = ClientAgentLoop.RunLoop(this.@this, this.timeoutMilliseconds, this.inbox, now.Ticks);
+                handled = global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
               }
               else {
                 UdpKit.Master.HostAgent host = existingHost.Value;

@@ -210,10 +210,10 @@ namespace UdpKit.Master
                 //we unsubscribe the channel prior to subscribing again.
                 eventListener.Unsubscribe(ChannelBuilder.PeerChannel(this.peerId));
 
-                // Checks this.session, not the incoming SessionNumber, against the server clock; a
-                // value more than one day either side of now is only reported and does not stop
-                // the lock attempt.
-                this.checkLockValueHeuristic(registerMessage.PeerId, this.session);
+                // Checks the incoming SessionNumber, the value about to be locked, against the
+                // server clock; a value more than one day either side of now is only reported and
+                // does not stop the lock attempt.
+                this.checkLockValueHeuristic(registerMessage.PeerId, (long) registerMessage.SessionNumber);
                 //attempt to lock this host to this session
 
                 var result = this.hostPersistence.LockSession((long) registerMessage.SessionNumber, registerMessage.PeerId);
