@@ -208,14 +208,14 @@ internal static partial class PeerAgentWorkflows
                         // The name is stored after processPeerConnect returns, so code inside that
                         // call still sees the earlier username.
                         this0.username = peerConnect.UserFullName;
-                        step = PeerAgentWorkflows.RunAgentLoop(@this, inbox, null);
+                        step = ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
                     }
                     else if (content is PeerGroupRegister groupRegister)
                     {
                         // The id returned by the sign-up goes to the front of the list.
                         // Registering the same group twice keeps both entries.
                         this0.groups = FSharpList<Guid>.Cons(this0.processGroupRegister(inbox, groupRegister), this0.groups);
-                        step = PeerAgentWorkflows.RunAgentLoop(@this, inbox, null);
+                        step = ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
                     }
                     else if (content is GetHostList hostListRequest)
                     {
