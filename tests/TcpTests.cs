@@ -36,9 +36,12 @@ namespace UdpKit.Tests
             Assert.NotNull(client.tcpAgent);
             host.Close();
             var clock = Stopwatch.StartNew();
-            while (client.tcpAgent != null && clock.ElapsedMilliseconds < 5000)
+            // A send that fails on the closed connection shuts the whole client down instead,
+            // which disposes its TCP channel first.
+            Func<bool> released = () => client.tcpAgent == null || !master.Agent.clients.ContainsKey(host.PeerId);
+            while (!released() && clock.ElapsedMilliseconds < 5000)
                 System.Threading.Thread.Sleep(50);
-            Assert.Null(client.tcpAgent);
+            Assert.True(released());
             peer.Close();
         }
 
