@@ -1,5 +1,5 @@
 // Stand-in for the synchronous ICacheClient of the old StackExchange.Redis.Extensions line, which no
-// served version has: only the members 008 calls, over StackExchange.Redis and a served ISerializer.
+// served version has: only the members UdpKit/Redis calls, over StackExchange.Redis and a served ISerializer.
 namespace StackExchange.Redis.Extensions.Core
 {
     using System;
