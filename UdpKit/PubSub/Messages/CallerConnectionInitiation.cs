@@ -55,7 +55,7 @@ namespace UdpKit.PubSub.Messages {
     public int CompareTo(object obj) { return this.CompareTo((CallerConnectionInitiation)obj); }
     public int CompareTo(object obj, System.Collections.IComparer comp) {
       CallerConnectionInitiation connectionInitiation = (CallerConnectionInitiation)obj;
-      return this == null ? (CallerConnectionInitiation)obj != null ? -1 : 0 : (CallerConnectionInitiation)obj == null ? 1 : EventQueueHelpers.CallerConnectionInitiationComparer.CompareCallerConnectionInitiationWithComparer(comp, this, connectionInitiation, null);
+      return this == null ? connectionInitiation != null ? -1 : 0 : connectionInitiation == null ? 1 : EventQueueHelpers.CallerConnectionInitiationComparer.CompareCallerConnectionInitiationWithComparer(comp, this, connectionInitiation, null);
     }
     /// <summary>
     /// Fields are folded in reverse declaration order, each step adding the constant, the field
@@ -101,9 +101,9 @@ namespace UdpKit.PubSub.Messages {
     public override int GetHashCode() { return this.GetHashCode(LanguagePrimitives.GenericEqualityComparer); }
     public bool Equals(object obj, System.Collections.IEqualityComparer comp) {
       if (this == null)
-        return (object) obj == null;
+        return obj == null;
       CallerConnectionInitiation connectionInitiation = obj as CallerConnectionInitiation;
-      if ((object) connectionInitiation == null)
+      if (connectionInitiation == null)
         return false;
       // Strings use ordinal equality; a null token only equals a null token.
       return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Guid>(comp, this.callSessionId, connectionInitiation.callSessionId)
@@ -194,7 +194,7 @@ namespace UdpKit.PubSub.Messages {
       int versionStart = tokenEnd + sizeof (bool) + sizeof (int);
       int versionEnd = versionStart + versionLength;
       byte[] versionBytes = versionIsNull ? null : Slice(x, versionStart, versionLength);
-      string applicationVersion = versionBytes != null ? Encoding.UTF8.GetString(versionBytes) : (string) null;
+      string applicationVersion = versionBytes != null ? Encoding.UTF8.GetString(versionBytes) : null;
       // This check must run before the SDP slice, or a version length that runs past the end would
       // give a negative remaining length, which Slice would quietly treat as empty.
       if (versionEnd > x.Length)
@@ -206,7 +206,7 @@ namespace UdpKit.PubSub.Messages {
     }
 
     public bool Equals(CallerConnectionInitiation obj) {
-      return this == null ? (CallerConnectionInitiation)obj == null : (CallerConnectionInitiation)obj != null && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Guid>(this.callSessionId, ((CallerConnectionInitiation)obj).callSessionId) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Guid>(this.callerPeerId, ((CallerConnectionInitiation)obj).callerPeerId) && string.Equals(this.peerSdp, ((CallerConnectionInitiation)obj).peerSdp) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<byte[]>(this.protocolToken, ((CallerConnectionInitiation)obj).protocolToken) && string.Equals(this.applicationVersion, ((CallerConnectionInitiation)obj).applicationVersion);
+      return this == null ? obj == null : obj != null && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Guid>(this.callSessionId, obj.callSessionId) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Guid>(this.callerPeerId, obj.callerPeerId) && string.Equals(this.peerSdp, obj.peerSdp) && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<byte[]>(this.protocolToken, obj.protocolToken) && string.Equals(this.applicationVersion, obj.applicationVersion);
     }
     public override bool Equals(object obj) { return obj is CallerConnectionInitiation && this.Equals((CallerConnectionInitiation)obj); }
   }

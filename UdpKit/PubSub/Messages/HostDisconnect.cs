@@ -35,7 +35,7 @@ namespace UdpKit.PubSub.Messages {
     public int CompareTo(object obj) { return this.CompareTo((HostDisconnect)obj); }
     public int CompareTo(object obj, System.Collections.IComparer comp) {
       HostDisconnect hostDisconnect = (HostDisconnect)obj;
-      return this == null ? (HostDisconnect)obj != null ? -1 : 0 : (HostDisconnect)obj == null ? 1 : LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<Guid>(comp, this.hostId, hostDisconnect.hostId);
+      return this == null ? hostDisconnect != null ? -1 : 0 : hostDisconnect == null ? 1 : LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<Guid>(comp, this.hostId, hostDisconnect.hostId);
     }
     public int GetHashCode(System.Collections.IEqualityComparer comp) {
       // With a single field the shift term is zero, so the hash is the constant plus the Guid
@@ -44,7 +44,7 @@ namespace UdpKit.PubSub.Messages {
     }
     public override int GetHashCode() { return this.GetHashCode(LanguagePrimitives.GenericEqualityComparer); }
     public bool Equals(object obj, System.Collections.IEqualityComparer comp) {
-      if (this == null) return (object)obj == null;
+      if (this == null) return obj == null;
       HostDisconnect hostDisconnect = obj as HostDisconnect;
       return hostDisconnect != null && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Guid>(comp, this.hostId, hostDisconnect.hostId);
     }
@@ -56,7 +56,7 @@ namespace UdpKit.PubSub.Messages {
     /// </summary>
     public static HostDisconnect Deserialize(byte[] x) { return new HostDisconnect(new Guid(x)); }
     public bool Equals(HostDisconnect obj) {
-      return this == null ? (HostDisconnect)obj == null : (HostDisconnect)obj != null && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Guid>(this.hostId, ((HostDisconnect)obj).hostId);
+      return this == null ? obj == null : obj != null && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Guid>(this.hostId, obj.hostId);
     }
     /// <summary>
     /// A HostUpdated with the same id never equals this, since the type test fails first.

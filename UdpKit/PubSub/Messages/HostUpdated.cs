@@ -37,7 +37,7 @@ namespace UdpKit.PubSub.Messages {
     public int CompareTo(object obj) { return this.CompareTo((HostUpdated)obj); }
     public int CompareTo(object obj, System.Collections.IComparer comp) {
       HostUpdated hostUpdated = (HostUpdated)obj;
-      return this == null ? (HostUpdated)obj != null ? -1 : 0 : (HostUpdated)obj == null ? 1 : LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<Guid>(comp, this.hostId, hostUpdated.hostId);
+      return this == null ? hostUpdated != null ? -1 : 0 : hostUpdated == null ? 1 : LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<Guid>(comp, this.hostId, hostUpdated.hostId);
     }
     public int GetHashCode(System.Collections.IEqualityComparer comp) {
       // Hash is the fixed constant plus the Guid hash; the shift term is always zero because there
@@ -46,7 +46,7 @@ namespace UdpKit.PubSub.Messages {
     }
     public override int GetHashCode() { return this.GetHashCode(LanguagePrimitives.GenericEqualityComparer); }
     public bool Equals(object obj, System.Collections.IEqualityComparer comp) {
-      if (this == null) return (object)obj == null;
+      if (this == null) return obj == null;
       HostUpdated hostUpdated = obj as HostUpdated;
       return hostUpdated != null && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Guid>(comp, this.hostId, hostUpdated.hostId);
     }
@@ -58,7 +58,7 @@ namespace UdpKit.PubSub.Messages {
     /// </summary>
     public static HostUpdated Deserialize(byte[] x) { return new HostUpdated(new Guid(x)); }
     public bool Equals(HostUpdated obj) {
-      return this == null ? (HostUpdated)obj == null : (HostUpdated)obj != null && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Guid>(this.hostId, ((HostUpdated)obj).hostId);
+      return this == null ? obj == null : obj != null && LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Guid>(this.hostId, obj.hostId);
     }
     /// <summary>
     /// Only another HostUpdated can be equal, so a HostDisconnect with the same id is not.

@@ -119,13 +119,13 @@ namespace UdpKit.PubSub.Messages
             PushCallCancelNotification other = (PushCallCancelNotification)obj;
             if (this == null)
             {
-                if ((PushCallCancelNotification)obj == null)
+                if (other == null)
                 {
                     return 0;
                 }
                 return -1;
             }
-            if ((PushCallCancelNotification)obj != null)
+            if (other != null)
             {
                 if (this != null)
                 {

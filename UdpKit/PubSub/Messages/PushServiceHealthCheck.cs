@@ -62,16 +62,16 @@ namespace UdpKit.PubSub.Messages
         
         public int CompareTo(object obj, IComparer comp)
         {
-            PushServiceHealthCheck item = (PushServiceHealthCheck)obj;
+            PushServiceHealthCheck other = (PushServiceHealthCheck)obj;
             if (this != null)
             {
-                if ((PushServiceHealthCheck)obj != null)
+                if (other != null)
                 {
-                    return string.CompareOrdinal(this.ChannelName, item.ChannelName);
+                    return string.CompareOrdinal(this.ChannelName, other.ChannelName);
                 }
                 return 1;
             }
-            if ((PushServiceHealthCheck)obj != null)
+            if (other != null)
             {
                 return -1;
             }

@@ -67,13 +67,13 @@ namespace UdpKit.PubSub.Messages
         
         public int CompareTo(object obj, IComparer comp)
         {
-            PushServiceHealthCheckResult item = (PushServiceHealthCheckResult)obj;
+            PushServiceHealthCheckResult other = (PushServiceHealthCheckResult)obj;
             if (this != null)
             {
-                if ((PushServiceHealthCheckResult)obj != null)
+                if (other != null)
                 {
                     bool flag = this.SuccessFlag;
-                    bool flag2 = item.SuccessFlag;
+                    bool flag2 = other.SuccessFlag;
                     if ((flag ? 1 : 0) < (flag2 ? 1 : 0))
                     {
                         return -1;
@@ -82,7 +82,7 @@ namespace UdpKit.PubSub.Messages
                 }
                 return 1;
             }
-            if ((PushServiceHealthCheckResult)obj != null)
+            if (other != null)
             {
                 return -1;
             }
