@@ -78,12 +78,12 @@ namespace UdpKit.PubSub.Messages
         /// </summary>
         public int CompareTo(object obj, IComparer comp)
         {
-            PeerTimeout obj2 = (PeerTimeout)obj;
+            PeerTimeout other = (PeerTimeout)obj;
             if (this != null)
             {
-                if ((PeerTimeout)obj != null)
+                if (other != null)
                 {
-                    return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<Guid>(comp, peerId, obj2.peerId);
+                    return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<Guid>(comp, peerId, other.peerId);
                 }
                 else
                 {
@@ -92,7 +92,7 @@ namespace UdpKit.PubSub.Messages
             }
             else
             {
-                return ((PeerTimeout)obj != null) ? -1 : 0;
+                return (other != null) ? -1 : 0;
             }
         }
 
@@ -143,9 +143,7 @@ namespace UdpKit.PubSub.Messages
             {
                 // Guid.ToByteArray always returns 16 bytes, so the serialized form is a fixed
                 // 16-byte message.
-                var a = this.peerId.ToByteArray();
-                var b = a;
-                return b;
+                return this.peerId.ToByteArray();
             }
         }
 
@@ -155,8 +153,7 @@ namespace UdpKit.PubSub.Messages
         /// </summary>
         public static PeerTimeout Deserialize(byte[] x)
         {
-            PeerTimeout result = new PeerTimeout(new Guid(x));
-            return result;
+            return new PeerTimeout(new Guid(x));
         }
 
         public bool Equals(PeerTimeout obj)
@@ -260,8 +257,7 @@ namespace UdpKit.PubSub.Messages
                     {
                         if (num > 0)
                         {
-                            int num2 = num;
-                            return num2;
+                            return num;
                         }
                     }
 
@@ -274,12 +270,10 @@ namespace UdpKit.PubSub.Messages
                     {
                         if (num > 0)
                         {
-                            int num2 = num;
-                            return num2;
+                            return num;
                         }
                     }
 
-                    IComparer genericComparer = LanguagePrimitives.GenericComparer;
                     // Reasons are ordered by their underlying int value rather than by name.
                     // Renumbering the enum therefore changes the sort order.
                     var tag = (int)reason;
@@ -313,12 +307,12 @@ namespace UdpKit.PubSub.Messages
         /// </summary>
         public int CompareTo(object obj, IComparer comp)
         {
-            EndSession obj2 = (EndSession)(obj);
+            EndSession other = (EndSession)(obj);
             if (this != null)
             {
-                if ((EndSession)(obj) != null)
+                if (other != null)
                 {
-                    int num2 = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<Guid>(comp, callSessionId, obj2.callSessionId);
+                    int num2 = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<Guid>(comp, callSessionId, other.callSessionId);
                     if (num2 < 0)
                     {
                         return num2;
@@ -327,12 +321,11 @@ namespace UdpKit.PubSub.Messages
                     {
                         if (num2 > 0)
                         {
-                            int num3 = num2;
-                            return num3;
+                            return num2;
                         }
                     }
 
-                    num2 = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<Guid>(comp, remotePeerId, obj2.remotePeerId);
+                    num2 = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<Guid>(comp, remotePeerId, other.remotePeerId);
                     if (num2 < 0)
                     {
                         return num2;
@@ -341,13 +334,12 @@ namespace UdpKit.PubSub.Messages
                     {
                         if (num2 > 0)
                         {
-                            int num3 = num2;
-                            return num3;
+                            return num2;
                         }
                     }
 
                     var tag = (int)reason;
-                    var tag2 = (int)obj2.reason;
+                    var tag2 = (int)other.reason;
                     if (tag < tag2)
                     {
                         return -1;
@@ -362,7 +354,7 @@ namespace UdpKit.PubSub.Messages
             }
             else
             {
-                return ((EndSession)(obj) != null) ? -1 : 0;
+                return (other != null) ? -1 : 0;
             }
         }
 
@@ -435,35 +427,29 @@ namespace UdpKit.PubSub.Messages
         /// </summary>
         public static EndSession Deserialize(byte[] x)
         {
-            int length = x.Length;
-            int num = 1 + 15;
-            var array = new byte[num];
-            int num2 = 0;
-            while (num2 < num)
+            int guidLength = 16;
+            var guidBytes = new byte[guidLength];
+            int i = 0;
+            while (i < guidLength)
             {
-                array[num2] = x[0 + num2];
-                num2++;
+                guidBytes[i] = x[i];
+                i++;
             }
 
-            Guid callSessionId = new Guid(array);
-            length = x.Length;
-            num = 1 + 15;
-            array = new byte[num];
-            var callSessionId2 = callSessionId;
-            num2 = 0;
-            while (num2 < num)
+            Guid callSessionId = new Guid(guidBytes);
+            guidBytes = new byte[guidLength];
+            i = 0;
+            while (i < guidLength)
             {
                 // The second Guid starts right after the first 16-byte Guid.
-                array[num2] = x[16 + num2];
-                num2++;
+                guidBytes[i] = x[16 + i];
+                i++;
             }
 
-            Guid remotePeerId = new Guid(array);
+            Guid remotePeerId = new Guid(guidBytes);
             // 16 + 16 = 32, so the reason begins after both Guids.
-            int num3 = 32;
-            CallSessionTermination reason = (CallSessionTermination)BitConverter.ToInt32(x, num3);
-            EndSession result = new EndSession(callSessionId2, remotePeerId, reason);
-            return result;
+            CallSessionTermination reason = (CallSessionTermination)BitConverter.ToInt32(x, 32);
+            return new EndSession(callSessionId, remotePeerId, reason);
         }
 
         public bool Equals(EndSession obj)
@@ -647,7 +633,6 @@ namespace UdpKit.PubSub.Messages
                 if (obj != null)
                 {
                     int num;
-                    IComparer genericComparer = LanguagePrimitives.GenericComparer;
                     // The ordinal comparison is culture-independent, so the ordering is the same
                     // on every machine.
                     num = string.CompareOrdinal(applicationId, obj.applicationId);
@@ -659,8 +644,7 @@ namespace UdpKit.PubSub.Messages
                     {
                         if (num > 0)
                         {
-                            int num2 = num;
-                            return num2;
+                            return num;
                         }
                     }
 
@@ -686,12 +670,12 @@ namespace UdpKit.PubSub.Messages
 
         public int CompareTo(object obj, IComparer comp)
         {
-            PushCallNotification obj2 = (PushCallNotification)obj;
+            PushCallNotification other = (PushCallNotification)obj;
             if (this != null)
             {
-                if ((PushCallNotification)obj != null)
+                if (other != null)
                 {
-                    var num = string.CompareOrdinal(applicationId, obj2.applicationId);
+                    var num = string.CompareOrdinal(applicationId, other.applicationId);
                     if (num < 0)
                     {
                         return num;
@@ -700,12 +684,11 @@ namespace UdpKit.PubSub.Messages
                     {
                         if (num > 0)
                         {
-                            int num2 = num;
-                            return num2;
+                            return num;
                         }
                     }
 
-                    return EventQueueHelpers.PushCallNotificationComparer.ComparePushCallNotificationByDeviceWithComparer(comp, this, obj2, null);
+                    return EventQueueHelpers.PushCallNotificationComparer.ComparePushCallNotificationByDeviceWithComparer(comp, this, other, null);
                 }
                 else
                 {
@@ -714,7 +697,7 @@ namespace UdpKit.PubSub.Messages
             }
             else
             {
-                return ((PushCallNotification)obj != null) ? -1 : 0;
+                return (other != null) ? -1 : 0;
             }
         }
 
