@@ -66,37 +66,35 @@ namespace UdpKit.PubSub.Messages {
       if (this == null)
         return 0;
       int hashCode = 0;
-      int num = -1640531527;
       string applicationVersion = this.applicationVersion;
-      int hashedValue;
+      int versionHash;
       // Null strings hash to 0, so null and an empty string can share a hash while still being
       // unequal.
       if (applicationVersion != null)
       {
-        hashedValue = applicationVersion.GetHashCode();
+        versionHash = applicationVersion.GetHashCode();
       }
       else
       {
-        hashedValue = 0;
+        versionHash = 0;
       }
-      int hashCode1 = num + (hashedValue + ((hashCode << 6) + (hashCode >> 2)));
+      int afterVersion = -1640531527 + (versionHash + ((hashCode << 6) + (hashCode >> 2)));
       // The token is hashed through the comparer, so equal byte contents give equal hashes even
       // for separate arrays.
-      int num1 = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<byte[]>(comp, this.protocolToken) + ((hashCode1 << 6) + (hashCode1 >> 2)));
-      int num2 = -1640531527;
+      int afterToken = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<byte[]>(comp, this.protocolToken) + ((afterVersion << 6) + (afterVersion >> 2)));
       string peerSdp = this.peerSdp;
-      int num3;
+      int sdpHash;
       if (peerSdp != null)
       {
-        num3 = peerSdp.GetHashCode();
+        sdpHash = peerSdp.GetHashCode();
       }
       else
       {
-        num3 = 0;
+        sdpHash = 0;
       }
-      int hashCode2 = num2 + (num3 + ((num1 << 6) + (num1 >> 2)));
-      int num4 = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Guid>(comp, this.callerPeerId) + ((hashCode2 << 6) + (hashCode2 >> 2)));
-      return -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Guid>(comp, this.callSessionId) + ((num4 << 6) + (num4 >> 2)));
+      int afterSdp = -1640531527 + (sdpHash + ((afterToken << 6) + (afterToken >> 2)));
+      int afterCallerPeerId = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Guid>(comp, this.callerPeerId) + ((afterSdp << 6) + (afterSdp >> 2)));
+      return -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Guid>(comp, this.callSessionId) + ((afterCallerPeerId << 6) + (afterCallerPeerId >> 2)));
     }
     public override int GetHashCode() { return this.GetHashCode(LanguagePrimitives.GenericEqualityComparer); }
     public bool Equals(object obj, System.Collections.IEqualityComparer comp) {
@@ -122,39 +120,39 @@ namespace UdpKit.PubSub.Messages {
       // 16+16+1+4+3+1+4+3 = 48 bytes before the SDP.
       get
       {
-        int num1;
-        byte[] x;
-        bool flag1;
+        int tokenLength;
+        byte[] token;
+        bool tokenIsNull;
         if (this.protocolToken == null)
         {
-          flag1 = true;
-          x = new byte[0];
-          num1 = 0;
+          tokenIsNull = true;
+          token = new byte[0];
+          tokenLength = 0;
         }
         else
         {
-          flag1 = false;
-          num1 = this.protocolToken.Length;
-          x = this.protocolToken;
+          tokenIsNull = false;
+          tokenLength = this.protocolToken.Length;
+          token = this.protocolToken;
         }
-        int num2;
-        byte[] second;
-        bool flag2;
+        int versionLength;
+        byte[] versionBytes;
+        bool versionIsNull;
         if (this.applicationVersion == null)
         {
-          flag2 = true;
-          second = new byte[0];
-          num2 = 0;
+          versionIsNull = true;
+          versionBytes = new byte[0];
+          versionLength = 0;
         }
         else
         {
-          flag2 = false;
-          second = Encoding.UTF8.GetBytes(this.applicationVersion);
-          num2 = second.Length;
+          versionIsNull = false;
+          versionBytes = Encoding.UTF8.GetBytes(this.applicationVersion);
+          versionLength = versionBytes.Length;
         }
         // The SDP goes last with no length prefix, so the reader takes all remaining bytes.
         // Encoding.UTF8.GetBytes throws if peerSdp is null.
-        FSharpList<byte[]> parts = FSharpList<byte[]>.Cons(this.callSessionId.ToByteArray(), FSharpList<byte[]>.Cons(this.callerPeerId.ToByteArray(), FSharpList<byte[]>.Cons(BitConverter.GetBytes(flag1), FSharpList<byte[]>.Cons(BitConverter.GetBytes(num1), FSharpList<byte[]>.Cons(x, FSharpList<byte[]>.Cons(BitConverter.GetBytes(flag2), FSharpList<byte[]>.Cons(BitConverter.GetBytes(num2), FSharpList<byte[]>.Cons(second, FSharpList<byte[]>.Cons(Encoding.UTF8.GetBytes(this.peerSdp), FSharpList<byte[]>.Empty)))))))));
+        FSharpList<byte[]> parts = FSharpList<byte[]>.Cons(this.callSessionId.ToByteArray(), FSharpList<byte[]>.Cons(this.callerPeerId.ToByteArray(), FSharpList<byte[]>.Cons(BitConverter.GetBytes(tokenIsNull), FSharpList<byte[]>.Cons(BitConverter.GetBytes(tokenLength), FSharpList<byte[]>.Cons(token, FSharpList<byte[]>.Cons(BitConverter.GetBytes(versionIsNull), FSharpList<byte[]>.Cons(BitConverter.GetBytes(versionLength), FSharpList<byte[]>.Cons(versionBytes, FSharpList<byte[]>.Cons(Encoding.UTF8.GetBytes(this.peerSdp), FSharpList<byte[]>.Empty)))))))));
         return SeqModule.ToArray<byte>(SeqModule.Concat<byte[], byte>(parts));
       }
     }

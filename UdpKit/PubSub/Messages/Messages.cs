@@ -753,60 +753,48 @@ namespace UdpKit.PubSub.Messages
         {
             get
             {
-                Tuple<bool, int, byte[]> tuple;
+                Tuple<bool, int, byte[]> deviceTokenFrame;
 
                 // A null token is written as flag true, length 0 and no bytes. An empty token is
                 // written as flag false and length 0, so null and empty survive a round trip as
                 // different values.
                 if (deviceToken != null)
                 {
-                    tuple = new Tuple<bool, int, byte[]>(false, deviceToken.Length, deviceToken);
+                    deviceTokenFrame = new Tuple<bool, int, byte[]>(false, deviceToken.Length, deviceToken);
                 }
                 else
                 {
-                    tuple = new Tuple<bool, int, byte[]>(true, 0, ArrayModule.ZeroCreate<byte>(0));
+                    deviceTokenFrame = new Tuple<bool, int, byte[]>(true, 0, ArrayModule.ZeroCreate<byte>(0));
                 }
 
-                Tuple<bool, int, byte[]> tuple2 = tuple;
-                int item = tuple2.Item2;
-                bool item2 = tuple2.Item1;
-                byte[] item3 = tuple2.Item3;
-                Tuple<bool, int, byte[]> tuple3;
+                Tuple<bool, int, byte[]> protocolTokenFrame;
                 if (protocolToken != null)
                 {
-                    tuple3 = new Tuple<bool, int, byte[]>(false, protocolToken.Length, protocolToken);
+                    protocolTokenFrame = new Tuple<bool, int, byte[]>(false, protocolToken.Length, protocolToken);
                 }
                 else
                 {
-                    tuple3 = new Tuple<bool, int, byte[]>(true, 0, ArrayModule.ZeroCreate<byte>(0));
+                    protocolTokenFrame = new Tuple<bool, int, byte[]>(true, 0, ArrayModule.ZeroCreate<byte>(0));
                 }
-                var tuple4 = tuple3;
-                var item4 = tuple4.Item2;
-                var item5 = tuple4.Item1;
-                var item6 = tuple4.Item3;
-                var part = Serialization.SerializeNullableString(applicationId);
+                var applicationIdBytes = Serialization.SerializeNullableString(applicationId);
                 // The length is the UTF-8 byte count, not the character count. For example, "Zoë"
                 // is 3 characters but 4 bytes.
-                var item7 = BitConverter.GetBytes(Encoding.UTF8.GetByteCount(callerName));
-                var @string = callerName;
-                var bytes = Encoding.UTF8.GetBytes(@string);
-                var bytes2 = callSessionId.ToByteArray();
-                var bytes3 = callerPeerId.ToByteArray();
-                var bytes4 = peerId.ToByteArray();
-                var bytes5 = BitConverter.GetBytes((int)deviceOs);
+                var callerNameLength = BitConverter.GetBytes(Encoding.UTF8.GetByteCount(callerName));
+                var callerNameBytes = Encoding.UTF8.GetBytes(callerName);
+                var callSessionIdBytes = callSessionId.ToByteArray();
+                var callerPeerIdBytes = callerPeerId.ToByteArray();
+                var peerIdBytes = peerId.ToByteArray();
+                var deviceOsBytes = BitConverter.GetBytes((int)deviceOs);
                 // The bool is written as one byte. Deserialize relies on this when it advances by
                 // sizeof(bool).
-                var bytes6 = BitConverter.GetBytes(item2);
-                var bytes7 = BitConverter.GetBytes(item);
-                var item8 = item3;
-                var bytes8 = BitConverter.GetBytes(item5);
-                var bytes9 = BitConverter.GetBytes(item4);
-                var item9 = item6;
-                var bytes10 = BitConverter.GetBytes(Encoding.UTF8.GetByteCount(peerSdp));
-                @string = peerSdp;
+                var deviceTokenIsNull = BitConverter.GetBytes(deviceTokenFrame.Item1);
+                var deviceTokenLength = BitConverter.GetBytes(deviceTokenFrame.Item2);
+                var protocolTokenIsNull = BitConverter.GetBytes(protocolTokenFrame.Item1);
+                var protocolTokenLength = BitConverter.GetBytes(protocolTokenFrame.Item2);
+                var peerSdpLength = BitConverter.GetBytes(Encoding.UTF8.GetByteCount(peerSdp));
                 // Concatenating parts in a different order breaks Deserialize. A full token frame
                 // for a 32-byte deviceToken takes 1 + 4 + 32 = 37 bytes.
-                var builder = FSharpList<byte[]>.Cons(part, FSharpList<byte[]>.Cons(item7, FSharpList<byte[]>.Cons(bytes, FSharpList<byte[]>.Cons(bytes2, FSharpList<byte[]>.Cons(bytes3, FSharpList<byte[]>.Cons(bytes4, FSharpList<byte[]>.Cons(bytes5, FSharpList<byte[]>.Cons(bytes6, FSharpList<byte[]>.Cons(bytes7, FSharpList<byte[]>.Cons(item8, FSharpList<byte[]>.Cons(bytes8, FSharpList<byte[]>.Cons(bytes9, FSharpList<byte[]>.Cons(item9, FSharpList<byte[]>.Cons(bytes10, FSharpList<byte[]>.Cons(Encoding.UTF8.GetBytes(@string), FSharpList<byte[]>.Cons(Serialization.SerializeNullableString(applicationVersion), FSharpList<byte[]>.Empty))))))))))))))));
+                var builder = FSharpList<byte[]>.Cons(applicationIdBytes, FSharpList<byte[]>.Cons(callerNameLength, FSharpList<byte[]>.Cons(callerNameBytes, FSharpList<byte[]>.Cons(callSessionIdBytes, FSharpList<byte[]>.Cons(callerPeerIdBytes, FSharpList<byte[]>.Cons(peerIdBytes, FSharpList<byte[]>.Cons(deviceOsBytes, FSharpList<byte[]>.Cons(deviceTokenIsNull, FSharpList<byte[]>.Cons(deviceTokenLength, FSharpList<byte[]>.Cons(deviceTokenFrame.Item3, FSharpList<byte[]>.Cons(protocolTokenIsNull, FSharpList<byte[]>.Cons(protocolTokenLength, FSharpList<byte[]>.Cons(protocolTokenFrame.Item3, FSharpList<byte[]>.Cons(peerSdpLength, FSharpList<byte[]>.Cons(Encoding.UTF8.GetBytes(peerSdp), FSharpList<byte[]>.Cons(Serialization.SerializeNullableString(applicationVersion), FSharpList<byte[]>.Empty))))))))))))))));
                 return SeqModule.ToArray<byte>(SeqModule.Concat<byte[], byte>(builder));
             }
         }
