@@ -17,25 +17,25 @@ namespace EventQueueHelpers
             IComparer comparer = LanguagePrimitives.GenericComparer;
             switch (@this.Tag)
             {
-                case 1:
+                case EventQueueMessage.Tags.HostDisconnect:
                     return ((EventQueueMessage.HostDisconnect)@this).item.CompareTo((object)((EventQueueMessage.HostDisconnect)obj).item, comparer);
-                case 2:
+                case EventQueueMessage.Tags.CallerConnectionInitiation:
                     return ((EventQueueMessage.CallerConnectionInitiation)@this).item.CompareTo((object)((EventQueueMessage.CallerConnectionInitiation)obj).item, comparer);
-                case 3:
+                case EventQueueMessage.Tags.CalleeConnectionAccept:
                     return ((EventQueueMessage.CalleeConnectionAccept)@this).item.CompareTo((object)((EventQueueMessage.CalleeConnectionAccept)obj).item, comparer);
-                case 4:
+                case EventQueueMessage.Tags.ICECandidateSend:
                     return ((EventQueueMessage.ICECandidateSend)@this).item.CompareTo((object)((EventQueueMessage.ICECandidateSend)obj).item, comparer);
-                case 5:
+                case EventQueueMessage.Tags.RelayClientError:
                     return ((EventQueueMessage.RelayClientError)@this).item.CompareTo((object)((EventQueueMessage.RelayClientError)obj).item, comparer);
-                case 6:
+                case EventQueueMessage.Tags.EndSession:
                     return ((EventQueueMessage.EndSession)@this).item.CompareTo((object)((EventQueueMessage.EndSession)obj).item, comparer);
-                case 7:
+                case EventQueueMessage.Tags.PushCallNotification:
                     return ((EventQueueMessage.PushCallNotification)@this).item.CompareTo((object)((EventQueueMessage.PushCallNotification)obj).item, comparer);
-                case 8:
+                case EventQueueMessage.Tags.PushCallCancelNotification:
                     return ((EventQueueMessage.PushCallCancelNotification)@this).item.CompareTo((object)((EventQueueMessage.PushCallCancelNotification)obj).item, comparer);
-                case 9:
+                case EventQueueMessage.Tags.PushServiceHealthCheck:
                     return ((EventQueueMessage.PushServiceHealthCheck)@this).item.CompareTo((object)((EventQueueMessage.PushServiceHealthCheck)obj).item, comparer);
-                case 10:
+                case EventQueueMessage.Tags.PushServiceHealthCheckResult:
                     return ((EventQueueMessage.PushServiceHealthCheckResult)@this).item.CompareTo((object)((EventQueueMessage.PushServiceHealthCheckResult)obj).item, comparer);
                 default:
                     // Tag 0 (HostUpdated) lands here, and so would any tag above 10, which then
@@ -48,25 +48,25 @@ namespace EventQueueHelpers
         {
             switch (@this.Tag)
             {
-                case 1:
+                case EventQueueMessage.Tags.HostDisconnect:
                     return ((EventQueueMessage.HostDisconnect)@this).item.CompareTo((object)((EventQueueMessage.HostDisconnect)objTemp).item, comp);
-                case 2:
+                case EventQueueMessage.Tags.CallerConnectionInitiation:
                     return ((EventQueueMessage.CallerConnectionInitiation)@this).item.CompareTo((object)((EventQueueMessage.CallerConnectionInitiation)objTemp).item, comp);
-                case 3:
+                case EventQueueMessage.Tags.CalleeConnectionAccept:
                     return ((EventQueueMessage.CalleeConnectionAccept)@this).item.CompareTo((object)((EventQueueMessage.CalleeConnectionAccept)objTemp).item, comp);
-                case 4:
+                case EventQueueMessage.Tags.ICECandidateSend:
                     return ((EventQueueMessage.ICECandidateSend)@this).item.CompareTo((object)((EventQueueMessage.ICECandidateSend)objTemp).item, comp);
-                case 5:
+                case EventQueueMessage.Tags.RelayClientError:
                     return ((EventQueueMessage.RelayClientError)@this).item.CompareTo((object)((EventQueueMessage.RelayClientError)objTemp).item, comp);
-                case 6:
+                case EventQueueMessage.Tags.EndSession:
                     return ((EventQueueMessage.EndSession)@this).item.CompareTo((object)((EventQueueMessage.EndSession)objTemp).item, comp);
-                case 7:
+                case EventQueueMessage.Tags.PushCallNotification:
                     return ((EventQueueMessage.PushCallNotification)@this).item.CompareTo((object)((EventQueueMessage.PushCallNotification)objTemp).item, comp);
-                case 8:
+                case EventQueueMessage.Tags.PushCallCancelNotification:
                     return ((EventQueueMessage.PushCallCancelNotification)@this).item.CompareTo((object)((EventQueueMessage.PushCallCancelNotification)objTemp).item, comp);
-                case 9:
+                case EventQueueMessage.Tags.PushServiceHealthCheck:
                     return ((EventQueueMessage.PushServiceHealthCheck)@this).item.CompareTo((object)((EventQueueMessage.PushServiceHealthCheck)objTemp).item, comp);
-                case 10:
+                case EventQueueMessage.Tags.PushServiceHealthCheckResult:
                     return ((EventQueueMessage.PushServiceHealthCheckResult)@this).item.CompareTo((object)((EventQueueMessage.PushServiceHealthCheckResult)objTemp).item, comp);
                 default:
                     return ((EventQueueMessage.HostUpdated)@this).item.CompareTo((object)((EventQueueMessage.HostUpdated)objTemp).item, comp);
@@ -83,43 +83,43 @@ namespace EventQueueHelpers
             int seed;
             switch (@this.Tag)
             {
-                case 1:
+                case EventQueueMessage.Tags.HostDisconnect:
                     seed = 1;
                     itemHash = ((EventQueueMessage.HostDisconnect)@this).item.GetHashCode(comp);
                     break;
-                case 2:
+                case EventQueueMessage.Tags.CallerConnectionInitiation:
                     seed = 2;
                     itemHash = ((EventQueueMessage.CallerConnectionInitiation)@this).item.GetHashCode(comp);
                     break;
-                case 3:
+                case EventQueueMessage.Tags.CalleeConnectionAccept:
                     seed = 3;
                     itemHash = ((EventQueueMessage.CalleeConnectionAccept)@this).item.GetHashCode(comp);
                     break;
-                case 4:
+                case EventQueueMessage.Tags.ICECandidateSend:
                     seed = 4;
                     itemHash = ((EventQueueMessage.ICECandidateSend)@this).item.GetHashCode(comp);
                     break;
-                case 5:
+                case EventQueueMessage.Tags.RelayClientError:
                     seed = 5;
                     itemHash = ((EventQueueMessage.RelayClientError)@this).item.GetHashCode(comp);
                     break;
-                case 6:
+                case EventQueueMessage.Tags.EndSession:
                     seed = 6;
                     itemHash = ((EventQueueMessage.EndSession)@this).item.GetHashCode(comp);
                     break;
-                case 7:
+                case EventQueueMessage.Tags.PushCallNotification:
                     seed = 7;
                     itemHash = ((EventQueueMessage.PushCallNotification)@this).item.GetHashCode(comp);
                     break;
-                case 8:
+                case EventQueueMessage.Tags.PushCallCancelNotification:
                     seed = 8;
                     itemHash = ((EventQueueMessage.PushCallCancelNotification)@this).item.GetHashCode(comp);
                     break;
-                case 9:
+                case EventQueueMessage.Tags.PushServiceHealthCheck:
                     seed = 9;
                     itemHash = ((EventQueueMessage.PushServiceHealthCheck)@this).item.GetHashCode(comp);
                     break;
-                case 10:
+                case EventQueueMessage.Tags.PushServiceHealthCheckResult:
                     seed = 10;
                     itemHash = ((EventQueueMessage.PushServiceHealthCheckResult)@this).item.GetHashCode(comp);
                     break;
@@ -138,25 +138,25 @@ namespace EventQueueHelpers
         {
             switch (@this.Tag)
             {
-                case 1:
+                case EventQueueMessage.Tags.HostDisconnect:
                     return ((EventQueueMessage.HostDisconnect)@this).item.Equals((object)((EventQueueMessage.HostDisconnect)that).item, comp);
-                case 2:
+                case EventQueueMessage.Tags.CallerConnectionInitiation:
                     return ((EventQueueMessage.CallerConnectionInitiation)@this).item.Equals((object)((EventQueueMessage.CallerConnectionInitiation)that).item, comp);
-                case 3:
+                case EventQueueMessage.Tags.CalleeConnectionAccept:
                     return ((EventQueueMessage.CalleeConnectionAccept)@this).item.Equals((object)((EventQueueMessage.CalleeConnectionAccept)that).item, comp);
-                case 4:
+                case EventQueueMessage.Tags.ICECandidateSend:
                     return ((EventQueueMessage.ICECandidateSend)@this).item.Equals((object)((EventQueueMessage.ICECandidateSend)that).item, comp);
-                case 5:
+                case EventQueueMessage.Tags.RelayClientError:
                     return ((EventQueueMessage.RelayClientError)@this).item.Equals((object)((EventQueueMessage.RelayClientError)that).item, comp);
-                case 6:
+                case EventQueueMessage.Tags.EndSession:
                     return ((EventQueueMessage.EndSession)@this).item.Equals((object)((EventQueueMessage.EndSession)that).item, comp);
-                case 7:
+                case EventQueueMessage.Tags.PushCallNotification:
                     return ((EventQueueMessage.PushCallNotification)@this).item.Equals((object)((EventQueueMessage.PushCallNotification)that).item, comp);
-                case 8:
+                case EventQueueMessage.Tags.PushCallCancelNotification:
                     return ((EventQueueMessage.PushCallCancelNotification)@this).item.Equals((object)((EventQueueMessage.PushCallCancelNotification)that).item, comp);
-                case 9:
+                case EventQueueMessage.Tags.PushServiceHealthCheck:
                     return ((EventQueueMessage.PushServiceHealthCheck)@this).item.Equals((object)((EventQueueMessage.PushServiceHealthCheck)that).item, comp);
-                case 10:
+                case EventQueueMessage.Tags.PushServiceHealthCheckResult:
                     return ((EventQueueMessage.PushServiceHealthCheckResult)@this).item.Equals((object)((EventQueueMessage.PushServiceHealthCheckResult)that).item, comp);
                 default:
                     return ((EventQueueMessage.HostUpdated)@this).item.Equals((object)((EventQueueMessage.HostUpdated)that).item, comp);
@@ -172,25 +172,25 @@ namespace EventQueueHelpers
         {
             switch (@this.Tag)
             {
-                case 1:
+                case EventQueueMessage.Tags.HostDisconnect:
                     return ((EventQueueMessage.HostDisconnect)@this).item.Equals(((EventQueueMessage.HostDisconnect)obj).item);
-                case 2:
+                case EventQueueMessage.Tags.CallerConnectionInitiation:
                     return ((EventQueueMessage.CallerConnectionInitiation)@this).item.Equals(((EventQueueMessage.CallerConnectionInitiation)obj).item);
-                case 3:
+                case EventQueueMessage.Tags.CalleeConnectionAccept:
                     return ((EventQueueMessage.CalleeConnectionAccept)@this).item.Equals(((EventQueueMessage.CalleeConnectionAccept)obj).item);
-                case 4:
+                case EventQueueMessage.Tags.ICECandidateSend:
                     return ((EventQueueMessage.ICECandidateSend)@this).item.Equals(((EventQueueMessage.ICECandidateSend)obj).item);
-                case 5:
+                case EventQueueMessage.Tags.RelayClientError:
                     return ((EventQueueMessage.RelayClientError)@this).item.Equals(((EventQueueMessage.RelayClientError)obj).item);
-                case 6:
+                case EventQueueMessage.Tags.EndSession:
                     return ((EventQueueMessage.EndSession)@this).item.Equals(((EventQueueMessage.EndSession)obj).item);
-                case 7:
+                case EventQueueMessage.Tags.PushCallNotification:
                     return ((EventQueueMessage.PushCallNotification)@this).item.Equals(((EventQueueMessage.PushCallNotification)obj).item);
-                case 8:
+                case EventQueueMessage.Tags.PushCallCancelNotification:
                     return ((EventQueueMessage.PushCallCancelNotification)@this).item.Equals(((EventQueueMessage.PushCallCancelNotification)obj).item);
-                case 9:
+                case EventQueueMessage.Tags.PushServiceHealthCheck:
                     return ((EventQueueMessage.PushServiceHealthCheck)@this).item.Equals(((EventQueueMessage.PushServiceHealthCheck)obj).item);
-                case 10:
+                case EventQueueMessage.Tags.PushServiceHealthCheckResult:
                     return ((EventQueueMessage.PushServiceHealthCheckResult)@this).item.Equals(((EventQueueMessage.PushServiceHealthCheckResult)obj).item);
                 default:
                     return ((EventQueueMessage.HostUpdated)@this).item.Equals(((EventQueueMessage.HostUpdated)obj).item);

@@ -35,7 +35,7 @@ namespace UdpKit.PubSub
             {
                 // Kind checks read the tag, not the runtime type, so a case class whose base tag
                 // is wrong would answer to the wrong Is* property.
-                return this._tag == 0;
+                return this._tag == Tags.HostUpdated;
             }
         }
 
@@ -50,7 +50,7 @@ namespace UdpKit.PubSub
             [DebuggerNonUserCode]
             get
             {
-                return this._tag == 1;
+                return this._tag == Tags.HostDisconnect;
             }
         }
 
@@ -65,7 +65,7 @@ namespace UdpKit.PubSub
             [DebuggerNonUserCode]
             get
             {
-                return this._tag == 2;
+                return this._tag == Tags.CallerConnectionInitiation;
             }
         }
 
@@ -80,7 +80,7 @@ namespace UdpKit.PubSub
             [DebuggerNonUserCode]
             get
             {
-                return this._tag == 3;
+                return this._tag == Tags.CalleeConnectionAccept;
             }
         }
 
@@ -95,7 +95,7 @@ namespace UdpKit.PubSub
             [DebuggerNonUserCode]
             get
             {
-                return this._tag == 4;
+                return this._tag == Tags.ICECandidateSend;
             }
         }
 
@@ -110,7 +110,7 @@ namespace UdpKit.PubSub
             [DebuggerNonUserCode]
             get
             {
-                return this._tag == 5;
+                return this._tag == Tags.RelayClientError;
             }
         }
 
@@ -125,7 +125,7 @@ namespace UdpKit.PubSub
             [DebuggerNonUserCode]
             get
             {
-                return this._tag == 6;
+                return this._tag == Tags.EndSession;
             }
         }
 
@@ -140,7 +140,7 @@ namespace UdpKit.PubSub
             [DebuggerNonUserCode]
             get
             {
-                return this._tag == 7;
+                return this._tag == Tags.PushCallNotification;
             }
         }
 
@@ -155,7 +155,7 @@ namespace UdpKit.PubSub
             [DebuggerNonUserCode]
             get
             {
-                return this._tag == 8;
+                return this._tag == Tags.PushCallCancelNotification;
             }
         }
 
@@ -174,7 +174,7 @@ namespace UdpKit.PubSub
             [DebuggerNonUserCode]
             get
             {
-                return this._tag == 9;
+                return this._tag == Tags.PushServiceHealthCheck;
             }
         }
 
@@ -189,7 +189,7 @@ namespace UdpKit.PubSub
             [DebuggerNonUserCode]
             get
             {
-                return this._tag == 10;
+                return this._tag == Tags.PushServiceHealthCheckResult;
             }
         }
 
@@ -468,7 +468,7 @@ namespace UdpKit.PubSub
             internal readonly Messages.HostUpdated item;
 
             [DebuggerNonUserCode]
-            internal HostUpdated(Messages.HostUpdated item) : base(0)
+            internal HostUpdated(Messages.HostUpdated item) : base(Tags.HostUpdated)
             {
                 this.item = item;
             }
@@ -493,7 +493,7 @@ namespace UdpKit.PubSub
             internal readonly Messages.HostDisconnect item;
 
             [DebuggerNonUserCode]
-            internal HostDisconnect(Messages.HostDisconnect item) : base(1)
+            internal HostDisconnect(Messages.HostDisconnect item) : base(Tags.HostDisconnect)
             {
                 this.item = item;
             }
@@ -518,7 +518,7 @@ namespace UdpKit.PubSub
             internal readonly Messages.CallerConnectionInitiation item;
 
             [DebuggerNonUserCode]
-            internal CallerConnectionInitiation(Messages.CallerConnectionInitiation item) : base(2)
+            internal CallerConnectionInitiation(Messages.CallerConnectionInitiation item) : base(Tags.CallerConnectionInitiation)
             {
                 this.item = item;
             }
@@ -543,7 +543,7 @@ namespace UdpKit.PubSub
             internal readonly Messages.CalleeConnectionAccept item;
 
             [DebuggerNonUserCode]
-            internal CalleeConnectionAccept(Messages.CalleeConnectionAccept item) : base(3)
+            internal CalleeConnectionAccept(Messages.CalleeConnectionAccept item) : base(Tags.CalleeConnectionAccept)
             {
                 this.item = item;
             }
@@ -568,7 +568,7 @@ namespace UdpKit.PubSub
             internal readonly Messages.ICECandidateSend item;
 
             [DebuggerNonUserCode]
-            internal ICECandidateSend(Messages.ICECandidateSend item) : base(4)
+            internal ICECandidateSend(Messages.ICECandidateSend item) : base(Tags.ICECandidateSend)
             {
                 this.item = item;
             }
@@ -593,7 +593,7 @@ namespace UdpKit.PubSub
             internal readonly Messages.RelayClientError item;
 
             [DebuggerNonUserCode]
-            internal RelayClientError(Messages.RelayClientError item) : base(5)
+            internal RelayClientError(Messages.RelayClientError item) : base(Tags.RelayClientError)
             {
                 this.item = item;
             }
@@ -618,7 +618,7 @@ namespace UdpKit.PubSub
             internal readonly Messages.EndSession item;
 
             [DebuggerNonUserCode]
-            internal EndSession(Messages.EndSession item) : base(6)
+            internal EndSession(Messages.EndSession item) : base(Tags.EndSession)
             {
                 this.item = item;
             }
@@ -643,7 +643,7 @@ namespace UdpKit.PubSub
             internal readonly Messages.PushCallNotification item;
 
             [DebuggerNonUserCode]
-            internal PushCallNotification(Messages.PushCallNotification item) : base(7)
+            internal PushCallNotification(Messages.PushCallNotification item) : base(Tags.PushCallNotification)
             {
                 this.item = item;
             }
@@ -668,7 +668,7 @@ namespace UdpKit.PubSub
             internal readonly Messages.PushCallCancelNotification item;
 
             [DebuggerNonUserCode]
-            internal PushCallCancelNotification(Messages.PushCallCancelNotification item) : base(8)
+            internal PushCallCancelNotification(Messages.PushCallCancelNotification item) : base(Tags.PushCallCancelNotification)
             {
                 this.item = item;
             }
@@ -693,7 +693,7 @@ namespace UdpKit.PubSub
             internal readonly Messages.PushServiceHealthCheck item;
 
             [DebuggerNonUserCode]
-            internal PushServiceHealthCheck(Messages.PushServiceHealthCheck item) : base(9)
+            internal PushServiceHealthCheck(Messages.PushServiceHealthCheck item) : base(Tags.PushServiceHealthCheck)
             {
                 this.item = item;
             }
@@ -718,7 +718,7 @@ namespace UdpKit.PubSub
             internal readonly Messages.PushServiceHealthCheckResult item;
 
             [DebuggerNonUserCode]
-            internal PushServiceHealthCheckResult(Messages.PushServiceHealthCheckResult item) : base(10)
+            internal PushServiceHealthCheckResult(Messages.PushServiceHealthCheckResult item) : base(Tags.PushServiceHealthCheckResult)
             {
                 this.item = item;
             }
