@@ -583,9 +583,9 @@ namespace UdpKit.PubSub.Messages {
     /// IndexOutOfRangeException, and null throws NullReferenceException.
     /// </summary>
     internal static global::System.Tuple<bool, int> deserializeNullableTag(byte[] bytes) {
-      byte copyOfStruct = (bytes[0]);
+      byte tagByte = (bytes[0]);
       int tag;
-      switch (copyOfStruct) {
+      switch (tagByte) {
         // Byte 0 marks an absent value, so the flag is inverted here: tag 1 becomes true, meaning
         // null.
         case 0:
@@ -600,7 +600,7 @@ namespace UdpKit.PubSub.Messages {
           throw new global::System.ArgumentException(
             global::Microsoft.FSharp.Core.PrintfModule.PrintFormatToStringThen<global::Microsoft.FSharp.Core.FSharpFunc<byte, string>>(
               new global::Microsoft.FSharp.Core.PrintfFormat<global::Microsoft.FSharp.Core.FSharpFunc<byte, string>, global::Microsoft.FSharp.Core.Unit, string, string, byte>(
-                "Null tag byte had unexpected value (%d)")).Invoke(copyOfStruct));
+                "Null tag byte had unexpected value (%d)")).Invoke(tagByte));
       }
       // Exactly one marker byte is always consumed, so the caller advances its offset by 1.
       return new global::System.Tuple<bool, int>(tag != 0, 1);

@@ -169,7 +169,7 @@ namespace UdpKit.PubSub
         }
 
         ///<summary>
-        /// Create ProtoBuf type surrogates for the EndPoint type as it is not supported by proto-net
+        /// Create ProtoBuf type surrogates for the EndPoint type as it is not supported by protobuf-net
         ///</summary>
         internal static void buildEndPointSerializers()
         {
@@ -196,7 +196,7 @@ namespace UdpKit.PubSub
         {
             var metaType = RuntimeTypeModel.Default.Add(typeof(EventQueueMessage), true);
 
-            // for each case in the union, generate a cannonic serializer
+            // for each case in the union, generate a canonical serializer
             foreach (var unionCase in Microsoft.FSharp.Reflection.FSharpType.GetUnionCases(typeof(EventQueueMessage), null))
             {
                 // Offsetting the F# case tag by 1000 keeps subtype field numbers clear of low

@@ -114,8 +114,7 @@ namespace UdpKit.PubSub.Messages
         {
             get
             {
-                string s = this.ChannelName;
-                return Encoding.UTF8.GetBytes(s);
+                return Encoding.UTF8.GetBytes(this.ChannelName);
             }
         }
         

@@ -121,8 +121,7 @@ namespace UdpKit.PubSub.Messages
             get
             {
                 // BitConverter writes a bool as exactly one byte, 1 for true and 0 for false.
-                byte[] array = BitConverter.GetBytes(this.SuccessFlag);
-                return array;
+                return BitConverter.GetBytes(this.SuccessFlag);
             }
         }
         
