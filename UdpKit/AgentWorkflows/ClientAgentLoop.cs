@@ -14,18 +14,18 @@ internal static partial class ClientAgentLoop{
   /// Used when a peer handler fails to answer its shutdown request. The exception is logged, and
   /// false tells the caller the shutdown was not clean.
   /// </summary>
-  internal static global::Microsoft.FSharp.Control.FSharpAsync<bool> HandleReceiveError(global::System.Exception error) {
+  internal static global::Microsoft.FSharp.Control.FSharpAsync<bool> HandlePeerShutdownError(global::System.Exception error) {
     global::UdpKit.UdpLog.Error(error.ToString());
-    return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<bool>(new ClientAgentLoop.FalseContinuationC());
+    return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<bool>(new ClientAgentLoop.PeerErrorContinuation());
   }
   
   /// <summary>
   /// Used when a host handler fails to answer its shutdown request. The exception is logged, and
   /// false marks the shutdown as not clean.
   /// </summary>
-  internal static global::Microsoft.FSharp.Control.FSharpAsync<bool> HandleSendError(global::System.Exception error) {
+  internal static global::Microsoft.FSharp.Control.FSharpAsync<bool> HandleHostShutdownError(global::System.Exception error) {
     global::UdpKit.UdpLog.Error(error.ToString());
-    return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<bool>(new ClientAgentLoop.FalseContinuationB());
+    return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<bool>(new ClientAgentLoop.HostErrorContinuation());
   }
   
   [global::System.Serializable()]
@@ -78,10 +78,10 @@ internal static partial class ClientAgentLoop{
   }
   
   [global::System.Serializable()]
-  internal sealed class UnitSuccess : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Control.AsyncActivation<global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Control.AsyncReturn> {
+  internal sealed class SendTimeoutContinuation : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Control.AsyncActivation<global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Control.AsyncReturn> {
     
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-    internal UnitSuccess() {
+    internal SendTimeoutContinuation() {
     }
     
     public override global::Microsoft.FSharp.Control.AsyncReturn Invoke(global::Microsoft.FSharp.Control.AsyncActivation<global::Microsoft.FSharp.Core.Unit> ctxt) {
@@ -91,10 +91,10 @@ internal static partial class ClientAgentLoop{
   }
   
   [global::System.Serializable()]
-  internal sealed class UnitSuccessReturn : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Control.AsyncActivation<global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Control.AsyncReturn> {
+  internal sealed class SendFailedContinuation : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Control.AsyncActivation<global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Control.AsyncReturn> {
     
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-    internal UnitSuccessReturn() {
+    internal SendFailedContinuation() {
     }
     
     public override global::Microsoft.FSharp.Control.AsyncReturn Invoke(global::Microsoft.FSharp.Control.AsyncActivation<global::Microsoft.FSharp.Core.Unit> ctxt) {
@@ -173,13 +173,13 @@ internal static partial class ClientAgentLoop{
   }
   
   [global::System.Serializable()]
-  internal sealed class InboxPoster : global::Microsoft.FSharp.Core.FSharpFunc<UdpKit.Master.ClientAgentMessage, global::Microsoft.FSharp.Core.Unit> {
+  internal sealed class PeerInboxPoster : global::Microsoft.FSharp.Core.FSharpFunc<UdpKit.Master.ClientAgentMessage, global::Microsoft.FSharp.Core.Unit> {
     
     [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
     public global::Microsoft.FSharp.Control.FSharpMailboxProcessor<UdpKit.Master.ClientAgentMessage> inbox;
     
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-    internal InboxPoster(global::Microsoft.FSharp.Control.FSharpMailboxProcessor<UdpKit.Master.ClientAgentMessage> inbox) {
+    internal PeerInboxPoster(global::Microsoft.FSharp.Control.FSharpMailboxProcessor<UdpKit.Master.ClientAgentMessage> inbox) {
       this.inbox = inbox;
     }
     
@@ -192,18 +192,18 @@ internal static partial class ClientAgentLoop{
   }
   
   [global::System.Serializable()]
-  internal sealed class InboxPosterAlt : global::Microsoft.FSharp.Core.FSharpFunc<UdpKit.Master.ClientAgentMessage, global::Microsoft.FSharp.Core.Unit> {
+  internal sealed class HostInboxPoster : global::Microsoft.FSharp.Core.FSharpFunc<UdpKit.Master.ClientAgentMessage, global::Microsoft.FSharp.Core.Unit> {
     
     [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
     public global::Microsoft.FSharp.Control.FSharpMailboxProcessor<UdpKit.Master.ClientAgentMessage> inbox;
     
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-    internal InboxPosterAlt(global::Microsoft.FSharp.Control.FSharpMailboxProcessor<UdpKit.Master.ClientAgentMessage> inbox) {
+    internal HostInboxPoster(global::Microsoft.FSharp.Control.FSharpMailboxProcessor<UdpKit.Master.ClientAgentMessage> inbox) {
       this.inbox = inbox;
     }
     
     public override global::Microsoft.FSharp.Core.Unit Invoke(UdpKit.Master.ClientAgentMessage arg00) {
-      // Same poster as InboxPoster, given to the host handler.
+      // Same poster as PeerInboxPoster, given to the host handler.
       this.inbox.Post(arg00);
       return null;
     }
@@ -277,7 +277,7 @@ internal static partial class ClientAgentLoop{
   }
   
   [global::System.Serializable()]
-  internal sealed class SequenceBinderAlt : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Control.AsyncActivation<global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Control.AsyncReturn> {
+  internal sealed class RoutingSequenceBinder : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Control.AsyncActivation<global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Control.AsyncReturn> {
     
     [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
     public global::Microsoft.FSharp.Control.FSharpAsync<global::Microsoft.FSharp.Core.Unit> computation1;
@@ -286,7 +286,7 @@ internal static partial class ClientAgentLoop{
     public global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Control.FSharpAsync<global::Microsoft.FSharp.Core.Unit>> part2;
     
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-    internal SequenceBinderAlt(global::Microsoft.FSharp.Control.FSharpAsync<global::Microsoft.FSharp.Core.Unit> computation1, global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Control.FSharpAsync<global::Microsoft.FSharp.Core.Unit>> part2) {
+    internal RoutingSequenceBinder(global::Microsoft.FSharp.Control.FSharpAsync<global::Microsoft.FSharp.Core.Unit> computation1, global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Control.FSharpAsync<global::Microsoft.FSharp.Core.Unit>> part2) {
       this.computation1 = computation1;
       this.part2 = part2;
     }
@@ -446,7 +446,7 @@ internal static partial class ClientAgentLoop{
               if ((existingPeer == null)) {
                 // The handler gets a poster into this inbox so it can queue messages for the
                 // client, such as outgoing sends.
-                UdpKit.Master.PeerAgent peer = this.this0.createPeerAgent(peerConnect, new ClientAgentLoop.InboxPoster(this.inbox));
+                UdpKit.Master.PeerAgent peer = this.this0.createPeerAgent(peerConnect, new ClientAgentLoop.PeerInboxPoster(this.inbox));
                 // The connect message is posted to the new handler before it is stored, so it is
                 // the first thing that handler processes.
                 peer.Post.Invoke(UdpKit.Master.PeerAgentMessage.NewProtocolMessage(peerConnect));
@@ -467,7 +467,7 @@ internal static partial class ClientAgentLoop{
               // The same at-most-one rule applies to the host handler: the first HostRegister
               // creates it, and later ones are forwarded.
               if ((existingHost == null)) {
-                UdpKit.Master.HostAgent host = this.this0.createHostAgent(hostRegister, new ClientAgentLoop.InboxPosterAlt(this.inbox));
+                UdpKit.Master.HostAgent host = this.this0.createHostAgent(hostRegister, new ClientAgentLoop.HostInboxPoster(this.inbox));
                 host.Post.Invoke(UdpKit.Master.HostAgentMessage.NewProtocolMessage(hostRegister));
                 this.this0.hostAgent = global::Microsoft.FSharp.Core.FSharpOption<UdpKit.Master.HostAgent>.Some(host);
                 this.this0.context = newContext;
@@ -543,7 +543,7 @@ internal static partial class ClientAgentLoop{
             global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Control.FSharpAsync<global::Microsoft.FSharp.Core.Unit>> continuePart = new ClientAgentLoop.ComputationReturner(continueLoop);
             // The branch result and the restart are sequenced, so the context is assigned only
             // after routing has finished.
-            return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<global::Microsoft.FSharp.Core.Unit>(new ClientAgentLoop.SequenceBinderAlt(handled, continuePart));
+            return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<global::Microsoft.FSharp.Core.Unit>(new ClientAgentLoop.RoutingSequenceBinder(handled, continuePart));
           }
         case 5:
           {
@@ -572,7 +572,7 @@ internal static partial class ClientAgentLoop{
             if ((lastActiveTicks < cutoff.Ticks)) {
               shutdownCleanly = this.this0.terminateSelf();
               global::UdpKit.UdpLog.Info("[ClientAgent] Timeout: {0} shutdown cleanly: {1}", this.this0.peerId, shutdownCleanly);
-              return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<global::Microsoft.FSharp.Core.Unit>(new ClientAgentLoop.UnitSuccess());
+              return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<global::Microsoft.FSharp.Core.Unit>(new ClientAgentLoop.SendTimeoutContinuation());
             }
             // On success the loop continues with the old lastActive, so a client that only
             // receives outbound traffic still times out.
@@ -585,7 +585,7 @@ internal static partial class ClientAgentLoop{
             // read.
             shutdownCleanly = this.this0.terminateSelf();
             global::UdpKit.UdpLog.Info("[ClientAgent] Failed protocolSend: {0} shutdown cleanly: {1}", this.this0.peerId, shutdownCleanly);
-            return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<global::Microsoft.FSharp.Core.Unit>(new ClientAgentLoop.UnitSuccessReturn());
+            return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<global::Microsoft.FSharp.Core.Unit>(new ClientAgentLoop.SendFailedContinuation());
           }
       }
     }
@@ -852,14 +852,14 @@ internal static partial class ClientAgentLoop{
   }
   
   [global::System.Serializable()]
-  internal sealed class ExceptionToNoneHandler : global::Microsoft.FSharp.Core.FSharpFunc<global::System.Exception, global::Microsoft.FSharp.Core.FSharpOption<global::Microsoft.FSharp.Control.FSharpAsync<bool>>> {
+  internal sealed class ExceptionToFalseHandler : global::Microsoft.FSharp.Core.FSharpFunc<global::System.Exception, global::Microsoft.FSharp.Core.FSharpOption<global::Microsoft.FSharp.Control.FSharpAsync<bool>>> {
     
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-    internal ExceptionToNoneHandler() {
+    internal ExceptionToFalseHandler() {
     }
     
     public override global::Microsoft.FSharp.Core.FSharpOption<global::Microsoft.FSharp.Control.FSharpAsync<bool>> Invoke(global::System.Exception edi) {
-      return global::Microsoft.FSharp.Core.FSharpOption<global::Microsoft.FSharp.Control.FSharpAsync<bool>>.Some(ClientAgentLoop.HandleSendError(edi));
+      return global::Microsoft.FSharp.Core.FSharpOption<global::Microsoft.FSharp.Control.FSharpAsync<bool>>.Some(ClientAgentLoop.HandleHostShutdownError(edi));
     }
   }
   
@@ -876,7 +876,7 @@ internal static partial class ClientAgentLoop{
     
     public override global::Microsoft.FSharp.Control.AsyncReturn Invoke(global::Microsoft.FSharp.Control.AsyncActivation<bool> ctxt) {
       // Catches exceptions from the host reply wait and turns them into a false result.
-      return global::Microsoft.FSharp.Control.AsyncPrimitives.TryWith<bool>(ctxt, this.computation, new ClientAgentLoop.ExceptionToNoneHandler());
+      return global::Microsoft.FSharp.Control.AsyncPrimitives.TryWith<bool>(ctxt, this.computation, new ClientAgentLoop.ExceptionToFalseHandler());
     }
   }
   
@@ -915,10 +915,10 @@ internal static partial class ClientAgentLoop{
   }
   
   [global::System.Serializable()]
-  internal sealed class TrueContinuationAlt : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Control.AsyncActivation<bool>, global::Microsoft.FSharp.Control.AsyncReturn> {
+  internal sealed class PeerTrueContinuation : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Control.AsyncActivation<bool>, global::Microsoft.FSharp.Control.AsyncReturn> {
     
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-    internal TrueContinuationAlt() {
+    internal PeerTrueContinuation() {
     }
     
     public override global::Microsoft.FSharp.Control.AsyncReturn Invoke(global::Microsoft.FSharp.Control.AsyncActivation<bool> ctxt) {
@@ -976,10 +976,10 @@ internal static partial class ClientAgentLoop{
   }
   
   [global::System.Serializable()]
-  internal sealed class FalseContinuationAlt : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Control.AsyncActivation<bool>, global::Microsoft.FSharp.Control.AsyncReturn> {
+  internal sealed class PeerFalseContinuation : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Control.AsyncActivation<bool>, global::Microsoft.FSharp.Control.AsyncReturn> {
     
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-    internal FalseContinuationAlt() {
+    internal PeerFalseContinuation() {
     }
     
     public override global::Microsoft.FSharp.Control.AsyncReturn Invoke(global::Microsoft.FSharp.Control.AsyncActivation<bool> ctxt) {
@@ -988,12 +988,12 @@ internal static partial class ClientAgentLoop{
   }
   
   [global::System.Serializable()]
-  internal sealed class ValueContinuationAlt : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Control.AsyncActivation<bool>, global::Microsoft.FSharp.Control.AsyncReturn> {
+  internal sealed class PeerValueContinuation : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Control.AsyncActivation<bool>, global::Microsoft.FSharp.Control.AsyncReturn> {
     
     public bool result;
     
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-    internal ValueContinuationAlt(bool result) {
+    internal PeerValueContinuation(bool result) {
       this.result = result;
     }
     
@@ -1025,11 +1025,11 @@ internal static partial class ClientAgentLoop{
       global::UdpKit.UdpLog.Info("[ClientAgent.ProcessShutdown] peerId={0} PeerAgent.Dispose {1} {2}", this.@this.peerId, reply, new ClientAgentLoop.PeerAgentLabel(this.agent));
       // No reply within the wait counts as an unclean shutdown.
       if ((reply == null)) {
-        return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<bool>(new ClientAgentLoop.FalseContinuationAlt());
+        return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<bool>(new ClientAgentLoop.PeerFalseContinuation());
       }
       else {
         bool shutdownCleanly = reply.Value;
-        return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<bool>(new ClientAgentLoop.ValueContinuationAlt(shutdownCleanly));
+        return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<bool>(new ClientAgentLoop.PeerValueContinuation(shutdownCleanly));
       }
     }
   }
@@ -1079,14 +1079,14 @@ internal static partial class ClientAgentLoop{
   }
   
   [global::System.Serializable()]
-  internal sealed class PeerExceptionToNoneHandler : global::Microsoft.FSharp.Core.FSharpFunc<global::System.Exception, global::Microsoft.FSharp.Core.FSharpOption<global::Microsoft.FSharp.Control.FSharpAsync<bool>>> {
+  internal sealed class PeerExceptionToFalseHandler : global::Microsoft.FSharp.Core.FSharpFunc<global::System.Exception, global::Microsoft.FSharp.Core.FSharpOption<global::Microsoft.FSharp.Control.FSharpAsync<bool>>> {
     
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-    internal PeerExceptionToNoneHandler() {
+    internal PeerExceptionToFalseHandler() {
     }
     
     public override global::Microsoft.FSharp.Core.FSharpOption<global::Microsoft.FSharp.Control.FSharpAsync<bool>> Invoke(global::System.Exception edi) {
-      return global::Microsoft.FSharp.Core.FSharpOption<global::Microsoft.FSharp.Control.FSharpAsync<bool>>.Some(ClientAgentLoop.HandleReceiveError(edi));
+      return global::Microsoft.FSharp.Core.FSharpOption<global::Microsoft.FSharp.Control.FSharpAsync<bool>>.Some(ClientAgentLoop.HandlePeerShutdownError(edi));
     }
   }
   
@@ -1103,7 +1103,7 @@ internal static partial class ClientAgentLoop{
     
     public override global::Microsoft.FSharp.Control.AsyncReturn Invoke(global::Microsoft.FSharp.Control.AsyncActivation<bool> ctxt) {
       // Catches exceptions from the peer reply wait and turns them into a false result.
-      return global::Microsoft.FSharp.Control.AsyncPrimitives.TryWith<bool>(ctxt, this.computation, new ClientAgentLoop.PeerExceptionToNoneHandler());
+      return global::Microsoft.FSharp.Control.AsyncPrimitives.TryWith<bool>(ctxt, this.computation, new ClientAgentLoop.PeerExceptionToFalseHandler());
     }
   }
   
@@ -1124,7 +1124,7 @@ internal static partial class ClientAgentLoop{
     public override global::Microsoft.FSharp.Control.FSharpAsync<bool> Invoke(global::Microsoft.FSharp.Core.Unit unitVar) {
       global::Microsoft.FSharp.Core.FSharpOption<UdpKit.Master.PeerAgent> runningPeer = this.@this.peerAgent;
       if ((runningPeer == null)) {
-        return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<bool>(new ClientAgentLoop.TrueContinuationAlt());
+        return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<bool>(new ClientAgentLoop.PeerTrueContinuation());
       }
       else {
         UdpKit.Master.PeerAgent agent = runningPeer.Value;
@@ -1162,10 +1162,10 @@ internal static partial class ClientAgentLoop{
   }
   
   [global::System.Serializable()]
-  internal sealed class FalseContinuationB : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Control.AsyncActivation<bool>, global::Microsoft.FSharp.Control.AsyncReturn> {
+  internal sealed class HostErrorContinuation : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Control.AsyncActivation<bool>, global::Microsoft.FSharp.Control.AsyncReturn> {
     
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-    internal FalseContinuationB() {
+    internal HostErrorContinuation() {
     }
     
     public override global::Microsoft.FSharp.Control.AsyncReturn Invoke(global::Microsoft.FSharp.Control.AsyncActivation<bool> ctxt) {
@@ -1174,10 +1174,10 @@ internal static partial class ClientAgentLoop{
   }
   
   [global::System.Serializable()]
-  internal sealed class FalseContinuationC : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Control.AsyncActivation<bool>, global::Microsoft.FSharp.Control.AsyncReturn> {
+  internal sealed class PeerErrorContinuation : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Control.AsyncActivation<bool>, global::Microsoft.FSharp.Control.AsyncReturn> {
     
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-    internal FalseContinuationC() {
+    internal PeerErrorContinuation() {
     }
     
     public override global::Microsoft.FSharp.Control.AsyncReturn Invoke(global::Microsoft.FSharp.Control.AsyncActivation<bool> ctxt) {
@@ -1228,17 +1228,17 @@ internal static partial class ClientAgentLoop{
   }
   
   [global::System.Serializable()]
-  internal sealed class InboxPosterB : global::Microsoft.FSharp.Core.FSharpFunc<UdpKit.Master.ClientAgentMessage, global::Microsoft.FSharp.Core.Unit> {
+  internal sealed class TcpInboxPoster : global::Microsoft.FSharp.Core.FSharpFunc<UdpKit.Master.ClientAgentMessage, global::Microsoft.FSharp.Core.Unit> {
     
     public global::Microsoft.FSharp.Control.FSharpMailboxProcessor<UdpKit.Master.ClientAgentMessage> inbox;
     
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-    internal InboxPosterB(global::Microsoft.FSharp.Control.FSharpMailboxProcessor<UdpKit.Master.ClientAgentMessage> inbox) {
+    internal TcpInboxPoster(global::Microsoft.FSharp.Control.FSharpMailboxProcessor<UdpKit.Master.ClientAgentMessage> inbox) {
       this.inbox = inbox;
     }
     
     public override global::Microsoft.FSharp.Core.Unit Invoke(UdpKit.Master.ClientAgentMessage arg00) {
-      // A further poster into the client inbox. Like the others, Post only enqueues.
+      // Lets the TCP receive loop post into the client inbox. Like the others, Post only enqueues.
       this.inbox.Post(arg00);
       return null;
     }

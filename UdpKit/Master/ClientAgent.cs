@@ -171,7 +171,7 @@ namespace UdpKit.Master
       // Any previous TCP agent is disposed before a new one is made, so a reconnect leaves at most
       // one TCP agent per client.
       _this0.disposeTCPAgent(this.tcpAgent);
-      var agent = new TcpClientAgentProcess(this.peerId, socket, this.protocolContext, new AgentWorkflows.ClientAgentLoop.InboxPosterB(inbox));
+      var agent = new TcpClientAgentProcess(this.peerId, socket, this.protocolContext, new AgentWorkflows.ClientAgentLoop.TcpInboxPoster(inbox));
       UdpLog.Info("[ClientAgent] TCPAgent started on {0}", new object[] { socket.EndPoint });
       // The first message that came in on the new socket is fed back into the inbox so it is
       // handled like any other protocol message.
