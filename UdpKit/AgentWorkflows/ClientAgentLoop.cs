@@ -6,8 +6,7 @@ internal static partial class ClientAgentLoop{
   /// body is wrapped in Delay.
   /// </summary>
   internal static global::Microsoft.FSharp.Control.FSharpAsync<global::Microsoft.FSharp.Core.Unit> RunLoop(UdpKit.Master.ClientAgent @this, int timeoutMilliseconds, global::Microsoft.FSharp.Control.FSharpMailboxProcessor<UdpKit.Master.ClientAgentMessage> inbox, long lastActive) {
-    UdpKit.Master.ClientAgent owner = @this;
-    return global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<global::Microsoft.FSharp.Core.Unit>(new ClientAgentLoop.ReceiveLoop(@this, timeoutMilliseconds, inbox, lastActive, owner));
+    return global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<global::Microsoft.FSharp.Core.Unit>(new ClientAgentLoop.ReceiveLoop(@this, timeoutMilliseconds, inbox, lastActive, @this));
   }
   
   /// <summary>
@@ -47,11 +46,7 @@ internal static partial class ClientAgentLoop{
     /// the mailbox body is invoked.
     /// </summary>
     public override global::Microsoft.FSharp.Control.FSharpAsync<global::Microsoft.FSharp.Core.Unit> Invoke(global::Microsoft.FSharp.Control.FSharpMailboxProcessor<UdpKit.Master.ClientAgentMessage> inbox) {
-      UdpKit.Master.ClientAgent agent = this.@this;
-      int timeout = this.timeoutMilliseconds;
-      global::Microsoft.FSharp.Control.FSharpMailboxProcessor<UdpKit.Master.ClientAgentMessage> mailbox = inbox;
-      global::System.DateTime now = global::System.DateTime.UtcNow;
-      return ClientAgentLoop.RunLoop(agent, timeout, mailbox, now.Ticks);
+      return ClientAgentLoop.RunLoop(this.@this, this.timeoutMilliseconds, inbox, global::System.DateTime.UtcNow.Ticks);
     }
   }
   
@@ -127,11 +122,7 @@ internal static partial class ClientAgentLoop{
     /// the restarter is built.
     /// </summary>
     public override global::Microsoft.FSharp.Control.FSharpAsync<global::Microsoft.FSharp.Core.Unit> Invoke(global::Microsoft.FSharp.Core.Unit unitVar) {
-      UdpKit.Master.ClientAgent agent = this.@this;
-      int timeout = this.timeoutMilliseconds;
-      global::Microsoft.FSharp.Control.FSharpMailboxProcessor<UdpKit.Master.ClientAgentMessage> mailbox = this.inbox;
-      global::System.DateTime now = global::System.DateTime.UtcNow;
-      return ClientAgentLoop.RunLoop(agent, timeout, mailbox, now.Ticks);
+      return ClientAgentLoop.RunLoop(this.@this, this.timeoutMilliseconds, this.inbox, global::System.DateTime.UtcNow.Ticks);
     }
   }
   
@@ -183,10 +174,10 @@ internal static partial class ClientAgentLoop{
       this.inbox = inbox;
     }
     
-    public override global::Microsoft.FSharp.Core.Unit Invoke(UdpKit.Master.ClientAgentMessage arg00) {
+    public override global::Microsoft.FSharp.Core.Unit Invoke(UdpKit.Master.ClientAgentMessage message) {
       // Lets a handler queue messages into this client's inbox. Posting does not wait for the loop
       // to process them.
-      this.inbox.Post(arg00);
+      this.inbox.Post(message);
       return null;
     }
   }
@@ -202,9 +193,9 @@ internal static partial class ClientAgentLoop{
       this.inbox = inbox;
     }
     
-    public override global::Microsoft.FSharp.Core.Unit Invoke(UdpKit.Master.ClientAgentMessage arg00) {
+    public override global::Microsoft.FSharp.Core.Unit Invoke(UdpKit.Master.ClientAgentMessage message) {
       // Same poster as PeerInboxPoster, given to the host handler.
-      this.inbox.Post(arg00);
+      this.inbox.Post(message);
       return null;
     }
   }
@@ -252,11 +243,7 @@ internal static partial class ClientAgentLoop{
       // This assignment happens after the routed work finishes, so replies go to the endpoint the
       // latest message came from.
       this.this0.context = this.newContext;
-      UdpKit.Master.ClientAgent agent = this.@this;
-      int timeout = this.timeoutMilliseconds;
-      global::Microsoft.FSharp.Control.FSharpMailboxProcessor<UdpKit.Master.ClientAgentMessage> mailbox = this.inbox;
-      global::System.DateTime now = global::System.DateTime.UtcNow;
-      return ClientAgentLoop.RunLoop(agent, timeout, mailbox, now.Ticks);
+      return ClientAgentLoop.RunLoop(this.@this, this.timeoutMilliseconds, this.inbox, global::System.DateTime.UtcNow.Ticks);
     }
   }
   
@@ -393,9 +380,8 @@ internal static partial class ClientAgentLoop{
             // The stream's context becomes the current reply target. Later log lines and sends use
             // this endpoint and protocol.
             this.this0.context = connectContext;
-            global::System.DateTime now = global::System.DateTime.UtcNow;
             // A connect counts as activity, so the idle clock restarts from now.
-            return ClientAgentLoop.RunLoop(this.@this, this.timeoutMilliseconds, this.inbox, now.Ticks);
+            return ClientAgentLoop.RunLoop(this.@this, this.timeoutMilliseconds, this.inbox, global::System.DateTime.UtcNow.Ticks);
           }
         case 2:
           {
@@ -560,7 +546,6 @@ internal static partial class ClientAgentLoop{
             // from the last inbound event, not the send time.
             UdpKit.Master.ClientAgentMessage.SendProtocolMessage send = ((UdpKit.Master.ClientAgentMessage.SendProtocolMessage)(message));
             UdpKit.Protocol.Message outgoing = send.item;
-            long lastActiveTicks = this.lastActive;
             global::System.DateTime now = global::System.DateTime.UtcNow;
             // Example: with timeoutMilliseconds = 30000 and lastActive at 12:00:00, a send queued
             // at 12:00:31 gives a cutoff of 12:00:01. lastActive is earlier than that, so the
@@ -569,7 +554,7 @@ internal static partial class ClientAgentLoop{
             bool shutdownCleanly;
             // When the client has been idle past the timeout, the loop ends here and the message
             // is dropped unsent.
-            if ((lastActiveTicks < cutoff.Ticks)) {
+            if ((this.lastActive < cutoff.Ticks)) {
               shutdownCleanly = this.this0.terminateSelf();
               global::UdpKit.UdpLog.Info("[ClientAgent] Timeout: {0} shutdown cleanly: {1}", this.this0.peerId, shutdownCleanly);
               return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<global::Microsoft.FSharp.Core.Unit>(new ClientAgentLoop.SendTimeoutContinuation());
@@ -654,16 +639,16 @@ internal static partial class ClientAgentLoop{
   internal sealed class AgentPoster : global::Microsoft.FSharp.Core.FSharpFunc<UdpKit.Master.ClientAgentMessage, global::Microsoft.FSharp.Core.Unit> {
     
     [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-    public Agent.AutoCancelAgent<UdpKit.Master.ClientAgentMessage> objectArg;
+    public Agent.AutoCancelAgent<UdpKit.Master.ClientAgentMessage> agent;
     
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-    internal AgentPoster(Agent.AutoCancelAgent<UdpKit.Master.ClientAgentMessage> objectArg) {
-      this.objectArg = objectArg;
+    internal AgentPoster(Agent.AutoCancelAgent<UdpKit.Master.ClientAgentMessage> agent) {
+      this.agent = agent;
     }
     
-    public override global::Microsoft.FSharp.Core.Unit Invoke(UdpKit.Master.ClientAgentMessage arg00) {
+    public override global::Microsoft.FSharp.Core.Unit Invoke(UdpKit.Master.ClientAgentMessage message) {
       // Posts straight to the agent's underlying mailbox.
-      this.objectArg.mbox.Post(arg00);
+      this.agent.mbox.Post(message);
       return null;
     }
   }
@@ -672,15 +657,15 @@ internal static partial class ClientAgentLoop{
   internal sealed class AgentDisposer : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Core.Unit> {
     
     [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-    public Agent.AutoCancelAgent<UdpKit.Master.ClientAgentMessage> objectArg;
+    public Agent.AutoCancelAgent<UdpKit.Master.ClientAgentMessage> agent;
     
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-    internal AgentDisposer(Agent.AutoCancelAgent<UdpKit.Master.ClientAgentMessage> objectArg) {
-      this.objectArg = objectArg;
+    internal AgentDisposer(Agent.AutoCancelAgent<UdpKit.Master.ClientAgentMessage> agent) {
+      this.agent = agent;
     }
     
     public override global::Microsoft.FSharp.Core.Unit Invoke(global::Microsoft.FSharp.Core.Unit unitVar) {
-      ((global::System.IDisposable)(this.objectArg)).Dispose();
+      ((global::System.IDisposable)(this.agent)).Dispose();
       return null;
     }
   }
@@ -858,8 +843,8 @@ internal static partial class ClientAgentLoop{
     internal ExceptionToFalseHandler() {
     }
     
-    public override global::Microsoft.FSharp.Core.FSharpOption<global::Microsoft.FSharp.Control.FSharpAsync<bool>> Invoke(global::System.Exception edi) {
-      return global::Microsoft.FSharp.Core.FSharpOption<global::Microsoft.FSharp.Control.FSharpAsync<bool>>.Some(ClientAgentLoop.HandleHostShutdownError(edi));
+    public override global::Microsoft.FSharp.Core.FSharpOption<global::Microsoft.FSharp.Control.FSharpAsync<bool>> Invoke(global::System.Exception error) {
+      return global::Microsoft.FSharp.Core.FSharpOption<global::Microsoft.FSharp.Control.FSharpAsync<bool>>.Some(ClientAgentLoop.HandleHostShutdownError(error));
     }
   }
   
@@ -1085,8 +1070,8 @@ internal static partial class ClientAgentLoop{
     internal PeerExceptionToFalseHandler() {
     }
     
-    public override global::Microsoft.FSharp.Core.FSharpOption<global::Microsoft.FSharp.Control.FSharpAsync<bool>> Invoke(global::System.Exception edi) {
-      return global::Microsoft.FSharp.Core.FSharpOption<global::Microsoft.FSharp.Control.FSharpAsync<bool>>.Some(ClientAgentLoop.HandlePeerShutdownError(edi));
+    public override global::Microsoft.FSharp.Core.FSharpOption<global::Microsoft.FSharp.Control.FSharpAsync<bool>> Invoke(global::System.Exception error) {
+      return global::Microsoft.FSharp.Core.FSharpOption<global::Microsoft.FSharp.Control.FSharpAsync<bool>>.Some(ClientAgentLoop.HandlePeerShutdownError(error));
     }
   }
   
@@ -1237,9 +1222,9 @@ internal static partial class ClientAgentLoop{
       this.inbox = inbox;
     }
     
-    public override global::Microsoft.FSharp.Core.Unit Invoke(UdpKit.Master.ClientAgentMessage arg00) {
+    public override global::Microsoft.FSharp.Core.Unit Invoke(UdpKit.Master.ClientAgentMessage message) {
       // Lets the TCP receive loop post into the client inbox. Like the others, Post only enqueues.
-      this.inbox.Post(arg00);
+      this.inbox.Post(message);
       return null;
     }
   }
