@@ -22,7 +22,7 @@ namespace AgentWorkflows {
     internal static FSharpAsync<Unit> LogMasterError(Exception error)
     {
       UdpLog.Error("Master agent error: {0}", new object[1] {
-        (object) error
+        error
       });
       return global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
     }
@@ -33,10 +33,9 @@ namespace AgentWorkflows {
     /// </summary>
     internal static FSharpAsync<TResult> RunAgentLoop<TResult>(MasterAgent @this, FSharpMailboxProcessor<MasterAgentMessage> inbox, Unit unitVar0)
     {
-      MasterAgent agent = @this;
       // Delay keeps the loop from being built until it runs, so each pass builds only the next
       // pass and not the whole chain up front.
-      return global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<TResult>((FSharpFunc<Unit, FSharpAsync<TResult>>) new AgentLoopComputation<TResult>(@this, inbox, agent));
+      return global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<TResult>(new AgentLoopComputation<TResult>(@this, inbox, @this));
     }
 
     /// <summary>
@@ -45,8 +44,7 @@ namespace AgentWorkflows {
     /// </summary>
     internal static FSharpFunc<ISocketSendContext, FSharpFunc<FSharpFunc<MasterAgentMessage, Unit>, ClientAgent>> CreateClientAgent(MasterAgent @this, Guid peerId)
     {
-      MasterAgent agent = @this;
-      return new ClientAgentCreator(peerId, agent);
+      return new ClientAgentCreator(peerId, @this);
     }
 
     [Serializable]
@@ -65,7 +63,7 @@ namespace AgentWorkflows {
       /// </summary>
       public override FSharpAsync<Unit> Invoke(FSharpMailboxProcessor<MasterAgentMessage> inbox)
       {
-        return MasterAgentAsync.RunAgentLoop<Unit>(this.@this, inbox, (Unit) null);
+        return MasterAgentAsync.RunAgentLoop<Unit>(this.@this, inbox, null);
       }
     }
 
@@ -83,7 +81,7 @@ namespace AgentWorkflows {
       /// </summary>
       public override global::Microsoft.FSharp.Control.AsyncReturn Invoke(global::Microsoft.FSharp.Control.AsyncActivation<Unit> ctxt)
       {
-        return ctxt.OnSuccess((Unit) null);
+        return ctxt.OnSuccess(null);
       }
     }
 
@@ -106,7 +104,7 @@ namespace AgentWorkflows {
       public override Unit Invoke(MasterAgentMessage message)
       {
         inbox.Post(message);
-        return (Unit) null;
+        return null;
       }
     }
 
@@ -190,7 +188,7 @@ namespace AgentWorkflows {
       public override Unit Invoke(MasterAgentMessage message)
       {
         inbox.Post(message);
-        return (Unit) null;
+        return null;
       }
     }
 
@@ -220,7 +218,7 @@ namespace AgentWorkflows {
             MasterAgentMessage.Shutdown shutdown = (MasterAgentMessage.Shutdown) message;
             FSharpAsyncReplyChannel<bool> replyChannel = shutdown.item;
             this.@this.processShutdown(replyChannel);
-            return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync((FSharpFunc<global::Microsoft.FSharp.Control.AsyncActivation<Unit>, global::Microsoft.FSharp.Control.AsyncReturn>) new CompleteWithUnit());
+            return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync(new CompleteWithUnit());
           case 1:
             MasterAgentMessage.SocketPacket packet = (MasterAgentMessage.SocketPacket) message;
             ISocketSendContext packetSendContext = packet.item3;
@@ -232,14 +230,13 @@ namespace AgentWorkflows {
             if (packetReceived == null)
             {
               UdpLog.Info(@"[MasterAgent] ignoring invalid {0} bytes of data received from {1} on protocol {2}", new object[3] {
-                (object) packetLength,
-                (object) packetSendContext.EndPoint,
-                (object) packetSendContext.Protocol
+                packetLength,
+                packetSendContext.EndPoint,
+                packetSendContext.Protocol
               });
               return global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
             }
-            FSharpOption<Message> packetParsed = packetReceived;
-            Message packetMessage = packetParsed.Value;
+            Message packetMessage = packetReceived.Value;
             global::UdpKit.Protocol.Result packetResult = packetMessage as global::UdpKit.Protocol.Result;
             // Result messages arriving over UDP are dropped without a log entry. The TCP branch
             // below logs them.
@@ -260,16 +257,15 @@ namespace AgentWorkflows {
             FSharpOption<ClientAgent> packetAgent = this.@this.getAgent(packetMessage.PeerId);
             if (packetAgent != null)
             {
-              FSharpOption<ClientAgent> packetAgentOption = packetAgent;
-              ClientAgent packetClient = packetAgentOption.Value;
+              ClientAgent packetClient = packetAgent.Value;
               packetClient.Post.Invoke(ClientAgentMessage.NewProtocolMessage(packetMessage, packetSendContext));
               return global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
             }
             // No agent for this peer, for example after a shutdown or before a connect. The
             // message is logged and dropped.
             UdpLog.Info(@"[MasterAgent] message {0} no active client {1}", new object[2] {
-              (object) packetMessage.MessageId,
-              (object) packetMessage.PeerId
+              packetMessage.MessageId,
+              packetMessage.PeerId
             });
             return global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
           case 2:
@@ -284,16 +280,15 @@ namespace AgentWorkflows {
             {
               case 0:
                 UdpLog.Info(@"[MasterAgent] received 0 bytes of data received from {1}, shutting down TCP Listener", new object[2] {
-                  (object) tcpLength,
-                  (object) ((ISocketSendContext) tcpContext).EndPoint
+                  tcpLength,
+                  tcpContext.EndPoint
                 });
-                var emptyGuid = Guid.Empty;
                 FSharpAsync<Unit> cleanup;
                 // Guid.Empty means no peer was tied to this connection. In that case there is no
                 // clientSockets entry to remove.
-                if (!(global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Guid>(tcpPeerId, emptyGuid)))
+                if (!(global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Guid>(tcpPeerId, Guid.Empty)))
                 {
-                  AsyncSocket.ISocketContext existingSocket = (AsyncSocket.ISocketContext) null;
+                  AsyncSocket.ISocketContext existingSocket = null;
                   // The entry is removed before the socket is disposed, so no other code can look
                   // up a socket that is being closed. If TryRemove fails, nothing is disposed
                   // here.
@@ -309,9 +304,9 @@ namespace AgentWorkflows {
                   cleanup = global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
                 // The connection's own context is always disposed, whether or not a peer entry was
                 // found, and only after the cleanup step has run.
-                FSharpAsync<Unit> disposeSocket = global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<Unit>((FSharpFunc<Unit, FSharpAsync<Unit>>) new SocketDisposer(tcpContext));
-                FSharpFunc<Unit, FSharpAsync<Unit>> continuation = (FSharpFunc<Unit, FSharpAsync<Unit>>) new ComputationReturner(disposeSocket);
-                return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync((FSharpFunc<global::Microsoft.FSharp.Control.AsyncActivation<Unit>, global::Microsoft.FSharp.Control.AsyncReturn>) new SequentialBind(cleanup, continuation));
+                FSharpAsync<Unit> disposeSocket = global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<Unit>(new SocketDisposer(tcpContext));
+                FSharpFunc<Unit, FSharpAsync<Unit>> continuation = new ComputationReturner(disposeSocket);
+                return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync(new SequentialBind(cleanup, continuation));
               default:
                 // Only the first tcpLength bytes of tcpData hold data. The rest of the buffer is
                 // not parsed.
@@ -319,21 +314,20 @@ namespace AgentWorkflows {
                 if (tcpReceived == null)
                 {
                   UdpLog.Info(@"[MasterAgent] ignoring invalid {0} bytes of data received from {1} on protocol {2}", new object[3] {
-                    (object) tcpLength,
-                    (object) ((ISocketSendContext) tcpContext).EndPoint,
-                    (object) ((ISocketProtocol) tcpContext).Protocol
+                    tcpLength,
+                    tcpContext.EndPoint,
+                    tcpContext.Protocol
                   });
                   return global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
                 }
-                FSharpOption<Message> tcpParsed = tcpReceived;
-                Message tcpMessage = tcpParsed.Value;
+                Message tcpMessage = tcpReceived.Value;
                 global::UdpKit.Protocol.Result tcpResult = tcpMessage as global::UdpKit.Protocol.Result;
                 // A Result on a TCP connection is logged with its PeerId and then dropped, with no
                 // reply.
                 if (tcpResult != null)
                 {
                   UdpLog.Info(@"[MasterAgent] Protocol Result on TCP Connect {0}", new object[1] {
-                    (object) tcpMessage.PeerId
+                    tcpMessage.PeerId
                   });
                   return global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
                 }
@@ -348,10 +342,9 @@ namespace AgentWorkflows {
                 FSharpOption<ClientAgent> tcpAgent = this.@this.getAgent(tcpMessage.PeerId);
                 if (tcpAgent != null)
                 {
-                  FSharpOption<ClientAgent> tcpAgentOption = tcpAgent;
-                  ClientAgent tcpClient = tcpAgentOption.Value;
+                  ClientAgent tcpClient = tcpAgent.Value;
                   UdpLog.Info(@"[MasterAgent] other Protocol message on TCP Connect {0}", new object[1] {
-                    (object) tcpMessage.PeerId
+                    tcpMessage.PeerId
                   });
                   // The TCP context serves as the send context here, so the client answers over
                   // the same connection.
@@ -359,8 +352,8 @@ namespace AgentWorkflows {
                   return global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
                 }
                 UdpLog.Info(@"[MasterAgent] message {0} no active client {1}", new object[2] {
-                  (object) tcpMessage.MessageId,
-                  (object) tcpMessage.PeerId
+                  tcpMessage.MessageId,
+                  tcpMessage.PeerId
                 });
                 return global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
             }
@@ -414,9 +407,9 @@ namespace AgentWorkflows {
       public override FSharpAsync<Unit> Invoke(Unit unitVar)
       {
         // Passing None as the timeout waits for a message with no time limit.
-        FSharpAsync<MasterAgentMessage> receive = inbox.Receive((FSharpOption<int>) null);
-        FSharpFunc<MasterAgentMessage, FSharpAsync<Unit>> handler = (FSharpFunc<MasterAgentMessage, FSharpAsync<Unit>>) new MasterMessageHandler(inbox, this.@this);
-        return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync((FSharpFunc<global::Microsoft.FSharp.Control.AsyncActivation<Unit>, global::Microsoft.FSharp.Control.AsyncReturn>) new ReceiveBinder(receive, handler));
+        FSharpAsync<MasterAgentMessage> receive = inbox.Receive(null);
+        FSharpFunc<MasterAgentMessage, FSharpAsync<Unit>> handler = new MasterMessageHandler(inbox, this.@this);
+        return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync(new ReceiveBinder(receive, handler));
       }
     }
 
@@ -431,9 +424,9 @@ namespace AgentWorkflows {
       internal MasterErrorHandler()
       {
       }
-      public override FSharpOption<FSharpAsync<Unit>> Invoke(Exception edi)
+      public override FSharpOption<FSharpAsync<Unit>> Invoke(Exception error)
       {
-        return FSharpOption<FSharpAsync<Unit>>.Some((FSharpAsync<Unit>) MasterAgentAsync.LogMasterError(edi));
+        return FSharpOption<FSharpAsync<Unit>>.Some(MasterAgentAsync.LogMasterError(error));
       }
     }
 
@@ -453,7 +446,7 @@ namespace AgentWorkflows {
       {
         // The guard covers only one receive and handle. The recursive call to the next pass sits
         // outside it.
-        return global::Microsoft.FSharp.Control.AsyncPrimitives.TryWith<Unit>(ctxt, this.computation, (FSharpFunc<Exception, FSharpOption<FSharpAsync<Unit>>>) new MasterErrorHandler());
+        return global::Microsoft.FSharp.Control.AsyncPrimitives.TryWith<Unit>(ctxt, this.computation, new MasterErrorHandler());
       }
     }
 
@@ -473,7 +466,7 @@ namespace AgentWorkflows {
 
       public override FSharpAsync<TResult> Invoke(Unit unitVar)
       {
-        return MasterAgentAsync.RunAgentLoop<TResult>(this.@this, inbox, (Unit) null);
+        return MasterAgentAsync.RunAgentLoop<TResult>(this.@this, inbox, null);
       }
     }
 
@@ -538,13 +531,13 @@ namespace AgentWorkflows {
         FSharpAsync<Unit> guardedStep;
         // Binding this0 and this.@this to the same agent keeps the receive step and the next pass
         // working on one instance.
-        FSharpAsync<Unit> step = global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<Unit>((FSharpFunc<Unit, FSharpAsync<Unit>>) new ReceiveStep(inbox, this0));
-        guardedStep = global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync((FSharpFunc<global::Microsoft.FSharp.Control.AsyncActivation<Unit>, global::Microsoft.FSharp.Control.AsyncReturn>) new TryWithAsync(step));
-        FSharpAsync<TResult> loop = global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<TResult>((FSharpFunc<Unit, FSharpAsync<TResult>>) new DelayedAgentLoop<TResult>(this.@this, inbox));
-        FSharpFunc<Unit, FSharpAsync<TResult>> continuation = (FSharpFunc<Unit, FSharpAsync<TResult>>) new ReturnComputation<TResult>(loop);
+        FSharpAsync<Unit> step = global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<Unit>(new ReceiveStep(inbox, this0));
+        guardedStep = global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync(new TryWithAsync(step));
+        FSharpAsync<TResult> loop = global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<TResult>(new DelayedAgentLoop<TResult>(this.@this, inbox));
+        FSharpFunc<Unit, FSharpAsync<TResult>> continuation = new ReturnComputation<TResult>(loop);
         // The guarded step runs first and then the next pass. The agent stays alive as long as the
         // mailbox does.
-        return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync((FSharpFunc<global::Microsoft.FSharp.Control.AsyncActivation<TResult>, global::Microsoft.FSharp.Control.AsyncReturn>) new SequentialBindTyped<TResult>(guardedStep, continuation));
+        return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync(new SequentialBindTyped<TResult>(guardedStep, continuation));
       }
     }
 
@@ -552,19 +545,19 @@ namespace AgentWorkflows {
     internal sealed class AutoCancelPoster : FSharpFunc<MasterAgentMessage, Unit>
     {
       [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-      public AutoCancelAgent<MasterAgentMessage> objectArg;
+      public AutoCancelAgent<MasterAgentMessage> agent;
 
       [DebuggerNonUserCode]
-      internal AutoCancelPoster(AutoCancelAgent<MasterAgentMessage> objectArg)
+      internal AutoCancelPoster(AutoCancelAgent<MasterAgentMessage> agent)
       {
-        this.objectArg = objectArg;
+        this.agent = agent;
       }
 
       public override Unit Invoke(MasterAgentMessage message)
       {
         // Posts to the underlying mailbox of the auto-cancel agent, not to a wrapper.
-        objectArg.mbox.Post(message);
-        return (Unit) null;
+        agent.mbox.Post(message);
+        return null;
       }
     }
 
@@ -572,18 +565,18 @@ namespace AgentWorkflows {
     internal sealed class AutoCancelDisposer : FSharpFunc<Unit, Unit>
     {
       [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-      public AutoCancelAgent<MasterAgentMessage> objectArg;
+      public AutoCancelAgent<MasterAgentMessage> agent;
 
       [DebuggerNonUserCode]
-      internal AutoCancelDisposer(AutoCancelAgent<MasterAgentMessage> objectArg)
+      internal AutoCancelDisposer(AutoCancelAgent<MasterAgentMessage> agent)
       {
-        this.objectArg = objectArg;
+        this.agent = agent;
       }
 
       public override Unit Invoke(Unit unitVar)
       {
-        ((IDisposable) objectArg).Dispose();
-        return (Unit) null;
+        ((IDisposable) agent).Dispose();
+        return null;
       }
     }
 
@@ -614,7 +607,7 @@ namespace AgentWorkflows {
       internal ClientAgent Invoke(Guid guid)
       {
         UdpLog.Info("[MasterAgent] Create new ClientAgent {0}", new object[1] {
-          (object) this.peerId
+          this.peerId
         });
         // The new client shares the master's protocol context, persistence, event queue, push
         // context and timeout. Only the send context and the poster differ per client.
@@ -638,16 +631,16 @@ namespace AgentWorkflows {
       }
 
       /// <summary>
-      /// Replaces the socket for a peer that already has one. The old socket v is disposed and the
-      /// new context is returned to be stored, so only one socket per peer stays open. The key k is
-      /// not used.
+      /// Replaces the socket for a peer that already has one. The old socket is disposed and the
+      /// new context is returned to be stored, so only one socket per peer stays open. The peer id
+      /// is not used.
       /// </summary>
-      internal AsyncSocket.ISocketContext Invoke(Guid k, AsyncSocket.ISocketContext v)
+      internal AsyncSocket.ISocketContext Invoke(Guid peerId, AsyncSocket.ISocketContext existingSocket)
       {
         UdpLog.Info("[MasterAgent] Dispose existing socket for {0}", new object[1] {
-          (object) this.message.PeerId
+          this.message.PeerId
         });
-        v.Dispose();
+        existingSocket.Dispose();
         return this.socketContext;
       }
     }
@@ -684,9 +677,7 @@ namespace AgentWorkflows {
 
       public override FSharpFunc<FSharpFunc<MasterAgentMessage, Unit>, ClientAgent> Invoke(AsyncSocket.ISocketContext socketContext)
       {
-        // The cast requires that every ISocketContext given here also implements
-        // ISocketSendContext, or it throws InvalidCastException.
-        FSharpFunc<FSharpFunc<MasterAgentMessage, Unit>, ClientAgent> withSendContext = this.Closure.Invoke((ISocketSendContext) socketContext);
+        FSharpFunc<FSharpFunc<MasterAgentMessage, Unit>, ClientAgent> withSendContext = this.Closure.Invoke(socketContext);
         return new ClientAgentCurried(withSendContext);
       }
     }
@@ -776,8 +767,8 @@ namespace AgentWorkflows {
       {
         // The client is disposed whatever the reply was, including None after a timeout, so an
         // unresponsive client is still torn down.
-        this.Client.Dispose.Invoke((Unit) null);
-        return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync((FSharpFunc<global::Microsoft.FSharp.Control.AsyncActivation<FSharpOption<bool>>, global::Microsoft.FSharp.Control.AsyncReturn>) new OptionResultReturner(reply));
+        this.Client.Dispose.Invoke(null);
+        return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync(new OptionResultReturner(reply));
       }
     }
 
@@ -818,8 +809,8 @@ namespace AgentWorkflows {
         // Waits at most 5000 ms for the client to confirm shutdown. A timeout yields None rather
         // than an exception.
         FSharpAsync<FSharpOption<bool>> shutdownReply = this.Client.PostAndTryAsyncReply<bool>(new ShutdownMessageFactory(), FSharpOption<int>.Some(5000));
-        FSharpFunc<FSharpOption<bool>, FSharpAsync<FSharpOption<bool>>> disposeClient = (FSharpFunc<FSharpOption<bool>, FSharpAsync<FSharpOption<bool>>>) new ClientDisposeContinuation(this.Client);
-        return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync((FSharpFunc<global::Microsoft.FSharp.Control.AsyncActivation<FSharpOption<bool>>, global::Microsoft.FSharp.Control.AsyncReturn>) new OptionBindStep(shutdownReply, disposeClient));
+        FSharpFunc<FSharpOption<bool>, FSharpAsync<FSharpOption<bool>>> disposeClient = new ClientDisposeContinuation(this.Client);
+        return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync(new OptionBindStep(shutdownReply, disposeClient));
       }
     }
 
@@ -833,7 +824,7 @@ namespace AgentWorkflows {
 
       public override FSharpAsync<FSharpOption<bool>> Invoke(ClientAgent client)
       {
-        return global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<FSharpOption<bool>>((FSharpFunc<Unit, FSharpAsync<FSharpOption<bool>>>) new ShutdownReplyRequest(client));
+        return global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<FSharpOption<bool>>(new ShutdownReplyRequest(client));
       }
     }
 
@@ -845,12 +836,12 @@ namespace AgentWorkflows {
       {
       }
 
-      public override Unit Invoke(AsyncSocket.ISocketContext s)
+      public override Unit Invoke(AsyncSocket.ISocketContext socket)
       {
         // Disposes one socket. It suits being mapped over all stored client sockets during
         // shutdown.
-        s.Dispose();
-        return (Unit) null;
+        socket.Dispose();
+        return null;
       }
     }
 
@@ -871,8 +862,7 @@ namespace AgentWorkflows {
       {
         if (reply == null)
           return false;
-        FSharpOption<bool> replyOption = reply;
-        bool replyValue = replyOption.Value;
+        bool replyValue = reply.Value;
         if (allValid)
           return replyValue;
         return false;
