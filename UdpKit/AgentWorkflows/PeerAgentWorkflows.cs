@@ -19,19 +19,18 @@ internal static partial class PeerAgentWorkflows
     /// </summary>
     internal static FSharpAsync<Unit> RunAgentLoop(PeerAgent @this, FSharpMailboxProcessor<PeerAgentMessage> inbox, Unit unitVar0)
     {
-        PeerAgent agent = @this;
         // Delay defers the first Receive until the mailbox processor starts the workflow, not when
         // the loop is built.
-        return ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<Unit>(new ReceiveMessageStep(@this, inbox, agent));
+        return ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<Unit>(new ReceiveMessageStep(@this, inbox, @this));
     }
 
     /// <summary>
-    /// Returns a chooser over Host values keyed on the given id, for use with a Some/None filter
-    /// such as List.choose.
+    /// Returns a chooser that keeps every Host except the one with the given id, for use with a
+    /// Some/None filter such as List.choose.
     /// </summary>
-    internal static FSharpFunc<Host, FSharpOption<Host>> FindHostById(Guid id)
+    internal static FSharpFunc<Host, FSharpOption<Host>> ExcludeHostById(Guid id)
     {
-        return new HostIdFilter(id);
+        return new OtherHostFilter(id);
     }
 
     /// <summary>
@@ -364,17 +363,17 @@ internal static partial class PeerAgentWorkflows
     internal sealed class AgentPostFunction : FSharpFunc<PeerAgentMessage, Unit>
     {
         [DebuggerBrowsableAttribute(DebuggerBrowsableState.Never)]
-        public Agent.AutoCancelAgent<PeerAgentMessage> objectArg;
+        public Agent.AutoCancelAgent<PeerAgentMessage> agent;
 
         [DebuggerNonUserCode]
-        internal AgentPostFunction(Agent.AutoCancelAgent<PeerAgentMessage> objectArg)
+        internal AgentPostFunction(Agent.AutoCancelAgent<PeerAgentMessage> agent)
         {
-            this.objectArg = objectArg;
+            this.agent = agent;
         }
 
-        public override Unit Invoke(PeerAgentMessage arg00)
+        public override Unit Invoke(PeerAgentMessage message)
         {
-            objectArg.mbox.Post(arg00);
+            agent.mbox.Post(message);
             return null;
         }
     }
@@ -386,17 +385,17 @@ internal static partial class PeerAgentWorkflows
     internal sealed class AgentDisposeFunction : FSharpFunc<Unit, Unit>
     {
         [DebuggerBrowsableAttribute(DebuggerBrowsableState.Never)]
-        public Agent.AutoCancelAgent<PeerAgentMessage> objectArg;
+        public Agent.AutoCancelAgent<PeerAgentMessage> agent;
 
         [DebuggerNonUserCode]
-        internal AgentDisposeFunction(Agent.AutoCancelAgent<PeerAgentMessage> objectArg)
+        internal AgentDisposeFunction(Agent.AutoCancelAgent<PeerAgentMessage> agent)
         {
-            this.objectArg = objectArg;
+            this.agent = agent;
         }
 
         public override Unit Invoke(Unit unitVar)
         {
-            ((IDisposable)objectArg).Dispose();
+            ((IDisposable)agent).Dispose();
             return null;
         }
     }
@@ -430,20 +429,20 @@ internal static partial class PeerAgentWorkflows
     }
 
     [Serializable]
-    internal sealed class HostIdFilter : FSharpFunc<Host, FSharpOption<Host>>
+    internal sealed class OtherHostFilter : FSharpFunc<Host, FSharpOption<Host>>
     {
-        public Guid HostId;
+        public Guid ExcludedId;
 
         [DebuggerNonUserCode]
-        internal HostIdFilter(Guid id)
+        internal OtherHostFilter(Guid id)
         {
-            this.HostId = id;
+            this.ExcludedId = id;
         }
 
         public override FSharpOption<Host> Invoke(Host host)
         {
             Guid hostId = host.Id;
-            if (LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Guid>(hostId, HostId) is false)
+            if (LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Guid>(hostId, ExcludedId) is false)
             {
                 return FSharpOption<Host>.Some(host);
             }
@@ -481,9 +480,9 @@ internal static partial class PeerAgentWorkflows
             this.agent = agent;
         }
 
-        public override Unit Invoke(PeerAgentMessage arg00)
+        public override Unit Invoke(PeerAgentMessage message)
         {
-            agent.Post(arg00);
+            agent.Post(message);
             return null;
         }
     }
@@ -532,11 +531,11 @@ internal static partial class PeerAgentWorkflows
             this.ExcludedId = excludedId;
         }
 
-        public override bool Invoke(Guid y)
+        public override bool Invoke(Guid id)
         {
             // True for every id except the one captured here. Used to drop group events that carry
             // this agent's own id.
-            return LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Guid>(ExcludedId, y) is false;
+            return LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Guid>(ExcludedId, id) is false;
         }
     }
 
@@ -573,9 +572,9 @@ internal static partial class PeerAgentWorkflows
             this.agent = agent;
         }
 
-        public override Unit Invoke(PeerAgentMessage arg00)
+        public override Unit Invoke(PeerAgentMessage message)
         {
-            agent.Post(arg00);
+            agent.Post(message);
             return null;
         }
     }
@@ -619,17 +618,17 @@ internal static partial class PeerAgentWorkflows
     internal sealed class EventQueueUnsubscriber : FSharpFunc<string, Unit>
     {
         [DebuggerBrowsableAttribute(DebuggerBrowsableState.Never)]
-        public EventQueueListener<EventQueueMessage> objectArg;
+        public EventQueueListener<EventQueueMessage> listener;
 
         [DebuggerNonUserCode]
-        internal EventQueueUnsubscriber(EventQueueListener<EventQueueMessage> objectArg)
+        internal EventQueueUnsubscriber(EventQueueListener<EventQueueMessage> listener)
         {
-            this.objectArg = objectArg;
+            this.listener = listener;
         }
 
-        public override Unit Invoke(string arg00)
+        public override Unit Invoke(string channel)
         {
-            objectArg.Unsubscribe(arg00);
+            listener.Unsubscribe(channel);
             return null;
         }
     }

@@ -151,12 +151,12 @@ namespace UdpKit.Master
 
         /// <summary>
         /// Sends the peer every host in the given groups that was seen within the last 14 days,
-        /// after FindHostById filters on this peer's id.
+        /// after ExcludeHostById drops this peer's own host.
         /// </summary>
         internal void sendOtherHostsInGroups(IEnumerable<Guid> groups)
         {
             PeerAgent peerAgent = this;
-            FSharpFunc<Host, FSharpOption<Host>> p = PeerAgentWorkflows.FindHostById(this.peerId);
+            FSharpFunc<Host, FSharpOption<Host>> p = PeerAgentWorkflows.ExcludeHostById(this.peerId);
             DateTime dateTime = DateTime.UtcNow;
             // Cut-off in ticks: a host whose last-seen time is older than now minus 14 days is
             // dropped by HostNewerThanFilter.
