@@ -12,9 +12,8 @@ namespace AgentWorkflows
         /// </summary>
         internal static FSharpAsync<Unit> HandleReceiveError(UdpKit.Master.TcpClientAgentProcess @this, System.Exception error)
         {
-            UdpKit.Master.TcpClientAgentProcess agent = @this;
-            UdpKit.UdpLog.Error("[ClientAgent.TCPReceiveLoop] Error {0} {1}", new object[] { agent.peerId, error });
-            agent.tcpTerminateSelf();
+            UdpKit.UdpLog.Error("[ClientAgent.TCPReceiveLoop] Error {0} {1}", new object[] { @this.peerId, error });
+            @this.tcpTerminateSelf();
             return ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
         }
 
@@ -51,29 +50,26 @@ namespace AgentWorkflows
                         // A 7-byte packet is treated only as the handshake that carries the
                         // encryptor and is logged, never parsed as a protocol message; any other
                         // nonzero length goes to the protocol context.
-                        switch (length - 7)
+                        switch (length - UdpKit.Protocol.Constants.EncryptorFlagLength)
                         {
                             case 0:
                                 UdpKit.UdpLog.Info("[ClientAgent.TCPReceiveLoop] Loop processed encryptor from {0} {1}", new object[] { this.@this.peerId, socketContext.EndPoint });
                                 return ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
 
                             default:
-                                object result;
                                 FSharpOption<UdpKit.Protocol.Message> received = protocolContext.TryHandleReceive(buffer, length);
-                                FSharpOption<UdpKit.Protocol.Message> option = received;
 
                                 // The option is null when the protocol context cannot decode the
                                 // bytes, so unreadable data is logged and skipped without ending
                                 // the session.
-                                if (null != option)
+                                if (null != received)
                                 {
-                                    FSharpOption<UdpKit.Protocol.Message> some = received;
-                                    UdpKit.Protocol.Message message = some.Value;
+                                    UdpKit.Protocol.Message message = received.Value;
 
                                     // Result messages are dropped here and never posted to the
                                     // agent; every other decoded message is forwarded along with
                                     // the socket context it arrived on.
-                                    if ((result = message as UdpKit.Protocol.Result) != null)
+                                    if (message is UdpKit.Protocol.Result)
                                     {
                                         return ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
                                     }
@@ -160,9 +156,9 @@ namespace AgentWorkflows
             /// Always returns Some, so every exception is treated as handled and none propagates
             /// out of the receive loop.
             /// </summary>
-            public override FSharpOption<FSharpAsync<Unit>> Invoke(System.Exception edi)
+            public override FSharpOption<FSharpAsync<Unit>> Invoke(System.Exception error)
             {
-                return FSharpOption<FSharpAsync<Unit>>.Some(TcpReceiveLoopFunctions.HandleReceiveError(this.@this, edi));
+                return FSharpOption<FSharpAsync<Unit>>.Some(TcpReceiveLoopFunctions.HandleReceiveError(this.@this, error));
             }
         }
 
