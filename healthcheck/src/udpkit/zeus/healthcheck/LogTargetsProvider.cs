@@ -28,18 +28,18 @@ namespace udpkit.zeus.healthcheck {
 		}
 
 		private string[] ConfiguredTargetNames(string targetsConfigEnvVariable) {
-			string granulateTargets = Environment.GetEnvironmentVariable(targetsConfigEnvVariable, EnvironmentVariableTarget.Process);
+			string targetsConfig = Environment.GetEnvironmentVariable(targetsConfigEnvVariable, EnvironmentVariableTarget.Process);
 			// Unset means no targets; entries are not trimmed, so " file" with a space does not
 			// match.
-			return granulateTargets != null ? granulateTargets.Split(',') : (new string[0]); 
+			return targetsConfig != null ? targetsConfig.Split(',') : (new string[0]); 
 		}
 
 		private Target ConfigureTarget(string targetName) {
-			if (targetName == configMyStdout) {
+			if (targetName == stdoutTargetName) {
 				return new ConsoleTarget("console target") {
 					Layout = logMessageLayout
 				};
-			} else if (targetName == configMyFile) {
+			} else if (targetName == fileTargetName) {
 				// Colons are swapped out because they are not allowed in file names on some
 				// systems, for example 12:30:05 becomes 12_30_05.
 				string startTime = DateTime.UtcNow.ToString("o").Replace(':', '_');
@@ -55,8 +55,8 @@ namespace udpkit.zeus.healthcheck {
 
 		#region constants
 
-		private const string configMyStdout = "stdout";
-		private const string configMyFile   = "file";
+		private const string stdoutTargetName = "stdout";
+		private const string fileTargetName   = "file";
 
 		#endregion
 	}
