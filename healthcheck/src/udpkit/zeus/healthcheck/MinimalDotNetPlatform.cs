@@ -23,7 +23,7 @@ namespace udpkit.zeus.healthcheck {
 
 		class PrecisionTimer {
 			static readonly long start = System.Diagnostics.Stopwatch.GetTimestamp();
-			static readonly double freq = 1.0 / (double)System.Diagnostics.Stopwatch.Frequency;
+			static readonly double freq = 1.0 / System.Diagnostics.Stopwatch.Frequency;
 
 			internal static uint GetCurrentTime() {
 				// Milliseconds since the type was first used, truncated to uint, so the value
@@ -59,7 +59,7 @@ namespace udpkit.zeus.healthcheck {
 		}
 
 		public override IUdpNativeSocket CreateNativeUdpSocket() {
-			return AllowIPv6 ? (IUdpNativeSocket)new IPv6UdpDotNetSocket() : (IUdpNativeSocket)new IPv4UdpDotNetSocket();
+			return AllowIPv6 ? new IPv6UdpDotNetSocket() : new IPv4UdpDotNetSocket();
 		}
 
 		public override List<UdpPlatformInterface> GetNetworkInterfaces() {
