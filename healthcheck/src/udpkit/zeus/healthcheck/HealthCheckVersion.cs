@@ -30,8 +30,7 @@ namespace udpkit.zeus.healthcheck {
 		/// ordering.
 		/// </summary>
 		public override int CompareTo(string other) {
-			var otherVersion = HealthCheckVersion.Parse(other);
-			return base.CompareTo(otherVersion);
+			return base.CompareTo(HealthCheckVersion.Parse(other));
 		}
 	}
 }
