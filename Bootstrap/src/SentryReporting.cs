@@ -25,7 +25,7 @@ public static partial class SentryReporting
         }
     }
 
-    internal static SentryOptions GetSentryOptions => Bootstrap.SentryConfiguration.ConfiguredOptions;
+    internal static SentryOptions ConfiguredOptions => Bootstrap.SentryConfiguration.ConfiguredOptions;
 
     internal static SentryOptions Options => Bootstrap.SentryConfiguration.DefaultOptions;
 
@@ -89,7 +89,7 @@ namespace Bootstrap
             // Same object as DefaultOptions, so both properties expose the release and environment
             // set above.
             ConfiguredOptions = SentryReporting.Options;
-            SdkHandle = SentrySdk.Init(SentryReporting.GetSentryOptions);
+            SdkHandle = SentrySdk.Init(SentryReporting.ConfiguredOptions);
         }
     }
 }
