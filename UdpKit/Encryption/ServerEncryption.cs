@@ -4,7 +4,7 @@ namespace UdpKit.Encryption
 {
     public class ServerEncryption : BaseEncryption
     {
-        private static byte[] encryptKeyIndicator = new byte[7];
+        private static byte[] encryptKeyIndicator = new byte[UdpKit.Protocol.Constants.EncryptorFlagLength];
 
         public ServerEncryption(ISymmetricEncryptorFactory symmetricEncryptorFactory, IEncryptor rsaEncryptor)
             : base(symmetricEncryptorFactory)

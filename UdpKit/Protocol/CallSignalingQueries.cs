@@ -434,7 +434,7 @@ namespace UdpKit.Protocol
         public bool AddHost(UdpSession host)
         {
             if (hosts.Count == 0 || 
-                (34 + Blit.GetBytesSize(hosts) + Blit.GetBytesSize(host)) < Query.IDEAL_MESSAGE_SIZE)
+                (HEADER_SIZE + Blit.GetBytesSize(hosts) + Blit.GetBytesSize(host)) < Query.IDEAL_MESSAGE_SIZE)
             {
                 hosts.Add(host);
                 return true;

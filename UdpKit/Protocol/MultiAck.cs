@@ -33,7 +33,7 @@ namespace UdpKit.Protocol
         public bool AddAck(Query query)
         {
             if (acks.Count == 0 ||
-                (34 + Blit.GetBytesSize(acks) + 16) < IDEAL_MESSAGE_SIZE)
+                (HEADER_SIZE + Blit.GetBytesSize(acks) + 16) < IDEAL_MESSAGE_SIZE)
             {
                 acks.Add(query.MessageId);
                 
@@ -52,7 +52,7 @@ namespace UdpKit.Protocol
             
             var otherAcks = ack.Acks;
             if (acks.Count == 0 ||
-                (34 + Blit.GetBytesSize(acks) + Blit.GetBytesSize(otherAcks) + 16) < IDEAL_MESSAGE_SIZE)
+                (HEADER_SIZE + Blit.GetBytesSize(acks) + Blit.GetBytesSize(otherAcks) + 16) < IDEAL_MESSAGE_SIZE)
             {
                 acks.AddRange(otherAcks);
                 
