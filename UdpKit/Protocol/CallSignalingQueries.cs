@@ -409,20 +409,20 @@ namespace UdpKit.Protocol
 
         protected override void OnSerialize()
         {
-            var empty = new UdpSession[0];
+            var hostArray = new UdpSession[0];
             
             if (_pack)
             {
                 // we're packing outbound message from hosts list
-                empty = hosts.ToArray();
+                hostArray = hosts.ToArray();
             }
 
-            Serialize(ref empty);
+            Serialize(ref hostArray);
 
             if (_pack == false)
             {
                 // we're unpacking inbound message into hosts list
-                hosts = new List<UdpSession>(empty);
+                hosts = new List<UdpSession>(hostArray);
             }
         }
 

@@ -66,20 +66,20 @@ namespace UdpKit.Protocol
         {
             base.OnSerialize();
             
-            var empty = new Guid[0];
+            var ackArray = new Guid[0];
             
             if (_pack)
             {
                 // we're packing outbound message from acks list
-                empty = acks.ToArray();
+                ackArray = acks.ToArray();
             }
 
-            SerializeGuidList(ref empty);
+            SerializeGuidList(ref ackArray);
 
             if (_pack == false)
             {
                 // we're unpacking inbound message into acks list
-                acks = new List<Guid>(empty);
+                acks = new List<Guid>(ackArray);
             }
         }
     }
