@@ -32,8 +32,7 @@ namespace UdpKit
         /// </summary>
         public override int CompareTo(string other)
         {
-            var other_ = new UdpKit.Version(other);
-            return CompareTo(other_);
+            return CompareTo(new UdpKit.Version(other));
         }
 
         /// <summary>

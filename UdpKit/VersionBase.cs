@@ -224,8 +224,7 @@ namespace UdpKit
 
         public virtual int CompareTo(string other)
         {
-            var other_ = Parse(other);
-            return CompareTo(other_);
+            return CompareTo(Parse(other));
         }
     }
 }

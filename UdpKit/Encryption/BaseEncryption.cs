@@ -20,8 +20,7 @@ namespace UdpKit.Encryption
 
         protected BaseEncryption(ISymmetricEncryptorFactory symmetricEncryptorFactory)
         {
-            var dummy = new Guid();
-            GuidLength = dummy.ToByteArray().Length;
+            GuidLength = new Guid().ToByteArray().Length;
 
             SymmetricEncryptorFactory = symmetricEncryptorFactory;
         }
