@@ -11,11 +11,11 @@ namespace UdpKit {
     /// throws, since IPAddress rejects a null array.
     /// </summary>
     public EndPointSurrogate(EndPoint ep) {
-      var iped = ep as IPEndPoint;
+      var ipEndPoint = ep as IPEndPoint;
 
-      if (iped != null) {
-        Port = iped.Port;
-        Bytes = iped.Address.GetAddressBytes();
+      if (ipEndPoint != null) {
+        Port = ipEndPoint.Port;
+        Bytes = ipEndPoint.Address.GetAddressBytes();
       }
     }
 

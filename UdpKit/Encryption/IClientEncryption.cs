@@ -23,7 +23,7 @@ namespace UdpKit.Encryption
 		/// Wraps a server response context so replies use the encryptor for this identifier and
 		/// network.
 		/// </summary>
-		IResponseContext ServerCreateResponseContext(IResponseContext responseContext, Guid identifer, Guid networkId);
+		IResponseContext ServerCreateResponseContext(IResponseContext responseContext, Guid identifier, Guid networkId);
 
 		/// <summary>
 		/// The context is passed by reference so decryption can replace it with one bound to the

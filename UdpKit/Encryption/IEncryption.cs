@@ -18,10 +18,10 @@ namespace UdpKit.Encryption
 		/// <returns>An instance of type <see cref="ISymmetricEncryptor" />.</returns>
 		ISymmetricEncryptor CreateEncryptor(byte[] key);
 		/// <summary>
-		/// Creates an instance of an <see cref="IResponseContext" /> that will use an encryptor instance created by the <see param="responseContext" and <see param="identifer" />.
+		/// Creates an instance of an <see cref="IResponseContext" /> that will use an encryptor instance created by the <see param="responseContext" and <see param="identifier" />.
 		/// </summary>
 		/// <returns>An instance of type <see cref="IResponseContext" />.</returns>
-		IResponseContext CreateResponseContext(IResponseContext responseContext, Guid identifer);
+		IResponseContext CreateResponseContext(IResponseContext responseContext, Guid identifier);
 
 		/// <summary>
 		/// Decrypts data.
