@@ -6,7 +6,6 @@ using Il2CppInterop.Runtime.InteropTypes;
 using Il2CppInterop.Runtime.InteropTypes.Arrays;
 namespace UdpKit.Protocol
 {
-    // UdpKit.Protocol.ProbeHairpin
     public class ProbeHairpin : Query
     {
         /// <summary>

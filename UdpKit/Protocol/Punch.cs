@@ -7,7 +7,6 @@ using Il2CppInterop.Runtime.InteropTypes.Arrays;
 
 namespace UdpKit.Protocol
 {
-    // UdpKit.Protocol.Punch
     public class Punch : Message
     {
         /// <summary>
