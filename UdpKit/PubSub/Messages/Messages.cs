@@ -800,63 +800,63 @@ namespace UdpKit.PubSub.Messages
         }
 
         /// <summary>
-        /// Reads fields in the order Serialize writes them, advancing num past each field. Any
+        /// Reads fields in the order Serialize writes them, advancing offset past each field. Any
         /// out-of-range length surfaces as an exception from BitConverter or CopyRange.
         /// </summary>
         public static PushCallNotification Deserialize(byte[] x)
         {
-            int num = 0;
+            int offset = 0;
             var tuple = Serialization.DeserializeNullableString(x);
             var applicationId = tuple.Item1;
-            // Item2 is the number of bytes the nullable string took, so num now points at the
+            // Item2 is the number of bytes the nullable string took, so offset now points at the
             // callerName length.
-            num += tuple.Item2;
+            offset += tuple.Item2;
 
-            var callerNameLength = BitConverter.ToInt32(x, num);
-            num += 4;
-            var callerName = Encoding.UTF8.GetString(CopyRange(x, num, callerNameLength));
-            num += callerNameLength;
+            var callerNameLength = BitConverter.ToInt32(x, offset);
+            offset += 4;
+            var callerName = Encoding.UTF8.GetString(CopyRange(x, offset, callerNameLength));
+            offset += callerNameLength;
 
-            var callSessionId = new Guid(CopyRange(x, num, 16));
-            num += 16;
-            var callerPeerId = new Guid(CopyRange(x, num, 16));
-            num += 16;
-            var peerId = new Guid(CopyRange(x, num, 16));
-            num += 16;
+            var callSessionId = new Guid(CopyRange(x, offset, 16));
+            offset += 16;
+            var callerPeerId = new Guid(CopyRange(x, offset, 16));
+            offset += 16;
+            var peerId = new Guid(CopyRange(x, offset, 16));
+            offset += 16;
 
-            var deviceOS = (DeviceToken.DeviceOS)BitConverter.ToInt32(x, num);
-            num += 4;
+            var deviceOS = (DeviceToken.DeviceOS)BitConverter.ToInt32(x, offset);
+            offset += 4;
 
-            var deviceTokenIsNull = BitConverter.ToBoolean(x, num);
-            var deviceTokenLength = BitConverter.ToInt32(x, num + 1);
+            var deviceTokenIsNull = BitConverter.ToBoolean(x, offset);
+            var deviceTokenLength = BitConverter.ToInt32(x, offset + 1);
             // sizeof(bool) + sizeof(int) is 5, the fixed header in front of each token.
-            num += sizeof(bool) + sizeof(int);
+            offset += sizeof(bool) + sizeof(int);
             // When the flag is set, no bytes are copied. The written length is then 0, so
-            // advancing by it leaves num on the next field.
-            byte[] deviceToken = deviceTokenIsNull ? null : CopyRange(x, num, deviceTokenLength);
-            num += deviceTokenLength;
+            // advancing by it leaves offset on the next field.
+            byte[] deviceToken = deviceTokenIsNull ? null : CopyRange(x, offset, deviceTokenLength);
+            offset += deviceTokenLength;
 
-            var protocolTokenIsNull = BitConverter.ToBoolean(x, num);
-            var protocolTokenLength = BitConverter.ToInt32(x, num + 1);
-            num += sizeof(bool) + sizeof(int);
-            byte[] protocolToken = protocolTokenIsNull ? null : CopyRange(x, num, protocolTokenLength);
-            num += protocolTokenLength;
+            var protocolTokenIsNull = BitConverter.ToBoolean(x, offset);
+            var protocolTokenLength = BitConverter.ToInt32(x, offset + 1);
+            offset += sizeof(bool) + sizeof(int);
+            byte[] protocolToken = protocolTokenIsNull ? null : CopyRange(x, offset, protocolTokenLength);
+            offset += protocolTokenLength;
 
-            var peerSdpLength = BitConverter.ToInt32(x, num);
-            num += 4;
-            var peerSdp = Encoding.UTF8.GetString(CopyRange(x, num, peerSdpLength));
-            num += peerSdpLength;
+            var peerSdpLength = BitConverter.ToInt32(x, offset);
+            offset += 4;
+            var peerSdp = Encoding.UTF8.GetString(CopyRange(x, offset, peerSdpLength));
+            offset += peerSdpLength;
 
             // This guard keeps the remaining-bytes count below from going negative before
             // applicationVersion is read from the tail.
-            if (num > x.Length)
+            if (offset > x.Length)
             {
                 throw new IndexOutOfRangeException();
             }
 
             // Everything after peerSdp belongs to applicationVersion. Only the string is kept from
             // the result.
-            var applicationVersion = Serialization.DeserializeNullableString(CopyRange(x, num, x.Length - num));
+            var applicationVersion = Serialization.DeserializeNullableString(CopyRange(x, offset, x.Length - offset));
             return new PushCallNotification(applicationId, deviceOS, deviceToken, callerName, callSessionId, callerPeerId, peerId, protocolToken, peerSdp, applicationVersion.Item1);
         }
 
