@@ -317,15 +317,15 @@ namespace UdpKit.PubSub
                 if (other != null)
                 {
                     int tag = this._tag;
-                    int item_tag = other._tag;
-                    if (tag == item_tag)
+                    int other_tag = other._tag;
+                    if (tag == other_tag)
                     {
                         return EventQueueComparers.CompareStructuralWith(comp, this, other, null);
                     }
                     else
                     {
                         // Tags are between 0 and 10, so this subtraction is always in range.
-                        return tag - item_tag;
+                        return tag - other_tag;
                     }
                 }
                 else
@@ -382,10 +382,10 @@ namespace UdpKit.PubSub
                 if (other != null)
                 {
                     int tag = this._tag;
-                    int item_tag = other._tag;
+                    int other_tag = other._tag;
                     // Different kinds are never equal, even when their payloads might match
                     // structurally.
-                    if (tag == item_tag)
+                    if (tag == other_tag)
                     {
                         // Reached only when the tags match, so the structural check always
                         // compares payloads of the same case.
