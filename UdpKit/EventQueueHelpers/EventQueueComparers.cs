@@ -18,29 +18,29 @@ namespace EventQueueHelpers
             switch (@this.Tag)
             {
                 case EventQueueMessage.Tags.HostDisconnect:
-                    return ((EventQueueMessage.HostDisconnect)@this).item.CompareTo((object)((EventQueueMessage.HostDisconnect)obj).item, comparer);
+                    return ((EventQueueMessage.HostDisconnect)@this).item.CompareTo(((EventQueueMessage.HostDisconnect)obj).item, comparer);
                 case EventQueueMessage.Tags.CallerConnectionInitiation:
-                    return ((EventQueueMessage.CallerConnectionInitiation)@this).item.CompareTo((object)((EventQueueMessage.CallerConnectionInitiation)obj).item, comparer);
+                    return ((EventQueueMessage.CallerConnectionInitiation)@this).item.CompareTo(((EventQueueMessage.CallerConnectionInitiation)obj).item, comparer);
                 case EventQueueMessage.Tags.CalleeConnectionAccept:
-                    return ((EventQueueMessage.CalleeConnectionAccept)@this).item.CompareTo((object)((EventQueueMessage.CalleeConnectionAccept)obj).item, comparer);
+                    return ((EventQueueMessage.CalleeConnectionAccept)@this).item.CompareTo(((EventQueueMessage.CalleeConnectionAccept)obj).item, comparer);
                 case EventQueueMessage.Tags.ICECandidateSend:
-                    return ((EventQueueMessage.ICECandidateSend)@this).item.CompareTo((object)((EventQueueMessage.ICECandidateSend)obj).item, comparer);
+                    return ((EventQueueMessage.ICECandidateSend)@this).item.CompareTo(((EventQueueMessage.ICECandidateSend)obj).item, comparer);
                 case EventQueueMessage.Tags.RelayClientError:
-                    return ((EventQueueMessage.RelayClientError)@this).item.CompareTo((object)((EventQueueMessage.RelayClientError)obj).item, comparer);
+                    return ((EventQueueMessage.RelayClientError)@this).item.CompareTo(((EventQueueMessage.RelayClientError)obj).item, comparer);
                 case EventQueueMessage.Tags.EndSession:
-                    return ((EventQueueMessage.EndSession)@this).item.CompareTo((object)((EventQueueMessage.EndSession)obj).item, comparer);
+                    return ((EventQueueMessage.EndSession)@this).item.CompareTo(((EventQueueMessage.EndSession)obj).item, comparer);
                 case EventQueueMessage.Tags.PushCallNotification:
-                    return ((EventQueueMessage.PushCallNotification)@this).item.CompareTo((object)((EventQueueMessage.PushCallNotification)obj).item, comparer);
+                    return ((EventQueueMessage.PushCallNotification)@this).item.CompareTo(((EventQueueMessage.PushCallNotification)obj).item, comparer);
                 case EventQueueMessage.Tags.PushCallCancelNotification:
-                    return ((EventQueueMessage.PushCallCancelNotification)@this).item.CompareTo((object)((EventQueueMessage.PushCallCancelNotification)obj).item, comparer);
+                    return ((EventQueueMessage.PushCallCancelNotification)@this).item.CompareTo(((EventQueueMessage.PushCallCancelNotification)obj).item, comparer);
                 case EventQueueMessage.Tags.PushServiceHealthCheck:
-                    return ((EventQueueMessage.PushServiceHealthCheck)@this).item.CompareTo((object)((EventQueueMessage.PushServiceHealthCheck)obj).item, comparer);
+                    return ((EventQueueMessage.PushServiceHealthCheck)@this).item.CompareTo(((EventQueueMessage.PushServiceHealthCheck)obj).item, comparer);
                 case EventQueueMessage.Tags.PushServiceHealthCheckResult:
-                    return ((EventQueueMessage.PushServiceHealthCheckResult)@this).item.CompareTo((object)((EventQueueMessage.PushServiceHealthCheckResult)obj).item, comparer);
+                    return ((EventQueueMessage.PushServiceHealthCheckResult)@this).item.CompareTo(((EventQueueMessage.PushServiceHealthCheckResult)obj).item, comparer);
                 default:
                     // Tag 0 (HostUpdated) lands here, and so would any tag above 10, which then
                     // fails the cast.
-                    return ((EventQueueMessage.HostUpdated)@this).item.CompareTo((object)((EventQueueMessage.HostUpdated)obj).item, comparer);
+                    return ((EventQueueMessage.HostUpdated)@this).item.CompareTo(((EventQueueMessage.HostUpdated)obj).item, comparer);
             }
         }
 
@@ -49,27 +49,27 @@ namespace EventQueueHelpers
             switch (@this.Tag)
             {
                 case EventQueueMessage.Tags.HostDisconnect:
-                    return ((EventQueueMessage.HostDisconnect)@this).item.CompareTo((object)((EventQueueMessage.HostDisconnect)objTemp).item, comp);
+                    return ((EventQueueMessage.HostDisconnect)@this).item.CompareTo(((EventQueueMessage.HostDisconnect)objTemp).item, comp);
                 case EventQueueMessage.Tags.CallerConnectionInitiation:
-                    return ((EventQueueMessage.CallerConnectionInitiation)@this).item.CompareTo((object)((EventQueueMessage.CallerConnectionInitiation)objTemp).item, comp);
+                    return ((EventQueueMessage.CallerConnectionInitiation)@this).item.CompareTo(((EventQueueMessage.CallerConnectionInitiation)objTemp).item, comp);
                 case EventQueueMessage.Tags.CalleeConnectionAccept:
-                    return ((EventQueueMessage.CalleeConnectionAccept)@this).item.CompareTo((object)((EventQueueMessage.CalleeConnectionAccept)objTemp).item, comp);
+                    return ((EventQueueMessage.CalleeConnectionAccept)@this).item.CompareTo(((EventQueueMessage.CalleeConnectionAccept)objTemp).item, comp);
                 case EventQueueMessage.Tags.ICECandidateSend:
-                    return ((EventQueueMessage.ICECandidateSend)@this).item.CompareTo((object)((EventQueueMessage.ICECandidateSend)objTemp).item, comp);
+                    return ((EventQueueMessage.ICECandidateSend)@this).item.CompareTo(((EventQueueMessage.ICECandidateSend)objTemp).item, comp);
                 case EventQueueMessage.Tags.RelayClientError:
-                    return ((EventQueueMessage.RelayClientError)@this).item.CompareTo((object)((EventQueueMessage.RelayClientError)objTemp).item, comp);
+                    return ((EventQueueMessage.RelayClientError)@this).item.CompareTo(((EventQueueMessage.RelayClientError)objTemp).item, comp);
                 case EventQueueMessage.Tags.EndSession:
-                    return ((EventQueueMessage.EndSession)@this).item.CompareTo((object)((EventQueueMessage.EndSession)objTemp).item, comp);
+                    return ((EventQueueMessage.EndSession)@this).item.CompareTo(((EventQueueMessage.EndSession)objTemp).item, comp);
                 case EventQueueMessage.Tags.PushCallNotification:
-                    return ((EventQueueMessage.PushCallNotification)@this).item.CompareTo((object)((EventQueueMessage.PushCallNotification)objTemp).item, comp);
+                    return ((EventQueueMessage.PushCallNotification)@this).item.CompareTo(((EventQueueMessage.PushCallNotification)objTemp).item, comp);
                 case EventQueueMessage.Tags.PushCallCancelNotification:
-                    return ((EventQueueMessage.PushCallCancelNotification)@this).item.CompareTo((object)((EventQueueMessage.PushCallCancelNotification)objTemp).item, comp);
+                    return ((EventQueueMessage.PushCallCancelNotification)@this).item.CompareTo(((EventQueueMessage.PushCallCancelNotification)objTemp).item, comp);
                 case EventQueueMessage.Tags.PushServiceHealthCheck:
-                    return ((EventQueueMessage.PushServiceHealthCheck)@this).item.CompareTo((object)((EventQueueMessage.PushServiceHealthCheck)objTemp).item, comp);
+                    return ((EventQueueMessage.PushServiceHealthCheck)@this).item.CompareTo(((EventQueueMessage.PushServiceHealthCheck)objTemp).item, comp);
                 case EventQueueMessage.Tags.PushServiceHealthCheckResult:
-                    return ((EventQueueMessage.PushServiceHealthCheckResult)@this).item.CompareTo((object)((EventQueueMessage.PushServiceHealthCheckResult)objTemp).item, comp);
+                    return ((EventQueueMessage.PushServiceHealthCheckResult)@this).item.CompareTo(((EventQueueMessage.PushServiceHealthCheckResult)objTemp).item, comp);
                 default:
-                    return ((EventQueueMessage.HostUpdated)@this).item.CompareTo((object)((EventQueueMessage.HostUpdated)objTemp).item, comp);
+                    return ((EventQueueMessage.HostUpdated)@this).item.CompareTo(((EventQueueMessage.HostUpdated)objTemp).item, comp);
             }
         }
 
@@ -139,27 +139,27 @@ namespace EventQueueHelpers
             switch (@this.Tag)
             {
                 case EventQueueMessage.Tags.HostDisconnect:
-                    return ((EventQueueMessage.HostDisconnect)@this).item.Equals((object)((EventQueueMessage.HostDisconnect)that).item, comp);
+                    return ((EventQueueMessage.HostDisconnect)@this).item.Equals(((EventQueueMessage.HostDisconnect)that).item, comp);
                 case EventQueueMessage.Tags.CallerConnectionInitiation:
-                    return ((EventQueueMessage.CallerConnectionInitiation)@this).item.Equals((object)((EventQueueMessage.CallerConnectionInitiation)that).item, comp);
+                    return ((EventQueueMessage.CallerConnectionInitiation)@this).item.Equals(((EventQueueMessage.CallerConnectionInitiation)that).item, comp);
                 case EventQueueMessage.Tags.CalleeConnectionAccept:
-                    return ((EventQueueMessage.CalleeConnectionAccept)@this).item.Equals((object)((EventQueueMessage.CalleeConnectionAccept)that).item, comp);
+                    return ((EventQueueMessage.CalleeConnectionAccept)@this).item.Equals(((EventQueueMessage.CalleeConnectionAccept)that).item, comp);
                 case EventQueueMessage.Tags.ICECandidateSend:
-                    return ((EventQueueMessage.ICECandidateSend)@this).item.Equals((object)((EventQueueMessage.ICECandidateSend)that).item, comp);
+                    return ((EventQueueMessage.ICECandidateSend)@this).item.Equals(((EventQueueMessage.ICECandidateSend)that).item, comp);
                 case EventQueueMessage.Tags.RelayClientError:
-                    return ((EventQueueMessage.RelayClientError)@this).item.Equals((object)((EventQueueMessage.RelayClientError)that).item, comp);
+                    return ((EventQueueMessage.RelayClientError)@this).item.Equals(((EventQueueMessage.RelayClientError)that).item, comp);
                 case EventQueueMessage.Tags.EndSession:
-                    return ((EventQueueMessage.EndSession)@this).item.Equals((object)((EventQueueMessage.EndSession)that).item, comp);
+                    return ((EventQueueMessage.EndSession)@this).item.Equals(((EventQueueMessage.EndSession)that).item, comp);
                 case EventQueueMessage.Tags.PushCallNotification:
-                    return ((EventQueueMessage.PushCallNotification)@this).item.Equals((object)((EventQueueMessage.PushCallNotification)that).item, comp);
+                    return ((EventQueueMessage.PushCallNotification)@this).item.Equals(((EventQueueMessage.PushCallNotification)that).item, comp);
                 case EventQueueMessage.Tags.PushCallCancelNotification:
-                    return ((EventQueueMessage.PushCallCancelNotification)@this).item.Equals((object)((EventQueueMessage.PushCallCancelNotification)that).item, comp);
+                    return ((EventQueueMessage.PushCallCancelNotification)@this).item.Equals(((EventQueueMessage.PushCallCancelNotification)that).item, comp);
                 case EventQueueMessage.Tags.PushServiceHealthCheck:
-                    return ((EventQueueMessage.PushServiceHealthCheck)@this).item.Equals((object)((EventQueueMessage.PushServiceHealthCheck)that).item, comp);
+                    return ((EventQueueMessage.PushServiceHealthCheck)@this).item.Equals(((EventQueueMessage.PushServiceHealthCheck)that).item, comp);
                 case EventQueueMessage.Tags.PushServiceHealthCheckResult:
-                    return ((EventQueueMessage.PushServiceHealthCheckResult)@this).item.Equals((object)((EventQueueMessage.PushServiceHealthCheckResult)that).item, comp);
+                    return ((EventQueueMessage.PushServiceHealthCheckResult)@this).item.Equals(((EventQueueMessage.PushServiceHealthCheckResult)that).item, comp);
                 default:
-                    return ((EventQueueMessage.HostUpdated)@this).item.Equals((object)((EventQueueMessage.HostUpdated)that).item, comp);
+                    return ((EventQueueMessage.HostUpdated)@this).item.Equals(((EventQueueMessage.HostUpdated)that).item, comp);
             }
         }
 
