@@ -545,11 +545,11 @@ namespace UdpKit.PubSub.Messages {
     /// </summary>
     [global::Microsoft.FSharp.Core.Literal]
     [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-    public const byte NullTag = (byte)(0);
+    public const byte NullTag = 0;
 
     [global::Microsoft.FSharp.Core.Literal]
     [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-    public const byte NonNullTag = (byte)(1);
+    public const byte NonNullTag = 1;
 
     [global::Microsoft.FSharp.Core.CompilationMapping(
       global::Microsoft.FSharp.Core.SourceConstructFlags.Value)]
@@ -588,10 +588,10 @@ namespace UdpKit.PubSub.Messages {
       switch (tagByte) {
         // Byte 0 marks an absent value, so the flag is inverted here: tag 1 becomes true, meaning
         // null.
-        case 0:
+        case NullTag:
           tag = 1;
           break;
-        case 1:
+        case NonNullTag:
           tag = 0;
           break;
         // Any byte other than 0 or 1 is rejected, and the offending value is included in the
@@ -661,11 +661,11 @@ namespace EventQueueHelpers {
     /// initializer.
     /// </summary>
     static SerializationTags() {
-      SerializationTags.NullTagValue = (new byte[] {(byte)(0)});
+      SerializationTags.NullTagValue = (new byte[] {global::UdpKit.PubSub.Messages.Serialization.NullTag});
       // ToArray makes a separate copy, so the serialized array and the source array never share
       // storage.
       SerializationTags.SerializedNullTag = global::Microsoft.FSharp.Collections.SeqModule.ToArray<byte>(global::UdpKit.PubSub.Messages.Serialization.NullTagBytes);
-      SerializationTags.NonNullTagValue = (new byte[] {(byte)(1)});
+      SerializationTags.NonNullTagValue = (new byte[] {global::UdpKit.PubSub.Messages.Serialization.NonNullTag});
       SerializationTags.SerializedNonNullTag = global::Microsoft.FSharp.Collections.SeqModule.ToArray<byte>(global::UdpKit.PubSub.Messages.Serialization.NonNullTagBytes);
     }
   }
