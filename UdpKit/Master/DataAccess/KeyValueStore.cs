@@ -16,39 +16,39 @@ namespace UdpKit.Master.DataAccess
             1, 
             1
         })]
-        bool Add<T_>(string p0, T_ p1);
+        bool Add<T_>(string key, T_ value);
 
-        FSharpOption<T_> Get<T_>(string p0);
+        FSharpOption<T_> Get<T_>(string key);
 
         /// <summary>
         /// Pairs each requested key with its value, or None when no value is stored for that key.
         /// </summary>
-        IEnumerable<Tuple<string, FSharpOption<T_>>> GetAll<T_>(IEnumerable<string> p0);
+        IEnumerable<Tuple<string, FSharpOption<T_>>> GetAll<T_>(IEnumerable<string> keys);
 
-        bool Remove(string p0);
+        bool Remove(string key);
 
-        bool Exists(string p0);
+        bool Exists(string key);
 
         /// <summary>
         /// Takes a pattern such as KeyBuilder.HostWildcard and returns the matching keys.
         /// </summary>
-        IEnumerable<string> Search(string p0);
+        IEnumerable<string> Search(string pattern);
 
         [CompilationArgumentCounts(new int[]
         { 
             1, 
             1
         })]
-        bool AddToSet<T_>(string p0, T_ p1) where T_ : class;
+        bool AddToSet<T_>(string setKey, T_ value) where T_ : class;
 
         [CompilationArgumentCounts(new int[]
         { 
             1, 
             1
         })]
-        bool RemoveFromSet<T_>(string p0, T_ p1) where T_ : class;
+        bool RemoveFromSet<T_>(string setKey, T_ value) where T_ : class;
 
-        IEnumerable<T_> GetAllFromSet<T_>(string p0);
+        IEnumerable<T_> GetAllFromSet<T_>(string setKey);
     }
 
     [CompilationMapping(SourceConstructFlags.ObjectType)]
