@@ -137,13 +137,12 @@ namespace UdpKit.Master.DataAccess
             FSharpFunc<Guid, bool> addToGroup = addGroup.Invoke(host.Id);
             // This sequence is lazy, so addToGroup runs for each group only when allTrue
             // enumerates it.
-            IEnumerable<bool> periodStored = SeqModule.Map(addToGroup, host.Groups.Enumerable);
+            IEnumerable<bool> groupsStored = SeqModule.Map(addToGroup, host.Groups.Enumerable);
 
             // The host's own store result is put first, and every group link result follows. The
             // whole add succeeds only if allTrue accepts all of them. The group links are
             // attempted even when the host store returned false.
-            bool ok = allTrue.Invoke(SeqModule.Append(FSharpList<bool>.Cons(hostStored, FSharpList<bool>.Empty), periodStored));
-            return ok;
+            return allTrue.Invoke(SeqModule.Append(FSharpList<bool>.Cons(hostStored, FSharpList<bool>.Empty), groupsStored));
         }
 
         internal bool RemoveDevice(FSharpFunc<Host, bool> addHost,
@@ -178,17 +177,14 @@ namespace UdpKit.Master.DataAccess
             Guid hostId,
             DeviceToken deviceToken)
         {
-            HostPersistence self = this;
-
-            byte[] deviceTokenBytes = self.DeviceTokenBytesOrEmpty(deviceToken);
+            byte[] deviceTokenBytes = DeviceTokenBytesOrEmpty(deviceToken);
             // The lookup finds whichever host currently owns this token. Another host owning it is
             // deleted below so the token ends up referenced by one host only.
             FSharpOption<Guid> optionHostId = findDeviceHost.Invoke(deviceToken.OS).Invoke(deviceToken.Bytes);
 
             if (optionHostId != null && optionHostId.Value != hostId)
             {
-                FSharpOption<Guid> hostIdOfDevice = optionHostId;
-                Guid dhostId = hostIdOfDevice.Value;
+                Guid dhostId = optionHostId.Value;
 
                 try
                 {
@@ -218,7 +214,7 @@ namespace UdpKit.Master.DataAccess
 
             // This goes through AddHost, so a host that is not found or a failed store raises
             // HostPersistenceError. A valid token also gets its device reference added.
-            FSharpOption<Host> _ = self.FindAndUpdateHost(findHost, addHost, addGroup, hostId, new FunctionCombinators.HostDeviceTokenUpdater(deviceToken, deviceTokenBytes));
+            FSharpOption<Host> _ = FindAndUpdateHost(findHost, addHost, addGroup, hostId, new FunctionCombinators.HostDeviceTokenUpdater(deviceToken, deviceTokenBytes));
         }
 
 
@@ -230,8 +226,6 @@ namespace UdpKit.Master.DataAccess
             FSharpFunc<Guid, FSharpFunc<Guid, bool>> addGroup,
             Host host)
         {
-            HostPersistence self = this;
-            
             // Invalid tokens are still stored on the host record. They are only logged here and
             // get no device reference.
             bool isValidToken = Validation.IsValidDeviceToken(host.DeviceOS, host.DeviceToken);
@@ -250,7 +244,7 @@ namespace UdpKit.Master.DataAccess
 
             // The host and its group links are written before the device reference. A failure
             // throws, and the reference is then never added.
-            bool subordinatesStoredSuccessfully = self.AddOrUpdateHost(addHost, addGroup, host);
+            bool subordinatesStoredSuccessfully = AddOrUpdateHost(addHost, addGroup, host);
 
             if (!subordinatesStoredSuccessfully)
             {
@@ -262,7 +256,7 @@ namespace UdpKit.Master.DataAccess
             {
                 if (isValidToken)
                 {
-                    self.AddDeviceReference(host.Id, host.DeviceOS, host.DeviceToken);
+                    AddDeviceReference(host.Id, host.DeviceOS, host.DeviceToken);
                 }
                 else
                 {
@@ -299,8 +293,7 @@ namespace UdpKit.Master.DataAccess
             // returns true.
             if (o != null)
             {
-                FSharpOption<Host> some = o;
-                Host host = some.Value;
+                Host host = o.Value;
                 FSharpFunc<Guid, bool> removeFromResourceGroup = removeFromGroup.Invoke(hostId);
 
                 // ToArray forces every group removal to run before the host itself is removed.
@@ -309,8 +302,7 @@ namespace UdpKit.Master.DataAccess
 
                 // Every group removal and the host removal must report success for the delete to
                 // count as successful.
-                bool ok = allTrue.Invoke(SeqModule.Append(FSharpList<bool>.Cons(removedHost, FSharpList<bool>.Empty), removedFromGroups));
-                return ok;
+                return allTrue.Invoke(SeqModule.Append(FSharpList<bool>.Cons(removedHost, FSharpList<bool>.Empty), removedFromGroups));
             }
             else
             {
@@ -323,11 +315,9 @@ namespace UdpKit.Master.DataAccess
             FSharpFunc<Guid, FSharpFunc<Guid, bool>> addGroup,
             Host updatedHost)
         {
-            HostPersistence self = this;
-
             // An update is a full re-store through AddHost. It carries the same validation,
             // logging and failure rules.
-            self.AddHost(addHost, addGroup, updatedHost);
+            AddHost(addHost, addGroup, updatedHost);
         }
 
         public FSharpOption<Host> FindAndUpdateHost(
@@ -337,17 +327,14 @@ namespace UdpKit.Master.DataAccess
             Guid hostId,
             FSharpFunc<Host, Host> hostUpdater)
         {
-            HostPersistence self = this;
-
             FSharpOption<Host> op = findHost.Invoke(hostId);
 
             if (op != null)
             {
-                FSharpOption<Host> some = op;
-                Host host = some.Value;
+                Host host = op.Value;
 
                 Host updated = hostUpdater.Invoke(host);
-                self.AddHost(addHost, addGroup, updated);
+                AddHost(addHost, addGroup, updated);
                 return FSharpOption<Host>.Some(updated);
             }
             else
@@ -362,11 +349,9 @@ namespace UdpKit.Master.DataAccess
             FSharpFunc<Guid, FSharpFunc<Guid, bool>> removeFromGroup,
             Guid id)
         {
-            HostPersistence self = this;
-
             // A false result becomes a thrown HostPersistenceError, so a normal return is always
             // true.
-            bool ok = self.RemoveHost(findHost, removeHost, removeFromGroup, id);
+            bool ok = RemoveHost(findHost, removeHost, removeFromGroup, id);
 
             if (!ok)
             {
@@ -385,15 +370,13 @@ namespace UdpKit.Master.DataAccess
              FSharpFunc<Guid, FSharpFunc<Guid, bool>> addGroup,
              Guid hostId)
         {
-            HostPersistence self = this;
-
             FSharpOption<Host> host = findHost.Invoke(hostId);
 
             // A missing host throws here. A false result from RemoveDevice throws below with a
             // different message.
             bool ok =
                 host != null
-                ? self.RemoveDevice(addHost, addGroup, host.Value)
+                ? RemoveDevice(addHost, addGroup, host.Value)
                 : throw new HostPersistenceError(PrintfModule.PrintFormatToStringThen<FSharpFunc<string, string>>(new PrintfFormat<FSharpFunc<string, string>, Unit, string, string, string>("Host {%s} not found")).Invoke(hostId.ToString()));
             if (!ok)
             {
