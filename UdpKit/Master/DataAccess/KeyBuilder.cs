@@ -95,9 +95,9 @@ namespace UdpKit.Master.DataAccess
             /// <summary>
             /// Takes the second argument of the two-part key format and returns the finished key.
             /// </summary>
-            public override string Invoke(string arg20)
+            public override string Invoke(string second)
             {
-                return clo2.Invoke(arg20);
+                return clo2.Invoke(second);
             }
         }
 
@@ -116,9 +116,9 @@ namespace UdpKit.Master.DataAccess
             /// <summary>
             /// Binds the first format argument and waits for the second.
             /// </summary>
-            public override FSharpFunc<string, string> Invoke(string arg10)
+            public override FSharpFunc<string, string> Invoke(string first)
             {
-                FSharpFunc<string, string> clo2 = clo1.Invoke(arg10);
+                FSharpFunc<string, string> clo2 = clo1.Invoke(first);
                 return new HostKeyTail(clo2);
             }
         }
@@ -135,9 +135,9 @@ namespace UdpKit.Master.DataAccess
                 this.clo2 = clo2;
             }
 
-            public override string Invoke(string arg20)
+            public override string Invoke(string second)
             {
-                return clo2.Invoke(arg20);
+                return clo2.Invoke(second);
             }
         }
 
@@ -153,9 +153,9 @@ namespace UdpKit.Master.DataAccess
                 this.clo1 = clo1;
             }
 
-            public override FSharpFunc<string, string> Invoke(string arg10)
+            public override FSharpFunc<string, string> Invoke(string first)
             {
-                FSharpFunc<string, string> clo2 = clo1.Invoke(arg10);
+                FSharpFunc<string, string> clo2 = clo1.Invoke(first);
                 return new DeviceKeyTail(clo2);
             }
         }
@@ -172,9 +172,9 @@ namespace UdpKit.Master.DataAccess
                 this.clo2 = clo2;
             }
 
-            public override string Invoke(string arg20)
+            public override string Invoke(string second)
             {
-                return clo2.Invoke(arg20);
+                return clo2.Invoke(second);
             }
         }
 
@@ -190,9 +190,9 @@ namespace UdpKit.Master.DataAccess
                 this.clo1 = clo1;
             }
 
-            public override FSharpFunc<string, string> Invoke(string arg10)
+            public override FSharpFunc<string, string> Invoke(string first)
             {
-                FSharpFunc<string, string> clo2 = clo1.Invoke(arg10);
+                FSharpFunc<string, string> clo2 = clo1.Invoke(first);
                 return new GroupKeyTail(clo2);
             }
         }

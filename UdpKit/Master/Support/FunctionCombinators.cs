@@ -67,8 +67,7 @@ namespace UdpKit.Master.Support
 
             public override string Invoke(Guid g)
             {
-                Guid x = g;
-                return x.ToString();
+                return g.ToString();
             }
         }
 
@@ -80,10 +79,10 @@ namespace UdpKit.Master.Support
             {
             }
 
-            public override Guid Invoke(string arg00)
+            public override Guid Invoke(string text)
             {
                 // Guid.Parse throws on null or on text that is not a well-formed GUID.
-                return Guid.Parse(arg00);
+                return Guid.Parse(text);
             }
         }
 
@@ -128,8 +127,7 @@ namespace UdpKit.Master.Support
 
             public override FSharpOption<UdpKit.Master.Models.Host> Invoke(Tuple<string, FSharpOption<UdpKit.Master.Models.Host>> tupledArg)
             {
-                FSharpOption<UdpKit.Master.Models.Host> x = tupledArg.Item2;
-                return x;
+                return tupledArg.Item2;
             }
         }
 
@@ -173,9 +171,9 @@ namespace UdpKit.Master.Support
             /// Applies the second string argument to a printf continuation that already holds the
             /// first.
             /// </summary>
-            public override string Invoke(string arg20)
+            public override string Invoke(string second)
             {
-                return clo2.Invoke(arg20);
+                return clo2.Invoke(second);
             }
         }
 
@@ -191,9 +189,9 @@ namespace UdpKit.Master.Support
                 this.clo1 = clo1;
             }
 
-            public override FSharpFunc<string, string> Invoke(string arg10)
+            public override FSharpFunc<string, string> Invoke(string first)
             {
-                FSharpFunc<string, string> clo2 = clo1.Invoke(arg10);
+                FSharpFunc<string, string> clo2 = clo1.Invoke(first);
                 return new PartialStringApplier(clo2);
             }
         }
