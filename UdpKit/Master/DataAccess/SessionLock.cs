@@ -98,57 +98,53 @@ namespace UdpKit.Master.DataAccess
                     }
                     else
                     {
-                        int g;
+                        int successOrder;
                         {
-                            bool al = this.SuccessFlag;
-                            bool am = obj.SuccessFlag;
-                            int ao;
-                            if ((al ? 1 : 0) < (am ? 1 : 0))
+                            bool mine = this.SuccessFlag;
+                            bool theirs = obj.SuccessFlag;
+                            if ((mine ? 1 : 0) < (theirs ? 1 : 0))
                             {
-                                ao = -1;
+                                successOrder = -1;
                             }
                             else
                             {
-                                ao = (al ? 1 : 0) > (am ? 1 : 0) ? 1 : 0;
+                                successOrder = (mine ? 1 : 0) > (theirs ? 1 : 0) ? 1 : 0;
                             }
-                            g = ao;
                         }
-                        if (g < 0)
+                        if (successOrder < 0)
                         {
-                            return g;
+                            return successOrder;
                         }
                         else
                         {
-                            if (g > 0)
+                            if (successOrder > 0)
                             {
-                                return g;
+                                return successOrder;
                             }
                             else
                             {
-                                int an;
+                                int attemptedWriteOrder;
                                 {
-                                    bool al = this.AttemptedWriteFlag;
-                                    bool am = obj.AttemptedWriteFlag;
-                                    int ap;
-                                    if ((al ? 1 : 0) < (am ? 1 : 0))
+                                    bool mine = this.AttemptedWriteFlag;
+                                    bool theirs = obj.AttemptedWriteFlag;
+                                    if ((mine ? 1 : 0) < (theirs ? 1 : 0))
                                     {
-                                        ap = -1;
+                                        attemptedWriteOrder = -1;
                                     }
                                     else
                                     {
-                                        ap = (al ? 1 : 0) > (am ? 1 : 0) ? 1 : 0;
+                                        attemptedWriteOrder = (mine ? 1 : 0) > (theirs ? 1 : 0) ? 1 : 0;
                                     }
-                                    an = ap;
                                 }
-                                if (an < 0)
+                                if (attemptedWriteOrder < 0)
                                 {
-                                    return an;
+                                    return attemptedWriteOrder;
                                 }
                                 else
                                 {
-                                    if (an > 0)
+                                    if (attemptedWriteOrder > 0)
                                     {
-                                        return an;
+                                        return attemptedWriteOrder;
                                     }
                                     else
                                     {
@@ -199,57 +195,53 @@ namespace UdpKit.Master.DataAccess
                     }
                     else
                     {
-                        int x;
+                        int successOrder;
                         {
-                            bool al = this.SuccessFlag;
-                            bool am = yourObj.SuccessFlag;
-                            int ao;
-                            if ((al ? 1 : 0) < (am ? 1 : 0))
+                            bool mine = this.SuccessFlag;
+                            bool theirs = yourObj.SuccessFlag;
+                            if ((mine ? 1 : 0) < (theirs ? 1 : 0))
                             {
-                                ao = -1;
+                                successOrder = -1;
                             }
                             else
                             {
-                                ao = (al ? 1 : 0) > (am ? 1 : 0) ? 1 : 0;
+                                successOrder = (mine ? 1 : 0) > (theirs ? 1 : 0) ? 1 : 0;
                             }
-                            x = ao;
                         }
-                        if (x < 0)
+                        if (successOrder < 0)
                         {
-                            return x;
+                            return successOrder;
                         }
                         else
                         {
-                            if (x > 0)
+                            if (successOrder > 0)
                             {
-                                return x;
+                                return successOrder;
                             }
                             else
                             {
-                                int an;
+                                int attemptedWriteOrder;
                                 {
-                                    bool al = this.AttemptedWriteFlag;
-                                    bool am = yourObj.AttemptedWriteFlag;
-                                    int ap;
-                                    if ((al ? 1 : 0) < (am ? 1 : 0))
+                                    bool mine = this.AttemptedWriteFlag;
+                                    bool theirs = yourObj.AttemptedWriteFlag;
+                                    if ((mine ? 1 : 0) < (theirs ? 1 : 0))
                                     {
-                                        ap = -1;
+                                        attemptedWriteOrder = -1;
                                     }
                                     else
                                     {
-                                        ap = (al ? 1 : 0) > (am ? 1 : 0) ? 1 : 0;
+                                        attemptedWriteOrder = (mine ? 1 : 0) > (theirs ? 1 : 0) ? 1 : 0;
                                     }
-                                    an = ap;
                                 }
-                                if (an < 0)
+                                if (attemptedWriteOrder < 0)
                                 {
-                                    return an;
+                                    return attemptedWriteOrder;
                                 }
                                 else
                                 {
-                                    if (an > 0)
+                                    if (attemptedWriteOrder > 0)
                                     {
-                                        return an;
+                                        return attemptedWriteOrder;
                                     }
                                     else
                                     {
@@ -414,10 +406,10 @@ namespace UdpKit.Master.DataAccess
 
             // The read value is passed to the setter so it can check that the store still holds
             // it; the read and the write are not atomic here.
-            bool flag = FSharpFunc<TKey, T_>.InvokeFast<FSharpOption<T_>, bool>(setSessionNumberIfValue, sessionId, newSession, option);
+            bool written = FSharpFunc<TKey, T_>.InvokeFast<FSharpOption<T_>, bool>(setSessionNumberIfValue, sessionId, newSession, option);
             // Success reports only what the setter returned. AttemptedWrite is true whenever the
             // setter ran, even if it refused.
-            return new UdpKit.Master.DataAccess.SessionLock.Result<T_>(flag, true, option);
+            return new UdpKit.Master.DataAccess.SessionLock.Result<T_>(written, true, option);
         }
     }
 }
