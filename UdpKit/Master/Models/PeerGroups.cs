@@ -40,9 +40,9 @@ namespace UdpKit.Master.Models
         /// Compares the two Enumerable values with Equals, which for sets is decided by the set
         /// type, not by iterating the elements here.
         /// </summary>
-        public override bool Equals(Object b) =>
-            b is PeerGroups g
-                ? Enumerable.Equals(g.Enumerable)
+        public override bool Equals(Object obj) =>
+            obj is PeerGroups other
+                ? Enumerable.Equals(other.Enumerable)
                 : false;
 
     }

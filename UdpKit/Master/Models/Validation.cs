@@ -17,7 +17,7 @@ namespace UdpKit.Master.Models
         /// Returns Some when every element equals the given one, else null for None; an empty array
         /// counts as all equal and yields Some.
         /// </summary>
-        internal static FSharpOption<Unit> AllElementsEqual<a>(a element, a[] array)
+        internal static FSharpOption<Unit> AllElementsEqual<T>(T element, T[] array)
         {
             if (array.All(elem => elem.Equals(element)))
             {
