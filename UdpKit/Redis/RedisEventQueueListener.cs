@@ -58,15 +58,13 @@ namespace UdpKit.Redis
 
         void PubSub.EventQueueListener<T>.Subscribe(string channel, FSharpFunc<string, FSharpFunc<T, Microsoft.FSharp.Core.Unit>> onEvent)
         {
-            var queue = this;
-
             // The old listener is read before the map entry is overwritten below, otherwise it
             // could no longer be unsubscribed.
-            var currentListenerForThisChannel = queue.GetCurrentListener(channel);
+            var currentListenerForThisChannel = GetCurrentListener(channel);
 
             var subscriber = redisConnectionMultiplexer.GetSubscriber();
 
-            var listenerCallback = queue.DeserializingEventHandler(onEvent);
+            var listenerCallback = DeserializingEventHandler(onEvent);
 
             // Subscribing the new handler before removing the old one avoids a gap where messages
             // on the channel would be dropped.
@@ -87,9 +85,7 @@ namespace UdpKit.Redis
 
         void PubSub.EventQueueListener<T>.Unsubscribe(string channel)
         {
-            var queue = this;
-
-            var subscription = queue.GetCurrentListener(channel);
+            var subscription = GetCurrentListener(channel);
 
             if (subscription != null)
             {
@@ -99,7 +95,7 @@ namespace UdpKit.Redis
 
             // The entry is removed even when no listener was found, so unsubscribing an unknown
             // channel is a no-op.
-            var removed = subscribedCallbacks.Remove(channel);
+            subscribedCallbacks.Remove(channel);
         }
     }
 }

@@ -85,13 +85,11 @@ namespace UdpKit.Redis
 
         public void DeleteSessionLock(long session, Guid hostId)
         {
-            var pipe = this;
-
             UdpLog.Info("[RedisHostPersistance] DeleteSession {0} id: {1}", session, hostId);
 
             // The lock key is deleted only inside an owner-checked transaction, so a session
             // cannot release another session's lock.
-            var res = pipe.removeSession(session, hostId);
+            removeSession(session, hostId);
         }
 
         public FSharpFunc<Models.Host, Unit> UpdateHost(long session) => FSharpFunc<Models.Host, Unit>.FromConverter((host) =>
@@ -181,11 +179,7 @@ namespace UdpKit.Redis
         /// </summary>
         internal RedisValue groupValue<T>(T hostId)
         {
-            FSharpFunc<string, byte[]> serialize;
-            var result = hostId.ToString();
-            serialize = FSharpFunc<string, byte[]>.FromConverter((arg) => this.serializer.Serialize(arg));
-
-            return serialize.Invoke(result);
+            return this.serializer.Serialize(hostId.ToString());
         }
 
         /// <summary>
@@ -194,9 +188,7 @@ namespace UdpKit.Redis
         /// </summary>
         internal FSharpOption<Guid> findDeviceHost(DeviceToken.DeviceOS deviceOS, byte[] token)
         {
-            var pipe = this.storage;
-
-            return OptionModule.Bind(FSharpFunc<string, FSharpOption<Guid>>.FromConverter((key) => OptionModule.Bind(FSharpFunc<string, FSharpOption<Guid>>.FromConverter((id) => Converter.ParseGuid(id)), pipe.Get<string>(key))), KeyBuilder.DeviceKey(deviceOS, token));
+            return OptionModule.Bind(FSharpFunc<string, FSharpOption<Guid>>.FromConverter((key) => OptionModule.Bind(FSharpFunc<string, FSharpOption<Guid>>.FromConverter((id) => Converter.ParseGuid(id)), this.storage.Get<string>(key))), KeyBuilder.DeviceKey(deviceOS, token));
         }
 
         /// <summary>

@@ -45,10 +45,8 @@ namespace UdpKit.Redis
 
         FSharpOption<T> DataAccess.KeyValueStore.Get<T>(string key)
         {
-            var pipe = this;
-
             // A missing key reads back as null here, which becomes None.
-            var result = pipe.NullToOption(this.databaseClient.Get<T>(key));
+            var result = NullToOption(this.databaseClient.Get<T>(key));
 
             UdpLog.Debug("[RedisKeyValueStore.Get] get key {0} is valid ?= {1}", key, result != null);
 
@@ -121,9 +119,9 @@ namespace UdpKit.Redis
         /// <summary>
         /// The key is passed on as a search pattern, so wildcard characters match many keys.
         /// </summary>
-        IEnumerable<string> DataAccess.KeyValueStore.Search(string key)
+        IEnumerable<string> DataAccess.KeyValueStore.Search(string pattern)
         {
-            return this.databaseClient.SearchKeys(key);
+            return this.databaseClient.SearchKeys(pattern);
         }
     }
 }

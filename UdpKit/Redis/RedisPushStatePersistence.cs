@@ -19,9 +19,7 @@ namespace UdpKit.Redis
         /// </summary>
         internal RedisValue callSessionValue(Guid remotePeerId)
         {
-            string result = remotePeerId.ToString();
-            var value = this.serializer.Serialize(result);
-            return value;
+            return this.serializer.Serialize(remotePeerId.ToString());
         }
 
         /// <summary>
