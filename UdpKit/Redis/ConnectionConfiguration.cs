@@ -64,29 +64,28 @@ namespace UdpKit.Redis
         {
             if (this != null)
             {
-                int e = 0;
-                // Fixed seed mixed in before each field, so field order affects the hash.
-                int @as = -1640531527;
-                string x = this.passwordText;
-                int by;
-                if (x != null)
+                int hash = 0;
+                string password = this.passwordText;
+                int passwordHash;
+                if (password != null)
                 {
-                    by = x.GetHashCode();
+                    passwordHash = password.GetHashCode();
                 }
                 else
                 {
-                    by = 0;
+                    passwordHash = 0;
                 }
-                // Each field is folded in as e = seed + fieldHash + (e << 6) + (e >> 2); starting
-                // from e = 0 the first step reduces to seed + password hash, with a null password
+                // Each field is folded in as hash = seed + fieldHash + (hash << 6) + (hash >> 2),
+                // with the fixed seed -1640531527, so field order affects the hash; starting from
+                // hash = 0 the first step reduces to seed + password hash, with a null password
                 // counting as 0.
-                e = (@as + by + ((e << 6) + (e >> 2)));
+                hash = (-1640531527 + passwordHash + ((hash << 6) + (hash >> 2)));
                 // Hashes the end point sequence through the supplied comparer, so two
                 // configurations compare equal only if their sequences are equal under that same
                 // comparer.
-                e = (-1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<IEnumerable<DnsEndPoint>>(comp, this.endPointList)) + ((e << 6) + (e >> 2)));
-                e = (-1640531527 + this.databaseIndex + ((e << 6) + (e >> 2)));
-                return e;
+                hash = (-1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<IEnumerable<DnsEndPoint>>(comp, this.endPointList)) + ((hash << 6) + (hash >> 2)));
+                hash = (-1640531527 + this.databaseIndex + ((hash << 6) + (hash >> 2)));
+                return hash;
             }
             return 0;
         }
@@ -101,16 +100,16 @@ namespace UdpKit.Redis
         {
             if (this != null)
             {
-                ConnectionConfiguration e = obj as ConnectionConfiguration;
-                if (e != null)
+                ConnectionConfiguration other = obj as ConnectionConfiguration;
+                if (other != null)
                 {
-                    if (this.databaseIndex == e.databaseIndex)
+                    if (this.databaseIndex == other.databaseIndex)
                     {
-                        if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<IEnumerable<DnsEndPoint>>(comp, this.endPointList, e.endPointList))
+                        if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<IEnumerable<DnsEndPoint>>(comp, this.endPointList, other.endPointList))
                         {
                             // Password comparison is ordinal and case-sensitive; two null
                             // passwords are equal, null and any non-null text are not.
-                            return string.Equals(this.passwordText, e.passwordText);
+                            return string.Equals(this.passwordText, other.passwordText);
                         }
                         else
                         {
@@ -171,10 +170,10 @@ namespace UdpKit.Redis
         public sealed override bool Equals(object obj)
         {
             // Any other type, or null, is never equal.
-            ConnectionConfiguration e = obj as ConnectionConfiguration;
-            if (e != null)
+            ConnectionConfiguration other = obj as ConnectionConfiguration;
+            if (other != null)
             {
-                return this.Equals(e);
+                return this.Equals(other);
             }
             else
             {

@@ -21,12 +21,12 @@ namespace UdpKit.Redis
 
         void PubSub.EventQueueBroadcaster<T>.Publish(string channel, T message)
         {
-            var client = redisConnectionMultiplexer.GetSubscriber();
-            var pack = this.serializer.Serialize(message);
+            var subscriber = redisConnectionMultiplexer.GetSubscriber();
+            var payload = this.serializer.Serialize(message);
             // Publish returns how many subscribers received the message, so zero only means nobody
             // was listening, not a failure.
-            long sub = client.Publish(channel, pack);
-            UdpLog.Debug("Event {0} on channel {1} received by {2} subscribers", message.GetType(), channel, sub);
+            long receivers = subscriber.Publish(channel, payload);
+            UdpLog.Debug("Event {0} on channel {1} received by {2} subscribers", message.GetType(), channel, receivers);
         }
     }
 }

@@ -28,10 +28,10 @@ namespace UdpKit.Redis
             {
             }
 
-            public override RedisValue Invoke(long arg00)
+            public override RedisValue Invoke(long value)
             {
                 // This uses RedisValue's implicit conversion from long.
-                return (RedisValue) arg00;
+                return (RedisValue) value;
             }
         }
 
@@ -193,15 +193,15 @@ namespace UdpKit.Redis
             // the no-value constraint is used. Some means the update may only apply while the
             // stored value still equals that number.
             Tuple<ITransaction, ConditionResult> tuple = (existingSessionValue == null ? CreateTransactionWithSessionConstraint(db, key) : CreateTransactionWithExistingSessionConstraint<T>(db, toRedisValue, key, existingSessionValue.Value));
-            ITransaction item = tuple.Item1;
-            ConditionResult result = tuple.Item2;
+            ITransaction transaction = tuple.Item1;
+            ConditionResult condition = tuple.Item2;
             RedisValue internalRedisValue = toRedisValue.Invoke(newSession);
             // The set is only queued inside the transaction. Nothing is sent until Execute runs,
             // so the task must not be read before then.
-            Task<bool> task = item.StringSetAsync(key, internalRedisValue, null, When.Always, CommandFlags.None);
+            Task<bool> task = transaction.StringSetAsync(key, internalRedisValue, null, When.Always, CommandFlags.None);
             // Execute returns false when a transaction condition fails. WasSatisfied is checked as
             // well, so a write counts only when the expected value held at commit time.
-            if (item.Execute(CommandFlags.None) && result.WasSatisfied)
+            if (transaction.Execute(CommandFlags.None) && condition.WasSatisfied)
             {
                 // The task has completed by this point because the transaction has already
                 // executed.
@@ -243,9 +243,9 @@ namespace App.RedisHelpers
         {
             public RedisKeyValueStore Store;
 
-            internal KeyValueToTupleMapper(RedisKeyValueStore x)
+            internal KeyValueToTupleMapper(RedisKeyValueStore store)
             {
-                this.Store = x;
+                this.Store = store;
             }
 
             public override Tuple<string, FSharpOption<T>> Invoke(KeyValuePair<string, T> kv) =>
@@ -275,9 +275,9 @@ namespace App.RedisHelpers
             public RedisEventQueueListener<T> Listener;
             public FSharpFunc<string, FSharpFunc<T, Unit>> onEvent;
 
-            public ListenerEventHandler(RedisEventQueueListener<T> x, FSharpFunc<string, FSharpFunc<T, Unit>> onEvent)
+            public ListenerEventHandler(RedisEventQueueListener<T> listener, FSharpFunc<string, FSharpFunc<T, Unit>> onEvent)
             {
-                this.Listener = x;
+                this.Listener = listener;
                 this.onEvent = onEvent;
             }
 
@@ -285,11 +285,10 @@ namespace App.RedisHelpers
             {
                 // The channel payload is treated as serialized bytes and is cast to byte[] before
                 // the listener's serializer decodes it.
-                T local = this.Listener.serializer.Deserialize<T>((byte[]) value);
+                T message = this.Listener.serializer.Deserialize<T>((byte[]) value);
                 // The handler is curried: it is applied to the channel name first, then the
                 // resulting function receives the decoded event.
-                FSharpFunc<T, Unit> func = this.onEvent.Invoke((string) channel);
-                func.Invoke(local);
+                this.onEvent.Invoke((string) channel).Invoke(message);
             }
         }
     }
