@@ -159,8 +159,8 @@ namespace App.RedisHelpers
                 this.func2 = func2;
             }
 
-            public override FSharpOption<Host> Invoke(Guid x) => 
-                this.func2.Invoke(KeyBuilder.HostKey(x));
+            public override FSharpOption<Host> Invoke(Guid hostId) => 
+                this.func2.Invoke(KeyBuilder.HostKey(hostId));
         }
 
         [Serializable]
@@ -171,8 +171,8 @@ namespace App.RedisHelpers
             {
             }
 
-            public override RedisKey Invoke(Guid x) => 
-                KeyBuilder.HostKey(x);
+            public override RedisKey Invoke(Guid hostId) => 
+                KeyBuilder.HostKey(hostId);
         }
 
         [Serializable]
@@ -203,8 +203,8 @@ namespace App.RedisHelpers
                 this.func1 = func1;
             }
 
-            public override RedisValue Invoke(Host x) => 
-                this.func1.Invoke(x);
+            public override RedisValue Invoke(Host host) => 
+                this.func1.Invoke(host);
         }
 
         [Serializable]
@@ -215,8 +215,8 @@ namespace App.RedisHelpers
             {
             }
 
-            public override RedisKey Invoke(Guid x) => 
-                KeyBuilder.SessionKey(x);
+            public override RedisKey Invoke(Guid hostId) => 
+                KeyBuilder.SessionKey(hostId);
         }
 
         [Serializable]
@@ -227,8 +227,8 @@ namespace App.RedisHelpers
             {
             }
 
-            public override RedisKey Invoke(Guid x) => 
-                KeyBuilder.GroupKey(x);
+            public override RedisKey Invoke(Guid groupId) => 
+                KeyBuilder.GroupKey(groupId);
         }
 
         [Serializable]
@@ -259,8 +259,8 @@ namespace App.RedisHelpers
                 this.func2 = func2;
             }
 
-            public override IEnumerable<string> Invoke(Guid x) => 
-                this.func2.Invoke(KeyBuilder.GroupKey(x));
+            public override IEnumerable<string> Invoke(Guid groupId) => 
+                this.func2.Invoke(KeyBuilder.GroupKey(groupId));
         }
 
         [Serializable]
@@ -322,8 +322,8 @@ namespace App.RedisHelpers
                 this.func2 = func2;
             }
 
-            public override IEnumerable<Tuple<string, FSharpOption<Host>>> Invoke(IEnumerable<Guid> x) => 
-                this.func2.Invoke(this.func1.Invoke(x));
+            public override IEnumerable<Tuple<string, FSharpOption<Host>>> Invoke(IEnumerable<Guid> hostIds) => 
+                this.func2.Invoke(this.func1.Invoke(hostIds));
         }
 
         [Serializable]
@@ -332,20 +332,20 @@ namespace App.RedisHelpers
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
             public HostPersistence objectArg;
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpFunc<Guid, IEnumerable<string>> getGroupKeys;
+            public FSharpFunc<Guid, IEnumerable<string>> getHostIdsInGroup;
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpFunc<IEnumerable<Guid>, IEnumerable<Tuple<string, FSharpOption<Host>>>> getGroupHosts;
+            public FSharpFunc<IEnumerable<Guid>, IEnumerable<Tuple<string, FSharpOption<Host>>>> getHosts;
 
             [DebuggerNonUserCode]
-            internal GetHostListFunc(HostPersistence objectArg, FSharpFunc<Guid, IEnumerable<string>> getGroupKeys, FSharpFunc<IEnumerable<Guid>, IEnumerable<Tuple<string, FSharpOption<Host>>>> getGroupHosts)
+            internal GetHostListFunc(HostPersistence objectArg, FSharpFunc<Guid, IEnumerable<string>> getHostIdsInGroup, FSharpFunc<IEnumerable<Guid>, IEnumerable<Tuple<string, FSharpOption<Host>>>> getHosts)
             {
                 this.objectArg = objectArg;
-                this.getGroupKeys = getGroupKeys;
-                this.getGroupHosts = getGroupHosts;
+                this.getHostIdsInGroup = getHostIdsInGroup;
+                this.getHosts = getHosts;
             }
 
-            public override Host[] Invoke(IEnumerable<Guid> hostIds) => 
-                this.objectArg.GetHostList(this.getGroupKeys, this.getGroupHosts, hostIds);
+            public override Host[] Invoke(IEnumerable<Guid> groupIds) => 
+                this.objectArg.GetHostList(this.getHostIdsInGroup, this.getHosts, groupIds);
         }
 
         [Serializable]
@@ -422,21 +422,21 @@ namespace App.RedisHelpers
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
             public HostPersistence objectArg;
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpFunc<Host, bool> hostPredicate;
+            public FSharpFunc<Host, bool> addHost;
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpFunc<Guid, FSharpFunc<Guid, bool>> ownerLookup;
+            public FSharpFunc<Guid, FSharpFunc<Guid, bool>> addGroup;
 
             [DebuggerNonUserCode]
-            internal AddHostDelegate(HostPersistence objectArg, FSharpFunc<Host, bool> hostPredicate, FSharpFunc<Guid, FSharpFunc<Guid, bool>> ownerLookup)
+            internal AddHostDelegate(HostPersistence objectArg, FSharpFunc<Host, bool> addHost, FSharpFunc<Guid, FSharpFunc<Guid, bool>> addGroup)
             {
                 this.objectArg = objectArg;
-                this.hostPredicate = hostPredicate;
-                this.ownerLookup = ownerLookup;
+                this.addHost = addHost;
+                this.addGroup = addGroup;
             }
 
             public override Unit Invoke(Host host)
             {
-                this.objectArg.AddHost(this.hostPredicate, this.ownerLookup, host);
+                this.objectArg.AddHost(this.addHost, this.addGroup, host);
                 // F# stands for unit as null, so returning null is the expected unit value and not
                 // a missing result.
                 return null;
@@ -485,21 +485,21 @@ namespace App.RedisHelpers
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
             public FSharpFunc<Guid, FSharpOption<Host>> getHostById;
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpFunc<Host, bool> isOwner;
+            public FSharpFunc<Host, bool> addHost;
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpFunc<Guid, FSharpFunc<Guid, bool>> groupMembership;
+            public FSharpFunc<Guid, FSharpFunc<Guid, bool>> addGroup;
 
             [DebuggerNonUserCode]
-            internal FindAndUpdateHostFunc(HostPersistence objectArg, FSharpFunc<Guid, FSharpOption<Host>> getHostById, FSharpFunc<Host, bool> isOwner, FSharpFunc<Guid, FSharpFunc<Guid, bool>> groupMembership)
+            internal FindAndUpdateHostFunc(HostPersistence objectArg, FSharpFunc<Guid, FSharpOption<Host>> getHostById, FSharpFunc<Host, bool> addHost, FSharpFunc<Guid, FSharpFunc<Guid, bool>> addGroup)
             {
                 this.objectArg = objectArg;
                 this.getHostById = getHostById;
-                this.isOwner = isOwner;
-                this.groupMembership = groupMembership;
+                this.addHost = addHost;
+                this.addGroup = addGroup;
             }
 
             public override FSharpOption<Host> Invoke(Guid hostId, FSharpFunc<Host, Host> update) => 
-                this.objectArg.FindAndUpdateHost(this.getHostById, this.isOwner, this.groupMembership, hostId, update);
+                this.objectArg.FindAndUpdateHost(this.getHostById, this.addHost, this.addGroup, hostId, update);
         }
 
         [Serializable]
@@ -544,21 +544,21 @@ namespace App.RedisHelpers
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
             public FSharpFunc<Guid, FSharpOption<Host>> getHostById;
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpFunc<Guid, bool> isGroupMember;
+            public FSharpFunc<Guid, bool> removeHost;
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpFunc<Guid, FSharpFunc<Guid, bool>> groupMembership;
+            public FSharpFunc<Guid, FSharpFunc<Guid, bool>> removeFromGroup;
 
             [DebuggerNonUserCode]
-            internal DeleteHostFunc(HostPersistence objectArg, FSharpFunc<Guid, FSharpOption<Host>> getHostById, FSharpFunc<Guid, bool> isGroupMember, FSharpFunc<Guid, FSharpFunc<Guid, bool>> groupMembership)
+            internal DeleteHostFunc(HostPersistence objectArg, FSharpFunc<Guid, FSharpOption<Host>> getHostById, FSharpFunc<Guid, bool> removeHost, FSharpFunc<Guid, FSharpFunc<Guid, bool>> removeFromGroup)
             {
                 this.objectArg = objectArg;
                 this.getHostById = getHostById;
-                this.isGroupMember = isGroupMember;
-                this.groupMembership = groupMembership;
+                this.removeHost = removeHost;
+                this.removeFromGroup = removeFromGroup;
             }
 
             public override bool Invoke(Guid hostId) => 
-                this.objectArg.DeleteHost(this.getHostById, this.isGroupMember, this.groupMembership, hostId);
+                this.objectArg.DeleteHost(this.getHostById, this.removeHost, this.removeFromGroup, hostId);
         }
 
         [Serializable]
@@ -618,28 +618,28 @@ namespace App.RedisHelpers
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
             public FSharpFunc<Guid, FSharpOption<Host>> getHostById;
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpFunc<Host, bool> isHostValid;
+            public FSharpFunc<Host, bool> addHost;
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpFunc<Guid, FSharpFunc<Guid, bool>> groupMembership;
+            public FSharpFunc<Guid, FSharpFunc<Guid, bool>> addGroup;
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpFunc<DeviceToken.DeviceOS, FSharpFunc<byte[], FSharpOption<Guid>>> findDeviceHost2;
+            public FSharpFunc<DeviceToken.DeviceOS, FSharpFunc<byte[], FSharpOption<Guid>>> findDeviceHost;
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpFunc<Guid, bool> isDeviceOwner;
+            public FSharpFunc<Guid, bool> deleteHost;
 
             [DebuggerNonUserCode]
-            internal RegisterDeviceDelegate(HostPersistence objectArg, FSharpFunc<Guid, FSharpOption<Host>> getHostById, FSharpFunc<Host, bool> isHostValid, FSharpFunc<Guid, FSharpFunc<Guid, bool>> groupMembership, FSharpFunc<DeviceToken.DeviceOS, FSharpFunc<byte[], FSharpOption<Guid>>> findDeviceHost2, FSharpFunc<Guid, bool> isDeviceOwner)
+            internal RegisterDeviceDelegate(HostPersistence objectArg, FSharpFunc<Guid, FSharpOption<Host>> getHostById, FSharpFunc<Host, bool> addHost, FSharpFunc<Guid, FSharpFunc<Guid, bool>> addGroup, FSharpFunc<DeviceToken.DeviceOS, FSharpFunc<byte[], FSharpOption<Guid>>> findDeviceHost, FSharpFunc<Guid, bool> deleteHost)
             {
                 this.objectArg = objectArg;
                 this.getHostById = getHostById;
-                this.isHostValid = isHostValid;
-                this.groupMembership = groupMembership;
-                this.findDeviceHost2 = findDeviceHost2;
-                this.isDeviceOwner = isDeviceOwner;
+                this.addHost = addHost;
+                this.addGroup = addGroup;
+                this.findDeviceHost = findDeviceHost;
+                this.deleteHost = deleteHost;
             }
 
             public override Unit Invoke(Guid hostId, DeviceToken deviceToken)
             {
-                this.objectArg.RegisterDevice(this.getHostById, this.isHostValid, this.groupMembership, this.findDeviceHost2, this.isDeviceOwner, hostId, deviceToken);
+                this.objectArg.RegisterDevice(this.getHostById, this.addHost, this.addGroup, this.findDeviceHost, this.deleteHost, hostId, deviceToken);
                 // Gives back unit, which is null, once RegisterDevice has run. Callers get no
                 // success flag from here.
                 return null;
@@ -688,22 +688,22 @@ namespace App.RedisHelpers
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
             public FSharpFunc<Guid, FSharpOption<Host>> getHostById;
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpFunc<Host, bool> isHostValid;
+            public FSharpFunc<Host, bool> addHost;
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public FSharpFunc<Guid, FSharpFunc<Guid, bool>> groupMembership;
+            public FSharpFunc<Guid, FSharpFunc<Guid, bool>> addGroup;
 
             [DebuggerNonUserCode]
-            internal UnregisterDeviceDelegate(HostPersistence objectArg, FSharpFunc<Guid, FSharpOption<Host>> getHostById, FSharpFunc<Host, bool> isHostValid, FSharpFunc<Guid, FSharpFunc<Guid, bool>> groupMembership)
+            internal UnregisterDeviceDelegate(HostPersistence objectArg, FSharpFunc<Guid, FSharpOption<Host>> getHostById, FSharpFunc<Host, bool> addHost, FSharpFunc<Guid, FSharpFunc<Guid, bool>> addGroup)
             {
                 this.objectArg = objectArg;
                 this.getHostById = getHostById;
-                this.isHostValid = isHostValid;
-                this.groupMembership = groupMembership;
+                this.addHost = addHost;
+                this.addGroup = addGroup;
             }
 
             public override Unit Invoke(Guid hostId)
             {
-                this.objectArg.UnregisterDevice(this.getHostById, this.isHostValid, this.groupMembership, hostId);
+                this.objectArg.UnregisterDevice(this.getHostById, this.addHost, this.addGroup, hostId);
                 // Gives back unit, which is null. Any result of UnregisterDevice is not passed on.
                 return null;
             }
@@ -738,10 +738,9 @@ namespace App.RedisHelpers
 
             public override FSharpOption<Guid> Invoke(DeviceToken.DeviceOS deviceOS, byte[] token)
             {
-                KeyValueStore objectArg = this.x.storage;
                 // DeviceKey gives an option, so the store is read only when a key could be built.
                 // Without a key, or with a missing entry, the result is None.
-                return OptionModule.Bind<string, Guid>(new GetHostIdByKeyFunc(objectArg), KeyBuilder.DeviceKey(deviceOS, token));
+                return OptionModule.Bind<string, Guid>(new GetHostIdByKeyFunc(this.x.storage), KeyBuilder.DeviceKey(deviceOS, token));
             }
         }
 
@@ -771,15 +770,13 @@ namespace App.RedisHelpers
             {
             }
 
-            public override FSharpOption<Guid> Invoke(string e)
+            public override FSharpOption<Guid> Invoke(string key)
             {
-                Guid guid2;
-                Guid guid = new Guid();
-                guid2 = guid;
+                Guid id;
                 // TryParse leaves the value as None, which is null here, when the text is not a
                 // Guid. Replace removes every "group:" in the string, not only a leading one. A
                 // null key throws before the parse runs.
-                return Guid.TryParse(e.Replace("group:", ""), out guid2) ? new FSharpOption<Guid>(guid2) : null;
+                return Guid.TryParse(key.Replace("group:", ""), out id) ? new FSharpOption<Guid>(id) : null;
             }
         }
 
@@ -791,14 +788,12 @@ namespace App.RedisHelpers
             {
             }
 
-            public override FSharpOption<Guid> Invoke(string e)
+            public override FSharpOption<Guid> Invoke(string key)
             {
-                Guid guid2;
-                Guid guid = new Guid();
-                guid2 = guid;
+                Guid id;
                 // Works like the group parser. Every "host:" is removed, text that is not a Guid
                 // gives None, and a null key throws.
-                return Guid.TryParse(e.Replace("host:", ""), out guid2) ? new FSharpOption<Guid>(guid2) : null;
+                return Guid.TryParse(key.Replace("host:", ""), out id) ? new FSharpOption<Guid>(id) : null;
             }
         }
 
