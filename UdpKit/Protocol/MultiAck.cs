@@ -33,7 +33,7 @@ namespace UdpKit.Protocol
         public bool AddAck(Query query)
         {
             if (acks.Count == 0 ||
-                (34 + Blit.GetBytesSize(acks) + 16) < IDEAL_MESSAGE_SIZE)
+                (HEADER_SIZE + Blit.GetBytesSize(acks) + 16) < IDEAL_MESSAGE_SIZE)
             {
                 acks.Add(query.MessageId);
                 
@@ -52,7 +52,7 @@ namespace UdpKit.Protocol
             
             var otherAcks = ack.Acks;
             if (acks.Count == 0 ||
-                (34 + Blit.GetBytesSize(acks) + Blit.GetBytesSize(otherAcks) + 16) < IDEAL_MESSAGE_SIZE)
+                (HEADER_SIZE + Blit.GetBytesSize(acks) + Blit.GetBytesSize(otherAcks) + 16) < IDEAL_MESSAGE_SIZE)
             {
                 acks.AddRange(otherAcks);
                 
@@ -66,20 +66,20 @@ namespace UdpKit.Protocol
         {
             base.OnSerialize();
             
-            var empty = new Guid[0];
+            var ackArray = new Guid[0];
             
             if (_pack)
             {
                 // we're packing outbound message from acks list
-                empty = acks.ToArray();
+                ackArray = acks.ToArray();
             }
 
-            SerializeGuidList(ref empty);
+            SerializeGuidList(ref ackArray);
 
             if (_pack == false)
             {
                 // we're unpacking inbound message into acks list
-                acks = new List<Guid>(empty);
+                acks = new List<Guid>(ackArray);
             }
         }
     }
