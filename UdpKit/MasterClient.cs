@@ -45,7 +45,7 @@ namespace UdpKit {
     readonly ResettableTimeout connectionTimeout;
     readonly ISocketFactory SocketFactory;
     readonly IClientEncryption Encryption;
-    readonly IUnsolicatedEndpoints UnsolicatedEndpoints;
+    readonly IUnsolicitedEndpoints UnsolicitedEndpoints;
     readonly SocketPriority PreferedSocketPriority;
 
 
@@ -119,7 +119,7 @@ namespace UdpKit {
                         ISessionStatus sessionStatus,
                         ISocketEndPoints socketEndPoints,
                         ISocketFactory socketFactory,
-                        IUnsolicatedEndpoints unsolicatedEndpoints,
+                        IUnsolicitedEndpoints unsolicitedEndpoints,
                         SocketPriority preferSocketPriority,
                         UInt32 HostKeepAliveInterval,
                         UInt32 HostTimeOut)
@@ -132,7 +132,7 @@ namespace UdpKit {
       this.TimestampProvider = timestampProvider ?? throw new ArgumentNullException(nameof(timestampProvider));
       this.SocketEndPoints = socketEndPoints ?? throw new ArgumentNullException(nameof(socketEndPoints));
       this.SocketFactory = socketFactory ?? throw new ArgumentNullException(nameof(socketFactory));
-      this.UnsolicatedEndpoints = unsolicatedEndpoints ?? throw new ArgumentNullException(nameof(unsolicatedEndpoints));
+      this.UnsolicitedEndpoints = unsolicitedEndpoints ?? throw new ArgumentNullException(nameof(unsolicitedEndpoints));
       PreferedSocketPriority = preferSocketPriority;
 
       var now = timestampProvider.GetPrecisionTime();
@@ -406,7 +406,7 @@ namespace UdpKit {
       if(this.CurrentConnectionState == ConnectionState.Disconnected || this.CurrentConnectionState == ConnectionState.Connecting) {
         this.NetworkChannelConnectAttempts.Clear();
         this.keepAliveTimeout.Run(TimestampProvider.GetPrecisionTime());
-        IResponseContext[] unsolicitedEndpoints = UnsolicatedEndpoints.UnsolicitedEndPointsForPeerToServer(this.EndPoint, User.PeerId);
+        IResponseContext[] unsolicitedEndpoints = UnsolicitedEndpoints.UnsolicitedEndPointsForPeerToServer(this.EndPoint, User.PeerId);
         foreach (var endpoint in unsolicitedEndpoints) {
           this.SendNetworkChannelConnect(endpoint);
         }

@@ -12,7 +12,7 @@ namespace UdpKit {
 	using UdpKit.Protocol;
 	using UdpKit.Encryption;
 
-	public class UdpSocket : IUdpSocket, IMasterClientProvider, IEventRaiser<ApplicationEvent>, IEventRaiser<UdpKitEvent>, IUser, ISocketEndPoints, IUnsolicatedEndpoints {
+	public class UdpSocket : IUdpSocket, IMasterClientProvider, IEventRaiser<ApplicationEvent>, IEventRaiser<UdpKitEvent>, IUser, ISocketEndPoints, IUnsolicitedEndpoints {
 		public static bool AllowConnectionRecycle = false;
 
 		internal readonly UdpConfig Config;
@@ -1058,17 +1058,17 @@ namespace UdpKit {
 			private readonly UdpConfig Config;
 			private readonly IEventRaiser<ApplicationEvent> ApplicationEventRaiser;
 			private readonly IEventRaiser<UdpKitEvent> UdpKitEventRaiser;
-            IUnsolicatedEndpoints UnsolicatedEndpoints;
+            IUnsolicitedEndpoints UnsolicitedEndpoints;
 			Guid PeerId;
 			// The remote peer's context of each LAN call, by call session id.
 			internal readonly Dictionary<Guid, IResponseContext> LanCalls = new Dictionary<Guid, IResponseContext>();
 
-            public PeerClient(Guid peerId, UdpConfig config, IEventRaiser<ApplicationEvent> applicationEventRaiser, IEventRaiser<UdpKitEvent> udpKitEventRaiser, Protocol.IProtocolMessager client, IUnsolicatedEndpoints unsolicatedEndpoints)
+            public PeerClient(Guid peerId, UdpConfig config, IEventRaiser<ApplicationEvent> applicationEventRaiser, IEventRaiser<UdpKitEvent> udpKitEventRaiser, Protocol.IProtocolMessager client, IUnsolicitedEndpoints unsolicitedEndpoints)
             : base(client) {
 				this.Config = config ?? throw new ArgumentNullException(nameof(config));
 				this.ApplicationEventRaiser = applicationEventRaiser ?? throw new ArgumentNullException(nameof(applicationEventRaiser));
 				this.UdpKitEventRaiser = udpKitEventRaiser ?? throw new ArgumentNullException(nameof(udpKitEventRaiser));
-                this.UnsolicatedEndpoints = unsolicatedEndpoints ?? throw new ArgumentNullException(nameof(unsolicatedEndpoints));
+                this.UnsolicitedEndpoints = unsolicitedEndpoints ?? throw new ArgumentNullException(nameof(unsolicitedEndpoints));
                 this.PeerId = peerId;
 
 				this.MessageHandler.SetHandler<Protocol.LanCallerInitiate>(this.OnLanCallerInitiate);

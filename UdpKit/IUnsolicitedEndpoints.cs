@@ -5,7 +5,7 @@ namespace UdpKit {
     /// Polling the endpoints is necessary since due to NAT we can't just
     /// respond to anything that knocks.
     /// </summary>
-    public interface IUnsolicatedEndpoints {
+    public interface IUnsolicitedEndpoints {
         /// <summary>
         /// Each call returns every context that may answer for that endpoint and identifier, kept
         /// apart for peer and server traffic.
