@@ -46,7 +46,7 @@ namespace UdpKit {
     readonly ISocketFactory SocketFactory;
     readonly IClientEncryption Encryption;
     readonly IUnsolicitedEndpoints UnsolicitedEndpoints;
-    readonly SocketPriority PreferedSocketPriority;
+    readonly SocketPriority PreferredSocketPriority;
 
 
 
@@ -133,7 +133,7 @@ namespace UdpKit {
       this.SocketEndPoints = socketEndPoints ?? throw new ArgumentNullException(nameof(socketEndPoints));
       this.SocketFactory = socketFactory ?? throw new ArgumentNullException(nameof(socketFactory));
       this.UnsolicitedEndpoints = unsolicitedEndpoints ?? throw new ArgumentNullException(nameof(unsolicitedEndpoints));
-      PreferedSocketPriority = preferSocketPriority;
+      PreferredSocketPriority = preferSocketPriority;
 
       var now = timestampProvider.GetPrecisionTime();
       keepAliveTimeout = new PausableTimeout(HostKeepAliveInterval, now, false);

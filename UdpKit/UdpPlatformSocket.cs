@@ -76,7 +76,7 @@ namespace UdpKit {
     }
 
     public IResponseContext CreateResponseContext(UdpEndPoint endPoint) {
-      return new PlatformSocketTranseiver(this, endPoint);
+      return new PlatformSocketTransceiver(this, endPoint);
     }
 
     public virtual void Dispose() {
@@ -90,9 +90,9 @@ namespace UdpKit {
     /// A reply path bound to one endpoint. Equality covers both the endpoint and the socket, so a
     /// sender's contexts can match across separate packets.
     /// </summary>
-    class PlatformSocketTranseiver : IResponseContext {
+    class PlatformSocketTransceiver : IResponseContext {
       UdpPlatformSocket Socket;
-      public PlatformSocketTranseiver(UdpPlatformSocket socket, UdpEndPoint endpoint) {
+      public PlatformSocketTransceiver(UdpPlatformSocket socket, UdpEndPoint endpoint) {
         Socket = socket;
         EndPoint = endpoint;
       }
@@ -122,7 +122,7 @@ namespace UdpKit {
         if (ReferenceEquals(null, obj)) return false;
         if (ReferenceEquals(this, obj)) return true;
         if (obj.GetType() != GetType()) return false;
-        PlatformSocketTranseiver other = obj as PlatformSocketTranseiver;
+        PlatformSocketTransceiver other = obj as PlatformSocketTransceiver;
         // The type check above ensures that other is not null here.
         return EndPoint.Equals(other.EndPoint) && Socket.Equals(other.Socket);
       }

@@ -6,9 +6,9 @@ namespace UdpKit
 {
 	static class UdpUtils
     {
-        public static string Join<T>(this IEnumerable<T> items, string seperator)
+        public static string Join<T>(this IEnumerable<T> items, string separator)
         {
-            return string.Join(seperator, items.Select(x => x.ToString()).ToArray());
+            return string.Join(separator, items.Select(x => x.ToString()).ToArray());
         }
 
         /// <summary>
