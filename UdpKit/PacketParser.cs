@@ -57,7 +57,7 @@ namespace UdpKit {
 
     private void Process(IncomingData data) {
       //this is a protocol packet
-      if (data.DataBuffer[0] == 255) {
+      if (data.DataBuffer[0] == Message.MESSAGE_HEADER) {
         Message message = ProtocolContext.ParseMessage(data.DataBuffer, data.DataSize);
         message.Sender = data.ResponseContext;
 
