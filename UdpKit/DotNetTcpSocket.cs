@@ -11,8 +11,8 @@ namespace UdpKit {
   public class DotNetTcpSocket : ITcpNativeSocket {
     private readonly PollableQueue<TCPMessage> incomingPackets = new PollableQueue<TCPMessage>();
     private readonly BlockingQueue<TCPMessage> outgoingPackets = new BlockingQueue<TCPMessage>();
-    private readonly ObjectPool<byte[]> inPacketPool = new ObjectPool<byte[]>(() => new byte[2048], 10);
-    private readonly ObjectPool<byte[]> outPacketPool = new ObjectPool<byte[]>(() => new byte[2048], 10);
+    private readonly ObjectPool<byte[]> inPacketPool = new ObjectPool<byte[]>(() => new byte[Protocol.Constants.BufferSize], 10);
+    private readonly ObjectPool<byte[]> outPacketPool = new ObjectPool<byte[]>(() => new byte[Protocol.Constants.BufferSize], 10);
     private readonly CancellationTokenSource cts = new CancellationTokenSource();
 
     public event Action OnSocketBufferFull;

@@ -19,7 +19,7 @@ namespace UdpKit {
 
       // Fixed size, so a message that encodes larger than 2048 bytes depends on WriteMessage's own
       // handling.
-      SendBuffer = new byte[2048];
+      SendBuffer = new byte[Constants.BufferSize];
       UdpLog.Info(string.Format("[{0}] - Initialized with context type {1}", GetType().Name, protocolContext.GetType()));
     }
 

@@ -138,9 +138,9 @@ namespace UdpKit {
 
 			this.encryption = new ClientEncryption(this.platform.EncryptorFactory, this.PeerId);
 
-			this.networkReaders.Add(new NetworkReader(this.platform, this.PlatformSocket, PlatformSocketProcess, 2048));
-			this.sendBuffer = new byte[2048];
-			this.recvBuffer = new byte[2048];
+			this.networkReaders.Add(new NetworkReader(this.platform, this.PlatformSocket, PlatformSocketProcess, Constants.BufferSize));
+			this.sendBuffer = new byte[Constants.BufferSize];
+			this.recvBuffer = new byte[Constants.BufferSize];
 
 			this.eventQueueIn = new BlockingQueue<UdpKitEvent>(4096);
 			this.eventQueueOut = new BlockingQueue<ApplicationEvent>(4096);
@@ -205,7 +205,7 @@ namespace UdpKit {
 
 		private void Process(Guid networkId, IResponseContext responseContext, int length, byte[] buffer) {
 			int len = length;
-			if (this.encryption.EncryptionEnabled && buffer[0] == 252) {
+			if (this.encryption.EncryptionEnabled && buffer[0] == BaseEncryption.EncryptedMessageHeader) {
 				try {
 					len = this.encryption.Decrypt(networkId, buffer, length, ref responseContext);
 				} catch (Exception e) {
@@ -821,7 +821,7 @@ namespace UdpKit {
 
 				this.nativeTcpSocket?.Dispose();
 				this.nativeTcpSocket = this.platform.CreateNativeTcpSocket(ev.EndPoint);
-                TCPNetworkReader = new NetworkReader(platform, new TcpPlatformSocket(this.nativeTcpSocket), Process, 2048);
+                TCPNetworkReader = new NetworkReader(platform, new TcpPlatformSocket(this.nativeTcpSocket), Process, Constants.BufferSize);
 				networkReaders.Add(TCPNetworkReader);
 			}
 
@@ -935,8 +935,8 @@ namespace UdpKit {
 				this.socket = socket ?? throw new ArgumentNullException(nameof(socket));
 				this.timestampProvider = timestampProvider ?? throw new ArgumentNullException(nameof(timestampProvider));
 
-				this.receiveBuffer = new byte[2048];
-				this.sendBuffer = new byte[2048];
+				this.receiveBuffer = new byte[Constants.BufferSize];
+				this.sendBuffer = new byte[Constants.BufferSize];
 			}
 
 			public void Update(uint now) {
