@@ -1,4 +1,3 @@
-using UdpKit.Token;
 using UdpKit.Protocol;
 
 namespace UdpKit.Protocol {

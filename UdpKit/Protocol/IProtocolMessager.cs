@@ -5,6 +5,3 @@ namespace UdpKit.Protocol {
     public interface IProtocolMessager : IProtocolMessageHandler, IProtocolMessageSender, IProtocolMessageFactory {
     }
 }
-
-namespace UdpKit.Token {
-}
