@@ -33,7 +33,7 @@ namespace UdpKit {
         void ConnectToSession(Guid callSessionId, string SDP, byte[] token, IConnectableUserSession RemoteSession);
         void ReconnectToPeer(Guid callSessionId, string SDP, byte[] token, Guid remotePeerId);
 
-        void SendICECandidate(Guid callSessionId, Guid remotePeerId, string iCECandidate, int sDPMlineIndex, string sDPMid);
+        void SendICECandidate(Guid callSessionId, Guid remotePeerId, string iceCandidate, int sdpMlineIndex, string sdpMid);
 
         void Disconnect();
 
