@@ -59,8 +59,7 @@ namespace UdpKit {
       try {
         // Socket.Poll takes microseconds, so the timeout is in milliseconds. For example, 100
         // becomes 100000.
-        bool ready = socket.Poll(timeout * 1000, SelectMode.SelectRead);
-        return ready;
+        return socket.Poll(timeout * 1000, SelectMode.SelectRead);
       } catch (SocketException exn) {
         HandleSocketException(exn);
         return false;

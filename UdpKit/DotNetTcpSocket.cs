@@ -123,12 +123,11 @@ namespace UdpKit {
             // ReadAsync may return fewer bytes, so keep reading until both length bytes arrive; 0
             // means the peer closed.
             while (index != frameSize.Length && connected) {
-              var prevIndex = index;
               var readSize = await inputStream.ReadAsync(frameSize, index, frameSize.Length - index, cts.Token);
               if (readSize == 0) {
                 throw new EndOfStreamException("Connection closed by remote host");
               }
-              index = prevIndex + readSize;
+              index += readSize;
             }
 
             var size = UdpMath.ShortFromBytes(frameSize);
@@ -141,12 +140,11 @@ namespace UdpKit {
             }
             index = 0;
             while (index != size && connected) {
-              var prevIndex = index;
               var readSize = await inputStream.ReadAsync(buffer, index, size - index, cts.Token);
               if (readSize == 0) {
                 throw new EndOfStreamException("Connection closed by remote host");
               }
-              index = prevIndex + readSize;
+              index += readSize;
             }
 
             incomingPackets.Enqueue(new TCPMessage() {

@@ -376,7 +376,7 @@ namespace UdpKit {
 			RaiseInternal(new LanBroadcastEnableEvent {
                 IsHost = isHost,
 				LocalEndpoint = new UdpEndPoint(UdpIPv4Address.Any, localPort),
-                BroadcastEndPoint = new UdpEndPoint(platform.GetBroadcastAddress(), (ushort)broadcastPort)
+                BroadcastEndPoint = new UdpEndPoint(platform.GetBroadcastAddress(), broadcastPort)
 			});
         }
 
@@ -451,7 +451,7 @@ namespace UdpKit {
 		}
 
 		bool CheckState(UdpSocketState s) {
-			return state == s ? true : false;
+			return state == s;
 		}
 
 		void NetworkLoop() {
