@@ -126,11 +126,11 @@ namespace UdpKit {
 		public UdpSocket(IUdpPlatform platform, UserDetails userDetails, IVersion applicationVersion)
 			: this(platform, new UdpConfig(), userDetails, applicationVersion) { }
 
-		public UdpSocket(IUdpPlatform p, UdpConfig cfg, UserDetails userDetails, IVersion applicationVersion) {
+		public UdpSocket(IUdpPlatform platform, UdpConfig config, UserDetails userDetails, IVersion applicationVersion) {
 			this.PeerId = userDetails.PeerId;
 			this.UserFullName = userDetails.FullName;
-			this.platform = p;
-			this.Config = cfg.Duplicate();
+			this.platform = platform;
+			this.Config = config.Duplicate();
 			this.nativeUdpSocket = this.platform.CreateNativeUdpSocket();
 			this.nativeUdpSocket.OnNoRouteToHost += this.OnNoRouteToHost;
             this.PlatformSocket = new UdpPlatformSocket(this.nativeUdpSocket, "UDP", this, this);
@@ -146,7 +146,7 @@ namespace UdpKit {
 			this.eventQueueOut = new BlockingQueue<ApplicationEvent>(4096);
 
 			this.sessionManager = new SessionManager(this.PeerId, this.platform, this, applicationVersion);
-			this.broadcastManager = new BroadcastManager(this, p);
+			this.broadcastManager = new BroadcastManager(this, platform);
 
 			queryManager = new Protocol.QueryManager(
 				(msg, ctxt) => {
@@ -157,7 +157,7 @@ namespace UdpKit {
 					protocolData.Enqueue(qry);
 				}, false);
 			protocolMessageClient = new Protocol.QueryAwareProtocolClient(
-				this.PeerId, outgoingProtocolMessages, p, queryManager);
+				this.PeerId, outgoingProtocolMessages, platform, queryManager);
 
 			packetParser = new PacketParser(incomingReads, protocolData, pendingAcks, protocolMessageClient, queryManager);
 
