@@ -85,13 +85,12 @@ namespace UdpKit {
 		public UdpEndPoint[] LanEndPoints {
 			get {
 				IEnumerable<UdpPlatformInterface> networkInterfaces = platform.GetNetworkInterfaces().Where(iface => iface != null);
-				var lanAddresses = new List<UdpIPAddress>();
-				var addresses = networkInterfaces.Aggregate(lanAddresses, (List<UdpIPAddress> list, UdpPlatformInterface e) => {
+				var addresses = networkInterfaces.Aggregate(new List<UdpIPAddress>(), (list, e) => {
 					list.AddRange(e.UnicastAddresses.Where(address => address.IsUnicastAddressable && !address.IsLinkLocal));
 					return list;
 				});
 
-				return addresses.Select<UdpIPAddress, UdpEndPoint>((UdpIPAddress ip) => new UdpEndPoint(ip, PlatformSocket.LocalEndPoint.Port)).ToArray();
+				return addresses.Select(ip => new UdpEndPoint(ip, PlatformSocket.LocalEndPoint.Port)).ToArray();
 			}
 		}
 		public bool IsEncrypted { get { return encryption != null && encryption.EncryptionEnabled; } }
@@ -339,8 +338,7 @@ namespace UdpKit {
 		}
 
 		public void MasterServerRelayClientError(IUserSession session, Guid errorId) {
-			var e = this.sessionManager.Sessions[session.UserIdentifier].RemotePeerIds(UdpSessionSource.Master);
-			foreach (Guid peerId in e) {
+			foreach (Guid peerId in this.sessionManager.Sessions[session.UserIdentifier].RemotePeerIds(UdpSessionSource.Master)) {
 				RaiseInternal(new MasterRelayClientErrorEvent {
 					RemotePeerId = peerId,
 					ErrorId = errorId
