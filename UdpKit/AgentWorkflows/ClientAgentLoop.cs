@@ -6,26 +6,25 @@ internal static partial class ClientAgentLoop{
   /// body is wrapped in Delay.
   /// </summary>
   internal static global::Microsoft.FSharp.Control.FSharpAsync<global::Microsoft.FSharp.Core.Unit> RunLoop(UdpKit.Master.ClientAgent @this, int timeoutMilliseconds, global::Microsoft.FSharp.Control.FSharpMailboxProcessor<UdpKit.Master.ClientAgentMessage> inbox, long lastActive) {
-    UdpKit.Master.ClientAgent owner = @this;
-    return global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<global::Microsoft.FSharp.Core.Unit>(new ClientAgentLoop.ReceiveLoop(@this, timeoutMilliseconds, inbox, lastActive, owner));
+    return global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<global::Microsoft.FSharp.Core.Unit>(new ClientAgentLoop.ReceiveLoop(@this, timeoutMilliseconds, inbox, lastActive, @this));
   }
   
   /// <summary>
   /// Used when a peer handler fails to answer its shutdown request. The exception is logged, and
   /// false tells the caller the shutdown was not clean.
   /// </summary>
-  internal static global::Microsoft.FSharp.Control.FSharpAsync<bool> HandleReceiveError(global::System.Exception error) {
+  internal static global::Microsoft.FSharp.Control.FSharpAsync<bool> HandlePeerShutdownError(global::System.Exception error) {
     global::UdpKit.UdpLog.Error(error.ToString());
-    return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<bool>(new ClientAgentLoop.FalseContinuationC());
+    return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<bool>(new ClientAgentLoop.PeerErrorContinuation());
   }
   
   /// <summary>
   /// Used when a host handler fails to answer its shutdown request. The exception is logged, and
   /// false marks the shutdown as not clean.
   /// </summary>
-  internal static global::Microsoft.FSharp.Control.FSharpAsync<bool> HandleSendError(global::System.Exception error) {
+  internal static global::Microsoft.FSharp.Control.FSharpAsync<bool> HandleHostShutdownError(global::System.Exception error) {
     global::UdpKit.UdpLog.Error(error.ToString());
-    return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<bool>(new ClientAgentLoop.FalseContinuationB());
+    return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<bool>(new ClientAgentLoop.HostErrorContinuation());
   }
   
   [global::System.Serializable()]
@@ -47,11 +46,7 @@ internal static partial class ClientAgentLoop{
     /// the mailbox body is invoked.
     /// </summary>
     public override global::Microsoft.FSharp.Control.FSharpAsync<global::Microsoft.FSharp.Core.Unit> Invoke(global::Microsoft.FSharp.Control.FSharpMailboxProcessor<UdpKit.Master.ClientAgentMessage> inbox) {
-      UdpKit.Master.ClientAgent agent = this.@this;
-      int timeout = this.timeoutMilliseconds;
-      global::Microsoft.FSharp.Control.FSharpMailboxProcessor<UdpKit.Master.ClientAgentMessage> mailbox = inbox;
-      global::System.DateTime now = global::System.DateTime.UtcNow;
-      return ClientAgentLoop.RunLoop(agent, timeout, mailbox, now.Ticks);
+      return ClientAgentLoop.RunLoop(this.@this, this.timeoutMilliseconds, inbox, global::System.DateTime.UtcNow.Ticks);
     }
   }
   
@@ -78,10 +73,10 @@ internal static partial class ClientAgentLoop{
   }
   
   [global::System.Serializable()]
-  internal sealed class UnitSuccess : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Control.AsyncActivation<global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Control.AsyncReturn> {
+  internal sealed class SendTimeoutContinuation : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Control.AsyncActivation<global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Control.AsyncReturn> {
     
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-    internal UnitSuccess() {
+    internal SendTimeoutContinuation() {
     }
     
     public override global::Microsoft.FSharp.Control.AsyncReturn Invoke(global::Microsoft.FSharp.Control.AsyncActivation<global::Microsoft.FSharp.Core.Unit> ctxt) {
@@ -91,10 +86,10 @@ internal static partial class ClientAgentLoop{
   }
   
   [global::System.Serializable()]
-  internal sealed class UnitSuccessReturn : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Control.AsyncActivation<global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Control.AsyncReturn> {
+  internal sealed class SendFailedContinuation : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Control.AsyncActivation<global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Control.AsyncReturn> {
     
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-    internal UnitSuccessReturn() {
+    internal SendFailedContinuation() {
     }
     
     public override global::Microsoft.FSharp.Control.AsyncReturn Invoke(global::Microsoft.FSharp.Control.AsyncActivation<global::Microsoft.FSharp.Core.Unit> ctxt) {
@@ -127,11 +122,7 @@ internal static partial class ClientAgentLoop{
     /// the restarter is built.
     /// </summary>
     public override global::Microsoft.FSharp.Control.FSharpAsync<global::Microsoft.FSharp.Core.Unit> Invoke(global::Microsoft.FSharp.Core.Unit unitVar) {
-      UdpKit.Master.ClientAgent agent = this.@this;
-      int timeout = this.timeoutMilliseconds;
-      global::Microsoft.FSharp.Control.FSharpMailboxProcessor<UdpKit.Master.ClientAgentMessage> mailbox = this.inbox;
-      global::System.DateTime now = global::System.DateTime.UtcNow;
-      return ClientAgentLoop.RunLoop(agent, timeout, mailbox, now.Ticks);
+      return ClientAgentLoop.RunLoop(this.@this, this.timeoutMilliseconds, this.inbox, global::System.DateTime.UtcNow.Ticks);
     }
   }
   
@@ -173,38 +164,38 @@ internal static partial class ClientAgentLoop{
   }
   
   [global::System.Serializable()]
-  internal sealed class InboxPoster : global::Microsoft.FSharp.Core.FSharpFunc<UdpKit.Master.ClientAgentMessage, global::Microsoft.FSharp.Core.Unit> {
+  internal sealed class PeerInboxPoster : global::Microsoft.FSharp.Core.FSharpFunc<UdpKit.Master.ClientAgentMessage, global::Microsoft.FSharp.Core.Unit> {
     
     [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
     public global::Microsoft.FSharp.Control.FSharpMailboxProcessor<UdpKit.Master.ClientAgentMessage> inbox;
     
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-    internal InboxPoster(global::Microsoft.FSharp.Control.FSharpMailboxProcessor<UdpKit.Master.ClientAgentMessage> inbox) {
+    internal PeerInboxPoster(global::Microsoft.FSharp.Control.FSharpMailboxProcessor<UdpKit.Master.ClientAgentMessage> inbox) {
       this.inbox = inbox;
     }
     
-    public override global::Microsoft.FSharp.Core.Unit Invoke(UdpKit.Master.ClientAgentMessage arg00) {
+    public override global::Microsoft.FSharp.Core.Unit Invoke(UdpKit.Master.ClientAgentMessage message) {
       // Lets a handler queue messages into this client's inbox. Posting does not wait for the loop
       // to process them.
-      this.inbox.Post(arg00);
+      this.inbox.Post(message);
       return null;
     }
   }
   
   [global::System.Serializable()]
-  internal sealed class InboxPosterAlt : global::Microsoft.FSharp.Core.FSharpFunc<UdpKit.Master.ClientAgentMessage, global::Microsoft.FSharp.Core.Unit> {
+  internal sealed class HostInboxPoster : global::Microsoft.FSharp.Core.FSharpFunc<UdpKit.Master.ClientAgentMessage, global::Microsoft.FSharp.Core.Unit> {
     
     [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
     public global::Microsoft.FSharp.Control.FSharpMailboxProcessor<UdpKit.Master.ClientAgentMessage> inbox;
     
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-    internal InboxPosterAlt(global::Microsoft.FSharp.Control.FSharpMailboxProcessor<UdpKit.Master.ClientAgentMessage> inbox) {
+    internal HostInboxPoster(global::Microsoft.FSharp.Control.FSharpMailboxProcessor<UdpKit.Master.ClientAgentMessage> inbox) {
       this.inbox = inbox;
     }
     
-    public override global::Microsoft.FSharp.Core.Unit Invoke(UdpKit.Master.ClientAgentMessage arg00) {
-      // Same poster as InboxPoster, given to the host handler.
-      this.inbox.Post(arg00);
+    public override global::Microsoft.FSharp.Core.Unit Invoke(UdpKit.Master.ClientAgentMessage message) {
+      // Same poster as PeerInboxPoster, given to the host handler.
+      this.inbox.Post(message);
       return null;
     }
   }
@@ -252,11 +243,7 @@ internal static partial class ClientAgentLoop{
       // This assignment happens after the routed work finishes, so replies go to the endpoint the
       // latest message came from.
       this.this0.context = this.newContext;
-      UdpKit.Master.ClientAgent agent = this.@this;
-      int timeout = this.timeoutMilliseconds;
-      global::Microsoft.FSharp.Control.FSharpMailboxProcessor<UdpKit.Master.ClientAgentMessage> mailbox = this.inbox;
-      global::System.DateTime now = global::System.DateTime.UtcNow;
-      return ClientAgentLoop.RunLoop(agent, timeout, mailbox, now.Ticks);
+      return ClientAgentLoop.RunLoop(this.@this, this.timeoutMilliseconds, this.inbox, global::System.DateTime.UtcNow.Ticks);
     }
   }
   
@@ -277,7 +264,7 @@ internal static partial class ClientAgentLoop{
   }
   
   [global::System.Serializable()]
-  internal sealed class SequenceBinderAlt : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Control.AsyncActivation<global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Control.AsyncReturn> {
+  internal sealed class RoutingSequenceBinder : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Control.AsyncActivation<global::Microsoft.FSharp.Core.Unit>, global::Microsoft.FSharp.Control.AsyncReturn> {
     
     [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
     public global::Microsoft.FSharp.Control.FSharpAsync<global::Microsoft.FSharp.Core.Unit> computation1;
@@ -286,7 +273,7 @@ internal static partial class ClientAgentLoop{
     public global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Control.FSharpAsync<global::Microsoft.FSharp.Core.Unit>> part2;
     
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-    internal SequenceBinderAlt(global::Microsoft.FSharp.Control.FSharpAsync<global::Microsoft.FSharp.Core.Unit> computation1, global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Control.FSharpAsync<global::Microsoft.FSharp.Core.Unit>> part2) {
+    internal RoutingSequenceBinder(global::Microsoft.FSharp.Control.FSharpAsync<global::Microsoft.FSharp.Core.Unit> computation1, global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Control.FSharpAsync<global::Microsoft.FSharp.Core.Unit>> part2) {
       this.computation1 = computation1;
       this.part2 = part2;
     }
@@ -393,9 +380,8 @@ internal static partial class ClientAgentLoop{
             // The stream's context becomes the current reply target. Later log lines and sends use
             // this endpoint and protocol.
             this.this0.context = connectContext;
-            global::System.DateTime now = global::System.DateTime.UtcNow;
             // A connect counts as activity, so the idle clock restarts from now.
-            return ClientAgentLoop.RunLoop(this.@this, this.timeoutMilliseconds, this.inbox, now.Ticks);
+            return ClientAgentLoop.RunLoop(this.@this, this.timeoutMilliseconds, this.inbox, global::System.DateTime.UtcNow.Ticks);
           }
         case 2:
           {
@@ -446,7 +432,7 @@ internal static partial class ClientAgentLoop{
               if ((existingPeer == null)) {
                 // The handler gets a poster into this inbox so it can queue messages for the
                 // client, such as outgoing sends.
-                UdpKit.Master.PeerAgent peer = this.this0.createPeerAgent(peerConnect, new ClientAgentLoop.InboxPoster(this.inbox));
+                UdpKit.Master.PeerAgent peer = this.this0.createPeerAgent(peerConnect, new ClientAgentLoop.PeerInboxPoster(this.inbox));
                 // The connect message is posted to the new handler before it is stored, so it is
                 // the first thing that handler processes.
                 peer.Post.Invoke(UdpKit.Master.PeerAgentMessage.NewProtocolMessage(peerConnect));
@@ -467,7 +453,7 @@ internal static partial class ClientAgentLoop{
               // The same at-most-one rule applies to the host handler: the first HostRegister
               // creates it, and later ones are forwarded.
               if ((existingHost == null)) {
-                UdpKit.Master.HostAgent host = this.this0.createHostAgent(hostRegister, new ClientAgentLoop.InboxPosterAlt(this.inbox));
+                UdpKit.Master.HostAgent host = this.this0.createHostAgent(hostRegister, new ClientAgentLoop.HostInboxPoster(this.inbox));
                 host.Post.Invoke(UdpKit.Master.HostAgentMessage.NewProtocolMessage(hostRegister));
                 this.this0.hostAgent = global::Microsoft.FSharp.Core.FSharpOption<UdpKit.Master.HostAgent>.Some(host);
                 this.this0.context = newContext;
@@ -543,7 +529,7 @@ internal static partial class ClientAgentLoop{
             global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Control.FSharpAsync<global::Microsoft.FSharp.Core.Unit>> continuePart = new ClientAgentLoop.ComputationReturner(continueLoop);
             // The branch result and the restart are sequenced, so the context is assigned only
             // after routing has finished.
-            return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<global::Microsoft.FSharp.Core.Unit>(new ClientAgentLoop.SequenceBinderAlt(handled, continuePart));
+            return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<global::Microsoft.FSharp.Core.Unit>(new ClientAgentLoop.RoutingSequenceBinder(handled, continuePart));
           }
         case 5:
           {
@@ -560,7 +546,6 @@ internal static partial class ClientAgentLoop{
             // from the last inbound event, not the send time.
             UdpKit.Master.ClientAgentMessage.SendProtocolMessage send = ((UdpKit.Master.ClientAgentMessage.SendProtocolMessage)(message));
             UdpKit.Protocol.Message outgoing = send.item;
-            long lastActiveTicks = this.lastActive;
             global::System.DateTime now = global::System.DateTime.UtcNow;
             // Example: with timeoutMilliseconds = 30000 and lastActive at 12:00:00, a send queued
             // at 12:00:31 gives a cutoff of 12:00:01. lastActive is earlier than that, so the
@@ -569,10 +554,10 @@ internal static partial class ClientAgentLoop{
             bool shutdownCleanly;
             // When the client has been idle past the timeout, the loop ends here and the message
             // is dropped unsent.
-            if ((lastActiveTicks < cutoff.Ticks)) {
+            if ((this.lastActive < cutoff.Ticks)) {
               shutdownCleanly = this.this0.terminateSelf();
               global::UdpKit.UdpLog.Info("[ClientAgent] Timeout: {0} shutdown cleanly: {1}", this.this0.peerId, shutdownCleanly);
-              return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<global::Microsoft.FSharp.Core.Unit>(new ClientAgentLoop.UnitSuccess());
+              return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<global::Microsoft.FSharp.Core.Unit>(new ClientAgentLoop.SendTimeoutContinuation());
             }
             // On success the loop continues with the old lastActive, so a client that only
             // receives outbound traffic still times out.
@@ -585,7 +570,7 @@ internal static partial class ClientAgentLoop{
             // read.
             shutdownCleanly = this.this0.terminateSelf();
             global::UdpKit.UdpLog.Info("[ClientAgent] Failed protocolSend: {0} shutdown cleanly: {1}", this.this0.peerId, shutdownCleanly);
-            return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<global::Microsoft.FSharp.Core.Unit>(new ClientAgentLoop.UnitSuccessReturn());
+            return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<global::Microsoft.FSharp.Core.Unit>(new ClientAgentLoop.SendFailedContinuation());
           }
       }
     }
@@ -654,16 +639,16 @@ internal static partial class ClientAgentLoop{
   internal sealed class AgentPoster : global::Microsoft.FSharp.Core.FSharpFunc<UdpKit.Master.ClientAgentMessage, global::Microsoft.FSharp.Core.Unit> {
     
     [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-    public Agent.AutoCancelAgent<UdpKit.Master.ClientAgentMessage> objectArg;
+    public Agent.AutoCancelAgent<UdpKit.Master.ClientAgentMessage> agent;
     
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-    internal AgentPoster(Agent.AutoCancelAgent<UdpKit.Master.ClientAgentMessage> objectArg) {
-      this.objectArg = objectArg;
+    internal AgentPoster(Agent.AutoCancelAgent<UdpKit.Master.ClientAgentMessage> agent) {
+      this.agent = agent;
     }
     
-    public override global::Microsoft.FSharp.Core.Unit Invoke(UdpKit.Master.ClientAgentMessage arg00) {
+    public override global::Microsoft.FSharp.Core.Unit Invoke(UdpKit.Master.ClientAgentMessage message) {
       // Posts straight to the agent's underlying mailbox.
-      this.objectArg.mbox.Post(arg00);
+      this.agent.mbox.Post(message);
       return null;
     }
   }
@@ -672,15 +657,15 @@ internal static partial class ClientAgentLoop{
   internal sealed class AgentDisposer : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Core.Unit> {
     
     [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-    public Agent.AutoCancelAgent<UdpKit.Master.ClientAgentMessage> objectArg;
+    public Agent.AutoCancelAgent<UdpKit.Master.ClientAgentMessage> agent;
     
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-    internal AgentDisposer(Agent.AutoCancelAgent<UdpKit.Master.ClientAgentMessage> objectArg) {
-      this.objectArg = objectArg;
+    internal AgentDisposer(Agent.AutoCancelAgent<UdpKit.Master.ClientAgentMessage> agent) {
+      this.agent = agent;
     }
     
     public override global::Microsoft.FSharp.Core.Unit Invoke(global::Microsoft.FSharp.Core.Unit unitVar) {
-      ((global::System.IDisposable)(this.objectArg)).Dispose();
+      ((global::System.IDisposable)(this.agent)).Dispose();
       return null;
     }
   }
@@ -852,14 +837,14 @@ internal static partial class ClientAgentLoop{
   }
   
   [global::System.Serializable()]
-  internal sealed class ExceptionToNoneHandler : global::Microsoft.FSharp.Core.FSharpFunc<global::System.Exception, global::Microsoft.FSharp.Core.FSharpOption<global::Microsoft.FSharp.Control.FSharpAsync<bool>>> {
+  internal sealed class ExceptionToFalseHandler : global::Microsoft.FSharp.Core.FSharpFunc<global::System.Exception, global::Microsoft.FSharp.Core.FSharpOption<global::Microsoft.FSharp.Control.FSharpAsync<bool>>> {
     
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-    internal ExceptionToNoneHandler() {
+    internal ExceptionToFalseHandler() {
     }
     
-    public override global::Microsoft.FSharp.Core.FSharpOption<global::Microsoft.FSharp.Control.FSharpAsync<bool>> Invoke(global::System.Exception edi) {
-      return global::Microsoft.FSharp.Core.FSharpOption<global::Microsoft.FSharp.Control.FSharpAsync<bool>>.Some(ClientAgentLoop.HandleSendError(edi));
+    public override global::Microsoft.FSharp.Core.FSharpOption<global::Microsoft.FSharp.Control.FSharpAsync<bool>> Invoke(global::System.Exception error) {
+      return global::Microsoft.FSharp.Core.FSharpOption<global::Microsoft.FSharp.Control.FSharpAsync<bool>>.Some(ClientAgentLoop.HandleHostShutdownError(error));
     }
   }
   
@@ -876,7 +861,7 @@ internal static partial class ClientAgentLoop{
     
     public override global::Microsoft.FSharp.Control.AsyncReturn Invoke(global::Microsoft.FSharp.Control.AsyncActivation<bool> ctxt) {
       // Catches exceptions from the host reply wait and turns them into a false result.
-      return global::Microsoft.FSharp.Control.AsyncPrimitives.TryWith<bool>(ctxt, this.computation, new ClientAgentLoop.ExceptionToNoneHandler());
+      return global::Microsoft.FSharp.Control.AsyncPrimitives.TryWith<bool>(ctxt, this.computation, new ClientAgentLoop.ExceptionToFalseHandler());
     }
   }
   
@@ -915,10 +900,10 @@ internal static partial class ClientAgentLoop{
   }
   
   [global::System.Serializable()]
-  internal sealed class TrueContinuationAlt : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Control.AsyncActivation<bool>, global::Microsoft.FSharp.Control.AsyncReturn> {
+  internal sealed class PeerTrueContinuation : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Control.AsyncActivation<bool>, global::Microsoft.FSharp.Control.AsyncReturn> {
     
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-    internal TrueContinuationAlt() {
+    internal PeerTrueContinuation() {
     }
     
     public override global::Microsoft.FSharp.Control.AsyncReturn Invoke(global::Microsoft.FSharp.Control.AsyncActivation<bool> ctxt) {
@@ -976,10 +961,10 @@ internal static partial class ClientAgentLoop{
   }
   
   [global::System.Serializable()]
-  internal sealed class FalseContinuationAlt : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Control.AsyncActivation<bool>, global::Microsoft.FSharp.Control.AsyncReturn> {
+  internal sealed class PeerFalseContinuation : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Control.AsyncActivation<bool>, global::Microsoft.FSharp.Control.AsyncReturn> {
     
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-    internal FalseContinuationAlt() {
+    internal PeerFalseContinuation() {
     }
     
     public override global::Microsoft.FSharp.Control.AsyncReturn Invoke(global::Microsoft.FSharp.Control.AsyncActivation<bool> ctxt) {
@@ -988,12 +973,12 @@ internal static partial class ClientAgentLoop{
   }
   
   [global::System.Serializable()]
-  internal sealed class ValueContinuationAlt : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Control.AsyncActivation<bool>, global::Microsoft.FSharp.Control.AsyncReturn> {
+  internal sealed class PeerValueContinuation : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Control.AsyncActivation<bool>, global::Microsoft.FSharp.Control.AsyncReturn> {
     
     public bool result;
     
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-    internal ValueContinuationAlt(bool result) {
+    internal PeerValueContinuation(bool result) {
       this.result = result;
     }
     
@@ -1025,11 +1010,11 @@ internal static partial class ClientAgentLoop{
       global::UdpKit.UdpLog.Info("[ClientAgent.ProcessShutdown] peerId={0} PeerAgent.Dispose {1} {2}", this.@this.peerId, reply, new ClientAgentLoop.PeerAgentLabel(this.agent));
       // No reply within the wait counts as an unclean shutdown.
       if ((reply == null)) {
-        return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<bool>(new ClientAgentLoop.FalseContinuationAlt());
+        return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<bool>(new ClientAgentLoop.PeerFalseContinuation());
       }
       else {
         bool shutdownCleanly = reply.Value;
-        return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<bool>(new ClientAgentLoop.ValueContinuationAlt(shutdownCleanly));
+        return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<bool>(new ClientAgentLoop.PeerValueContinuation(shutdownCleanly));
       }
     }
   }
@@ -1079,14 +1064,14 @@ internal static partial class ClientAgentLoop{
   }
   
   [global::System.Serializable()]
-  internal sealed class PeerExceptionToNoneHandler : global::Microsoft.FSharp.Core.FSharpFunc<global::System.Exception, global::Microsoft.FSharp.Core.FSharpOption<global::Microsoft.FSharp.Control.FSharpAsync<bool>>> {
+  internal sealed class PeerExceptionToFalseHandler : global::Microsoft.FSharp.Core.FSharpFunc<global::System.Exception, global::Microsoft.FSharp.Core.FSharpOption<global::Microsoft.FSharp.Control.FSharpAsync<bool>>> {
     
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-    internal PeerExceptionToNoneHandler() {
+    internal PeerExceptionToFalseHandler() {
     }
     
-    public override global::Microsoft.FSharp.Core.FSharpOption<global::Microsoft.FSharp.Control.FSharpAsync<bool>> Invoke(global::System.Exception edi) {
-      return global::Microsoft.FSharp.Core.FSharpOption<global::Microsoft.FSharp.Control.FSharpAsync<bool>>.Some(ClientAgentLoop.HandleReceiveError(edi));
+    public override global::Microsoft.FSharp.Core.FSharpOption<global::Microsoft.FSharp.Control.FSharpAsync<bool>> Invoke(global::System.Exception error) {
+      return global::Microsoft.FSharp.Core.FSharpOption<global::Microsoft.FSharp.Control.FSharpAsync<bool>>.Some(ClientAgentLoop.HandlePeerShutdownError(error));
     }
   }
   
@@ -1103,7 +1088,7 @@ internal static partial class ClientAgentLoop{
     
     public override global::Microsoft.FSharp.Control.AsyncReturn Invoke(global::Microsoft.FSharp.Control.AsyncActivation<bool> ctxt) {
       // Catches exceptions from the peer reply wait and turns them into a false result.
-      return global::Microsoft.FSharp.Control.AsyncPrimitives.TryWith<bool>(ctxt, this.computation, new ClientAgentLoop.PeerExceptionToNoneHandler());
+      return global::Microsoft.FSharp.Control.AsyncPrimitives.TryWith<bool>(ctxt, this.computation, new ClientAgentLoop.PeerExceptionToFalseHandler());
     }
   }
   
@@ -1124,7 +1109,7 @@ internal static partial class ClientAgentLoop{
     public override global::Microsoft.FSharp.Control.FSharpAsync<bool> Invoke(global::Microsoft.FSharp.Core.Unit unitVar) {
       global::Microsoft.FSharp.Core.FSharpOption<UdpKit.Master.PeerAgent> runningPeer = this.@this.peerAgent;
       if ((runningPeer == null)) {
-        return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<bool>(new ClientAgentLoop.TrueContinuationAlt());
+        return global::Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<bool>(new ClientAgentLoop.PeerTrueContinuation());
       }
       else {
         UdpKit.Master.PeerAgent agent = runningPeer.Value;
@@ -1162,10 +1147,10 @@ internal static partial class ClientAgentLoop{
   }
   
   [global::System.Serializable()]
-  internal sealed class FalseContinuationB : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Control.AsyncActivation<bool>, global::Microsoft.FSharp.Control.AsyncReturn> {
+  internal sealed class HostErrorContinuation : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Control.AsyncActivation<bool>, global::Microsoft.FSharp.Control.AsyncReturn> {
     
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-    internal FalseContinuationB() {
+    internal HostErrorContinuation() {
     }
     
     public override global::Microsoft.FSharp.Control.AsyncReturn Invoke(global::Microsoft.FSharp.Control.AsyncActivation<bool> ctxt) {
@@ -1174,10 +1159,10 @@ internal static partial class ClientAgentLoop{
   }
   
   [global::System.Serializable()]
-  internal sealed class FalseContinuationC : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Control.AsyncActivation<bool>, global::Microsoft.FSharp.Control.AsyncReturn> {
+  internal sealed class PeerErrorContinuation : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Control.AsyncActivation<bool>, global::Microsoft.FSharp.Control.AsyncReturn> {
     
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-    internal FalseContinuationC() {
+    internal PeerErrorContinuation() {
     }
     
     public override global::Microsoft.FSharp.Control.AsyncReturn Invoke(global::Microsoft.FSharp.Control.AsyncActivation<bool> ctxt) {
@@ -1228,18 +1213,18 @@ internal static partial class ClientAgentLoop{
   }
   
   [global::System.Serializable()]
-  internal sealed class InboxPosterB : global::Microsoft.FSharp.Core.FSharpFunc<UdpKit.Master.ClientAgentMessage, global::Microsoft.FSharp.Core.Unit> {
+  internal sealed class TcpInboxPoster : global::Microsoft.FSharp.Core.FSharpFunc<UdpKit.Master.ClientAgentMessage, global::Microsoft.FSharp.Core.Unit> {
     
     public global::Microsoft.FSharp.Control.FSharpMailboxProcessor<UdpKit.Master.ClientAgentMessage> inbox;
     
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-    internal InboxPosterB(global::Microsoft.FSharp.Control.FSharpMailboxProcessor<UdpKit.Master.ClientAgentMessage> inbox) {
+    internal TcpInboxPoster(global::Microsoft.FSharp.Control.FSharpMailboxProcessor<UdpKit.Master.ClientAgentMessage> inbox) {
       this.inbox = inbox;
     }
     
-    public override global::Microsoft.FSharp.Core.Unit Invoke(UdpKit.Master.ClientAgentMessage arg00) {
-      // A further poster into the client inbox. Like the others, Post only enqueues.
-      this.inbox.Post(arg00);
+    public override global::Microsoft.FSharp.Core.Unit Invoke(UdpKit.Master.ClientAgentMessage message) {
+      // Lets the TCP receive loop post into the client inbox. Like the others, Post only enqueues.
+      this.inbox.Post(message);
       return null;
     }
   }
