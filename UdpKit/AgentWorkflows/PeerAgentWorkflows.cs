@@ -234,7 +234,7 @@ internal static partial class PeerAgentWorkflows
                     }
                     else if (content is CancelOutgoingSession cancelSession)
                     {
-                        this0.processCancelOutGoingSession(cancelSession);
+                        this0.processCancelOutgoingSession(cancelSession);
                         step = ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
                     }
                     else if (content is EndSession sendEndSession)

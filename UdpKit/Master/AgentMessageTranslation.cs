@@ -38,7 +38,7 @@ namespace UdpKit.Master
 			return calleeAccept;
 		}
 
-		public static Message BuildProtocolICECandidationReceived(ProtocolNetworkContext context, ICECandidateReceived message)
+		public static Message BuildProtocolICECandidateReceived(ProtocolNetworkContext context, ICECandidateReceived message)
 		{
 			AddICECandidate addICECandidate = context.CreateMessage<AddICECandidate>();
 			addICECandidate.CallSessionId = message.CallSessionId;

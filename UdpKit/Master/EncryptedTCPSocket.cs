@@ -30,11 +30,11 @@ namespace UdpKit.Master
                 return Tuple.Create(decrypted, 0, peerId);
             }
         }
-        internal async Task<int> SendPacketAsync(byte[] buffer, int size, FSharpOption<Guid> identier) {
+        internal async Task<int> SendPacketAsync(byte[] buffer, int size, FSharpOption<Guid> identifier) {
             // In F# a None option is null here, so a missing identifier means there is no key to
             // encrypt with and nothing is sent; 0 is returned.
-            if(identier != null) {
-                Guid id = identier.Value;
+            if(identifier != null) {
+                Guid id = identifier.Value;
                 byte[] encrypted = BaseEncryption.Encrypt(this.encryption.GetEncryptor(id), id, buffer, size);
                 return await FSharpAsync.StartAsTask(this.socket.SendPacket(encrypted, encrypted.Length, null), null, null);
             }

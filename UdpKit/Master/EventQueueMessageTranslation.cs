@@ -19,8 +19,8 @@ namespace UdpKit.Master
                 case EventQueueMessage.Tags.EndSession:
                     // The cast cannot fail because the case label has already matched the tag of
                     // this union case.
-                    EventQueueMessage.EndSession typedEndSessionMesasge = (EventQueueMessage.EndSession)message;
-                    UdpKit.PubSub.Messages.EndSession endSessionMessage = typedEndSessionMesasge.Item;
+                    EventQueueMessage.EndSession typedEndSessionMessage = (EventQueueMessage.EndSession)message;
+                    UdpKit.PubSub.Messages.EndSession endSessionMessage = typedEndSessionMessage.Item;
                     return FSharpOption<PeerAgentMessage>.Some(PeerAgentMessage.NewEndSession(new EndSession(endSessionMessage.CallSessionId,endSessionMessage.RemotePeerId,endSessionMessage.Reason)));
                 case EventQueueMessage.Tags.CalleeConnectionAccept:
                     EventQueueMessage.CalleeConnectionAccept typedCalleeConnectionAcceptMessage = (EventQueueMessage.CalleeConnectionAccept)message;
@@ -61,12 +61,12 @@ namespace UdpKit.Master
             if (EventQueueMessage.Tags.HostUpdated == message.Tag)
             {
                 // The cast matches the tag checked just above, so it cannot throw.
-                EventQueueMessage.HostUpdated typedHostUpdatedMesasge = (EventQueueMessage.HostUpdated)message;
-                UdpKit.PubSub.Messages.HostUpdated hostUpdated = typedHostUpdatedMesasge.Item;
+                EventQueueMessage.HostUpdated typedHostUpdatedMessage = (EventQueueMessage.HostUpdated)message;
+                UdpKit.PubSub.Messages.HostUpdated hostUpdated = typedHostUpdatedMessage.Item;
                 // The filter runs once per matching event, and never for other tags, so a filter
                 // with side effects sees only host events.
                 if(filter.Invoke(hostUpdated.HostId)){
-                    hostUpdated = typedHostUpdatedMesasge.Item;
+                    hostUpdated = typedHostUpdatedMessage.Item;
                     return FSharpOption<PeerAgentMessage>.Some(PeerAgentMessage.NewHostUpdate(new HostUpdate(hostUpdated.HostId)));
                 }
             }

@@ -160,9 +160,9 @@ namespace UdpKit.Master
 
             // The message is built once from the updated host and the same instance is sent to
             // every channel.
-            var pubilshMessage = createPublishMessage.Invoke(updatedHostOptionValue);
+            var publishMessage = createPublishMessage.Invoke(updatedHostOptionValue);
 
-            SeqModule.Iterate(new HostAgentLoops.ApplyPublisher(pubilshMessage), SeqModule.Map<string, FSharpFunc<EventQueueMessage, Unit>>(new HostAgentLoops.PublishCurried(eventPublisher), SeqModule.Map(new HostAgentLoops.GroupChannelKeyFactory(), SeqModule.Filter(publishGroupFilter, updatedHostOptionValue.Groups.Enumerable))));
+            SeqModule.Iterate(new HostAgentLoops.ApplyPublisher(publishMessage), SeqModule.Map<string, FSharpFunc<EventQueueMessage, Unit>>(new HostAgentLoops.PublishCurried(eventPublisher), SeqModule.Map(new HostAgentLoops.GroupChannelKeyFactory(), SeqModule.Filter(publishGroupFilter, updatedHostOptionValue.Groups.Enumerable))));
         }
 
         internal void persistHostRecord(long sessionNumber, HostRegister registerMessage)

@@ -23,9 +23,9 @@ namespace UdpKit.Master
 		internal ClientConnection redisClientConnection;
 		internal MasterNetworkContext networkContext;
 		internal MasterAgent masterAgent;
-		internal FSharpOption<ServerEncryption> serverEncyrption;
+		internal FSharpOption<ServerEncryption> serverEncryption;
 
-		public MasterServiceStartup(ClientConnection redisClientConnection, int peerTimeout, FSharpOption<string> pushChannel, FSharpOption<ServerEncryption> serverEncyrption)
+		public MasterServiceStartup(ClientConnection redisClientConnection, int peerTimeout, FSharpOption<string> pushChannel, FSharpOption<ServerEncryption> serverEncryption)
 		{
 			this.redisClientConnection = redisClientConnection;
 			this.networkContext = new MasterNetworkContext(new Protocol.Context(Guid.NewGuid()));
@@ -33,15 +33,15 @@ namespace UdpKit.Master
 			// Push is on only when a push channel is given.
 			var pushContext = new PushContext(pushChannel != null, redisClientConnection.PushPersistence, pushChannel == null ? null : pushChannel.Value);
 			this.masterAgent = new MasterAgent(peerTimeout, pushContext, this.networkContext, redisClientConnection.HostPersistence, redisClientConnection.EventQueue);
-			this.serverEncyrption = serverEncyrption;
+			this.serverEncryption = serverEncryption;
 		}
 		
 		public IMinimalSocket StartUdpSocket(IPEndPoint endpoint)
 		{
 			// A null option means encryption is off, so a plain socket is used.
-			var udpSocket = serverEncyrption == null
+			var udpSocket = serverEncryption == null
 				? (IMinimalSocket) new NativeUDPSocket(endpoint, this.masterAgent)
-				: new EncryptedUDPSocket(endpoint, serverEncyrption.Value, this.masterAgent);
+				: new EncryptedUDPSocket(endpoint, serverEncryption.Value, this.masterAgent);
 
 			UdpLog.Info("MasterServer started; listening at {0}", endpoint);
 			return udpSocket;
@@ -52,9 +52,9 @@ namespace UdpKit.Master
 		{
 			// Both branches make the same listener and differ only in how each accepted connection
 			// is wrapped.
-			var tcpSocket = serverEncyrption == null
+			var tcpSocket = serverEncryption == null
 				? (IMinimalSocket) new NativeTCPSocketListener(this.masterAgent, endpoint, new MasterBindings.PassThroughSocketContext())
-				: new NativeTCPSocketListener(this.masterAgent, endpoint, new MasterBindings.EncryptedSocketContextFactory(serverEncyrption.Value));
+				: new NativeTCPSocketListener(this.masterAgent, endpoint, new MasterBindings.EncryptedSocketContextFactory(serverEncryption.Value));
 			UdpLog.Info("MasterServer started; listening at {0}", endpoint);
 			return tcpSocket;
 		}

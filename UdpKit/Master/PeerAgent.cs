@@ -103,7 +103,7 @@ namespace UdpKit.Master
             return false;
         }
 
-        internal UdpSession getUpdSession(Host host)
+        internal UdpSession getUdpSession(Host host)
         {
             return new UdpSession(host.Id, host.LastSeen, host.ProtocolToken, host.Name, host.Status, host.ApplicationId, host.ApplicationVersion);
         }
@@ -131,7 +131,7 @@ namespace UdpKit.Master
                     bool flag;
                     if (stack.Count > 0)
                     {
-                        flag = multiHostInfo.AddHost(peerAgent.getUpdSession(stack.Peek()));
+                        flag = multiHostInfo.AddHost(peerAgent.getUdpSession(stack.Peek()));
                     }
                     else
                     {
@@ -243,7 +243,7 @@ namespace UdpKit.Master
             FSharpOption<Host> fSharpOption2 = fSharpOption;
             Host v = fSharpOption2.Value;
             UdpKit.Protocol.HostInfo hostInfo = this.protocolContext.CreateMessage<UdpKit.Protocol.HostInfo>();
-            hostInfo.Host = peerAgent.getUpdSession(v);
+            hostInfo.Host = peerAgent.getUdpSession(v);
             this.parentPost.Invoke(ClientAgentMessage.NewSendProtocolMessage(hostInfo));
         }
 
@@ -307,7 +307,7 @@ namespace UdpKit.Master
         /// is added when push is available and a push went out for this call session. The Ack is
         /// sent even when the host is not found.
         /// </summary>
-        internal void processCancelOutGoingSession(UdpKit.Protocol.CancelOutgoingSession cancelSessionMessage)
+        internal void processCancelOutgoingSession(UdpKit.Protocol.CancelOutgoingSession cancelSessionMessage)
         {
             PeerAgent peerAgent = this;
             UdpLog.Info("[Protocol.CancelOutgoingSession] Peer {0} sending cancel session {1}", new object[]
@@ -371,10 +371,10 @@ namespace UdpKit.Master
                 FSharpOption<Host> fSharpOption2 = fSharpOption;
                 Host v = fSharpOption2.Value;
                 bool flag = peerAgent.pushAvailable(v);
-                UdpSession updSession = peerAgent.getUpdSession(v);
+                UdpSession udpSession = peerAgent.getUdpSession(v);
                 bool flag2 = !this.pushContext.pushLookupStore.HasNotificationBeenSent(callerInitiateMessage.CallSessionId, callerInitiateMessage.RemotePeerId);
                 bool flag3;
-                OnlineState onlineState = updSession.OnlineState;
+                OnlineState onlineState = udpSession.OnlineState;
                 // The push needs the callee to be Online, or, when offline, to be on an Apple
                 // device. An offline non-Apple callee gets no push.
                 if (onlineState.Equals((OnlineState)OnlineState.Online))
@@ -404,18 +404,18 @@ namespace UdpKit.Master
             this.parentPost.Invoke(ClientAgentMessage.NewSendProtocolMessage(this.protocolContext.CreateAckMessage<UdpKit.Protocol.Ack>(callerInitiateMessage)));
         }
 
-        internal void processICECandidateSend(UdpKit.Protocol.AddICECandidate sendICECandidatemessage)
+        internal void processICECandidateSend(UdpKit.Protocol.AddICECandidate sendICECandidateMessage)
         {
             UdpLog.Info("[Protocol.processICECandidateSend] Peer {0} sending ice candidate {1} for call session {2}", new object[]
             {
                 this.peerId,
-                sendICECandidatemessage.ICECandidate,
-                sendICECandidatemessage.CallSessionId
+                sendICECandidateMessage.ICECandidate,
+                sendICECandidateMessage.CallSessionId
             });
             // This Ack goes out before the candidate is published, unlike the call paths, where
             // publishing comes first.
-            this.parentPost.Invoke(ClientAgentMessage.NewSendProtocolMessage(this.protocolContext.CreateAckMessage<UdpKit.Protocol.Ack>(sendICECandidatemessage)));
-            this.eventPublisher.Publish(ChannelBuilder.PeerChannel(sendICECandidatemessage.RemotePeerId), EventQueueMessage.NewICECandidateSend(new ICECandidateSend(sendICECandidatemessage.CallSessionId, this.peerId, sendICECandidatemessage.SDPMlineIndex, sendICECandidatemessage.SDPMid, sendICECandidatemessage.ICECandidate)));
+            this.parentPost.Invoke(ClientAgentMessage.NewSendProtocolMessage(this.protocolContext.CreateAckMessage<UdpKit.Protocol.Ack>(sendICECandidateMessage)));
+            this.eventPublisher.Publish(ChannelBuilder.PeerChannel(sendICECandidateMessage.RemotePeerId), EventQueueMessage.NewICECandidateSend(new ICECandidateSend(sendICECandidateMessage.CallSessionId, this.peerId, sendICECandidateMessage.SDPMlineIndex, sendICECandidateMessage.SDPMid, sendICECandidateMessage.ICECandidate)));
         }
 
         internal void processRelayClientError(UdpKit.Protocol.RelayClientError relayClientErrorMessage)
@@ -457,7 +457,7 @@ namespace UdpKit.Master
                 message.sendingPeerValue,
                 message.candidateText
             });
-            this.parentPost.Invoke(ClientAgentMessage.NewSendProtocolMessage(AgentMessageTranslation.BuildProtocolICECandidationReceived(this.protocolContext, message)));
+            this.parentPost.Invoke(ClientAgentMessage.NewSendProtocolMessage(AgentMessageTranslation.BuildProtocolICECandidateReceived(this.protocolContext, message)));
         }
 
         internal void unsubscribeEvents()

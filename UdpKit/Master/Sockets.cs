@@ -149,9 +149,9 @@ namespace UdpKit.Master
     }
     #endregion
     #region Implements ISocketSendContext
-    FSharpAsync<Int32> ISocketSendContext.SendPacket(Byte[] buffer, Int32 size, FSharpOption<Guid> identier)
+    FSharpAsync<Int32> ISocketSendContext.SendPacket(Byte[] buffer, Int32 size, FSharpOption<Guid> identifier)
     {
-      return ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<Int32>(FSharpFunc<Unit, FSharpAsync<Int32>>.FromConverter(_ => FSharpAsync.AwaitTask(this.SendPacketAsync(buffer, size, identier))));
+      return ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<Int32>(FSharpFunc<Unit, FSharpAsync<Int32>>.FromConverter(_ => FSharpAsync.AwaitTask(this.SendPacketAsync(buffer, size, identifier))));
     }
     void ISocketSendContext.RemoveEncryptor(Guid id)
     {
