@@ -47,27 +47,22 @@ namespace UdpKit.Master
     {
       get
       {
-        // The mailbox is read into a local once so the returned poster keeps the mailbox that was
-        // current when Post was read.
-        var _mailbox = mailbox;
-        return new AgentWorkflows.ClientAgentLoop.AgentPoster(_mailbox);
+        return new AgentWorkflows.ClientAgentLoop.AgentPoster(mailbox);
       }
     }
     /// <summary>Specialised Functions for the Agent in F#</summary>
     public FSharpAsync<FSharpOption<Reply>> PostAndTryAsyncReply<Reply>(FSharpFunc<FSharpAsyncReplyChannel<Reply>, ClientAgentMessage> msgf, [Microsoft.FSharp.Core.OptionalArgument] FSharpOption<int> timeout)
     {
-      var _mailbox = mailbox;
       // Returns None instead of throwing when no reply arrives within the timeout; a None timeout
       // leaves the wait to the mailbox default.
-      return _mailbox.mbox.PostAndTryAsyncReply<Reply>(msgf, timeout);
+      return mailbox.mbox.PostAndTryAsyncReply<Reply>(msgf, timeout);
     }
     /// <summary>Specialised Functions for the Agent in F#</summary>
     public FSharpFunc<Unit, Unit> Dispose
     {
       get
       {
-        var _mailbox = mailbox;
-        return new AgentWorkflows.ClientAgentLoop.AgentDisposer(_mailbox);
+        return new AgentWorkflows.ClientAgentLoop.AgentDisposer(mailbox);
       }
     }
     internal void processChannelConnect(FSharpMailboxProcessor<ClientAgentMessage> agent, UdpKit.Protocol.NetworkChannelConnect message)
@@ -110,11 +105,10 @@ namespace UdpKit.Master
     /// </summary>
     internal bool processShutdown()
     {
-      ClientAgent _this0 = this;
       UdpLog.Info("[ClientAgent] Shutting down peerId={0}", new object[] { this.peerId });
       // The TCP agent is disposed first and synchronously, so no more TCP traffic reaches this
       // client while the other agents stop.
-      _this0.disposeTCPAgent(this.tcpAgent);
+      this.disposeTCPAgent(this.tcpAgent);
       var hostShutdown = ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<bool>(new AgentWorkflows.ClientAgentLoop.HostShutdownStep(this));
       var peerShutdown = ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<bool>(new AgentWorkflows.ClientAgentLoop.PeerShutdownStep(this));
       // Both steps run in parallel and this call blocks the calling thread until both finish, so
@@ -131,9 +125,8 @@ namespace UdpKit.Master
     /// </summary>
     internal bool terminateSelf()
     {
-      ClientAgent _this0 = this;
       this.context.RemoveEncryptor(this.peerId);
-      bool success = _this0.processShutdown();
+      bool success = this.processShutdown();
       // The parent is notified whether or not shutdown succeeded, so a failed shutdown still
       // removes the client from the master's tables.
       this.parentPost.Invoke(MasterAgentMessage.NewShutDownClient(this.peerId));
@@ -152,8 +145,7 @@ namespace UdpKit.Master
       UdpLog.Info("[ClientAgent] CreatePeerAgent {0}", new object[] { msg.PeerId });
       // Each agent gets its own subscriber and publisher connection to the event queue.
       var agent = new PeerAgent(msg.PeerId, this.protocolContext, this.hostPersistence, this.eventQueue.ConnectAsSubscriber(), this.eventQueue.ConnectAsPublisher(), this.pushContext, postback);
-      FSharpFunc<Exception, Unit> error_handler = new AgentWorkflows.ClientAgentLoop.PeerErrorLogger(this);
-      agent.mailbox.AddErrorHandler.Invoke(error_handler);
+      agent.mailbox.AddErrorHandler.Invoke(new AgentWorkflows.ClientAgentLoop.PeerErrorLogger(this));
       return agent;
     }
     internal HostAgent createHostAgent(UdpKit.Protocol.HostRegister msg, FSharpFunc<ClientAgentMessage, Unit> postback)
@@ -161,16 +153,14 @@ namespace UdpKit.Master
       UdpLog.Info("[ClientAgent] CreateHostAgent {0}", new object[] { msg.PeerId });
       // The session number is widened to long to match the host agent's constructor.
       var agent = new HostAgent(msg.PeerId, (long)(msg.SessionNumber), this.protocolContext, this.hostPersistence, this.eventQueue.ConnectAsSubscriber(), this.eventQueue.ConnectAsPublisher(), postback);
-      FSharpFunc<Exception, Unit> error_handler = new AgentWorkflows.ClientAgentLoop.HostErrorLogger(this);
-      agent.mailbox.AddErrorHandler.Invoke(error_handler);
+      agent.mailbox.AddErrorHandler.Invoke(new AgentWorkflows.ClientAgentLoop.HostErrorLogger(this));
       return agent;
     }
     internal FSharpOption<AsyncSocket.ITCPClientAgent> processTCPConnect(FSharpMailboxProcessor<ClientAgentMessage> inbox, UdpKit.Protocol.Message msg, AsyncSocket.ISocketContext socket)
     {
-      ClientAgent _this0 = this;
       // Any previous TCP agent is disposed before a new one is made, so a reconnect leaves at most
       // one TCP agent per client.
-      _this0.disposeTCPAgent(this.tcpAgent);
+      this.disposeTCPAgent(this.tcpAgent);
       var agent = new TcpClientAgentProcess(this.peerId, socket, this.protocolContext, new AgentWorkflows.ClientAgentLoop.InboxPosterB(inbox));
       UdpLog.Info("[ClientAgent] TCPAgent started on {0}", new object[] { socket.EndPoint });
       // The first message that came in on the new socket is fed back into the inbox so it is

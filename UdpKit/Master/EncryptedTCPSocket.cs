@@ -21,13 +21,11 @@ namespace UdpKit.Master
                 // Decrypt fills id with the peer identifier found in the packet, so the returned
                 // Guid comes from the decrypted data and not from the transport.
                 byte[] decrypted = this.encryption.Decrypt(packet, size, out id);
-                int decryptedSize = decrypted.Length;
-                return Tuple.Create(decrypted, decryptedSize, id);
+                return Tuple.Create(decrypted, decrypted.Length, id);
             }
             catch(Exception e) {
                 UdpLog.Warn("[EncryptedTCPSocket.ReceivePacket] Failed to decrypt on channel EncryptedTCP with exception: {0}", e);
-                byte[] decrypted = new byte[0];
-                return Tuple.Create(decrypted, 0, peerId);
+                return Tuple.Create(new byte[0], 0, peerId);
             }
         }
         internal async Task<int> SendPacketAsync(byte[] buffer, int size, FSharpOption<Guid> identifier) {

@@ -44,8 +44,7 @@ namespace UdpKit.Master
         {
             get
             {
-                var objectArg = this.mailbox;
-                return objectArg.AddErrorHandler;
+                return this.mailbox.AddErrorHandler;
             }
         }
 
@@ -53,9 +52,8 @@ namespace UdpKit.Master
         {
             get
             {
-                var objectArg = this.mailbox;
                 // Each read of Post returns a new F# function wrapping the mailbox's post.
-                return new HostAgentLoops.PostToAutoCancelAgent(objectArg);
+                return new HostAgentLoops.PostToAutoCancelAgent(this.mailbox);
             }
         }
 
@@ -64,18 +62,16 @@ namespace UdpKit.Master
         /// </summary>
         public FSharpAsync<FSharpOption<Reply>> PostAndTryAsyncReply<Reply>(FSharpFunc<FSharpAsyncReplyChannel<Reply>, HostAgentMessage> msgf, [OptionalArgument] FSharpOption<int> timeout = null)
         {
-            var objectArg = this.mailbox;
-            return objectArg.mbox.PostAndTryAsyncReply<Reply>(msgf, timeout);
+            return this.mailbox.mbox.PostAndTryAsyncReply<Reply>(msgf, timeout);
         }
 
         public FSharpFunc<Unit, Unit> Dispose
         {
             get
             {
-                var objectArg = this.mailbox;
                 // Disposes the mailbox's disposable when invoked; reading the property alone does
                 // nothing.
-                return new HostAgentLoops.DisposeAutoCancelAgent(objectArg);
+                return new HostAgentLoops.DisposeAutoCancelAgent(this.mailbox);
             }
         }
 
@@ -251,8 +247,7 @@ namespace UdpKit.Master
                 }
                 else
                 {
-                    var e = exc1;
-                    SentryReporting.LogAndReportException(e, "Unhandled exception in agent with key {0}: {1}", peerId, e);
+                    SentryReporting.LogAndReportException(exc1, "Unhandled exception in agent with key {0}: {1}", peerId, exc1);
                 }
 
                 // On any failure the caller is told the session was not locked, and the peer gets
@@ -287,8 +282,7 @@ namespace UdpKit.Master
                 }
                 else
                 {
-                    var e = exc1;
-                    SentryReporting.LogAndReportException(e, "Unhandled exception in agent with key {0}: {1}", peerId, e);
+                    SentryReporting.LogAndReportException(exc1, "Unhandled exception in agent with key {0}: {1}", peerId, exc1);
                 }
             }
         }
@@ -313,8 +307,7 @@ namespace UdpKit.Master
                 }
                 else
                 {
-                    var e = exc1;
-                    SentryReporting.LogAndReportException(e, "Unhandled exception in agent with key {0}: {1}", peerId, e);
+                    SentryReporting.LogAndReportException(exc1, "Unhandled exception in agent with key {0}: {1}", peerId, exc1);
                 }
             }
 
@@ -345,8 +338,7 @@ namespace UdpKit.Master
                 }
                 else
                 {
-                    var e = exc1;
-                    SentryReporting.LogAndReportException(e, "Unhandled exception in agent with key {0}: {1}", peerId, e);
+                    SentryReporting.LogAndReportException(exc1, "Unhandled exception in agent with key {0}: {1}", peerId, exc1);
                 }
             }
         }
@@ -372,8 +364,7 @@ namespace UdpKit.Master
                 }
                 else
                 {
-                    var e = exc1;
-                    SentryReporting.LogAndReportException(e, "Unhandled exception in agent with key {0}: {1}", peerId, e);
+                    SentryReporting.LogAndReportException(exc1, "Unhandled exception in agent with key {0}: {1}", peerId, exc1);
                 }
             }
         }
@@ -418,16 +409,14 @@ namespace UdpKit.Master
         /// </summary>
         internal void processShutdown(long sessionNumber, FSharpAsyncReplyChannel<bool> replyOn)
         {
-            var @this = this;
-
-            UdpLog.Info("[OnHostAgentShutdown] Shutting down host agent {0} session {1}", @this.peerId, sessionNumber);
+            UdpLog.Info("[OnHostAgentShutdown] Shutting down host agent {0} session {1}", this.peerId, sessionNumber);
 
             unsubscribeEvents();
 
             try
             {
                 //get the host info
-                var hostOption = @this.hostPersistence.FindHost(@this.peerId);
+                var hostOption = this.hostPersistence.FindHost(this.peerId);
 
                 if (hostOption == null)
                 {
@@ -435,7 +424,7 @@ namespace UdpKit.Master
                     // have already been unsubscribed.
                     replyOn.Reply(false);
 
-                    UdpLog.Error("[HostAgent.processShutdown] host not found {0}", @this.peerId);
+                    UdpLog.Error("[HostAgent.processShutdown] host not found {0}", this.peerId);
 
                     return;
                 }
@@ -445,32 +434,32 @@ namespace UdpKit.Master
                 OnlineState newState;
                 // Hosts reachable by push are kept with the state OnlineDisconnected so members
                 // can still call them; others are deleted outright.
-                if (@this.hostSupportsBackgroundNotifications(host))
+                if (this.hostSupportsBackgroundNotifications(host))
                 {
                     //update to background
-                    UdpLog.Info("[OnHostAgentShutdown] Setting host {0} status to background", @this.peerId);
+                    UdpLog.Info("[OnHostAgentShutdown] Setting host {0} status to background", this.peerId);
 
                     // The record is rebuilt from the one just read, so LastSeen, groups and token
                     // are kept unchanged and only the state differs.
-                    @this.hostPersistence.UpdateHost(sessionNumber).Invoke(new Host(host.Id, host.LastSeen, host.Groups, OnlineState.OnlineDisconnected, host.DeviceOS, host.DeviceToken, host.Name, host.ApplicationId, host.ApplicationVersion, host.ProtocolToken));
+                    this.hostPersistence.UpdateHost(sessionNumber).Invoke(new Host(host.Id, host.LastSeen, host.Groups, OnlineState.OnlineDisconnected, host.DeviceOS, host.DeviceToken, host.Name, host.ApplicationId, host.ApplicationVersion, host.ProtocolToken));
 
                     newState = OnlineState.OnlineDisconnected;
                 }
                 else
                 {
                     //set host to offline and delete all its records
-                    UdpLog.Info("[OnHostAgentShutdown] Setting host {0} offline", @this.peerId);
-                    var unused = @this.hostPersistence.DeleteHost(sessionNumber).Invoke(@this.peerId);
+                    UdpLog.Info("[OnHostAgentShutdown] Setting host {0} offline", this.peerId);
+                    this.hostPersistence.DeleteHost(sessionNumber).Invoke(this.peerId);
                     newState = OnlineState.Offline;
                 }
 
                 // Uses the record as read before the update or delete, so the group list is still
                 // available after the host has been removed.
-                @this.publishStateChange(@this.eventPublisher, host, newState);
+                this.publishStateChange(this.eventPublisher, host, newState);
 
                 // The session lock is released only after the state change is persisted and
                 // published; if an earlier step throws, the lock is kept and the reply is false.
-                hostPersistence.DeleteSessionLock(sessionNumber, @this.peerId);
+                hostPersistence.DeleteSessionLock(sessionNumber, this.peerId);
                 replyOn.Reply(true);
             }
             catch (Exception exc1)
@@ -484,8 +473,7 @@ namespace UdpKit.Master
                 }
                 else
                 {
-                    var e = exc1;
-                    SentryReporting.LogAndReportException(e, "Unhandled exception in agent with key {0}: {1}", peerId, e);
+                    SentryReporting.LogAndReportException(exc1, "Unhandled exception in agent with key {0}: {1}", peerId, exc1);
                 }
 
                 replyOn.Reply(false);

@@ -49,23 +49,20 @@ namespace UdpKit.Master
     {
       get
       {
-        var _mailbox = mailbox;
-        return new AgentWorkflows.MasterAgentAsync.AutoCancelPoster(_mailbox);
+        return new AgentWorkflows.MasterAgentAsync.AutoCancelPoster(mailbox);
       }
     }
     /// <summary>Specialised Functions for the Agent in F#</summary>
     public FSharpAsync<FSharpOption<Reply>> PostAndTryAsyncReply<Reply>(FSharpFunc<FSharpAsyncReplyChannel<Reply>, MasterAgentMessage> msgf, [Microsoft.FSharp.Core.OptionalArgument] FSharpOption<int> timeout)
     {
-      var _mailbox = mailbox;
-      return _mailbox.mbox.PostAndTryAsyncReply<Reply>(msgf, timeout);
+      return mailbox.mbox.PostAndTryAsyncReply<Reply>(msgf, timeout);
     }
     /// <summary>Specialised Functions for the Agent in F#</summary>
     public FSharpFunc<Unit, Unit> Dispose
     {
       get
       {
-        var _mailbox = mailbox;
-        return new AgentWorkflows.MasterAgentAsync.AutoCancelDisposer(_mailbox);
+        return new AgentWorkflows.MasterAgentAsync.AutoCancelDisposer(mailbox);
       }
     }
     internal ClientAgent getClientAgent(Guid peerId, AsyncSocket.ISocketSendContext sendContext, FSharpFunc<MasterAgentMessage, Unit> post)
@@ -86,8 +83,7 @@ namespace UdpKit.Master
     }
     internal void processFirstProtocolMessage(UdpKit.Protocol.Message message, AsyncSocket.ISocketSendContext sendContext, FSharpFunc<MasterAgentMessage, Unit> post)
     {
-      MasterAgent _this0 = this;
-      var agent = _this0.getClientAgent(message.PeerId, sendContext, post);
+      var agent = this.getClientAgent(message.PeerId, sendContext, post);
       agent.Post.Invoke(ClientAgentMessage.NewProtocolMessage(message, sendContext));
     }
     internal void processFirstTCPProtocolMessage(UdpKit.Protocol.Message message, AsyncSocket.ISocketContext socketContext, FSharpFunc<MasterAgentMessage, Unit> post)

@@ -115,8 +115,7 @@ namespace UdpKit.Master
 		{
 			// The parameterless hash uses F#'s generic equality comparer, so it agrees with the
 			// structural equality behind Equals(object).
-			global::System.Collections.IEqualityComparer genericEqualityComparer = LanguagePrimitives.GenericEqualityComparer;
-			return this.GetHashCode(genericEqualityComparer);
+			return this.GetHashCode(LanguagePrimitives.GenericEqualityComparer);
 		}
 
 		public bool Equals(object obj, global::System.Collections.IEqualityComparer comp)

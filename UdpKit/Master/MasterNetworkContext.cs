@@ -109,7 +109,7 @@ namespace UdpKit.Master
 
 					// A Result settles its pending query before the message is passed on; the
 					// Result is returned either way.
-					var done = queryHandler.queryManager.ProcessResult(r);
+					queryHandler.queryManager.ProcessResult(r);
 					return Microsoft.FSharp.Core.FSharpOption<Message>.Some(m);
 				}
 				return Microsoft.FSharp.Core.FSharpOption<Message>.Some(m);

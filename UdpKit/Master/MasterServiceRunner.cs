@@ -55,8 +55,7 @@ namespace UdpKit.Master
 			MasterServiceConfiguration masterServiceConfiguration, ConnectionConfiguration redisConfiguration,
 			FSharpOption<EncryptionConfiguration> encryptionConfiguration, FSharpOption<string> pushChannel)
 		{
-			ClientConnection client = null;
-				client = createRedisClient(redisConfiguration);
+			ClientConnection client = createRedisClient(redisConfiguration);
 			var encryptor = createEncryptor(encryptionConfiguration);
 			// The data store connection is made first; if it fails, the error is logged, rethrown,
 			// and no socket is opened.

@@ -65,23 +65,20 @@ namespace UdpKit.Master
         {
             get
             {
-                AutoCancelAgent<PeerAgentMessage> autoCancelAgent = this.mailbox;
-                return new PeerAgentWorkflows.AgentPostFunction(autoCancelAgent);
+                return new PeerAgentWorkflows.AgentPostFunction(this.mailbox);
             }
         }
 
         public FSharpAsync<FSharpOption<Reply>> PostAndTryAsyncReply<Reply>(FSharpFunc<FSharpAsyncReplyChannel<Reply>, PeerAgentMessage> buildMessage, [OptionalArgument] FSharpOption<int> timeout)
         {
-            AutoCancelAgent<PeerAgentMessage> autoCancelAgent = this.mailbox;
-            return autoCancelAgent.mbox.PostAndTryAsyncReply<Reply>(buildMessage, timeout);
+            return this.mailbox.mbox.PostAndTryAsyncReply<Reply>(buildMessage, timeout);
         }
 
         public FSharpFunc<Unit, Unit> Dispose
         {
             get
             {
-                AutoCancelAgent<PeerAgentMessage> autoCancelAgent = this.mailbox;
-                return new PeerAgentWorkflows.AgentDisposeFunction(autoCancelAgent);
+                return new PeerAgentWorkflows.AgentDisposeFunction(this.mailbox);
             }
         }
 
@@ -116,7 +113,6 @@ namespace UdpKit.Master
         /// </summary>
         internal void sendMultiHostInfos(IEnumerable<Host> hostList)
         {
-            PeerAgent peerAgent = this;
             // A Stack yields hosts in the reverse of the order the list gave them.
             Stack<Host> stack = new Stack<Host>(hostList);
             UdpLog.Debug("[PeerAgent.sendMultiHostInfos] Sending {0} hosts in MultiHostInfo packets", new object[]
@@ -131,7 +127,7 @@ namespace UdpKit.Master
                     bool flag;
                     if (stack.Count > 0)
                     {
-                        flag = multiHostInfo.AddHost(peerAgent.getUdpSession(stack.Peek()));
+                        flag = multiHostInfo.AddHost(this.getUdpSession(stack.Peek()));
                     }
                     else
                     {
@@ -155,12 +151,10 @@ namespace UdpKit.Master
         /// </summary>
         internal void sendOtherHostsInGroups(IEnumerable<Guid> groups)
         {
-            PeerAgent peerAgent = this;
             FSharpFunc<Host, FSharpOption<Host>> p = PeerAgentWorkflows.FindHostById(this.peerId);
-            DateTime dateTime = DateTime.UtcNow;
             // Cut-off in ticks: a host whose last-seen time is older than now minus 14 days is
             // dropped by HostNewerThanFilter.
-            long ticks = dateTime.Subtract(TimeSpan.FromDays(14)).Ticks;
+            long ticks = DateTime.UtcNow.Subtract(TimeSpan.FromDays(14)).Ticks;
             FSharpFunc<Host, FSharpOption<Host>> p2 = new PeerAgentWorkflows.HostNewerThanFilter(ticks);
             Host[] source = this.hostPersistence.GetHostList.Invoke(groups);
             UdpLog.Debug("[PeerAgent.sendOtherHostsInGroups] Found {0} hosts", new object[]
@@ -175,7 +169,7 @@ namespace UdpKit.Master
             {
                 SeqModule.Length<Host>(hostList)
             });
-            peerAgent.sendMultiHostInfos(hostList);
+            this.sendMultiHostInfos(hostList);
         }
 
         [CompilationArgumentCounts(new int[]
@@ -204,7 +198,6 @@ namespace UdpKit.Master
         })]
         internal Guid processGroupRegister(FSharpMailboxProcessor<PeerAgentMessage> agent, UdpKit.Protocol.PeerGroupRegister registerMessage)
         {
-            PeerAgent peerAgent = this;
             UdpLog.Info("[PeerAgent.Protocol.PeerGroupRegister] Registering group {0} for peer {1}", new object[]
             {
                 ((UdpKit.Protocol.GroupRegister)registerMessage).GroupId,
@@ -218,13 +211,12 @@ namespace UdpKit.Master
             // Only the newly registered group is listed here, not all of this.groups, so the reply
             // covers that group alone. The returned id is left for the caller to record.
             FSharpList<Guid> groups = FSharpList<Guid>.Cons(((UdpKit.Protocol.GroupRegister)registerMessage).GroupId, FSharpList<Guid>.Empty);
-            peerAgent.sendOtherHostsInGroups(groups);
+            this.sendOtherHostsInGroups(groups);
             return ((UdpKit.Protocol.GroupRegister)registerMessage).GroupId;
         }
 
         internal void processHostUpdate(HostUpdate message)
         {
-            PeerAgent peerAgent = this;
             UdpLog.Info("[AgentMessage.HostUpdate] Peer {0} received notification of host {1} update", new object[]
             {
                 this.peerId,
@@ -240,10 +232,9 @@ namespace UdpKit.Master
                 });
                 return;
             }
-            FSharpOption<Host> fSharpOption2 = fSharpOption;
-            Host v = fSharpOption2.Value;
+            Host v = fSharpOption.Value;
             UdpKit.Protocol.HostInfo hostInfo = this.protocolContext.CreateMessage<UdpKit.Protocol.HostInfo>();
-            hostInfo.Host = peerAgent.getUdpSession(v);
+            hostInfo.Host = this.getUdpSession(v);
             this.parentPost.Invoke(ClientAgentMessage.NewSendProtocolMessage(hostInfo));
         }
 
@@ -261,7 +252,6 @@ namespace UdpKit.Master
 
         internal void processHostListRequest(UdpKit.Protocol.GetHostList requestMessage)
         {
-            PeerAgent peerAgent = this;
             UdpLog.Info("[Protocol.GetHostList] Host list requested by peer {0}", new object[]
             {
                 this.peerId
@@ -270,8 +260,7 @@ namespace UdpKit.Master
             this.parentPost.Invoke(ClientAgentMessage.NewSendProtocolMessage(this.protocolContext.CreateAckMessage<UdpKit.Protocol.Ack>(requestMessage)));
             // Uses the groups held on this agent. With an empty list, GetHostList decides what
             // comes back.
-            FSharpList<Guid> groups = this.groups;
-            peerAgent.sendOtherHostsInGroups(groups);
+            this.sendOtherHostsInGroups(this.groups);
         }
 
         internal void processEndSession(UdpKit.Master.Messages.EndSession message)
@@ -309,7 +298,6 @@ namespace UdpKit.Master
         /// </summary>
         internal void processCancelOutgoingSession(UdpKit.Protocol.CancelOutgoingSession cancelSessionMessage)
         {
-            PeerAgent peerAgent = this;
             UdpLog.Info("[Protocol.CancelOutgoingSession] Peer {0} sending cancel session {1}", new object[]
             {
                 this.peerId,
@@ -325,9 +313,8 @@ namespace UdpKit.Master
             }
             else
             {
-                FSharpOption<Host> fSharpOption2 = fSharpOption;
-                Host v = fSharpOption2.Value;
-                bool flag = peerAgent.pushAvailable(v);
+                Host v = fSharpOption.Value;
+                bool flag = this.pushAvailable(v);
                 // Cancels the push that CallerInitiate sent for this session, whatever the
                 // callee's state is now.
                 bool flag2 = this.pushContext.pushLookupStore.HasNotificationBeenSent(cancelSessionMessage.CallSessionId, cancelSessionMessage.RemotePeerId);
@@ -352,7 +339,6 @@ namespace UdpKit.Master
         })]
         internal void processCallerInitiate(FSharpMailboxProcessor<PeerAgentMessage> agent, UdpKit.Protocol.CallerInitiate callerInitiateMessage)
         {
-            PeerAgent peerAgent = this;
             UdpLog.Info("[Protocol.CallerInitiate] Peer {0} sending SDP and requesting call initiation to host {1}", new object[]
             {
                 this.peerId,
@@ -368,10 +354,9 @@ namespace UdpKit.Master
             }
             else
             {
-                FSharpOption<Host> fSharpOption2 = fSharpOption;
-                Host v = fSharpOption2.Value;
-                bool flag = peerAgent.pushAvailable(v);
-                UdpSession udpSession = peerAgent.getUdpSession(v);
+                Host v = fSharpOption.Value;
+                bool flag = this.pushAvailable(v);
+                UdpSession udpSession = this.getUdpSession(v);
                 bool flag2 = !this.pushContext.pushLookupStore.HasNotificationBeenSent(callerInitiateMessage.CallSessionId, callerInitiateMessage.RemotePeerId);
                 bool flag3;
                 OnlineState onlineState = udpSession.OnlineState;
@@ -386,8 +371,7 @@ namespace UdpKit.Master
                     DeviceToken.DeviceOS deviceOS = v.DeviceOS;
                     flag3 = deviceOS.Equals((DeviceToken.DeviceOS)DeviceToken.DeviceOS.iOS);
                 }
-                bool flag4 = flag3;
-                if (flag && flag4 && flag2)
+                if (flag && flag3 && flag2)
                 {
                     UdpLog.Info("[Protocol.CallerInitiate] Dispatched PushCallNotification to PushService DeviceOS={0} DeviceToken={1}", new object[]
                     {
@@ -397,7 +381,7 @@ namespace UdpKit.Master
                     this.eventPublisher.Publish(this.pushContext.channelName, EventQueueMessage.NewPushCallNotification(new PushCallNotification(v.ApplicationId, v.DeviceOS, v.DeviceToken, this.username, callerInitiateMessage.CallSessionId, this.peerId, callerInitiateMessage.RemotePeerId, callerInitiateMessage.Token, callerInitiateMessage.SDP.String, callerInitiateMessage.ApplicationVersion)));
                     // Records that the notification went out, so a repeated CallerInitiate for the
                     // same session and callee does not push a second time.
-                    bool flag5 = this.pushContext.pushLookupStore.NotificationSent(callerInitiateMessage.CallSessionId, callerInitiateMessage.RemotePeerId);
+                    this.pushContext.pushLookupStore.NotificationSent(callerInitiateMessage.CallSessionId, callerInitiateMessage.RemotePeerId);
                 }
                 this.eventPublisher.Publish(ChannelBuilder.PeerChannel(callerInitiateMessage.RemotePeerId), EventQueueMessage.NewCallerConnectionInitiation(new UdpKit.PubSub.Messages.CallerConnectionInitiation(callerInitiateMessage.CallSessionId, this.peerId, callerInitiateMessage.SDP.String, callerInitiateMessage.Token, callerInitiateMessage.ApplicationVersion)));
             }
@@ -442,11 +426,9 @@ namespace UdpKit.Master
                 message.TriggerGuid,
                 message.ErrorGuid
             });
-            FSharpFunc<ClientAgentMessage, Unit> post = this.parentPost;
-            ProtocolNetworkContext context = this.protocolContext;
-            UdpKit.Protocol.RelayedClientError relayedClientError = context.CreateMessage<UdpKit.Protocol.RelayedClientError>();
+            UdpKit.Protocol.RelayedClientError relayedClientError = this.protocolContext.CreateMessage<UdpKit.Protocol.RelayedClientError>();
             relayedClientError.ErrorId = message.ErrorGuid;
-            post.Invoke(ClientAgentMessage.NewSendProtocolMessage(relayedClientError));
+            this.parentPost.Invoke(ClientAgentMessage.NewSendProtocolMessage(relayedClientError));
         }
 
         internal void processICECandidateReceived(ICECandidateReceived message)
@@ -462,8 +444,7 @@ namespace UdpKit.Master
 
         internal void unsubscribeEvents()
         {
-            EventQueueListener<EventQueueMessage> listener = this.eventListener;
-            PeerAgentWorkflows.EventQueueUnsubscriber action = new PeerAgentWorkflows.EventQueueUnsubscriber(listener);
+            PeerAgentWorkflows.EventQueueUnsubscriber action = new PeerAgentWorkflows.EventQueueUnsubscriber(this.eventListener);
             string[] array = new string[]
             {
                 ChannelBuilder.PeerChannel(this.peerId)
@@ -479,14 +460,13 @@ namespace UdpKit.Master
         /// </summary>
         internal void processShutdown(FSharpAsyncReplyChannel<bool> replyOn)
         {
-            PeerAgent peerAgent = this;
             try
             {
                 UdpLog.Info("[PeerAgent.ProcessShutdown] Shutting down peer agent {0}", new object[]
                 {
                     this.peerId
                 });
-                peerAgent.unsubscribeEvents();
+                this.unsubscribeEvents();
                 replyOn.Reply(true);
             }
             catch (Exception ex)

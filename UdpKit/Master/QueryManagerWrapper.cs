@@ -29,10 +29,9 @@ namespace UdpKit.Master
 
         public void Start()
         {
-            var start = this;
             // The loop runs without blocking the caller and ends only when the token is cancelled.
             // Calling Start twice runs two loops on the same token.
-            FSharpAsync.Start(start.queryLoop<Unit>(),  FSharpOption<CancellationToken>.Some(cancellationToken.Token));
+            FSharpAsync.Start(this.queryLoop<Unit>(),  FSharpOption<CancellationToken>.Some(cancellationToken.Token));
         }
 
         public void Stop()
@@ -46,16 +45,15 @@ namespace UdpKit.Master
         #region Process Methods
         public void ProcessSend(Query qry, IResponseContext responseContext)
         {
-            var wrapper = this;
             // Each send is stamped with milliseconds since startTime, so results can be matched
             // against the time their query left.
             queryManager.ProcessSend(qry,
-                                      responseContext, wrapper.getTimeStamp()); 
+                                      responseContext, this.getTimeStamp()); 
         }
 
         public void ProcessResult(Result res)
         {
-            var it = queryManager.ProcessResult(res);
+            queryManager.ProcessResult(res);
         }
         #endregion
 

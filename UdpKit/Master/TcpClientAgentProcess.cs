@@ -84,9 +84,8 @@ namespace UdpKit.Master
 
         internal FSharpAsync<Unit> tcpReceiveLoop(AsyncSocket.ISocketContext socketContext, ProtocolNetworkContext protocolContext)
         {
-            FSharpAsyncBuilder defaultAsyncBuilder = ExtraTopLevelOperators.DefaultAsyncBuilder;
             // Delay wraps the loop, so nothing runs until the returned async is started.
-            return defaultAsyncBuilder.Delay<Unit>(new TcpReceiveLoopFunctions.TcpReceiveLoopComputation(this, socketContext, protocolContext));
+            return ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<Unit>(new TcpReceiveLoopFunctions.TcpReceiveLoopComputation(this, socketContext, protocolContext));
         }
     }
 }
