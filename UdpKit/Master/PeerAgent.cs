@@ -92,7 +92,7 @@ namespace UdpKit.Master
             if (this.pushContext.enabledFlag)
             {
                 DeviceToken.DeviceOS deviceOS = host.DeviceOS;
-                if (!deviceOS.Equals((object)(DeviceToken.DeviceOS)DeviceToken.DeviceOS.Unknown))
+                if (!deviceOS.Equals(DeviceToken.DeviceOS.Unknown))
                 {
                     return this.hostPersistence.IsHostDeviceTokenCurrentOwner.Invoke(host);
                 }
@@ -124,16 +124,16 @@ namespace UdpKit.Master
                 UdpKit.Protocol.MultiHostInfo multiHostInfo = this.protocolContext.CreateMessage<UdpKit.Protocol.MultiHostInfo>();
                 while (true)
                 {
-                    bool flag;
+                    bool hostAdded;
                     if (stack.Count > 0)
                     {
-                        flag = multiHostInfo.AddHost(this.getUdpSession(stack.Peek()));
+                        hostAdded = multiHostInfo.AddHost(this.getUdpSession(stack.Peek()));
                     }
                     else
                     {
-                        flag = false;
+                        hostAdded = false;
                     }
-                    if (!flag)
+                    if (!hostAdded)
                     {
                         break;
                     }
@@ -151,20 +151,20 @@ namespace UdpKit.Master
         /// </summary>
         internal void sendOtherHostsInGroups(IEnumerable<Guid> groups)
         {
-            FSharpFunc<Host, FSharpOption<Host>> p = PeerAgentWorkflows.FindHostById(this.peerId);
+            FSharpFunc<Host, FSharpOption<Host>> otherHostsFilter = PeerAgentWorkflows.FindHostById(this.peerId);
             // Cut-off in ticks: a host whose last-seen time is older than now minus 14 days is
             // dropped by HostNewerThanFilter.
-            long ticks = DateTime.UtcNow.Subtract(TimeSpan.FromDays(14)).Ticks;
-            FSharpFunc<Host, FSharpOption<Host>> p2 = new PeerAgentWorkflows.HostNewerThanFilter(ticks);
-            Host[] source = this.hostPersistence.GetHostList.Invoke(groups);
+            long cutoffTicks = DateTime.UtcNow.Subtract(TimeSpan.FromDays(14)).Ticks;
+            FSharpFunc<Host, FSharpOption<Host>> recentHostsFilter = new PeerAgentWorkflows.HostNewerThanFilter(cutoffTicks);
+            Host[] hosts = this.hostPersistence.GetHostList.Invoke(groups);
             UdpLog.Debug("[PeerAgent.sendOtherHostsInGroups] Found {0} hosts", new object[]
             {
-                source.Length
+                hosts.Length
             });
             // The age filter runs first and the id filter second. Both are lazy sequences, so the
             // Length call in the log below walks them once and sendMultiHostInfos walks them
             // again.
-            IEnumerable<Host> hostList = SeqModule.Choose<Host, Host>(p, SeqModule.Choose<Host, Host>(p2, source));
+            IEnumerable<Host> hostList = SeqModule.Choose<Host, Host>(otherHostsFilter, SeqModule.Choose<Host, Host>(recentHostsFilter, hosts));
             UdpLog.Info("[PeerAgent.sendOtherHostsInGroups] Sending filtered list of {0} hosts", new object[]
             {
                 SeqModule.Length<Host>(hostList)
@@ -200,19 +200,19 @@ namespace UdpKit.Master
         {
             UdpLog.Info("[PeerAgent.Protocol.PeerGroupRegister] Registering group {0} for peer {1}", new object[]
             {
-                ((UdpKit.Protocol.GroupRegister)registerMessage).GroupId,
+                registerMessage.GroupId,
                 this.peerId
             });
             // GuidInequalityPredicate on this peer's id, so group events this peer raises are not
             // echoed back to it.
             FSharpFunc<string, FSharpFunc<EventQueueMessage, Unit>> action = new PeerAgentWorkflows.GroupEventForwarder(this.peerId, new PeerAgentWorkflows.GroupEventTranslator(new PeerAgentWorkflows.GuidInequalityPredicate(this.peerId)), new PeerAgentWorkflows.PeerAgentMessagePoster(agent));
-            this.eventListener.Subscribe(ChannelBuilder.GroupChannel(((UdpKit.Protocol.GroupRegister)registerMessage).GroupId), action);
+            this.eventListener.Subscribe(ChannelBuilder.GroupChannel(registerMessage.GroupId), action);
             this.parentPost.Invoke(ClientAgentMessage.NewSendProtocolMessage(this.protocolContext.CreateAckMessage<UdpKit.Protocol.Ack>(registerMessage)));
             // Only the newly registered group is listed here, not all of this.groups, so the reply
             // covers that group alone. The returned id is left for the caller to record.
-            FSharpList<Guid> groups = FSharpList<Guid>.Cons(((UdpKit.Protocol.GroupRegister)registerMessage).GroupId, FSharpList<Guid>.Empty);
+            FSharpList<Guid> groups = FSharpList<Guid>.Cons(registerMessage.GroupId, FSharpList<Guid>.Empty);
             this.sendOtherHostsInGroups(groups);
-            return ((UdpKit.Protocol.GroupRegister)registerMessage).GroupId;
+            return registerMessage.GroupId;
         }
 
         internal void processHostUpdate(HostUpdate message)
@@ -222,9 +222,9 @@ namespace UdpKit.Master
                 this.peerId,
                 message.hostKey
             });
-            FSharpOption<Host> fSharpOption = this.hostPersistence.FindHost(message.hostKey);
+            FSharpOption<Host> hostOption = this.hostPersistence.FindHost(message.hostKey);
             // Options are compared with null because FSharpOption's None is represented as null.
-            if (fSharpOption == null)
+            if (hostOption == null)
             {
                 UdpLog.Error("[PeerAgent.processHostUpdate] Host not found {0}", new object[]
                 {
@@ -232,9 +232,9 @@ namespace UdpKit.Master
                 });
                 return;
             }
-            Host v = fSharpOption.Value;
+            Host host = hostOption.Value;
             UdpKit.Protocol.HostInfo hostInfo = this.protocolContext.CreateMessage<UdpKit.Protocol.HostInfo>();
-            hostInfo.Host = this.getUdpSession(v);
+            hostInfo.Host = this.getUdpSession(host);
             this.parentPost.Invoke(ClientAgentMessage.NewSendProtocolMessage(hostInfo));
         }
 
@@ -303,8 +303,8 @@ namespace UdpKit.Master
                 this.peerId,
                 cancelSessionMessage.CallSessionId
             });
-            FSharpOption<Host> fSharpOption = this.hostPersistence.FindHost(cancelSessionMessage.RemotePeerId);
-            if (fSharpOption == null)
+            FSharpOption<Host> hostOption = this.hostPersistence.FindHost(cancelSessionMessage.RemotePeerId);
+            if (hostOption == null)
             {
                 UdpLog.Error("[PeerAgent.processCancelOutGoingSession] Host not found {0}", new object[]
                 {
@@ -313,19 +313,19 @@ namespace UdpKit.Master
             }
             else
             {
-                Host v = fSharpOption.Value;
-                bool flag = this.pushAvailable(v);
+                Host host = hostOption.Value;
+                bool canPush = this.pushAvailable(host);
                 // Cancels the push that CallerInitiate sent for this session, whatever the
                 // callee's state is now.
-                bool flag2 = this.pushContext.pushLookupStore.HasNotificationBeenSent(cancelSessionMessage.CallSessionId, cancelSessionMessage.RemotePeerId);
-                if (flag && flag2)
+                bool pushWasSent = this.pushContext.pushLookupStore.HasNotificationBeenSent(cancelSessionMessage.CallSessionId, cancelSessionMessage.RemotePeerId);
+                if (canPush && pushWasSent)
                 {
                     UdpLog.Info("[Protocol.CancelOutgoingSession] Dispatched CallCancelNotification to PushService DeviceOS={0} DeviceToken={1}", new object[]
                     {
-                        v.DeviceOS,
-                        Util.BytesToHex(v.DeviceToken)
+                        host.DeviceOS,
+                        Util.BytesToHex(host.DeviceToken)
                     });
-                    this.eventPublisher.Publish(this.pushContext.channelName, EventQueueMessage.NewPushCallCancelNotification(new PushCallCancelNotification(v.ApplicationId, v.DeviceOS, v.DeviceToken, cancelSessionMessage.CallSessionId, cancelSessionMessage.PeerId)));
+                    this.eventPublisher.Publish(this.pushContext.channelName, EventQueueMessage.NewPushCallCancelNotification(new PushCallCancelNotification(host.ApplicationId, host.DeviceOS, host.DeviceToken, cancelSessionMessage.CallSessionId, cancelSessionMessage.PeerId)));
                 }
                 this.eventPublisher.Publish(ChannelBuilder.PeerChannel(cancelSessionMessage.RemotePeerId), EventQueueMessage.NewEndSession(new UdpKit.PubSub.Messages.EndSession(cancelSessionMessage.CallSessionId, this.peerId, cancelSessionMessage.Reason)));
             }
@@ -344,8 +344,8 @@ namespace UdpKit.Master
                 this.peerId,
                 callerInitiateMessage.RemotePeerId
             });
-            FSharpOption<Host> fSharpOption = this.hostPersistence.FindHost(callerInitiateMessage.RemotePeerId);
-            if (fSharpOption == null)
+            FSharpOption<Host> hostOption = this.hostPersistence.FindHost(callerInitiateMessage.RemotePeerId);
+            if (hostOption == null)
             {
                 UdpLog.Error("[Protocol.processCallerInitiate] Host not found {0}", new object[]
                 {
@@ -354,31 +354,31 @@ namespace UdpKit.Master
             }
             else
             {
-                Host v = fSharpOption.Value;
-                bool flag = this.pushAvailable(v);
-                UdpSession udpSession = this.getUdpSession(v);
-                bool flag2 = !this.pushContext.pushLookupStore.HasNotificationBeenSent(callerInitiateMessage.CallSessionId, callerInitiateMessage.RemotePeerId);
-                bool flag3;
+                Host host = hostOption.Value;
+                bool canPush = this.pushAvailable(host);
+                UdpSession udpSession = this.getUdpSession(host);
+                bool pushNotYetSent = !this.pushContext.pushLookupStore.HasNotificationBeenSent(callerInitiateMessage.CallSessionId, callerInitiateMessage.RemotePeerId);
+                bool calleeTakesPush;
                 OnlineState onlineState = udpSession.OnlineState;
                 // The push needs the callee to be Online, or, when offline, to be on an Apple
                 // device. An offline non-Apple callee gets no push.
-                if (onlineState.Equals((OnlineState)OnlineState.Online))
+                if (onlineState.Equals(OnlineState.Online))
                 {
-                    flag3 = true;
+                    calleeTakesPush = true;
                 }
                 else
                 {
-                    DeviceToken.DeviceOS deviceOS = v.DeviceOS;
-                    flag3 = deviceOS.Equals((DeviceToken.DeviceOS)DeviceToken.DeviceOS.iOS);
+                    DeviceToken.DeviceOS deviceOS = host.DeviceOS;
+                    calleeTakesPush = deviceOS.Equals(DeviceToken.DeviceOS.iOS);
                 }
-                if (flag && flag3 && flag2)
+                if (canPush && calleeTakesPush && pushNotYetSent)
                 {
                     UdpLog.Info("[Protocol.CallerInitiate] Dispatched PushCallNotification to PushService DeviceOS={0} DeviceToken={1}", new object[]
                     {
-                        v.DeviceOS,
-                        Util.BytesToHex(v.DeviceToken)
+                        host.DeviceOS,
+                        Util.BytesToHex(host.DeviceToken)
                     });
-                    this.eventPublisher.Publish(this.pushContext.channelName, EventQueueMessage.NewPushCallNotification(new PushCallNotification(v.ApplicationId, v.DeviceOS, v.DeviceToken, this.username, callerInitiateMessage.CallSessionId, this.peerId, callerInitiateMessage.RemotePeerId, callerInitiateMessage.Token, callerInitiateMessage.SDP.String, callerInitiateMessage.ApplicationVersion)));
+                    this.eventPublisher.Publish(this.pushContext.channelName, EventQueueMessage.NewPushCallNotification(new PushCallNotification(host.ApplicationId, host.DeviceOS, host.DeviceToken, this.username, callerInitiateMessage.CallSessionId, this.peerId, callerInitiateMessage.RemotePeerId, callerInitiateMessage.Token, callerInitiateMessage.SDP.String, callerInitiateMessage.ApplicationVersion)));
                     // Records that the notification went out, so a repeated CallerInitiate for the
                     // same session and callee does not push a second time.
                     this.pushContext.pushLookupStore.NotificationSent(callerInitiateMessage.CallSessionId, callerInitiateMessage.RemotePeerId);
