@@ -167,7 +167,7 @@ namespace UdpKit.Master
       // handled like any other protocol message.
       inbox.Post(ClientAgentMessage.NewProtocolMessage(msg, socket));
       UdpLog.Info("[ClientAgent] TCP peer started on {0}", new object[] { socket.EndPoint });
-      return FSharpOption<AsyncSocket.ITCPClientAgent>.Some((AsyncSocket.ITCPClientAgent)(agent));
+      return FSharpOption<AsyncSocket.ITCPClientAgent>.Some(agent);
     }
     internal bool protocolSend(UdpKit.Protocol.Message msg)
     {

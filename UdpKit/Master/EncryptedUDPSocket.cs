@@ -31,32 +31,32 @@ namespace UdpKit.Master {
         // datagram's sender.
         var remoteEndpoint = new FSharpRef<EndPoint>(new IPEndPoint(IPAddress.Any, 0));
 
-        int part1;
+        int bytesReceived;
 
         try {
-          part1 = await FSharpAsync.StartAsTask(AsyncSocket.ReceiveFromAsync(socket, buffer, remoteEndpoint, null, null), null, null);
+          bytesReceived = await FSharpAsync.StartAsTask(AsyncSocket.ReceiveFromAsync(socket, buffer, remoteEndpoint, null, null), null, null);
         }
         catch (System.Net.Sockets.SocketException ex) when (ex.SocketErrorCode == System.Net.Sockets.SocketError.OperationAborted) {
           // A receive pending when the socket is closed ends this way.
-          part1 = -1;
+          bytesReceived = -1;
         }
         catch (ObjectDisposedException) {
           // A disposed socket means the socket was closed; -1 ends the loop below.
-          part1 = -1;
+          bytesReceived = -1;
         }
         catch (Exception ex) {
           UdpLog.Error("[NativeUDPSocket] Socket Error {0}", ex);
           // Other socket errors are logged and the loop keeps receiving, since zero posts nothing.
-          part1 = 0;
+          bytesReceived = 0;
         }
 
-        if (part1 > 0) {
+        if (bytesReceived > 0) {
           var eid = Guid.Empty;
           byte[] data;
 
           try {
-            // Decrypt fills eid; data may differ in length from part1, so data.Length is posted.
-            data = ((BaseEncryption)encryption).Decrypt(buffer, part1, out eid);
+            // Decrypt fills eid; data may differ in length from bytesReceived, so data.Length is posted.
+            data = encryption.Decrypt(buffer, bytesReceived, out eid);
           }
           catch (Exception ex) {
             UdpLog.Warn("[EncryptedUDPSocket] Failed to decrypt packet from {0}: {1}", remoteEndpoint.contents, ex.Message);
@@ -73,7 +73,7 @@ namespace UdpKit.Master {
 
           masterAgent.Post.Invoke(MasterAgentMessage.NewSocketPacket(data, data.Length, new EncryptedSendContext(this, remoteEndpoint)));
         }
-        else if (part1 < 0) {
+        else if (bytesReceived < 0) {
           return;
         }
       }
@@ -102,7 +102,7 @@ namespace UdpKit.Master {
       }
 
       void AsyncSocket.ISocketSendContext.RemoveEncryptor(Guid id) {
-        ((BaseEncryption)owner.encryption).RemoveEncryptor(id);
+        owner.encryption.RemoveEncryptor(id);
       }
 
       async Task<int> sendPacket(byte[] buffer, int size, FSharpOption<Guid> id) {
@@ -115,13 +115,12 @@ namespace UdpKit.Master {
 
         try {
           var eid = id.Value;
-          var encryption = (BaseEncryption)owner.encryption;
           // GetEncryptor can throw MissingEncryptorException once the encryptor for this id is
           // gone.
-          var bts = BaseEncryption.Encrypt(encryption.GetEncryptor(eid), eid, buffer, size);
+          var encrypted = BaseEncryption.Encrypt(owner.encryption.GetEncryptor(eid), eid, buffer, size);
 
           return await FSharpAsync.StartAsTask(
-            AsyncSocket.SendToAsync(owner.socket, bts, remoteEndpoint.contents, FSharpOption<int>.Some(0), FSharpOption<int>.Some(bts.Length)),
+            AsyncSocket.SendToAsync(owner.socket, encrypted, remoteEndpoint.contents, FSharpOption<int>.Some(0), FSharpOption<int>.Some(encrypted.Length)),
             null, null);
         }
         catch (MissingEncryptorException) {

@@ -182,16 +182,16 @@ namespace UdpKit.Master
 
         internal void checkLockValueHeuristic(Guid hostId, long session)
         {
-            var twentyFourHoursInTicks = DateTime.UtcNow.AddDays(1.000).Ticks;
-            var minusTwentyFourHoursInTicks = DateTime.UtcNow.AddDays((-1.000)).Ticks;
+            var dayAheadTicks = DateTime.UtcNow.AddDays(1.0).Ticks;
+            var dayAgoTicks = DateTime.UtcNow.AddDays(-1.0).Ticks;
 
             // Both bounds are in ticks, so the session value is treated as a tick timestamp; for
             // example, a session equal to now minus two days falls below the lower bound and is
             // reported.
-            if (session > twentyFourHoursInTicks || session < minusTwentyFourHoursInTicks)
+            if (session > dayAheadTicks || session < dayAgoTicks)
             {
                 // Send warning in case the time is too far off.
-                SentryReporting.LogAndReportError("Session lock heuristic failed", "Locking session {0} with value differing with server time by more than {1} day(s) (server current time ticks = {2}; session value = {3})", hostId, 1.00, DateTime.UtcNow.Ticks, session);
+                SentryReporting.LogAndReportError("Session lock heuristic failed", "Locking session {0} with value differing with server time by more than {1} day(s) (server current time ticks = {2}; session value = {3})", hostId, 1.0, DateTime.UtcNow.Ticks, session);
             }
         }
 
@@ -242,8 +242,8 @@ namespace UdpKit.Master
 
                 if (exc is HostPersistenceError)
                 {
-                    var postgreSQLError = (HostPersistenceError) exc;
-                    SentryReporting.LogAndReportException(postgreSQLError, "Unhandled persistence error in agent with key {0}: {1}\nStack:\n{2}", peerId, postgreSQLError.Data0, postgreSQLError);
+                    var persistenceError = (HostPersistenceError) exc;
+                    SentryReporting.LogAndReportException(persistenceError, "Unhandled persistence error in agent with key {0}: {1}\nStack:\n{2}", peerId, persistenceError.Data0, persistenceError);
                 }
                 else
                 {
@@ -277,8 +277,8 @@ namespace UdpKit.Master
 
                 if (exc is HostPersistenceError)
                 {
-                    var postgreSQLError = (HostPersistenceError) exc;
-                    SentryReporting.LogAndReportException(postgreSQLError, "Unhandled persistence error in agent with key {0}: {1}\nStack:\n{2}", peerId, postgreSQLError.Data0, postgreSQLError);
+                    var persistenceError = (HostPersistenceError) exc;
+                    SentryReporting.LogAndReportException(persistenceError, "Unhandled persistence error in agent with key {0}: {1}\nStack:\n{2}", peerId, persistenceError.Data0, persistenceError);
                 }
                 else
                 {
@@ -302,8 +302,8 @@ namespace UdpKit.Master
 
                 if (exc is HostPersistenceError)
                 {
-                    var postgreSQLError = (HostPersistenceError) exc;
-                    SentryReporting.LogAndReportException(postgreSQLError, "Unhandled persistence error in agent with key {0}: {1}\nStack:\n{2}", peerId, postgreSQLError.Data0, postgreSQLError);
+                    var persistenceError = (HostPersistenceError) exc;
+                    SentryReporting.LogAndReportException(persistenceError, "Unhandled persistence error in agent with key {0}: {1}\nStack:\n{2}", peerId, persistenceError.Data0, persistenceError);
                 }
                 else
                 {
@@ -333,8 +333,8 @@ namespace UdpKit.Master
 
                 if (exc is HostPersistenceError)
                 {
-                    var postgreSQLError = (HostPersistenceError) exc;
-                    SentryReporting.LogAndReportException(postgreSQLError, "Unhandled persistence error in agent with key {0}: {1}\nStack:\n{2}", peerId, postgreSQLError.Data0, postgreSQLError);
+                    var persistenceError = (HostPersistenceError) exc;
+                    SentryReporting.LogAndReportException(persistenceError, "Unhandled persistence error in agent with key {0}: {1}\nStack:\n{2}", peerId, persistenceError.Data0, persistenceError);
                 }
                 else
                 {
@@ -359,8 +359,8 @@ namespace UdpKit.Master
 
                 if (exc is HostPersistenceError)
                 {
-                    var postgreSQLError = (HostPersistenceError) exc;
-                    SentryReporting.LogAndReportException(postgreSQLError, "Unhandled persistence error in agent with key {0}: {1}\nStack:\n{2}", peerId, postgreSQLError.Data0, postgreSQLError);
+                    var persistenceError = (HostPersistenceError) exc;
+                    SentryReporting.LogAndReportException(persistenceError, "Unhandled persistence error in agent with key {0}: {1}\nStack:\n{2}", peerId, persistenceError.Data0, persistenceError);
                 }
                 else
                 {
@@ -468,8 +468,8 @@ namespace UdpKit.Master
 
                 if (exc is HostPersistenceError)
                 {
-                    var postgreSQLError = (HostPersistenceError) exc;
-                    SentryReporting.LogAndReportException(postgreSQLError, "Unhandled persistence error in agent with key {0}: {1}\nStack:\n{2}", peerId, postgreSQLError.Data0, postgreSQLError);
+                    var persistenceError = (HostPersistenceError) exc;
+                    SentryReporting.LogAndReportException(persistenceError, "Unhandled persistence error in agent with key {0}: {1}\nStack:\n{2}", peerId, persistenceError.Data0, persistenceError);
                 }
                 else
                 {

@@ -26,7 +26,7 @@ namespace UdpKit.Master
 
 		public void Stop()
 		{
-			queryHandler.cancellationToken.Cancel();
+			queryHandler.cancellationSource.Cancel();
 		}
 
 		internal int SendData(byte[] data, int size, IResponseContext responseContext)

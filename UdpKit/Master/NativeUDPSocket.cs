@@ -22,31 +22,31 @@ namespace UdpKit.Master {
         var buffer = new byte[2048];
         var remoteEndpoint = new FSharpRef<EndPoint>(new IPEndPoint(IPAddress.Any, 0));
 
-        int part1;
+        int bytesReceived;
 
         try {
           // ReceiveFromAsync fills remoteEndpoint with the sender's address.
-          part1 = await FSharpAsync.StartAsTask(AsyncSocket.ReceiveFromAsync(socket, buffer, remoteEndpoint, null, null), null, null);
+          bytesReceived = await FSharpAsync.StartAsTask(AsyncSocket.ReceiveFromAsync(socket, buffer, remoteEndpoint, null, null), null, null);
         }
         catch (System.Net.Sockets.SocketException ex) when (ex.SocketErrorCode == System.Net.Sockets.SocketError.OperationAborted) {
           // A receive pending when the socket is closed ends this way.
-          part1 = -1;
+          bytesReceived = -1;
         }
         catch (ObjectDisposedException) {
           // Disposal means the socket was closed; -1 ends the loop below.
-          part1 = -1;
+          bytesReceived = -1;
         }
         catch (Exception ex) {
           UdpLog.Error("[NativeUDPSocket] Socket Error {0}", ex);
           // Zero posts nothing, so other errors are logged and receiving goes on.
-          part1 = 0;
+          bytesReceived = 0;
         }
 
-        if (part1 > 0) {
-          // The buffer is posted with part1 as its length, not trimmed to it.
-          masterAgent.Post.Invoke(MasterAgentMessage.NewSocketPacket(buffer, part1, new NativeSendContext(this, remoteEndpoint)));
+        if (bytesReceived > 0) {
+          // The buffer is posted with bytesReceived as its length, not trimmed to it.
+          masterAgent.Post.Invoke(MasterAgentMessage.NewSocketPacket(buffer, bytesReceived, new NativeSendContext(this, remoteEndpoint)));
         }
-        else if (part1 < 0) {
+        else if (bytesReceived < 0) {
           return;
         }
       }

@@ -16,13 +16,13 @@ namespace UdpKit.Master
     {
         internal QueryManager queryManager;
         internal long startTime;
-        internal CancellationTokenSource cancellationToken;
+        internal CancellationTokenSource cancellationSource;
 
-        public QueryManagerWrapper(QueryManager queryManager, long startTime, CancellationTokenSource cancellationToken)
+        public QueryManagerWrapper(QueryManager queryManager, long startTime, CancellationTokenSource cancellationSource)
         {
             this.queryManager = queryManager;
             this.startTime = startTime;
-            this.cancellationToken = cancellationToken;
+            this.cancellationSource = cancellationSource;
         }
 
         #region Start Stop
@@ -31,14 +31,14 @@ namespace UdpKit.Master
         {
             // The loop runs without blocking the caller and ends only when the token is cancelled.
             // Calling Start twice runs two loops on the same token.
-            FSharpAsync.Start(this.queryLoop<Unit>(),  FSharpOption<CancellationToken>.Some(cancellationToken.Token));
+            FSharpAsync.Start(this.queryLoop<Unit>(),  FSharpOption<CancellationToken>.Some(cancellationSource.Token));
         }
 
         public void Stop()
         {
             // Cancelling also stops any later Start, because the same source is reused and cannot
             // be reset.
-            cancellationToken.Cancel();
+            cancellationSource.Cancel();
         }
         #endregion
 

@@ -155,7 +155,7 @@ namespace UdpKit.Master
     }
     void ISocketSendContext.RemoveEncryptor(Guid id)
     {
-      ((BaseEncryption)this.encryption).RemoveEncryptor(id);
+      this.encryption.RemoveEncryptor(id);
     }
     #endregion
     #region Implements IMinimalSocket
