@@ -26,7 +26,7 @@ namespace UdpKit.Master {
       while (true) {
         // A new buffer every datagram, because the posted packet data may still be in use when the
         // next receive runs.
-        var buffer = new byte[2048];
+        var buffer = new byte[UdpKit.Protocol.Constants.BufferSize];
         // A fresh reference cell per datagram; the send context keeps it, so replies go to this
         // datagram's sender.
         var remoteEndpoint = new FSharpRef<EndPoint>(new IPEndPoint(IPAddress.Any, 0));

@@ -21,7 +21,7 @@ namespace UdpKit.Master
 			// The query manager re-sends through this context, so it is built here with it.
 			this.queryHandler = new QueryManagerWrapper(
 				new QueryManager(new global::AgentWorkflows.QueryManagerHelpers.RetrySendHandler(this).Invoke, global::AgentWorkflows.QueryManagerHelpers.QueryFailureLogger.Invoke),
-				DateTime.UtcNow.Ticks / 10000L, new System.Threading.CancellationTokenSource());
+				DateTime.UtcNow.Ticks / TimeSpan.TicksPerMillisecond, new System.Threading.CancellationTokenSource());
 		}
 
 		public void Stop()
@@ -37,7 +37,7 @@ namespace UdpKit.Master
 		internal Tuple<byte[],int>  PrepareProtocolMessageSocketData(Message message)
 		{
 			//Write the message to a byte array that we used to send it on the network...
-			var socketData = new byte[2048];
+			var socketData = new byte[Constants.BufferSize];
 			// The buffer is a fixed 2048 bytes, and size is the count actually written; only that
 			// prefix gets sent.
 			var size = protocolContext.WriteMessage(message, socketData);

@@ -142,7 +142,7 @@ namespace UdpKit.Master
                 // A 7-byte first packet is the handshake and is skipped once: on attempt 0 the
                 // next packet is read instead. From attempt 1 on, a 7-byte packet is posted like
                 // any other.
-                case 7:
+                case UdpKit.Protocol.Constants.EncryptorFlagLength:
                     switch(attempts) {
                         case 0:
                             UdpLog.Info("[NativeTCPSocketListener]: firstPacket installed Encryptor. Process 2nd packet for socket {0}", socket.EndPoint);

@@ -19,7 +19,7 @@ namespace UdpKit.Master {
     async Task loopAsync() {
       while (true) {
         // New buffer per receive, since the posted packet refers to this array.
-        var buffer = new byte[2048];
+        var buffer = new byte[UdpKit.Protocol.Constants.BufferSize];
         var remoteEndpoint = new FSharpRef<EndPoint>(new IPEndPoint(IPAddress.Any, 0));
 
         int bytesReceived;

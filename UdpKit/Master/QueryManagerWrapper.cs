@@ -63,7 +63,7 @@ namespace UdpKit.Master
             // Ticks / 10000 converts 100 ns ticks to milliseconds; startTime must be on that same
             // scale. The uint cast wraps after about 49.7 days, for example 4294967296 ms becomes
             // 0.
-            return (uint)(now.Ticks / 10000L - startTime);
+            return (uint)(now.Ticks / TimeSpan.TicksPerMillisecond - startTime);
         }
 
         internal FSharpAsync<T> queryLoop<T>()
