@@ -147,11 +147,11 @@ namespace UdpKit.Master
 
         /// <summary>
         /// Sends the peer every host in the given groups that was seen within the last 14 days,
-        /// after FindHostById filters on this peer's id.
+        /// after ExcludeHostById drops this peer's own host.
         /// </summary>
         internal void sendOtherHostsInGroups(IEnumerable<Guid> groups)
         {
-            FSharpFunc<Host, FSharpOption<Host>> otherHostsFilter = PeerAgentWorkflows.FindHostById(this.peerId);
+            FSharpFunc<Host, FSharpOption<Host>> otherHostsFilter = PeerAgentWorkflows.ExcludeHostById(this.peerId);
             // Cut-off in ticks: a host whose last-seen time is older than now minus 14 days is
             // dropped by HostNewerThanFilter.
             long cutoffTicks = DateTime.UtcNow.Subtract(TimeSpan.FromDays(14)).Ticks;
