@@ -44,8 +44,7 @@ namespace UdpKit.Master
         {
             get
             {
-                var objectArg = this.mailbox;
-                return objectArg.AddErrorHandler;
+                return this.mailbox.AddErrorHandler;
             }
         }
 
@@ -53,9 +52,8 @@ namespace UdpKit.Master
         {
             get
             {
-                var objectArg = this.mailbox;
                 // Each read of Post returns a new F# function wrapping the mailbox's post.
-                return new HostAgentLoops.PostToAutoCancelAgent(objectArg);
+                return new HostAgentLoops.PostToAutoCancelAgent(this.mailbox);
             }
         }
 
@@ -64,18 +62,16 @@ namespace UdpKit.Master
         /// </summary>
         public FSharpAsync<FSharpOption<Reply>> PostAndTryAsyncReply<Reply>(FSharpFunc<FSharpAsyncReplyChannel<Reply>, HostAgentMessage> msgf, [OptionalArgument] FSharpOption<int> timeout = null)
         {
-            var objectArg = this.mailbox;
-            return objectArg.mbox.PostAndTryAsyncReply<Reply>(msgf, timeout);
+            return this.mailbox.mbox.PostAndTryAsyncReply<Reply>(msgf, timeout);
         }
 
         public FSharpFunc<Unit, Unit> Dispose
         {
             get
             {
-                var objectArg = this.mailbox;
                 // Disposes the mailbox's disposable when invoked; reading the property alone does
                 // nothing.
-                return new HostAgentLoops.DisposeAutoCancelAgent(objectArg);
+                return new HostAgentLoops.DisposeAutoCancelAgent(this.mailbox);
             }
         }
 
@@ -160,9 +156,9 @@ namespace UdpKit.Master
 
             // The message is built once from the updated host and the same instance is sent to
             // every channel.
-            var pubilshMessage = createPublishMessage.Invoke(updatedHostOptionValue);
+            var publishMessage = createPublishMessage.Invoke(updatedHostOptionValue);
 
-            SeqModule.Iterate(new HostAgentLoops.ApplyPublisher(pubilshMessage), SeqModule.Map<string, FSharpFunc<EventQueueMessage, Unit>>(new HostAgentLoops.PublishCurried(eventPublisher), SeqModule.Map(new HostAgentLoops.GroupChannelKeyFactory(), SeqModule.Filter(publishGroupFilter, updatedHostOptionValue.Groups.Enumerable))));
+            SeqModule.Iterate(new HostAgentLoops.ApplyPublisher(publishMessage), SeqModule.Map<string, FSharpFunc<EventQueueMessage, Unit>>(new HostAgentLoops.PublishCurried(eventPublisher), SeqModule.Map(new HostAgentLoops.GroupChannelKeyFactory(), SeqModule.Filter(publishGroupFilter, updatedHostOptionValue.Groups.Enumerable))));
         }
 
         internal void persistHostRecord(long sessionNumber, HostRegister registerMessage)
@@ -186,16 +182,16 @@ namespace UdpKit.Master
 
         internal void checkLockValueHeuristic(Guid hostId, long session)
         {
-            var twentyFourHoursInTicks = DateTime.UtcNow.AddDays(1.000).Ticks;
-            var minusTwentyFourHoursInTicks = DateTime.UtcNow.AddDays((-1.000)).Ticks;
+            var dayAheadTicks = DateTime.UtcNow.AddDays(1.0).Ticks;
+            var dayAgoTicks = DateTime.UtcNow.AddDays(-1.0).Ticks;
 
             // Both bounds are in ticks, so the session value is treated as a tick timestamp; for
             // example, a session equal to now minus two days falls below the lower bound and is
             // reported.
-            if (session > twentyFourHoursInTicks || session < minusTwentyFourHoursInTicks)
+            if (session > dayAheadTicks || session < dayAgoTicks)
             {
                 // Send warning in case the time is too far off.
-                SentryReporting.LogAndReportError("Session lock heuristic failed", "Locking session {0} with value differing with server time by more than {1} day(s) (server current time ticks = {2}; session value = {3})", hostId, 1.00, DateTime.UtcNow.Ticks, session);
+                SentryReporting.LogAndReportError("Session lock heuristic failed", "Locking session {0} with value differing with server time by more than {1} day(s) (server current time ticks = {2}; session value = {3})", hostId, 1.0, DateTime.UtcNow.Ticks, session);
             }
         }
 
@@ -246,13 +242,12 @@ namespace UdpKit.Master
 
                 if (exc is HostPersistenceError)
                 {
-                    var postgreSQLError = (HostPersistenceError) exc;
-                    SentryReporting.LogAndReportException(postgreSQLError, "Unhandled persistence error in agent with key {0}: {1}\nStack:\n{2}", peerId, postgreSQLError.Data0, postgreSQLError);
+                    var persistenceError = (HostPersistenceError) exc;
+                    SentryReporting.LogAndReportException(persistenceError, "Unhandled persistence error in agent with key {0}: {1}\nStack:\n{2}", peerId, persistenceError.Data0, persistenceError);
                 }
                 else
                 {
-                    var e = exc1;
-                    SentryReporting.LogAndReportException(e, "Unhandled exception in agent with key {0}: {1}", peerId, e);
+                    SentryReporting.LogAndReportException(exc1, "Unhandled exception in agent with key {0}: {1}", peerId, exc1);
                 }
 
                 // On any failure the caller is told the session was not locked, and the peer gets
@@ -282,13 +277,12 @@ namespace UdpKit.Master
 
                 if (exc is HostPersistenceError)
                 {
-                    var postgreSQLError = (HostPersistenceError) exc;
-                    SentryReporting.LogAndReportException(postgreSQLError, "Unhandled persistence error in agent with key {0}: {1}\nStack:\n{2}", peerId, postgreSQLError.Data0, postgreSQLError);
+                    var persistenceError = (HostPersistenceError) exc;
+                    SentryReporting.LogAndReportException(persistenceError, "Unhandled persistence error in agent with key {0}: {1}\nStack:\n{2}", peerId, persistenceError.Data0, persistenceError);
                 }
                 else
                 {
-                    var e = exc1;
-                    SentryReporting.LogAndReportException(e, "Unhandled exception in agent with key {0}: {1}", peerId, e);
+                    SentryReporting.LogAndReportException(exc1, "Unhandled exception in agent with key {0}: {1}", peerId, exc1);
                 }
             }
         }
@@ -308,13 +302,12 @@ namespace UdpKit.Master
 
                 if (exc is HostPersistenceError)
                 {
-                    var postgreSQLError = (HostPersistenceError) exc;
-                    SentryReporting.LogAndReportException(postgreSQLError, "Unhandled persistence error in agent with key {0}: {1}\nStack:\n{2}", peerId, postgreSQLError.Data0, postgreSQLError);
+                    var persistenceError = (HostPersistenceError) exc;
+                    SentryReporting.LogAndReportException(persistenceError, "Unhandled persistence error in agent with key {0}: {1}\nStack:\n{2}", peerId, persistenceError.Data0, persistenceError);
                 }
                 else
                 {
-                    var e = exc1;
-                    SentryReporting.LogAndReportException(e, "Unhandled exception in agent with key {0}: {1}", peerId, e);
+                    SentryReporting.LogAndReportException(exc1, "Unhandled exception in agent with key {0}: {1}", peerId, exc1);
                 }
             }
 
@@ -340,13 +333,12 @@ namespace UdpKit.Master
 
                 if (exc is HostPersistenceError)
                 {
-                    var postgreSQLError = (HostPersistenceError) exc;
-                    SentryReporting.LogAndReportException(postgreSQLError, "Unhandled persistence error in agent with key {0}: {1}\nStack:\n{2}", peerId, postgreSQLError.Data0, postgreSQLError);
+                    var persistenceError = (HostPersistenceError) exc;
+                    SentryReporting.LogAndReportException(persistenceError, "Unhandled persistence error in agent with key {0}: {1}\nStack:\n{2}", peerId, persistenceError.Data0, persistenceError);
                 }
                 else
                 {
-                    var e = exc1;
-                    SentryReporting.LogAndReportException(e, "Unhandled exception in agent with key {0}: {1}", peerId, e);
+                    SentryReporting.LogAndReportException(exc1, "Unhandled exception in agent with key {0}: {1}", peerId, exc1);
                 }
             }
         }
@@ -367,13 +359,12 @@ namespace UdpKit.Master
 
                 if (exc is HostPersistenceError)
                 {
-                    var postgreSQLError = (HostPersistenceError) exc;
-                    SentryReporting.LogAndReportException(postgreSQLError, "Unhandled persistence error in agent with key {0}: {1}\nStack:\n{2}", peerId, postgreSQLError.Data0, postgreSQLError);
+                    var persistenceError = (HostPersistenceError) exc;
+                    SentryReporting.LogAndReportException(persistenceError, "Unhandled persistence error in agent with key {0}: {1}\nStack:\n{2}", peerId, persistenceError.Data0, persistenceError);
                 }
                 else
                 {
-                    var e = exc1;
-                    SentryReporting.LogAndReportException(e, "Unhandled exception in agent with key {0}: {1}", peerId, e);
+                    SentryReporting.LogAndReportException(exc1, "Unhandled exception in agent with key {0}: {1}", peerId, exc1);
                 }
             }
         }
@@ -418,16 +409,14 @@ namespace UdpKit.Master
         /// </summary>
         internal void processShutdown(long sessionNumber, FSharpAsyncReplyChannel<bool> replyOn)
         {
-            var @this = this;
-
-            UdpLog.Info("[OnHostAgentShutdown] Shutting down host agent {0} session {1}", @this.peerId, sessionNumber);
+            UdpLog.Info("[OnHostAgentShutdown] Shutting down host agent {0} session {1}", this.peerId, sessionNumber);
 
             unsubscribeEvents();
 
             try
             {
                 //get the host info
-                var hostOption = @this.hostPersistence.FindHost(@this.peerId);
+                var hostOption = this.hostPersistence.FindHost(this.peerId);
 
                 if (hostOption == null)
                 {
@@ -435,7 +424,7 @@ namespace UdpKit.Master
                     // have already been unsubscribed.
                     replyOn.Reply(false);
 
-                    UdpLog.Error("[HostAgent.processShutdown] host not found {0}", @this.peerId);
+                    UdpLog.Error("[HostAgent.processShutdown] host not found {0}", this.peerId);
 
                     return;
                 }
@@ -445,32 +434,32 @@ namespace UdpKit.Master
                 OnlineState newState;
                 // Hosts reachable by push are kept with the state OnlineDisconnected so members
                 // can still call them; others are deleted outright.
-                if (@this.hostSupportsBackgroundNotifications(host))
+                if (this.hostSupportsBackgroundNotifications(host))
                 {
                     //update to background
-                    UdpLog.Info("[OnHostAgentShutdown] Setting host {0} status to background", @this.peerId);
+                    UdpLog.Info("[OnHostAgentShutdown] Setting host {0} status to background", this.peerId);
 
                     // The record is rebuilt from the one just read, so LastSeen, groups and token
                     // are kept unchanged and only the state differs.
-                    @this.hostPersistence.UpdateHost(sessionNumber).Invoke(new Host(host.Id, host.LastSeen, host.Groups, OnlineState.OnlineDisconnected, host.DeviceOS, host.DeviceToken, host.Name, host.ApplicationId, host.ApplicationVersion, host.ProtocolToken));
+                    this.hostPersistence.UpdateHost(sessionNumber).Invoke(new Host(host.Id, host.LastSeen, host.Groups, OnlineState.OnlineDisconnected, host.DeviceOS, host.DeviceToken, host.Name, host.ApplicationId, host.ApplicationVersion, host.ProtocolToken));
 
                     newState = OnlineState.OnlineDisconnected;
                 }
                 else
                 {
                     //set host to offline and delete all its records
-                    UdpLog.Info("[OnHostAgentShutdown] Setting host {0} offline", @this.peerId);
-                    var unused = @this.hostPersistence.DeleteHost(sessionNumber).Invoke(@this.peerId);
+                    UdpLog.Info("[OnHostAgentShutdown] Setting host {0} offline", this.peerId);
+                    this.hostPersistence.DeleteHost(sessionNumber).Invoke(this.peerId);
                     newState = OnlineState.Offline;
                 }
 
                 // Uses the record as read before the update or delete, so the group list is still
                 // available after the host has been removed.
-                @this.publishStateChange(@this.eventPublisher, host, newState);
+                this.publishStateChange(this.eventPublisher, host, newState);
 
                 // The session lock is released only after the state change is persisted and
                 // published; if an earlier step throws, the lock is kept and the reply is false.
-                hostPersistence.DeleteSessionLock(sessionNumber, @this.peerId);
+                hostPersistence.DeleteSessionLock(sessionNumber, this.peerId);
                 replyOn.Reply(true);
             }
             catch (Exception exc1)
@@ -479,13 +468,12 @@ namespace UdpKit.Master
 
                 if (exc is HostPersistenceError)
                 {
-                    var postgreSQLError = (HostPersistenceError) exc;
-                    SentryReporting.LogAndReportException(postgreSQLError, "Unhandled persistence error in agent with key {0}: {1}\nStack:\n{2}", peerId, postgreSQLError.Data0, postgreSQLError);
+                    var persistenceError = (HostPersistenceError) exc;
+                    SentryReporting.LogAndReportException(persistenceError, "Unhandled persistence error in agent with key {0}: {1}\nStack:\n{2}", peerId, persistenceError.Data0, persistenceError);
                 }
                 else
                 {
-                    var e = exc1;
-                    SentryReporting.LogAndReportException(e, "Unhandled exception in agent with key {0}: {1}", peerId, e);
+                    SentryReporting.LogAndReportException(exc1, "Unhandled exception in agent with key {0}: {1}", peerId, exc1);
                 }
 
                 replyOn.Reply(false);

@@ -16,46 +16,44 @@ namespace UdpKit.Master
     {
         internal QueryManager queryManager;
         internal long startTime;
-        internal CancellationTokenSource cancellationToken;
+        internal CancellationTokenSource cancellationSource;
 
-        public QueryManagerWrapper(QueryManager queryManager, long startTime, CancellationTokenSource cancellationToken)
+        public QueryManagerWrapper(QueryManager queryManager, long startTime, CancellationTokenSource cancellationSource)
         {
             this.queryManager = queryManager;
             this.startTime = startTime;
-            this.cancellationToken = cancellationToken;
+            this.cancellationSource = cancellationSource;
         }
 
         #region Start Stop
 
         public void Start()
         {
-            var start = this;
             // The loop runs without blocking the caller and ends only when the token is cancelled.
             // Calling Start twice runs two loops on the same token.
-            FSharpAsync.Start(start.queryLoop<Unit>(),  FSharpOption<CancellationToken>.Some(cancellationToken.Token));
+            FSharpAsync.Start(this.queryLoop<Unit>(),  FSharpOption<CancellationToken>.Some(cancellationSource.Token));
         }
 
         public void Stop()
         {
             // Cancelling also stops any later Start, because the same source is reused and cannot
             // be reset.
-            cancellationToken.Cancel();
+            cancellationSource.Cancel();
         }
         #endregion
 
         #region Process Methods
         public void ProcessSend(Query qry, IResponseContext responseContext)
         {
-            var wrapper = this;
             // Each send is stamped with milliseconds since startTime, so results can be matched
             // against the time their query left.
             queryManager.ProcessSend(qry,
-                                      responseContext, wrapper.getTimeStamp()); 
+                                      responseContext, this.getTimeStamp()); 
         }
 
         public void ProcessResult(Result res)
         {
-            var it = queryManager.ProcessResult(res);
+            queryManager.ProcessResult(res);
         }
         #endregion
 
@@ -65,7 +63,7 @@ namespace UdpKit.Master
             // Ticks / 10000 converts 100 ns ticks to milliseconds; startTime must be on that same
             // scale. The uint cast wraps after about 49.7 days, for example 4294967296 ms becomes
             // 0.
-            return (uint)(now.Ticks / 10000L - startTime);
+            return (uint)(now.Ticks / TimeSpan.TicksPerMillisecond - startTime);
         }
 
         internal FSharpAsync<T> queryLoop<T>()
