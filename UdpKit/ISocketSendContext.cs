@@ -12,11 +12,11 @@ public static partial class AsyncSocket
         UdpEndPoint EndPoint { get; }
 
         /// <summary>
-        /// FakeReponseContext calls this with a length as p1 and Some(peerId) as p2, tagging the
-        /// send with a peer.
+        /// FakeReponseContext calls this with Some(peerId) as peerId, tagging the send with a
+        /// peer.
         /// </summary>
-        FSharpAsync<int> SendPacket(byte[] p0, int p1, FSharpOption<Guid> p2);
+        FSharpAsync<int> SendPacket(byte[] buffer, int length, FSharpOption<Guid> peerId);
 
-        void RemoveEncryptor(Guid p0);
+        void RemoveEncryptor(Guid peerId);
     }
 }
