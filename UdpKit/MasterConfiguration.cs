@@ -93,14 +93,14 @@ public static class MasterConfiguration
     /// Values are stored as given. Nothing checks that at least one of UDP and TCP is on, that the
     /// timeout is positive, or that the endpoints are non-null.
     /// </summary>
-    public MasterServiceConfiguration(bool uDP, bool tCP, bool dualStack, int peerAgentTimeout, System.Net.IPEndPoint dualStackListenEndPoint, System.Net.IPEndPoint iPv4ListenEndPoint)
+    public MasterServiceConfiguration(bool udp, bool tcp, bool dualStack, int peerAgentTimeout, System.Net.IPEndPoint dualStackListenEndPoint, System.Net.IPEndPoint ipv4ListenEndPoint)
     {
-      this.udpEnabled = uDP;
-      this.tcpEnabled = tCP;
+      this.udpEnabled = udp;
+      this.tcpEnabled = tcp;
       this.dualStackEnabled = dualStack;
       this.peerTimeout = peerAgentTimeout;
       this.dualStackEndPoint = dualStackListenEndPoint;
-      this.ipv4EndPoint = iPv4ListenEndPoint;
+      this.ipv4EndPoint = ipv4ListenEndPoint;
     }
     
     /// <summary>
