@@ -100,9 +100,9 @@ public static partial class Agent
         /// Calls the curried callback with sender and exception in one step instead of applying it
         /// twice.
         /// </summary>
-        internal void Invoke(object delegateArg0, Exception delegateArg1)
+        internal void Invoke(object sender, Exception error)
         {
-            FSharpFunc<object, Exception>.InvokeFast<Unit>(callback, delegateArg0, delegateArg1);
+            FSharpFunc<object, Exception>.InvokeFast<Unit>(callback, sender, error);
         }
     }
 
@@ -126,16 +126,16 @@ public static partial class Agent
     [Serializable]
     internal sealed class ErrorEventSubscriber : FSharpFunc<FSharpFunc<Exception, Unit>, Unit>
     {
-        public IEvent<FSharpHandler<Exception>, Exception> objectArg;
+        public IEvent<FSharpHandler<Exception>, Exception> errorEvent;
 
-        internal ErrorEventSubscriber(IEvent<FSharpHandler<Exception>, Exception> objectArg)
+        internal ErrorEventSubscriber(IEvent<FSharpHandler<Exception>, Exception> errorEvent)
         {
-            this.objectArg = objectArg;
+            this.errorEvent = errorEvent;
         }
 
         public override Unit Invoke(FSharpFunc<Exception, Unit> handler)
         {
-            CommonExtensions.AddToObservable<Exception>(objectArg, handler);
+            CommonExtensions.AddToObservable<Exception>(errorEvent, handler);
             return null;
         }
     }

@@ -30,9 +30,9 @@ namespace AgentWorkflows
       /// <summary>
       /// Forwards both arguments unchanged. This handler adds no behaviour of its own.
       /// </summary>
-      internal void Invoke(UdpKit.Protocol.Message delegateArg0, UdpKit.IResponseContext delegateArg1)
+      internal void Invoke(UdpKit.Protocol.Message message, UdpKit.IResponseContext responseContext)
       {
-        this.protocolSender.RetrySend(delegateArg0, delegateArg1);
+        this.protocolSender.RetrySend(message, responseContext);
       }
     }
     
@@ -46,9 +46,9 @@ namespace AgentWorkflows
       /// Logs only the message id and peer id of the failed query. Nothing is thrown or retried
       /// here.
       /// </summary>
-      internal static void Invoke(UdpKit.Protocol.Query q)
+      internal static void Invoke(UdpKit.Protocol.Query query)
       {
-        UdpKit.UdpLog.Warn("[QueryManagerWrapper] query {0} from peer {1} failed", q.MessageId, q.PeerId);
+        UdpKit.UdpLog.Warn("[QueryManagerWrapper] query {0} from peer {1} failed", query.MessageId, query.PeerId);
       }
     }
     
@@ -62,7 +62,7 @@ namespace AgentWorkflows
       {
         this.@this = @this;
       }
-      public override FSharpAsync<T> Invoke(Unit _arg1)
+      public override FSharpAsync<T> Invoke(Unit unitVar)
       {
         return this.@this.queryLoop<T>();
       }
