@@ -29,10 +29,8 @@ namespace AgentWorkflows
 		/// </summary>
 		internal static Host RefreshLastSeen(Host host)
 		{
-			Guid id = host.Id;
-			DateTime now = DateTime.UtcNow;
 			// Ticks is never negative, so the cast to ulong keeps the value.
-			return new Host(id, (ulong)now.Ticks, host.Groups, host.Status, host.DeviceOS, host.DeviceToken, host.Name, host.ApplicationId, host.ApplicationVersion, host.ProtocolToken);
+			return new Host(host.Id, (ulong)DateTime.UtcNow.Ticks, host.Groups, host.Status, host.DeviceOS, host.DeviceToken, host.Name, host.ApplicationId, host.ApplicationVersion, host.ProtocolToken);
 		}
 
 		internal sealed class HostAgentLoopStarter : FSharpFunc<FSharpMailboxProcessor<HostAgentMessage>, FSharpAsync<Unit>>
