@@ -38,11 +38,9 @@ public static partial class AsyncSocket
     /// </summary>
     public static FSharpAsync<int> ReceiveFromAsync(Socket socket, byte[] buffer, FSharpRef<EndPoint> remoteEndPoint, [OptionalArgument] FSharpOption<int> offset, [OptionalArgument] FSharpOption<int> count)
     {
-        int offset2 = Operators.DefaultArg(offset, 0);
-        int count2 = Operators.DefaultArg(count, buffer.Length);
         // The same remoteEndPoint cell goes to both the begin and the end step. After the workflow
         // completes, its contents hold the sender's address.
-        return FSharpAsync.FromBeginEnd<int>(CreateReceiveFromBegin<object>(socket, remoteEndPoint, buffer, offset2, count2), new ReceiveFromEnd(socket, remoteEndPoint), null);
+        return FSharpAsync.FromBeginEnd<int>(CreateReceiveFromBegin<object>(socket, remoteEndPoint, buffer, Operators.DefaultArg(offset, 0), Operators.DefaultArg(count, buffer.Length)), new ReceiveFromEnd(socket, remoteEndPoint), null);
     }
 
     internal static FSharpFunc<Tuple<AsyncCallback, T>, IAsyncResult> CreateReceiveBegin<T>(Socket socket, byte[] buffer, int offset, int count)
@@ -232,12 +230,12 @@ public static partial class AsyncSocket
     /// </summary>
     [Serializable]
     [CompilationMapping(SourceConstructFlags.ObjectType)]
-    public class FakeReponseContext : IResponseContext
+    public class FakeResponseContext : IResponseContext
     {        
         internal ISocketSendContext sendContext;
         internal Guid peerId;
 
-        public FakeReponseContext(Guid peerId, ISocketSendContext sendContext)
+        public FakeResponseContext(Guid peerId, ISocketSendContext sendContext)
         {
             this.sendContext = sendContext;
             this.peerId = peerId;
@@ -283,8 +281,7 @@ public static partial class AsyncSocket
         /// </summary>
         int IResponseContext.Send(byte[] data, int length)
         {
-            FSharpAsync<int> a = this.sendContext.SendPacket(data, length, FSharpOption<Guid>.Some(this.peerId));
-            return FSharpAsync.RunSynchronously<int>(a, null, null);
+            return FSharpAsync.RunSynchronously<int>(this.sendContext.SendPacket(data, length, FSharpOption<Guid>.Some(this.peerId)), null, null);
         }
 
         SocketPriority IResponseContext.Priority

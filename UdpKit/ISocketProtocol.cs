@@ -6,7 +6,7 @@ using Microsoft.FSharp.Reflection;
 public static partial class AsyncSocket
 {
     /// <summary>
-    /// Protocol name. FakeReponseContext reports the one from its send context.
+    /// Protocol name. FakeResponseContext reports the one from its send context.
     /// </summary>
     [CompilationMapping(SourceConstructFlags.ObjectType)]
     public interface ISocketProtocol

@@ -12,7 +12,7 @@ public static partial class AsyncSocket
         UdpEndPoint EndPoint { get; }
 
         /// <summary>
-        /// FakeReponseContext calls this with Some(peerId) as peerId, tagging the send with a
+        /// FakeResponseContext calls this with Some(peerId) as peerId, tagging the send with a
         /// peer.
         /// </summary>
         FSharpAsync<int> SendPacket(byte[] buffer, int length, FSharpOption<Guid> peerId);

@@ -186,7 +186,7 @@ namespace UdpKit.Master
       {
         // Send failures are logged and reported as false instead of propagating, so a single bad
         // send does not fault the agent loop.
-        this.protocolContext.Send(msg, new AsyncSocket.FakeReponseContext(this.peerId, this.context));
+        this.protocolContext.Send(msg, new AsyncSocket.FakeResponseContext(this.peerId, this.context));
         return true;
       }
       catch (Exception ex)
