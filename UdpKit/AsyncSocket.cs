@@ -69,9 +69,9 @@ public static partial class AsyncSocket
 
         public override IAsyncResult Invoke(Tuple<AsyncCallback, object> tupledArg)
         {
-            AsyncCallback item = tupledArg.Item1;
-            object item2 = tupledArg.Item2;
-            return socket.BeginAccept(item, item2);
+            AsyncCallback callback = tupledArg.Item1;
+            object state = tupledArg.Item2;
+            return socket.BeginAccept(callback, state);
         }
     }
 
@@ -111,9 +111,9 @@ public static partial class AsyncSocket
 
         public override IAsyncResult Invoke(Tuple<AsyncCallback, T> tupledArg)
         {
-            AsyncCallback item = tupledArg.Item1;
-            T item2 = tupledArg.Item2;
-            return socket.BeginSendTo(buffer, offset, count, SocketFlags.None, remoteEndPoint, item, item2);
+            AsyncCallback callback = tupledArg.Item1;
+            T state = tupledArg.Item2;
+            return socket.BeginSendTo(buffer, offset, count, SocketFlags.None, remoteEndPoint, callback, state);
         }
     }
 
@@ -166,10 +166,10 @@ public static partial class AsyncSocket
         /// </summary>
         public override IAsyncResult Invoke(Tuple<AsyncCallback, T> tupledArg)
         {
-            AsyncCallback item = tupledArg.Item1;
-            T item2 = tupledArg.Item2;
+            AsyncCallback callback = tupledArg.Item1;
+            T state = tupledArg.Item2;
             EndPoint endPoint = remoteEndPoint.contents;
-            IAsyncResult result = socket.BeginReceiveFrom(buffer, offset, count, SocketFlags.None, ref endPoint, item, item2);
+            IAsyncResult result = socket.BeginReceiveFrom(buffer, offset, count, SocketFlags.None, ref endPoint, callback, state);
             // Writes back whatever BeginReceiveFrom left in the ref argument. The final sender
             // address is set by ReceiveFromEnd.
             remoteEndPoint.contents = endPoint;
@@ -195,9 +195,9 @@ public static partial class AsyncSocket
 
         public override IAsyncResult Invoke(Tuple<AsyncCallback, T> tupledArg)
         {
-            AsyncCallback item = tupledArg.Item1;
-            T item2 = tupledArg.Item2;
-            return socket.BeginReceive(buffer, offset, count, SocketFlags.None, item, item2);
+            AsyncCallback callback = tupledArg.Item1;
+            T state = tupledArg.Item2;
+            return socket.BeginReceive(buffer, offset, count, SocketFlags.None, callback, state);
         }
     }
 
@@ -219,9 +219,9 @@ public static partial class AsyncSocket
 
         public override IAsyncResult Invoke(Tuple<AsyncCallback, T> tupledArg)
         {
-            AsyncCallback item = tupledArg.Item1;
-            T item2 = tupledArg.Item2;
-            return socket.BeginSend(buffer, offset, count, SocketFlags.None, item, item2);
+            AsyncCallback callback = tupledArg.Item1;
+            T state = tupledArg.Item2;
+            return socket.BeginSend(buffer, offset, count, SocketFlags.None, callback, state);
         }
     }
 
