@@ -12,7 +12,7 @@ namespace UdpKit {
 	using UdpKit.Protocol;
 	using UdpKit.Encryption;
 
-	public class UdpSocket : IUdpSocket, IMasterClientProvider, IEventRaiser<ApplicationEvent>, IEventRaiser<UdpKitEvent>, IUser, ISocketEndPoints, IUnsolicatedEndpoints {
+	public class UdpSocket : IUdpSocket, IMasterClientProvider, IEventRaiser<ApplicationEvent>, IEventRaiser<UdpKitEvent>, IUser, ISocketEndPoints, IUnsolicitedEndpoints {
 		public static bool AllowConnectionRecycle = false;
 
 		internal readonly UdpConfig Config;
@@ -85,13 +85,12 @@ namespace UdpKit {
 		public UdpEndPoint[] LanEndPoints {
 			get {
 				IEnumerable<UdpPlatformInterface> networkInterfaces = platform.GetNetworkInterfaces().Where(iface => iface != null);
-				var lanAddresses = new List<UdpIPAddress>();
-				var addresses = networkInterfaces.Aggregate(lanAddresses, (List<UdpIPAddress> list, UdpPlatformInterface e) => {
+				var addresses = networkInterfaces.Aggregate(new List<UdpIPAddress>(), (list, e) => {
 					list.AddRange(e.UnicastAddresses.Where(address => address.IsUnicastAddressable && !address.IsLinkLocal));
 					return list;
 				});
 
-				return addresses.Select<UdpIPAddress, UdpEndPoint>((UdpIPAddress ip) => new UdpEndPoint(ip, PlatformSocket.LocalEndPoint.Port)).ToArray();
+				return addresses.Select(ip => new UdpEndPoint(ip, PlatformSocket.LocalEndPoint.Port)).ToArray();
 			}
 		}
 		public bool IsEncrypted { get { return encryption != null && encryption.EncryptionEnabled; } }
@@ -126,11 +125,11 @@ namespace UdpKit {
 		public UdpSocket(IUdpPlatform platform, UserDetails userDetails, IVersion applicationVersion)
 			: this(platform, new UdpConfig(), userDetails, applicationVersion) { }
 
-		public UdpSocket(IUdpPlatform p, UdpConfig cfg, UserDetails userDetails, IVersion applicationVersion) {
+		public UdpSocket(IUdpPlatform platform, UdpConfig config, UserDetails userDetails, IVersion applicationVersion) {
 			this.PeerId = userDetails.PeerId;
 			this.UserFullName = userDetails.FullName;
-			this.platform = p;
-			this.Config = cfg.Duplicate();
+			this.platform = platform;
+			this.Config = config.Duplicate();
 			this.nativeUdpSocket = this.platform.CreateNativeUdpSocket();
 			this.nativeUdpSocket.OnNoRouteToHost += this.OnNoRouteToHost;
             this.PlatformSocket = new UdpPlatformSocket(this.nativeUdpSocket, "UDP", this, this);
@@ -138,15 +137,15 @@ namespace UdpKit {
 
 			this.encryption = new ClientEncryption(this.platform.EncryptorFactory, this.PeerId);
 
-			this.networkReaders.Add(new NetworkReader(this.platform, this.PlatformSocket, PlatformSocketProcess, 2048));
-			this.sendBuffer = new byte[2048];
-			this.recvBuffer = new byte[2048];
+			this.networkReaders.Add(new NetworkReader(this.platform, this.PlatformSocket, PlatformSocketProcess, Constants.BufferSize));
+			this.sendBuffer = new byte[Constants.BufferSize];
+			this.recvBuffer = new byte[Constants.BufferSize];
 
 			this.eventQueueIn = new BlockingQueue<UdpKitEvent>(4096);
 			this.eventQueueOut = new BlockingQueue<ApplicationEvent>(4096);
 
 			this.sessionManager = new SessionManager(this.PeerId, this.platform, this, applicationVersion);
-			this.broadcastManager = new BroadcastManager(this, p);
+			this.broadcastManager = new BroadcastManager(this, platform);
 
 			queryManager = new Protocol.QueryManager(
 				(msg, ctxt) => {
@@ -157,7 +156,7 @@ namespace UdpKit {
 					protocolData.Enqueue(qry);
 				}, false);
 			protocolMessageClient = new Protocol.QueryAwareProtocolClient(
-				this.PeerId, outgoingProtocolMessages, p, queryManager);
+				this.PeerId, outgoingProtocolMessages, platform, queryManager);
 
 			packetParser = new PacketParser(incomingReads, protocolData, pendingAcks, protocolMessageClient, queryManager);
 
@@ -205,7 +204,7 @@ namespace UdpKit {
 
 		private void Process(Guid networkId, IResponseContext responseContext, int length, byte[] buffer) {
 			int len = length;
-			if (this.encryption.EncryptionEnabled && buffer[0] == 252) {
+			if (this.encryption.EncryptionEnabled && buffer[0] == BaseEncryption.EncryptedMessageHeader) {
 				try {
 					len = this.encryption.Decrypt(networkId, buffer, length, ref responseContext);
 				} catch (Exception e) {
@@ -339,8 +338,7 @@ namespace UdpKit {
 		}
 
 		public void MasterServerRelayClientError(IUserSession session, Guid errorId) {
-			var e = this.sessionManager.Sessions[session.UserIdentifier].RemotePeerIds(UdpSessionSource.Master);
-			foreach (Guid peerId in e) {
+			foreach (Guid peerId in this.sessionManager.Sessions[session.UserIdentifier].RemotePeerIds(UdpSessionSource.Master)) {
 				RaiseInternal(new MasterRelayClientErrorEvent {
 					RemotePeerId = peerId,
 					ErrorId = errorId
@@ -376,7 +374,7 @@ namespace UdpKit {
 			RaiseInternal(new LanBroadcastEnableEvent {
                 IsHost = isHost,
 				LocalEndpoint = new UdpEndPoint(UdpIPv4Address.Any, localPort),
-                BroadcastEndPoint = new UdpEndPoint(platform.GetBroadcastAddress(), (ushort)broadcastPort)
+                BroadcastEndPoint = new UdpEndPoint(platform.GetBroadcastAddress(), broadcastPort)
 			});
         }
 
@@ -451,7 +449,7 @@ namespace UdpKit {
 		}
 
 		bool CheckState(UdpSocketState s) {
-			return state == s ? true : false;
+			return state == s;
 		}
 
 		void NetworkLoop() {
@@ -821,7 +819,7 @@ namespace UdpKit {
 
 				this.nativeTcpSocket?.Dispose();
 				this.nativeTcpSocket = this.platform.CreateNativeTcpSocket(ev.EndPoint);
-                TCPNetworkReader = new NetworkReader(platform, new TcpPlatformSocket(this.nativeTcpSocket), Process, 2048);
+                TCPNetworkReader = new NetworkReader(platform, new TcpPlatformSocket(this.nativeTcpSocket), Process, Constants.BufferSize);
 				networkReaders.Add(TCPNetworkReader);
 			}
 
@@ -935,8 +933,8 @@ namespace UdpKit {
 				this.socket = socket ?? throw new ArgumentNullException(nameof(socket));
 				this.timestampProvider = timestampProvider ?? throw new ArgumentNullException(nameof(timestampProvider));
 
-				this.receiveBuffer = new byte[2048];
-				this.sendBuffer = new byte[2048];
+				this.receiveBuffer = new byte[Constants.BufferSize];
+				this.sendBuffer = new byte[Constants.BufferSize];
 			}
 
 			public void Update(uint now) {
@@ -1058,17 +1056,17 @@ namespace UdpKit {
 			private readonly UdpConfig Config;
 			private readonly IEventRaiser<ApplicationEvent> ApplicationEventRaiser;
 			private readonly IEventRaiser<UdpKitEvent> UdpKitEventRaiser;
-            IUnsolicatedEndpoints UnsolicatedEndpoints;
+            IUnsolicitedEndpoints UnsolicitedEndpoints;
 			Guid PeerId;
 			// The remote peer's context of each LAN call, by call session id.
 			internal readonly Dictionary<Guid, IResponseContext> LanCalls = new Dictionary<Guid, IResponseContext>();
 
-            public PeerClient(Guid peerId, UdpConfig config, IEventRaiser<ApplicationEvent> applicationEventRaiser, IEventRaiser<UdpKitEvent> udpKitEventRaiser, Protocol.IProtocolMessager client, IUnsolicatedEndpoints unsolicatedEndpoints)
+            public PeerClient(Guid peerId, UdpConfig config, IEventRaiser<ApplicationEvent> applicationEventRaiser, IEventRaiser<UdpKitEvent> udpKitEventRaiser, Protocol.IProtocolMessager client, IUnsolicitedEndpoints unsolicitedEndpoints)
             : base(client) {
 				this.Config = config ?? throw new ArgumentNullException(nameof(config));
 				this.ApplicationEventRaiser = applicationEventRaiser ?? throw new ArgumentNullException(nameof(applicationEventRaiser));
 				this.UdpKitEventRaiser = udpKitEventRaiser ?? throw new ArgumentNullException(nameof(udpKitEventRaiser));
-                this.UnsolicatedEndpoints = unsolicatedEndpoints ?? throw new ArgumentNullException(nameof(unsolicatedEndpoints));
+                this.UnsolicitedEndpoints = unsolicitedEndpoints ?? throw new ArgumentNullException(nameof(unsolicitedEndpoints));
                 this.PeerId = peerId;
 
 				this.MessageHandler.SetHandler<Protocol.LanCallerInitiate>(this.OnLanCallerInitiate);

@@ -78,12 +78,12 @@ namespace UdpKit.PubSub.Messages
         /// </summary>
         public int CompareTo(object obj, IComparer comp)
         {
-            PeerTimeout obj2 = (PeerTimeout)obj;
+            PeerTimeout other = (PeerTimeout)obj;
             if (this != null)
             {
-                if ((PeerTimeout)obj != null)
+                if (other != null)
                 {
-                    return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<Guid>(comp, peerId, obj2.peerId);
+                    return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<Guid>(comp, peerId, other.peerId);
                 }
                 else
                 {
@@ -92,7 +92,7 @@ namespace UdpKit.PubSub.Messages
             }
             else
             {
-                return ((PeerTimeout)obj != null) ? -1 : 0;
+                return (other != null) ? -1 : 0;
             }
         }
 
@@ -143,9 +143,7 @@ namespace UdpKit.PubSub.Messages
             {
                 // Guid.ToByteArray always returns 16 bytes, so the serialized form is a fixed
                 // 16-byte message.
-                var a = this.peerId.ToByteArray();
-                var b = a;
-                return b;
+                return this.peerId.ToByteArray();
             }
         }
 
@@ -155,8 +153,7 @@ namespace UdpKit.PubSub.Messages
         /// </summary>
         public static PeerTimeout Deserialize(byte[] x)
         {
-            PeerTimeout result = new PeerTimeout(new Guid(x));
-            return result;
+            return new PeerTimeout(new Guid(x));
         }
 
         public bool Equals(PeerTimeout obj)
@@ -260,8 +257,7 @@ namespace UdpKit.PubSub.Messages
                     {
                         if (num > 0)
                         {
-                            int num2 = num;
-                            return num2;
+                            return num;
                         }
                     }
 
@@ -274,12 +270,10 @@ namespace UdpKit.PubSub.Messages
                     {
                         if (num > 0)
                         {
-                            int num2 = num;
-                            return num2;
+                            return num;
                         }
                     }
 
-                    IComparer genericComparer = LanguagePrimitives.GenericComparer;
                     // Reasons are ordered by their underlying int value rather than by name.
                     // Renumbering the enum therefore changes the sort order.
                     var tag = (int)reason;
@@ -313,12 +307,12 @@ namespace UdpKit.PubSub.Messages
         /// </summary>
         public int CompareTo(object obj, IComparer comp)
         {
-            EndSession obj2 = (EndSession)(obj);
+            EndSession other = (EndSession)(obj);
             if (this != null)
             {
-                if ((EndSession)(obj) != null)
+                if (other != null)
                 {
-                    int num2 = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<Guid>(comp, callSessionId, obj2.callSessionId);
+                    int num2 = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<Guid>(comp, callSessionId, other.callSessionId);
                     if (num2 < 0)
                     {
                         return num2;
@@ -327,12 +321,11 @@ namespace UdpKit.PubSub.Messages
                     {
                         if (num2 > 0)
                         {
-                            int num3 = num2;
-                            return num3;
+                            return num2;
                         }
                     }
 
-                    num2 = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<Guid>(comp, remotePeerId, obj2.remotePeerId);
+                    num2 = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<Guid>(comp, remotePeerId, other.remotePeerId);
                     if (num2 < 0)
                     {
                         return num2;
@@ -341,13 +334,12 @@ namespace UdpKit.PubSub.Messages
                     {
                         if (num2 > 0)
                         {
-                            int num3 = num2;
-                            return num3;
+                            return num2;
                         }
                     }
 
                     var tag = (int)reason;
-                    var tag2 = (int)obj2.reason;
+                    var tag2 = (int)other.reason;
                     if (tag < tag2)
                     {
                         return -1;
@@ -362,7 +354,7 @@ namespace UdpKit.PubSub.Messages
             }
             else
             {
-                return ((EndSession)(obj) != null) ? -1 : 0;
+                return (other != null) ? -1 : 0;
             }
         }
 
@@ -435,35 +427,29 @@ namespace UdpKit.PubSub.Messages
         /// </summary>
         public static EndSession Deserialize(byte[] x)
         {
-            int length = x.Length;
-            int num = 1 + 15;
-            var array = new byte[num];
-            int num2 = 0;
-            while (num2 < num)
+            int guidLength = 16;
+            var guidBytes = new byte[guidLength];
+            int i = 0;
+            while (i < guidLength)
             {
-                array[num2] = x[0 + num2];
-                num2++;
+                guidBytes[i] = x[i];
+                i++;
             }
 
-            Guid callSessionId = new Guid(array);
-            length = x.Length;
-            num = 1 + 15;
-            array = new byte[num];
-            var callSessionId2 = callSessionId;
-            num2 = 0;
-            while (num2 < num)
+            Guid callSessionId = new Guid(guidBytes);
+            guidBytes = new byte[guidLength];
+            i = 0;
+            while (i < guidLength)
             {
                 // The second Guid starts right after the first 16-byte Guid.
-                array[num2] = x[16 + num2];
-                num2++;
+                guidBytes[i] = x[16 + i];
+                i++;
             }
 
-            Guid remotePeerId = new Guid(array);
+            Guid remotePeerId = new Guid(guidBytes);
             // 16 + 16 = 32, so the reason begins after both Guids.
-            int num3 = 32;
-            CallSessionTermination reason = (CallSessionTermination)BitConverter.ToInt32(x, num3);
-            EndSession result = new EndSession(callSessionId2, remotePeerId, reason);
-            return result;
+            CallSessionTermination reason = (CallSessionTermination)BitConverter.ToInt32(x, 32);
+            return new EndSession(callSessionId, remotePeerId, reason);
         }
 
         public bool Equals(EndSession obj)
@@ -647,7 +633,6 @@ namespace UdpKit.PubSub.Messages
                 if (obj != null)
                 {
                     int num;
-                    IComparer genericComparer = LanguagePrimitives.GenericComparer;
                     // The ordinal comparison is culture-independent, so the ordering is the same
                     // on every machine.
                     num = string.CompareOrdinal(applicationId, obj.applicationId);
@@ -659,8 +644,7 @@ namespace UdpKit.PubSub.Messages
                     {
                         if (num > 0)
                         {
-                            int num2 = num;
-                            return num2;
+                            return num;
                         }
                     }
 
@@ -686,12 +670,12 @@ namespace UdpKit.PubSub.Messages
 
         public int CompareTo(object obj, IComparer comp)
         {
-            PushCallNotification obj2 = (PushCallNotification)obj;
+            PushCallNotification other = (PushCallNotification)obj;
             if (this != null)
             {
-                if ((PushCallNotification)obj != null)
+                if (other != null)
                 {
-                    var num = string.CompareOrdinal(applicationId, obj2.applicationId);
+                    var num = string.CompareOrdinal(applicationId, other.applicationId);
                     if (num < 0)
                     {
                         return num;
@@ -700,12 +684,11 @@ namespace UdpKit.PubSub.Messages
                     {
                         if (num > 0)
                         {
-                            int num2 = num;
-                            return num2;
+                            return num;
                         }
                     }
 
-                    return EventQueueHelpers.PushCallNotificationComparer.ComparePushCallNotificationByDeviceWithComparer(comp, this, obj2, null);
+                    return EventQueueHelpers.PushCallNotificationComparer.ComparePushCallNotificationByDeviceWithComparer(comp, this, other, null);
                 }
                 else
                 {
@@ -714,7 +697,7 @@ namespace UdpKit.PubSub.Messages
             }
             else
             {
-                return ((PushCallNotification)obj != null) ? -1 : 0;
+                return (other != null) ? -1 : 0;
             }
         }
 
@@ -770,60 +753,48 @@ namespace UdpKit.PubSub.Messages
         {
             get
             {
-                Tuple<bool, int, byte[]> tuple;
+                Tuple<bool, int, byte[]> deviceTokenFrame;
 
                 // A null token is written as flag true, length 0 and no bytes. An empty token is
                 // written as flag false and length 0, so null and empty survive a round trip as
                 // different values.
                 if (deviceToken != null)
                 {
-                    tuple = new Tuple<bool, int, byte[]>(false, deviceToken.Length, deviceToken);
+                    deviceTokenFrame = new Tuple<bool, int, byte[]>(false, deviceToken.Length, deviceToken);
                 }
                 else
                 {
-                    tuple = new Tuple<bool, int, byte[]>(true, 0, ArrayModule.ZeroCreate<byte>(0));
+                    deviceTokenFrame = new Tuple<bool, int, byte[]>(true, 0, ArrayModule.ZeroCreate<byte>(0));
                 }
 
-                Tuple<bool, int, byte[]> tuple2 = tuple;
-                int item = tuple2.Item2;
-                bool item2 = tuple2.Item1;
-                byte[] item3 = tuple2.Item3;
-                Tuple<bool, int, byte[]> tuple3;
+                Tuple<bool, int, byte[]> protocolTokenFrame;
                 if (protocolToken != null)
                 {
-                    tuple3 = new Tuple<bool, int, byte[]>(false, protocolToken.Length, protocolToken);
+                    protocolTokenFrame = new Tuple<bool, int, byte[]>(false, protocolToken.Length, protocolToken);
                 }
                 else
                 {
-                    tuple3 = new Tuple<bool, int, byte[]>(true, 0, ArrayModule.ZeroCreate<byte>(0));
+                    protocolTokenFrame = new Tuple<bool, int, byte[]>(true, 0, ArrayModule.ZeroCreate<byte>(0));
                 }
-                var tuple4 = tuple3;
-                var item4 = tuple4.Item2;
-                var item5 = tuple4.Item1;
-                var item6 = tuple4.Item3;
-                var part = Serialization.SerializeNullableString(applicationId);
+                var applicationIdBytes = Serialization.SerializeNullableString(applicationId);
                 // The length is the UTF-8 byte count, not the character count. For example, "Zoë"
                 // is 3 characters but 4 bytes.
-                var item7 = BitConverter.GetBytes(Encoding.UTF8.GetByteCount(callerName));
-                var @string = callerName;
-                var bytes = Encoding.UTF8.GetBytes(@string);
-                var bytes2 = callSessionId.ToByteArray();
-                var bytes3 = callerPeerId.ToByteArray();
-                var bytes4 = peerId.ToByteArray();
-                var bytes5 = BitConverter.GetBytes((int)deviceOs);
+                var callerNameLength = BitConverter.GetBytes(Encoding.UTF8.GetByteCount(callerName));
+                var callerNameBytes = Encoding.UTF8.GetBytes(callerName);
+                var callSessionIdBytes = callSessionId.ToByteArray();
+                var callerPeerIdBytes = callerPeerId.ToByteArray();
+                var peerIdBytes = peerId.ToByteArray();
+                var deviceOsBytes = BitConverter.GetBytes((int)deviceOs);
                 // The bool is written as one byte. Deserialize relies on this when it advances by
                 // sizeof(bool).
-                var bytes6 = BitConverter.GetBytes(item2);
-                var bytes7 = BitConverter.GetBytes(item);
-                var item8 = item3;
-                var bytes8 = BitConverter.GetBytes(item5);
-                var bytes9 = BitConverter.GetBytes(item4);
-                var item9 = item6;
-                var bytes10 = BitConverter.GetBytes(Encoding.UTF8.GetByteCount(peerSdp));
-                @string = peerSdp;
+                var deviceTokenIsNull = BitConverter.GetBytes(deviceTokenFrame.Item1);
+                var deviceTokenLength = BitConverter.GetBytes(deviceTokenFrame.Item2);
+                var protocolTokenIsNull = BitConverter.GetBytes(protocolTokenFrame.Item1);
+                var protocolTokenLength = BitConverter.GetBytes(protocolTokenFrame.Item2);
+                var peerSdpLength = BitConverter.GetBytes(Encoding.UTF8.GetByteCount(peerSdp));
                 // Concatenating parts in a different order breaks Deserialize. A full token frame
                 // for a 32-byte deviceToken takes 1 + 4 + 32 = 37 bytes.
-                var builder = FSharpList<byte[]>.Cons(part, FSharpList<byte[]>.Cons(item7, FSharpList<byte[]>.Cons(bytes, FSharpList<byte[]>.Cons(bytes2, FSharpList<byte[]>.Cons(bytes3, FSharpList<byte[]>.Cons(bytes4, FSharpList<byte[]>.Cons(bytes5, FSharpList<byte[]>.Cons(bytes6, FSharpList<byte[]>.Cons(bytes7, FSharpList<byte[]>.Cons(item8, FSharpList<byte[]>.Cons(bytes8, FSharpList<byte[]>.Cons(bytes9, FSharpList<byte[]>.Cons(item9, FSharpList<byte[]>.Cons(bytes10, FSharpList<byte[]>.Cons(Encoding.UTF8.GetBytes(@string), FSharpList<byte[]>.Cons(Serialization.SerializeNullableString(applicationVersion), FSharpList<byte[]>.Empty))))))))))))))));
+                var builder = FSharpList<byte[]>.Cons(applicationIdBytes, FSharpList<byte[]>.Cons(callerNameLength, FSharpList<byte[]>.Cons(callerNameBytes, FSharpList<byte[]>.Cons(callSessionIdBytes, FSharpList<byte[]>.Cons(callerPeerIdBytes, FSharpList<byte[]>.Cons(peerIdBytes, FSharpList<byte[]>.Cons(deviceOsBytes, FSharpList<byte[]>.Cons(deviceTokenIsNull, FSharpList<byte[]>.Cons(deviceTokenLength, FSharpList<byte[]>.Cons(deviceTokenFrame.Item3, FSharpList<byte[]>.Cons(protocolTokenIsNull, FSharpList<byte[]>.Cons(protocolTokenLength, FSharpList<byte[]>.Cons(protocolTokenFrame.Item3, FSharpList<byte[]>.Cons(peerSdpLength, FSharpList<byte[]>.Cons(Encoding.UTF8.GetBytes(peerSdp), FSharpList<byte[]>.Cons(Serialization.SerializeNullableString(applicationVersion), FSharpList<byte[]>.Empty))))))))))))))));
                 return SeqModule.ToArray<byte>(SeqModule.Concat<byte[], byte>(builder));
             }
         }
