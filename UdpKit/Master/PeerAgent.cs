@@ -65,23 +65,20 @@ namespace UdpKit.Master
         {
             get
             {
-                AutoCancelAgent<PeerAgentMessage> autoCancelAgent = this.mailbox;
-                return new PeerAgentWorkflows.AgentPostFunction(autoCancelAgent);
+                return new PeerAgentWorkflows.AgentPostFunction(this.mailbox);
             }
         }
 
         public FSharpAsync<FSharpOption<Reply>> PostAndTryAsyncReply<Reply>(FSharpFunc<FSharpAsyncReplyChannel<Reply>, PeerAgentMessage> buildMessage, [OptionalArgument] FSharpOption<int> timeout)
         {
-            AutoCancelAgent<PeerAgentMessage> autoCancelAgent = this.mailbox;
-            return autoCancelAgent.mbox.PostAndTryAsyncReply<Reply>(buildMessage, timeout);
+            return this.mailbox.mbox.PostAndTryAsyncReply<Reply>(buildMessage, timeout);
         }
 
         public FSharpFunc<Unit, Unit> Dispose
         {
             get
             {
-                AutoCancelAgent<PeerAgentMessage> autoCancelAgent = this.mailbox;
-                return new PeerAgentWorkflows.AgentDisposeFunction(autoCancelAgent);
+                return new PeerAgentWorkflows.AgentDisposeFunction(this.mailbox);
             }
         }
 
@@ -95,7 +92,7 @@ namespace UdpKit.Master
             if (this.pushContext.enabledFlag)
             {
                 DeviceToken.DeviceOS deviceOS = host.DeviceOS;
-                if (!deviceOS.Equals((object)(DeviceToken.DeviceOS)DeviceToken.DeviceOS.Unknown))
+                if (!deviceOS.Equals(DeviceToken.DeviceOS.Unknown))
                 {
                     return this.hostPersistence.IsHostDeviceTokenCurrentOwner.Invoke(host);
                 }
@@ -103,7 +100,7 @@ namespace UdpKit.Master
             return false;
         }
 
-        internal UdpSession getUpdSession(Host host)
+        internal UdpSession getUdpSession(Host host)
         {
             return new UdpSession(host.Id, host.LastSeen, host.ProtocolToken, host.Name, host.Status, host.ApplicationId, host.ApplicationVersion);
         }
@@ -116,7 +113,6 @@ namespace UdpKit.Master
         /// </summary>
         internal void sendMultiHostInfos(IEnumerable<Host> hostList)
         {
-            PeerAgent peerAgent = this;
             // A Stack yields hosts in the reverse of the order the list gave them.
             Stack<Host> stack = new Stack<Host>(hostList);
             UdpLog.Debug("[PeerAgent.sendMultiHostInfos] Sending {0} hosts in MultiHostInfo packets", new object[]
@@ -128,16 +124,16 @@ namespace UdpKit.Master
                 UdpKit.Protocol.MultiHostInfo multiHostInfo = this.protocolContext.CreateMessage<UdpKit.Protocol.MultiHostInfo>();
                 while (true)
                 {
-                    bool flag;
+                    bool hostAdded;
                     if (stack.Count > 0)
                     {
-                        flag = multiHostInfo.AddHost(peerAgent.getUpdSession(stack.Peek()));
+                        hostAdded = multiHostInfo.AddHost(this.getUdpSession(stack.Peek()));
                     }
                     else
                     {
-                        flag = false;
+                        hostAdded = false;
                     }
-                    if (!flag)
+                    if (!hostAdded)
                     {
                         break;
                     }
@@ -155,27 +151,25 @@ namespace UdpKit.Master
         /// </summary>
         internal void sendOtherHostsInGroups(IEnumerable<Guid> groups)
         {
-            PeerAgent peerAgent = this;
-            FSharpFunc<Host, FSharpOption<Host>> p = PeerAgentWorkflows.ExcludeHostById(this.peerId);
-            DateTime dateTime = DateTime.UtcNow;
+            FSharpFunc<Host, FSharpOption<Host>> otherHostsFilter = PeerAgentWorkflows.ExcludeHostById(this.peerId);
             // Cut-off in ticks: a host whose last-seen time is older than now minus 14 days is
             // dropped by HostNewerThanFilter.
-            long ticks = dateTime.Subtract(TimeSpan.FromDays(14)).Ticks;
-            FSharpFunc<Host, FSharpOption<Host>> p2 = new PeerAgentWorkflows.HostNewerThanFilter(ticks);
-            Host[] source = this.hostPersistence.GetHostList.Invoke(groups);
+            long cutoffTicks = DateTime.UtcNow.Subtract(TimeSpan.FromDays(14)).Ticks;
+            FSharpFunc<Host, FSharpOption<Host>> recentHostsFilter = new PeerAgentWorkflows.HostNewerThanFilter(cutoffTicks);
+            Host[] hosts = this.hostPersistence.GetHostList.Invoke(groups);
             UdpLog.Debug("[PeerAgent.sendOtherHostsInGroups] Found {0} hosts", new object[]
             {
-                source.Length
+                hosts.Length
             });
             // The age filter runs first and the id filter second. Both are lazy sequences, so the
             // Length call in the log below walks them once and sendMultiHostInfos walks them
             // again.
-            IEnumerable<Host> hostList = SeqModule.Choose<Host, Host>(p, SeqModule.Choose<Host, Host>(p2, source));
+            IEnumerable<Host> hostList = SeqModule.Choose<Host, Host>(otherHostsFilter, SeqModule.Choose<Host, Host>(recentHostsFilter, hosts));
             UdpLog.Info("[PeerAgent.sendOtherHostsInGroups] Sending filtered list of {0} hosts", new object[]
             {
                 SeqModule.Length<Host>(hostList)
             });
-            peerAgent.sendMultiHostInfos(hostList);
+            this.sendMultiHostInfos(hostList);
         }
 
         [CompilationArgumentCounts(new int[]
@@ -204,35 +198,33 @@ namespace UdpKit.Master
         })]
         internal Guid processGroupRegister(FSharpMailboxProcessor<PeerAgentMessage> agent, UdpKit.Protocol.PeerGroupRegister registerMessage)
         {
-            PeerAgent peerAgent = this;
             UdpLog.Info("[PeerAgent.Protocol.PeerGroupRegister] Registering group {0} for peer {1}", new object[]
             {
-                ((UdpKit.Protocol.GroupRegister)registerMessage).GroupId,
+                registerMessage.GroupId,
                 this.peerId
             });
             // GuidInequalityPredicate on this peer's id, so group events this peer raises are not
             // echoed back to it.
             FSharpFunc<string, FSharpFunc<EventQueueMessage, Unit>> action = new PeerAgentWorkflows.GroupEventForwarder(this.peerId, new PeerAgentWorkflows.GroupEventTranslator(new PeerAgentWorkflows.GuidInequalityPredicate(this.peerId)), new PeerAgentWorkflows.PeerAgentMessagePoster(agent));
-            this.eventListener.Subscribe(ChannelBuilder.GroupChannel(((UdpKit.Protocol.GroupRegister)registerMessage).GroupId), action);
+            this.eventListener.Subscribe(ChannelBuilder.GroupChannel(registerMessage.GroupId), action);
             this.parentPost.Invoke(ClientAgentMessage.NewSendProtocolMessage(this.protocolContext.CreateAckMessage<UdpKit.Protocol.Ack>(registerMessage)));
             // Only the newly registered group is listed here, not all of this.groups, so the reply
             // covers that group alone. The returned id is left for the caller to record.
-            FSharpList<Guid> groups = FSharpList<Guid>.Cons(((UdpKit.Protocol.GroupRegister)registerMessage).GroupId, FSharpList<Guid>.Empty);
-            peerAgent.sendOtherHostsInGroups(groups);
-            return ((UdpKit.Protocol.GroupRegister)registerMessage).GroupId;
+            FSharpList<Guid> groups = FSharpList<Guid>.Cons(registerMessage.GroupId, FSharpList<Guid>.Empty);
+            this.sendOtherHostsInGroups(groups);
+            return registerMessage.GroupId;
         }
 
         internal void processHostUpdate(HostUpdate message)
         {
-            PeerAgent peerAgent = this;
             UdpLog.Info("[AgentMessage.HostUpdate] Peer {0} received notification of host {1} update", new object[]
             {
                 this.peerId,
                 message.hostKey
             });
-            FSharpOption<Host> fSharpOption = this.hostPersistence.FindHost(message.hostKey);
+            FSharpOption<Host> hostOption = this.hostPersistence.FindHost(message.hostKey);
             // Options are compared with null because FSharpOption's None is represented as null.
-            if (fSharpOption == null)
+            if (hostOption == null)
             {
                 UdpLog.Error("[PeerAgent.processHostUpdate] Host not found {0}", new object[]
                 {
@@ -240,10 +232,9 @@ namespace UdpKit.Master
                 });
                 return;
             }
-            FSharpOption<Host> fSharpOption2 = fSharpOption;
-            Host v = fSharpOption2.Value;
+            Host host = hostOption.Value;
             UdpKit.Protocol.HostInfo hostInfo = this.protocolContext.CreateMessage<UdpKit.Protocol.HostInfo>();
-            hostInfo.Host = peerAgent.getUpdSession(v);
+            hostInfo.Host = this.getUdpSession(host);
             this.parentPost.Invoke(ClientAgentMessage.NewSendProtocolMessage(hostInfo));
         }
 
@@ -261,7 +252,6 @@ namespace UdpKit.Master
 
         internal void processHostListRequest(UdpKit.Protocol.GetHostList requestMessage)
         {
-            PeerAgent peerAgent = this;
             UdpLog.Info("[Protocol.GetHostList] Host list requested by peer {0}", new object[]
             {
                 this.peerId
@@ -270,8 +260,7 @@ namespace UdpKit.Master
             this.parentPost.Invoke(ClientAgentMessage.NewSendProtocolMessage(this.protocolContext.CreateAckMessage<UdpKit.Protocol.Ack>(requestMessage)));
             // Uses the groups held on this agent. With an empty list, GetHostList decides what
             // comes back.
-            FSharpList<Guid> groups = this.groups;
-            peerAgent.sendOtherHostsInGroups(groups);
+            this.sendOtherHostsInGroups(this.groups);
         }
 
         internal void processEndSession(UdpKit.Master.Messages.EndSession message)
@@ -307,16 +296,15 @@ namespace UdpKit.Master
         /// is added when push is available and a push went out for this call session. The Ack is
         /// sent even when the host is not found.
         /// </summary>
-        internal void processCancelOutGoingSession(UdpKit.Protocol.CancelOutgoingSession cancelSessionMessage)
+        internal void processCancelOutgoingSession(UdpKit.Protocol.CancelOutgoingSession cancelSessionMessage)
         {
-            PeerAgent peerAgent = this;
             UdpLog.Info("[Protocol.CancelOutgoingSession] Peer {0} sending cancel session {1}", new object[]
             {
                 this.peerId,
                 cancelSessionMessage.CallSessionId
             });
-            FSharpOption<Host> fSharpOption = this.hostPersistence.FindHost(cancelSessionMessage.RemotePeerId);
-            if (fSharpOption == null)
+            FSharpOption<Host> hostOption = this.hostPersistence.FindHost(cancelSessionMessage.RemotePeerId);
+            if (hostOption == null)
             {
                 UdpLog.Error("[PeerAgent.processCancelOutGoingSession] Host not found {0}", new object[]
                 {
@@ -325,20 +313,19 @@ namespace UdpKit.Master
             }
             else
             {
-                FSharpOption<Host> fSharpOption2 = fSharpOption;
-                Host v = fSharpOption2.Value;
-                bool flag = peerAgent.pushAvailable(v);
+                Host host = hostOption.Value;
+                bool canPush = this.pushAvailable(host);
                 // Cancels the push that CallerInitiate sent for this session, whatever the
                 // callee's state is now.
-                bool flag2 = this.pushContext.pushLookupStore.HasNotificationBeenSent(cancelSessionMessage.CallSessionId, cancelSessionMessage.RemotePeerId);
-                if (flag && flag2)
+                bool pushWasSent = this.pushContext.pushLookupStore.HasNotificationBeenSent(cancelSessionMessage.CallSessionId, cancelSessionMessage.RemotePeerId);
+                if (canPush && pushWasSent)
                 {
                     UdpLog.Info("[Protocol.CancelOutgoingSession] Dispatched CallCancelNotification to PushService DeviceOS={0} DeviceToken={1}", new object[]
                     {
-                        v.DeviceOS,
-                        Util.BytesToHex(v.DeviceToken)
+                        host.DeviceOS,
+                        Util.BytesToHex(host.DeviceToken)
                     });
-                    this.eventPublisher.Publish(this.pushContext.channelName, EventQueueMessage.NewPushCallCancelNotification(new PushCallCancelNotification(v.ApplicationId, v.DeviceOS, v.DeviceToken, cancelSessionMessage.CallSessionId, cancelSessionMessage.PeerId)));
+                    this.eventPublisher.Publish(this.pushContext.channelName, EventQueueMessage.NewPushCallCancelNotification(new PushCallCancelNotification(host.ApplicationId, host.DeviceOS, host.DeviceToken, cancelSessionMessage.CallSessionId, cancelSessionMessage.PeerId)));
                 }
                 this.eventPublisher.Publish(ChannelBuilder.PeerChannel(cancelSessionMessage.RemotePeerId), EventQueueMessage.NewEndSession(new UdpKit.PubSub.Messages.EndSession(cancelSessionMessage.CallSessionId, this.peerId, cancelSessionMessage.Reason)));
             }
@@ -352,14 +339,13 @@ namespace UdpKit.Master
         })]
         internal void processCallerInitiate(FSharpMailboxProcessor<PeerAgentMessage> agent, UdpKit.Protocol.CallerInitiate callerInitiateMessage)
         {
-            PeerAgent peerAgent = this;
             UdpLog.Info("[Protocol.CallerInitiate] Peer {0} sending SDP and requesting call initiation to host {1}", new object[]
             {
                 this.peerId,
                 callerInitiateMessage.RemotePeerId
             });
-            FSharpOption<Host> fSharpOption = this.hostPersistence.FindHost(callerInitiateMessage.RemotePeerId);
-            if (fSharpOption == null)
+            FSharpOption<Host> hostOption = this.hostPersistence.FindHost(callerInitiateMessage.RemotePeerId);
+            if (hostOption == null)
             {
                 UdpLog.Error("[Protocol.processCallerInitiate] Host not found {0}", new object[]
                 {
@@ -368,54 +354,52 @@ namespace UdpKit.Master
             }
             else
             {
-                FSharpOption<Host> fSharpOption2 = fSharpOption;
-                Host v = fSharpOption2.Value;
-                bool flag = peerAgent.pushAvailable(v);
-                UdpSession updSession = peerAgent.getUpdSession(v);
-                bool flag2 = !this.pushContext.pushLookupStore.HasNotificationBeenSent(callerInitiateMessage.CallSessionId, callerInitiateMessage.RemotePeerId);
-                bool flag3;
-                OnlineState onlineState = updSession.OnlineState;
+                Host host = hostOption.Value;
+                bool canPush = this.pushAvailable(host);
+                UdpSession udpSession = this.getUdpSession(host);
+                bool pushNotYetSent = !this.pushContext.pushLookupStore.HasNotificationBeenSent(callerInitiateMessage.CallSessionId, callerInitiateMessage.RemotePeerId);
+                bool calleeTakesPush;
+                OnlineState onlineState = udpSession.OnlineState;
                 // The push needs the callee to be Online, or, when offline, to be on an Apple
                 // device. An offline non-Apple callee gets no push.
-                if (onlineState.Equals((OnlineState)OnlineState.Online))
+                if (onlineState.Equals(OnlineState.Online))
                 {
-                    flag3 = true;
+                    calleeTakesPush = true;
                 }
                 else
                 {
-                    DeviceToken.DeviceOS deviceOS = v.DeviceOS;
-                    flag3 = deviceOS.Equals((DeviceToken.DeviceOS)DeviceToken.DeviceOS.iOS);
+                    DeviceToken.DeviceOS deviceOS = host.DeviceOS;
+                    calleeTakesPush = deviceOS.Equals(DeviceToken.DeviceOS.iOS);
                 }
-                bool flag4 = flag3;
-                if (flag && flag4 && flag2)
+                if (canPush && calleeTakesPush && pushNotYetSent)
                 {
                     UdpLog.Info("[Protocol.CallerInitiate] Dispatched PushCallNotification to PushService DeviceOS={0} DeviceToken={1}", new object[]
                     {
-                        v.DeviceOS,
-                        Util.BytesToHex(v.DeviceToken)
+                        host.DeviceOS,
+                        Util.BytesToHex(host.DeviceToken)
                     });
-                    this.eventPublisher.Publish(this.pushContext.channelName, EventQueueMessage.NewPushCallNotification(new PushCallNotification(v.ApplicationId, v.DeviceOS, v.DeviceToken, this.username, callerInitiateMessage.CallSessionId, this.peerId, callerInitiateMessage.RemotePeerId, callerInitiateMessage.Token, callerInitiateMessage.SDP.String, callerInitiateMessage.ApplicationVersion)));
+                    this.eventPublisher.Publish(this.pushContext.channelName, EventQueueMessage.NewPushCallNotification(new PushCallNotification(host.ApplicationId, host.DeviceOS, host.DeviceToken, this.username, callerInitiateMessage.CallSessionId, this.peerId, callerInitiateMessage.RemotePeerId, callerInitiateMessage.Token, callerInitiateMessage.SDP.String, callerInitiateMessage.ApplicationVersion)));
                     // Records that the notification went out, so a repeated CallerInitiate for the
                     // same session and callee does not push a second time.
-                    bool flag5 = this.pushContext.pushLookupStore.NotificationSent(callerInitiateMessage.CallSessionId, callerInitiateMessage.RemotePeerId);
+                    this.pushContext.pushLookupStore.NotificationSent(callerInitiateMessage.CallSessionId, callerInitiateMessage.RemotePeerId);
                 }
                 this.eventPublisher.Publish(ChannelBuilder.PeerChannel(callerInitiateMessage.RemotePeerId), EventQueueMessage.NewCallerConnectionInitiation(new UdpKit.PubSub.Messages.CallerConnectionInitiation(callerInitiateMessage.CallSessionId, this.peerId, callerInitiateMessage.SDP.String, callerInitiateMessage.Token, callerInitiateMessage.ApplicationVersion)));
             }
             this.parentPost.Invoke(ClientAgentMessage.NewSendProtocolMessage(this.protocolContext.CreateAckMessage<UdpKit.Protocol.Ack>(callerInitiateMessage)));
         }
 
-        internal void processICECandidateSend(UdpKit.Protocol.AddICECandidate sendICECandidatemessage)
+        internal void processICECandidateSend(UdpKit.Protocol.AddICECandidate sendICECandidateMessage)
         {
             UdpLog.Info("[Protocol.processICECandidateSend] Peer {0} sending ice candidate {1} for call session {2}", new object[]
             {
                 this.peerId,
-                sendICECandidatemessage.ICECandidate,
-                sendICECandidatemessage.CallSessionId
+                sendICECandidateMessage.ICECandidate,
+                sendICECandidateMessage.CallSessionId
             });
             // This Ack goes out before the candidate is published, unlike the call paths, where
             // publishing comes first.
-            this.parentPost.Invoke(ClientAgentMessage.NewSendProtocolMessage(this.protocolContext.CreateAckMessage<UdpKit.Protocol.Ack>(sendICECandidatemessage)));
-            this.eventPublisher.Publish(ChannelBuilder.PeerChannel(sendICECandidatemessage.RemotePeerId), EventQueueMessage.NewICECandidateSend(new ICECandidateSend(sendICECandidatemessage.CallSessionId, this.peerId, sendICECandidatemessage.SDPMlineIndex, sendICECandidatemessage.SDPMid, sendICECandidatemessage.ICECandidate)));
+            this.parentPost.Invoke(ClientAgentMessage.NewSendProtocolMessage(this.protocolContext.CreateAckMessage<UdpKit.Protocol.Ack>(sendICECandidateMessage)));
+            this.eventPublisher.Publish(ChannelBuilder.PeerChannel(sendICECandidateMessage.RemotePeerId), EventQueueMessage.NewICECandidateSend(new ICECandidateSend(sendICECandidateMessage.CallSessionId, this.peerId, sendICECandidateMessage.SDPMlineIndex, sendICECandidateMessage.SDPMid, sendICECandidateMessage.ICECandidate)));
         }
 
         internal void processRelayClientError(UdpKit.Protocol.RelayClientError relayClientErrorMessage)
@@ -442,11 +426,9 @@ namespace UdpKit.Master
                 message.TriggerGuid,
                 message.ErrorGuid
             });
-            FSharpFunc<ClientAgentMessage, Unit> post = this.parentPost;
-            ProtocolNetworkContext context = this.protocolContext;
-            UdpKit.Protocol.RelayedClientError relayedClientError = context.CreateMessage<UdpKit.Protocol.RelayedClientError>();
+            UdpKit.Protocol.RelayedClientError relayedClientError = this.protocolContext.CreateMessage<UdpKit.Protocol.RelayedClientError>();
             relayedClientError.ErrorId = message.ErrorGuid;
-            post.Invoke(ClientAgentMessage.NewSendProtocolMessage(relayedClientError));
+            this.parentPost.Invoke(ClientAgentMessage.NewSendProtocolMessage(relayedClientError));
         }
 
         internal void processICECandidateReceived(ICECandidateReceived message)
@@ -457,13 +439,12 @@ namespace UdpKit.Master
                 message.sendingPeerValue,
                 message.candidateText
             });
-            this.parentPost.Invoke(ClientAgentMessage.NewSendProtocolMessage(AgentMessageTranslation.BuildProtocolICECandidationReceived(this.protocolContext, message)));
+            this.parentPost.Invoke(ClientAgentMessage.NewSendProtocolMessage(AgentMessageTranslation.BuildProtocolICECandidateReceived(this.protocolContext, message)));
         }
 
         internal void unsubscribeEvents()
         {
-            EventQueueListener<EventQueueMessage> listener = this.eventListener;
-            PeerAgentWorkflows.EventQueueUnsubscriber action = new PeerAgentWorkflows.EventQueueUnsubscriber(listener);
+            PeerAgentWorkflows.EventQueueUnsubscriber action = new PeerAgentWorkflows.EventQueueUnsubscriber(this.eventListener);
             string[] array = new string[]
             {
                 ChannelBuilder.PeerChannel(this.peerId)
@@ -479,14 +460,13 @@ namespace UdpKit.Master
         /// </summary>
         internal void processShutdown(FSharpAsyncReplyChannel<bool> replyOn)
         {
-            PeerAgent peerAgent = this;
             try
             {
                 UdpLog.Info("[PeerAgent.ProcessShutdown] Shutting down peer agent {0}", new object[]
                 {
                     this.peerId
                 });
-                peerAgent.unsubscribeEvents();
+                this.unsubscribeEvents();
                 replyOn.Reply(true);
             }
             catch (Exception ex)
