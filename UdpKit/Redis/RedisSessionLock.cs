@@ -195,10 +195,10 @@ namespace UdpKit.Redis
             Tuple<ITransaction, ConditionResult> tuple = (existingSessionValue == null ? CreateTransactionWithSessionConstraint(db, key) : CreateTransactionWithExistingSessionConstraint<T>(db, toRedisValue, key, existingSessionValue.Value));
             ITransaction transaction = tuple.Item1;
             ConditionResult condition = tuple.Item2;
-            RedisValue internalRedisValue = toRedisValue.Invoke(newSession);
+            RedisValue newValue = toRedisValue.Invoke(newSession);
             // The set is only queued inside the transaction. Nothing is sent until Execute runs,
             // so the task must not be read before then.
-            Task<bool> task = transaction.StringSetAsync(key, internalRedisValue, null, When.Always, CommandFlags.None);
+            Task<bool> task = transaction.StringSetAsync(key, newValue, null, When.Always, CommandFlags.None);
             // Execute returns false when a transaction condition fails. WasSatisfied is checked as
             // well, so a write counts only when the expected value held at commit time.
             if (transaction.Execute(CommandFlags.None) && condition.WasSatisfied)
