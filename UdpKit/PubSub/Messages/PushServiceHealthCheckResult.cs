@@ -41,15 +41,15 @@ namespace UdpKit.PubSub.Messages
             {
                 if (obj != null)
                 {
-                    bool flag = this.SuccessFlag;
-                    bool flag2 = obj.SuccessFlag;
+                    bool thisSuccess = this.SuccessFlag;
+                    bool otherSuccess = obj.SuccessFlag;
                     // Maps the flags to 0 and 1 so that the comparison gives -1, 0 or 1 with false
                     // less than true.
-                    if ((flag ? 1 : 0) < (flag2 ? 1 : 0))
+                    if ((thisSuccess ? 1 : 0) < (otherSuccess ? 1 : 0))
                     {
                         return -1;
                     }
-                    return (flag ? 1 : 0) > (flag2 ? 1 : 0) ? 1 : 0;
+                    return (thisSuccess ? 1 : 0) > (otherSuccess ? 1 : 0) ? 1 : 0;
                 }
                 return 1;
             }
@@ -72,13 +72,13 @@ namespace UdpKit.PubSub.Messages
             {
                 if (other != null)
                 {
-                    bool flag = this.SuccessFlag;
-                    bool flag2 = other.SuccessFlag;
-                    if ((flag ? 1 : 0) < (flag2 ? 1 : 0))
+                    bool thisSuccess = this.SuccessFlag;
+                    bool otherSuccess = other.SuccessFlag;
+                    if ((thisSuccess ? 1 : 0) < (otherSuccess ? 1 : 0))
                     {
                         return -1;
                     }
-                    return (flag ? 1 : 0) > (flag2 ? 1 : 0) ? 1 : 0;
+                    return (thisSuccess ? 1 : 0) > (otherSuccess ? 1 : 0) ? 1 : 0;
                 }
                 return 1;
             }
