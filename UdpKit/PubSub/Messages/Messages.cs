@@ -806,11 +806,11 @@ namespace UdpKit.PubSub.Messages
         public static PushCallNotification Deserialize(byte[] x)
         {
             int offset = 0;
-            var tuple = Serialization.DeserializeNullableString(x);
-            var applicationId = tuple.Item1;
+            var applicationIdResult = Serialization.DeserializeNullableString(x);
+            var applicationId = applicationIdResult.Item1;
             // Item2 is the number of bytes the nullable string took, so offset now points at the
             // callerName length.
-            offset += tuple.Item2;
+            offset += applicationIdResult.Item2;
 
             var callerNameLength = BitConverter.ToInt32(x, offset);
             offset += 4;
@@ -856,8 +856,8 @@ namespace UdpKit.PubSub.Messages
 
             // Everything after peerSdp belongs to applicationVersion. Only the string is kept from
             // the result.
-            var applicationVersion = Serialization.DeserializeNullableString(CopyRange(x, offset, x.Length - offset));
-            return new PushCallNotification(applicationId, deviceOS, deviceToken, callerName, callSessionId, callerPeerId, peerId, protocolToken, peerSdp, applicationVersion.Item1);
+            var applicationVersionResult = Serialization.DeserializeNullableString(CopyRange(x, offset, x.Length - offset));
+            return new PushCallNotification(applicationId, deviceOS, deviceToken, callerName, callSessionId, callerPeerId, peerId, protocolToken, peerSdp, applicationVersionResult.Item1);
         }
 
         /// <summary>
