@@ -31,7 +31,7 @@ namespace UdpKit {
 		readonly IUdpThread messageHandlingThread;
 
         readonly PacketParser packetParser;
-        readonly StoppableThreadProcessor queryAckerThread;
+        readonly StoppableThreadProcessor queryAckerProcessor;
         readonly StoppableThreadProcessor protocolMessageSenderProcessor;
 
 		readonly BlockingQueue<IncomingData> incomingReads = new BlockingQueue<IncomingData>();
@@ -161,13 +161,13 @@ namespace UdpKit {
 			packetParser = new PacketParser(incomingReads, protocolData, pendingAcks, protocolMessageClient, queryManager);
 
 			QueryAcker queryAcker = new QueryAcker(pendingAcks, protocolMessageClient, protocolMessageClient, this);
-			queryAckerThread = new StoppableThreadProcessor(queryAcker.ProcessAcks, queryAcker.Stop);
+			queryAckerProcessor = new StoppableThreadProcessor(queryAcker.ProcessAcks, queryAcker.Stop);
 
 			ProtocolSender protocolSender = new ProtocolSender(outgoingProtocolMessages, protocolMessageClient, Config);
 			protocolMessageSenderProcessor = new StoppableThreadProcessor(protocolSender.ProcessMessages, protocolSender.Stop);
 
             packetParsingThread = this.platform.CreateThread("Packet Parser Thread", packetParser.ProcessLoop);
-            queryAckingThread = this.platform.CreateThread("Query Acking Thread", queryAckerThread.ProcessLoop);
+            queryAckingThread = this.platform.CreateThread("Query Acking Thread", queryAckerProcessor.ProcessLoop);
             protocolSenderThread = this.platform.CreateThread("Protocol Sender Thread", protocolMessageSenderProcessor.ProcessLoop);
             messageHandlingThread = this.platform.CreateThread("UdpKit Thread", this.NetworkLoop);
 
@@ -502,7 +502,7 @@ namespace UdpKit {
 					this.nativeTcpSocket?.Dispose();
 
 					packetParser.Stop();
-					queryAckerThread.Stop();
+					queryAckerProcessor.Stop();
 					protocolMessageSenderProcessor.Stop();
 
 					incomingReads.Close();
