@@ -276,10 +276,10 @@ namespace UdpKit
                 // ToArray snapshots the keys, because removing while enumerating the dictionary
                 // would throw. Unlike RemoveDevice, OnlineState and LastSeen are left as they
                 // were.
-                foreach (var ex in DeviceSessions.Where(e => e.Value.Source == sessionSource).Select(e => e.Key).ToArray())
+                foreach (var peerId in DeviceSessions.Where(e => e.Value.Source == sessionSource).Select(e => e.Key).ToArray())
                 {
                     cleared = true;
-                    DeviceSessions.Remove(ex);
+                    DeviceSessions.Remove(peerId);
                 }
             }
 
