@@ -32,7 +32,7 @@ namespace UdpKit {
       }
 
       if (stream == null) {
-        stream = new UdpPacket(new byte[2048]);
+        stream = new UdpPacket(new byte[Protocol.Constants.BufferSize]);
         stream.Pool = this;
       }
 
@@ -40,7 +40,7 @@ namespace UdpKit {
       stream.Position = 0;
       // Size is the free space shifted left by 3 (times 8): a 16-byte header gives (1024 - 16) <<
       // 3 = 8064.
-      stream.Size = (1024 - packetHeaderSize) << 3;
+      stream.Size = (Protocol.Constants.MaximumDatagramSize - packetHeaderSize) << 3;
       return stream;
     }
 
