@@ -12,7 +12,7 @@ public interface IConnection
     /// Poll this connection for a packet
     /// </summary>
     /// <param name="packet"> The packet will be set if there was a packet, otherwise null</param>
-    /// <returns> Whether were was a packet</returns>
+    /// <returns> Whether there was a packet</returns>
     bool Poll(out UdpKit.UdpPacket packet);
 
 	/// <summary>
