@@ -179,7 +179,7 @@ namespace UdpKit {
             lock (_lock) {
                 UdpLog.Info(string.Format("[{0}] '{1}' - Dequeued message {2} to {3}.  Remaining count = {4}",
                     "SendQueue", Name, current?.Message?.ToLogString(), current?.ResponseContext?.EndPoint,
-                    Count), Array.Empty<object>());
+                    Count));
             }
         }
 
@@ -190,11 +190,11 @@ namespace UdpKit {
             lock (_lock) {
                 if (!wasDropped) {
                     UdpLog.Info(string.Format("[{0}] '{1}' - Enqueued message {2} to {3}.  Remaining count = {4}",
-                            "SendQueue", Name, msg?.Message?.ToLogString(), msg?.ResponseContext?.EndPoint, Count), Array.Empty<object>());
+                            "SendQueue", Name, msg?.Message?.ToLogString(), msg?.ResponseContext?.EndPoint, Count));
                     return;
                 }
                 UdpLog.Info(string.Format("[{0}] '{1}' - Dropping enqueued message {2} to {3} because it is a dupe.  Remaining count = {4}",
-                    "SendQueue", Name, msg?.Message?.ToLogString(), msg?.ResponseContext?.EndPoint, Count), Array.Empty<object>());
+                    "SendQueue", Name, msg?.Message?.ToLogString(), msg?.ResponseContext?.EndPoint, Count));
             }
         }
 
