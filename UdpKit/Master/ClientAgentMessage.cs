@@ -182,10 +182,10 @@ namespace UdpKit.Master
         public override sealed bool Equals(object obj)
         {
             // Any object that is not a ClientAgentMessage compares unequal. This includes null.
-            ClientAgentMessage a = obj as ClientAgentMessage;
-            if (a != null)
+            ClientAgentMessage other = obj as ClientAgentMessage;
+            if (other != null)
             {
-                return Equals(a);
+                return Equals(other);
             }
             else
             {
@@ -201,19 +201,17 @@ namespace UdpKit.Master
         {
             if (this != null)
             {
-                ClientAgentMessage a = obj as ClientAgentMessage;
-                if (a != null)
+                ClientAgentMessage other = obj as ClientAgentMessage;
+                if (other != null)
                 {
-                    int b = _tag;
-                    int e = a._tag;
                     // The cheap tag check comes first so that cases that differ never reach the
                     // field-by-field comparer. For example, a TCPDisconnect compared with a
                     // SendProtocolMessage has tags 2 and 4 and returns false right away.
-                    if (b == e)
+                    if (_tag == other._tag)
                     {
                         // The comparer is only called with two instances of the same case, so it
                         // can treat both as that subclass.
-                        return AgentWorkflows.MessageComparers.ClientAgentMessageEqualWith(this, a, comp, null);
+                        return AgentWorkflows.MessageComparers.ClientAgentMessageEqualWith(this, other, comp, null);
                     }
                     else
                     {

@@ -91,27 +91,26 @@ namespace UdpKit.Master {
             }
             else {
                 int tag = 0;
-                HostAgentMessage _unionEqualityHelper = this;
-                if (_unionEqualityHelper is ProtocolMessage) {
+                if (this is ProtocolMessage) {
                     // Hash is -1640531527 + fieldHash + ((tag << 6) + (tag >> 2)). For
                     // ProtocolMessage the tag is 0, so the mix term adds nothing and the result is
                     // -1640531527 plus the field hash.
-                    return -1640531527 + ((Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<UdpKit.Protocol.Message>(comp, (((ProtocolMessage)_unionEqualityHelper)).item) + ((tag << 6) + (tag >> 2))));
+                    return -1640531527 + ((Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<UdpKit.Protocol.Message>(comp, (((ProtocolMessage)this)).item) + ((tag << 6) + (tag >> 2))));
                 }
                 else {
-                    if (_unionEqualityHelper is Shutdown) {
+                    if (this is Shutdown) {
                         // For tag 1 the mix term is (1 << 6) + (1 >> 2) = 64 + 0 = 64, which moves
                         // this case away from a ProtocolMessage whose field hashes to the same
                         // value.
                         tag = 1;
-                        return -1640531527 + ((Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.FSharp.Control.FSharpAsyncReplyChannel<bool>>(comp, (((Shutdown)_unionEqualityHelper)).item) + ((tag << 6) + (tag >> 2))));
+                        return -1640531527 + ((Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Microsoft.FSharp.Control.FSharpAsyncReplyChannel<bool>>(comp, (((Shutdown)this)).item) + ((tag << 6) + (tag >> 2))));
                     }
                     else {
                         // For tag 2 the mix term is (2 << 6) + (2 >> 2) = 128 + 0 = 128. The field
                         // is hashed through its own GetHashCode(comp), so it has to keep that
                         // overload in step with its Equals(object, IEqualityComparer).
                         tag = 2;
-                        return -1640531527 + ((((CallerConnectionInitiation)_unionEqualityHelper).item.GetHashCode(comp) + ((tag << 6) + (tag >> 2))));
+                        return -1640531527 + ((((CallerConnectionInitiation)this).item.GetHashCode(comp) + ((tag << 6) + (tag >> 2))));
                     }
                 }
             }
@@ -130,30 +129,29 @@ namespace UdpKit.Master {
                 return obj == null;
             }
             else {
-                var _unionEqualityHelper = obj as HostAgentMessage;
-                if (_unionEqualityHelper != null) {
+                var other = obj as HostAgentMessage;
+                if (other != null) {
                     {
                         // Tags are compared first so the casts of the other operand below happen
                         // only when both sides share a case. Without this check, casting a
                         // different case would throw InvalidCastException.
                         var tag1 = this is CallerConnectionInitiation ? 2 : this is Shutdown ? 1 : 0;
-                        var tag2 = _unionEqualityHelper is CallerConnectionInitiation ? 2 : _unionEqualityHelper is Shutdown ? 1 : 0;
+                        var tag2 = other is CallerConnectionInitiation ? 2 : other is Shutdown ? 1 : 0;
                         // Two messages of different cases are never equal, whatever their payloads
                         // hold.
                         if (tag1 == tag2) {
-                            HostAgentMessage _unionEqualityHelper2 = this;
-                            if (_unionEqualityHelper2 is ProtocolMessage) {
+                            if (this is ProtocolMessage) {
                                 // Field equality goes through the supplied comparer, so structural
                                 // comparisons made via IStructuralEquatable reach down into the
                                 // payload.
-                                return Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<UdpKit.Protocol.Message>(comp, (((ProtocolMessage)_unionEqualityHelper2)).item, (((ProtocolMessage)_unionEqualityHelper)).item);
+                                return Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<UdpKit.Protocol.Message>(comp, (((ProtocolMessage)this)).item, (((ProtocolMessage)other)).item);
                             }
                             else {
-                                if (_unionEqualityHelper2 is Shutdown) {
-                                    return Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Microsoft.FSharp.Control.FSharpAsyncReplyChannel<bool>>(comp, (((Shutdown)_unionEqualityHelper2)).item, (((Shutdown)_unionEqualityHelper)).item);
+                                if (this is Shutdown) {
+                                    return Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Microsoft.FSharp.Control.FSharpAsyncReplyChannel<bool>>(comp, (((Shutdown)this)).item, (((Shutdown)other)).item);
                                 }
                                 else {
-                                    return ((CallerConnectionInitiation)_unionEqualityHelper2).item.Equals(((CallerConnectionInitiation)_unionEqualityHelper).item, comp);
+                                    return ((CallerConnectionInitiation)this).item.Equals(((CallerConnectionInitiation)other).item, comp);
                                 }
                             }
                         }
@@ -183,19 +181,18 @@ namespace UdpKit.Master {
                         var tag1 = this is CallerConnectionInitiation ? 2 : this is Shutdown ? 1 : 0;
                         var tag2 = obj is CallerConnectionInitiation ? 2 : obj is Shutdown ? 1 : 0;
                         if (tag1 == tag2) {
-                            HostAgentMessage _unionEqualityHelper = this;
-                            if (_unionEqualityHelper is ProtocolMessage) {
-                                return Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<UdpKit.Protocol.Message>((((ProtocolMessage)_unionEqualityHelper)).item, (((ProtocolMessage)obj)).item);
+                            if (this is ProtocolMessage) {
+                                return Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<UdpKit.Protocol.Message>((((ProtocolMessage)this)).item, (((ProtocolMessage)obj)).item);
                             }
                             else {
-                                if (_unionEqualityHelper is Shutdown) {
+                                if (this is Shutdown) {
                                     // The Shutdown payload is a reply channel. Two Shutdown
                                     // messages are equal only if generic equality considers their
                                     // channels equal.
-                                    return Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.FSharp.Control.FSharpAsyncReplyChannel<bool>>((((Shutdown)_unionEqualityHelper)).item, (((Shutdown)obj)).item);
+                                    return Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Microsoft.FSharp.Control.FSharpAsyncReplyChannel<bool>>((((Shutdown)this)).item, (((Shutdown)obj)).item);
                                 }
                                 else {
-                                    return ((CallerConnectionInitiation)_unionEqualityHelper).item.Equals(((CallerConnectionInitiation)obj).item);
+                                    return ((CallerConnectionInitiation)this).item.Equals(((CallerConnectionInitiation)obj).item);
                                 }
                             }
                         }
@@ -215,9 +212,9 @@ namespace UdpKit.Master {
         /// defer to the typed Equals, so both paths give the same answer.
         /// </summary>
         public sealed override bool Equals(object obj) {
-            var _unionEqualityHelper = obj as HostAgentMessage;
-            if (_unionEqualityHelper != null) {
-                return Equals(_unionEqualityHelper);
+            var other = obj as HostAgentMessage;
+            if (other != null) {
+                return Equals(other);
             }
             else {
                 return false;
