@@ -66,7 +66,6 @@ namespace UdpKit.Master
                 // The filter runs once per matching event, and never for other tags, so a filter
                 // with side effects sees only host events.
                 if(filter.Invoke(hostUpdated.HostId)){
-                    hostUpdated = typedHostUpdatedMessage.Item;
                     return FSharpOption<PeerAgentMessage>.Some(PeerAgentMessage.NewHostUpdate(new HostUpdate(hostUpdated.HostId)));
                 }
             }
@@ -76,7 +75,6 @@ namespace UdpKit.Master
                 UdpKit.PubSub.Messages.HostDisconnect hostDisconnect = typedHostDisconnectMessage.Item;
                 if (filter.Invoke(hostDisconnect.HostId))
                 {
-                    hostDisconnect = typedHostDisconnectMessage.Item;
                     return FSharpOption<PeerAgentMessage>.Some(PeerAgentMessage.NewHostDisconnect(new HostDisconnect(hostDisconnect.HostId)));
                 }
             }

@@ -15,7 +15,7 @@ using AgentWorkflows;
 namespace UdpKit.Master
 {
 	/// <summary>
-	/// Starts MASTER (service) SERVICES...
+	/// Starts the master service: its data store connection, network context and master agent, and its sockets.
 	/// </summary>
 	[Serializable]
 	public class MasterServiceStartup
