@@ -152,13 +152,13 @@ namespace UdpKit.Master
                 return;
             }
 
-            var updatedHostOptionValue = updatedHostOption.Value;
+            var updatedHost = updatedHostOption.Value;
 
             // The message is built once from the updated host and the same instance is sent to
             // every channel.
-            var publishMessage = createPublishMessage.Invoke(updatedHostOptionValue);
+            var publishMessage = createPublishMessage.Invoke(updatedHost);
 
-            SeqModule.Iterate(new HostAgentLoops.ApplyPublisher(publishMessage), SeqModule.Map<string, FSharpFunc<EventQueueMessage, Unit>>(new HostAgentLoops.PublishCurried(eventPublisher), SeqModule.Map(new HostAgentLoops.GroupChannelKeyFactory(), SeqModule.Filter(publishGroupFilter, updatedHostOptionValue.Groups.Enumerable))));
+            SeqModule.Iterate(new HostAgentLoops.ApplyPublisher(publishMessage), SeqModule.Map<string, FSharpFunc<EventQueueMessage, Unit>>(new HostAgentLoops.PublishCurried(eventPublisher), SeqModule.Map(new HostAgentLoops.GroupChannelKeyFactory(), SeqModule.Filter(publishGroupFilter, updatedHost.Groups.Enumerable))));
         }
 
         internal void persistHostRecord(long sessionNumber, HostRegister registerMessage)
@@ -199,7 +199,7 @@ namespace UdpKit.Master
         {
             UdpLog.Info("[Protocol.HostRegister] Registering host {0}, session {1}", registerMessage.PeerId, registerMessage.SessionNumber);
 
-            bool isSessionAlreadyLocked;
+            bool sessionLockAcquired;
 
             try
             {
@@ -232,7 +232,7 @@ namespace UdpKit.Master
                 // The return value is true only when the lock was newly acquired; a re-register
                 // that matched the existing session still returns false even though it was
                 // acknowledged.
-                isSessionAlreadyLocked = result.Success;
+                sessionLockAcquired = result.Success;
             }
             catch (Exception exc1)
             {
@@ -252,10 +252,10 @@ namespace UdpKit.Master
 
                 // On any failure the caller is told the session was not locked, and the peer gets
                 // no Ack.
-                isSessionAlreadyLocked = false;
+                sessionLockAcquired = false;
             }
 
-            return isSessionAlreadyLocked;
+            return sessionLockAcquired;
         }
 
         internal void processGroupRegister(long sessionNumber, HostGroupRegister registerMessage)
