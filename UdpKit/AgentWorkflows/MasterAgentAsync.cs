@@ -237,17 +237,15 @@ namespace AgentWorkflows {
               return global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
             }
             Message packetMessage = packetReceived.Value;
-            global::UdpKit.Protocol.Result packetResult = packetMessage as global::UdpKit.Protocol.Result;
             // Result messages arriving over UDP are dropped without a log entry. The TCP branch
             // below logs them.
-            if (packetResult != null)
+            if (packetMessage is global::UdpKit.Protocol.Result)
             {
               return global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
             }
-            global::UdpKit.Protocol.NetworkChannelConnect packetConnect = packetMessage as global::UdpKit.Protocol.NetworkChannelConnect;
             // A NetworkChannelConnect opens a session, so it is handled here before any client
             // lookup. No client agent exists for the peer yet.
-            if (packetConnect != null)
+            if (packetMessage is global::UdpKit.Protocol.NetworkChannelConnect)
             {
               this.@this.processFirstProtocolMessage(packetMessage, packetSendContext, new ProtocolInboxPoster(inbox));
               return global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
@@ -321,18 +319,16 @@ namespace AgentWorkflows {
                   return global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
                 }
                 Message tcpMessage = tcpReceived.Value;
-                global::UdpKit.Protocol.Result tcpResult = tcpMessage as global::UdpKit.Protocol.Result;
                 // A Result on a TCP connection is logged with its PeerId and then dropped, with no
                 // reply.
-                if (tcpResult != null)
+                if (tcpMessage is global::UdpKit.Protocol.Result)
                 {
                   UdpLog.Info(@"[MasterAgent] Protocol Result on TCP Connect {0}", new object[1] {
                     tcpMessage.PeerId
                   });
                   return global::Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
                 }
-                global::UdpKit.Protocol.NetworkChannelConnect tcpConnect = tcpMessage as global::UdpKit.Protocol.NetworkChannelConnect;
-                if (tcpConnect != null)
+                if (tcpMessage is global::UdpKit.Protocol.NetworkChannelConnect)
                 {
                   // The TCP connect path also takes the socket context, so the peer's socket can
                   // be tracked in clientSockets.
