@@ -18,45 +18,45 @@ namespace AgentWorkflows
             /// </summary>
             internal static int HashMasterAgentMessage(IEqualityComparer comp, MasterAgentMessage @this, Unit unitVar)
             {
-                int num = 0;
+                int hash = 0;
                 switch (@this.Tag)
                 {
                     case 1:
                     {
                         MasterAgentMessage.SocketPacket socketPacket = (MasterAgentMessage.SocketPacket)@this;
-                        num = 1;
+                        hash = 1;
                         // Each step mixes with a golden-ratio constant plus shifted copies of the
                         // running value, and the int arithmetic wraps on overflow. For a seed of
-                        // 1: (1 << 6) + (1 >> 2) = 64 + 0 = 64, so num = -1640531527 + hash(item3)
+                        // 1: (1 << 6) + (1 >> 2) = 64 + 0 = 64, so hash = -1640531527 + hash(item3)
                         // + 64.
-                        num = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<ISocketSendContext>(comp, socketPacket.item3) + ((num << 6) + (num >> 2)));
+                        hash = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<ISocketSendContext>(comp, socketPacket.item3) + ((hash << 6) + (hash >> 2)));
                         // item2 is an int, so its own value serves as its hash. Moving this step
                         // changes every SocketPacket hash, because the combine depends on order.
-                        num = -1640531527 + (socketPacket.item2 + ((num << 6) + (num >> 2)));
+                        hash = -1640531527 + (socketPacket.item2 + ((hash << 6) + (hash >> 2)));
                         // F# generic hashing hashes an array by its contents, so two packets
                         // holding equal bytes in different arrays hash alike.
-                        num = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<byte[]>(comp, socketPacket.item1) + ((num << 6) + (num >> 2)));
-                        return num;
+                        hash = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<byte[]>(comp, socketPacket.item1) + ((hash << 6) + (hash >> 2)));
+                        return hash;
                     }
                     case 2:
                     {
                         MasterAgentMessage.TCPConnection tcpConnection = (MasterAgentMessage.TCPConnection)@this;
-                        num = 2;
+                        hash = 2;
                         // Seed 2 here: (2 << 6) + (2 >> 2) = 128 + 0 = 128 is added before item4's
                         // hash. Keep this field order in step with the order in which
                         // TCPConnection equality checks its fields.
-                        num = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<Guid>(comp, tcpConnection.item4) + ((num << 6) + (num >> 2)));
-                        num = -1640531527 + (tcpConnection.item3 + ((num << 6) + (num >> 2)));
-                        num = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<byte[]>(comp, tcpConnection.item2) + ((num << 6) + (num >> 2)));
-                        num = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<AsyncSocket.ISocketContext>(comp, tcpConnection.item1) + ((num << 6) + (num >> 2)));
-                        return num;
+                        hash = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<Guid>(comp, tcpConnection.item4) + ((hash << 6) + (hash >> 2)));
+                        hash = -1640531527 + (tcpConnection.item3 + ((hash << 6) + (hash >> 2)));
+                        hash = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<byte[]>(comp, tcpConnection.item2) + ((hash << 6) + (hash >> 2)));
+                        hash = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<AsyncSocket.ISocketContext>(comp, tcpConnection.item1) + ((hash << 6) + (hash >> 2)));
+                        return hash;
                     }
                     case 3:
                     {
                         MasterAgentMessage.ShutDownClient shutDownClient = (MasterAgentMessage.ShutDownClient)@this;
-                        num = 3;
-                        num = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<Guid>(comp, shutDownClient.item) + ((num << 6) + (num >> 2)));
-                        return num;
+                        hash = 3;
+                        hash = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<Guid>(comp, shutDownClient.item) + ((hash << 6) + (hash >> 2)));
+                        return hash;
                     }
                     default:
                     {
@@ -65,9 +65,9 @@ namespace AgentWorkflows
                         MasterAgentMessage.Shutdown shutdown = (MasterAgentMessage.Shutdown)@this;
                         // With seed 0 the shift term is 0, so the hash is the constant plus the
                         // reply channel's hash.
-                        num = 0;
-                        num = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<FSharpAsyncReplyChannel<bool>>(comp, shutdown.item) + ((num << 6) + (num >> 2)));
-                        return num;
+                        hash = 0;
+                        hash = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<FSharpAsyncReplyChannel<bool>>(comp, shutdown.item) + ((hash << 6) + (hash >> 2)));
+                        return hash;
                     }
                 }
             }
