@@ -105,10 +105,10 @@ namespace UdpKit.Master.Messages
         public int CompareTo(object obj, global::System.Collections.IComparer comp)
         {
             // A direct cast, so a wrong type throws. Null falls through to return 1.
-            ICECandidateReceived obj2 = (ICECandidateReceived)obj;
-            if (obj2 != null)
+            ICECandidateReceived other = (ICECandidateReceived)obj;
+            if (other != null)
             {
-                return global::AgentWorkflows.ICECandidateReceivedComparer.CompareWithComparer(comp, this, obj2, null);
+                return global::AgentWorkflows.ICECandidateReceivedComparer.CompareWithComparer(comp, this, other, null);
             }
             return 1;
         }
@@ -143,18 +143,18 @@ namespace UdpKit.Master.Messages
         /// </summary>
         public bool Equals(object obj, global::System.Collections.IEqualityComparer comp)
         {
-            ICECandidateReceived obj2 = obj as ICECandidateReceived;
-            if (obj2 != null)
+            ICECandidateReceived other = obj as ICECandidateReceived;
+            if (other != null)
             {
-                if (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<global::System.Guid>(comp, this.sessionIdValue, obj2.sessionIdValue))
+                if (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<global::System.Guid>(comp, this.sessionIdValue, other.sessionIdValue))
                 {
-                    if (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<global::System.Guid>(comp, this.sendingPeerValue, obj2.sendingPeerValue))
+                    if (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<global::System.Guid>(comp, this.sendingPeerValue, other.sendingPeerValue))
                     {
-                        if (this.mLineIndexValue == obj2.mLineIndexValue)
+                        if (this.mLineIndexValue == other.mLineIndexValue)
                         {
-                            if (string.Equals(this.sdpMidValue, obj2.sdpMidValue))
+                            if (string.Equals(this.sdpMidValue, other.sdpMidValue))
                             {
-                                return string.Equals(this.candidateText, obj2.candidateText);
+                                return string.Equals(this.candidateText, other.candidateText);
                             }
                             return false;
                         }
@@ -194,10 +194,10 @@ namespace UdpKit.Master.Messages
         
         public sealed override bool Equals(object obj)
         {
-            ICECandidateReceived obj2 = obj as ICECandidateReceived;
-            if (obj2 != null)
+            ICECandidateReceived other = obj as ICECandidateReceived;
+            if (other != null)
             {
-                return this.Equals(obj2);
+                return this.Equals(other);
             }
             return false;
         }

@@ -110,10 +110,10 @@ namespace UdpKit.Master.Messages
         }
         public int CompareTo(object obj, IComparer comp)
         {
-            CallerConnectionInitiation obj2 = (CallerConnectionInitiation)obj;
+            CallerConnectionInitiation other = (CallerConnectionInitiation)obj;
             if (this == null)
             {
-                if (obj2 == null)
+                if (other == null)
                 {
                     return 0;
                 }
@@ -124,13 +124,13 @@ namespace UdpKit.Master.Messages
             }
             else
             {
-                if (obj2 == null)
+                if (other == null)
                 {
                     return 1;
                 }
                 else
                 {
-                    return AgentWorkflows.CallerConnectionInitiationComparer.CompareWithComparer(comp, this, obj2, null);
+                    return AgentWorkflows.CallerConnectionInitiationComparer.CompareWithComparer(comp, this, other, null);
                 }
             }
         }

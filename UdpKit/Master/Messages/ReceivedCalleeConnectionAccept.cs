@@ -132,10 +132,10 @@ namespace UdpKit.Master.Messages
         /// </summary>
         public int CompareTo(object obj, IComparer comp)
         {
-            ReceivedCalleeConnectionAccept y = (ReceivedCalleeConnectionAccept)obj;
+            ReceivedCalleeConnectionAccept other = (ReceivedCalleeConnectionAccept)obj;
             if (this == null)
             {
-                if (y == null)
+                if (other == null)
                 {
                     return 0;
                 }
@@ -146,13 +146,13 @@ namespace UdpKit.Master.Messages
             }
             else
             {
-                if (y == null)
+                if (other == null)
                 {
                     return 1;
                 }
                 else
                 {
-                    int num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<Guid>(comp, SessionGuid, y.SessionGuid);
+                    int num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<Guid>(comp, SessionGuid, other.SessionGuid);
                     if (num < 0)
                     {
                         return num;
@@ -165,7 +165,7 @@ namespace UdpKit.Master.Messages
                         }
                         else
                         {
-                            int num2 = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<Guid>(comp, PeerGuid, y.PeerGuid);
+                            int num2 = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<Guid>(comp, PeerGuid, other.PeerGuid);
                             if (num2 < 0)
                             {
                                 return num2;
@@ -178,7 +178,7 @@ namespace UdpKit.Master.Messages
                                 }
                                 else
                                 {
-                                    return string.CompareOrdinal(SdpText, y.SdpText);
+                                    return string.CompareOrdinal(SdpText, other.SdpText);
                                 }
                             }
                         }

@@ -96,10 +96,10 @@ namespace UdpKit.Master.Messages
         /// </summary>
         public int CompareTo(object obj, IComparer comp)
         {
-            ReceivedErrorTrigger y = (ReceivedErrorTrigger)obj;
+            ReceivedErrorTrigger other = (ReceivedErrorTrigger)obj;
             if (this == null)
             {
-                if (y == null)
+                if (other == null)
                 {
                     return 0;
                 }
@@ -110,13 +110,13 @@ namespace UdpKit.Master.Messages
             }
             else
             {
-                if (y == null)
+                if (other == null)
                 {
                     return 1;
                 }
                 else
                 {
-                    int num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<Guid>(comp, TriggerGuid, y.TriggerGuid);
+                    int num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<Guid>(comp, TriggerGuid, other.TriggerGuid);
                     if (num < 0)
                     {
                         return num;
@@ -129,7 +129,7 @@ namespace UdpKit.Master.Messages
                         }
                         else
                         {
-                            return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<Guid>(comp, ErrorGuid, y.ErrorGuid);
+                            return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<Guid>(comp, ErrorGuid, other.ErrorGuid);
                         }
                     }
                 }
