@@ -7,6 +7,3 @@ namespace UdpKit {
 	public interface IUdpPlatform : ISocketFactory, ITimestampProvider, IPlatformThread, IPlatformEncryption, INetworkAddressProvider, IBroadcastToggler {
 	}
 }
-
-namespace UdpKit.Platform.Default {
-}

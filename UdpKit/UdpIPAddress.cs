@@ -3,8 +3,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Collections.Generic;
 
-using UdpKit.Platform;
-using UdpKit.Platform.Default;
 using UdpKit.Protocol;
 
 namespace UdpKit {

@@ -8,7 +8,6 @@ namespace UdpKit {
 	using UdpKit.Interfaces;
 	using UdpKit.Interfaces.Socket;
 	using UdpKit.Threads;
-	using UdpKit.Platform;
 	using UdpKit.Protocol;
 	using UdpKit.Encryption;
 

@@ -1,5 +1,4 @@
 using UdpKit;
-using UdpKit.Platform;
 
 namespace UdpKit.Protocol {
   /// <summary>
