@@ -135,16 +135,16 @@ namespace App.RedisHelpers
         internal sealed class GetHostByKeyFunc : FSharpFunc<string, FSharpOption<Host>>
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public KeyValueStore objectArg;
+            public KeyValueStore store;
 
             [DebuggerNonUserCode]
-            internal GetHostByKeyFunc(KeyValueStore objectArg)
+            internal GetHostByKeyFunc(KeyValueStore store)
             {
-                this.objectArg = objectArg;
+                this.store = store;
             }
 
             public override FSharpOption<Host> Invoke(string key) => 
-                this.objectArg.Get<Host>(key);
+                this.store.Get<Host>(key);
         }
 
         [Serializable]
@@ -179,16 +179,16 @@ namespace App.RedisHelpers
         internal sealed class SerializeHostFunc : FSharpFunc<Host, byte[]>
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public StackExchange.Redis.Extensions.Core.ISerializer objectArg;
+            public StackExchange.Redis.Extensions.Core.ISerializer serializer;
 
             [DebuggerNonUserCode]
-            internal SerializeHostFunc(StackExchange.Redis.Extensions.Core.ISerializer objectArg)
+            internal SerializeHostFunc(StackExchange.Redis.Extensions.Core.ISerializer serializer)
             {
-                this.objectArg = objectArg;
+                this.serializer = serializer;
             }
 
             public override byte[] Invoke(Host host) => 
-                this.objectArg.Serialize(host);
+                this.serializer.Serialize(host);
         }
 
         [Serializable]
@@ -235,16 +235,16 @@ namespace App.RedisHelpers
         internal sealed class GetAllFromSetFunc : FSharpFunc<string, IEnumerable<string>>
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public KeyValueStore objectArg;
+            public KeyValueStore store;
 
             [DebuggerNonUserCode]
-            internal GetAllFromSetFunc(KeyValueStore objectArg)
+            internal GetAllFromSetFunc(KeyValueStore store)
             {
-                this.objectArg = objectArg;
+                this.store = store;
             }
 
             public override IEnumerable<string> Invoke(string key) => 
-                this.objectArg.GetAllFromSet<string>(key);
+                this.store.GetAllFromSet<string>(key);
         }
 
         [Serializable]
@@ -295,16 +295,16 @@ namespace App.RedisHelpers
         internal sealed class GetHostsWithKeysFunc : FSharpFunc<IEnumerable<string>, IEnumerable<Tuple<string, FSharpOption<Host>>>>
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public KeyValueStore objectArg;
+            public KeyValueStore store;
 
             [DebuggerNonUserCode]
-            internal GetHostsWithKeysFunc(KeyValueStore objectArg)
+            internal GetHostsWithKeysFunc(KeyValueStore store)
             {
-                this.objectArg = objectArg;
+                this.store = store;
             }
 
             public override IEnumerable<Tuple<string, FSharpOption<Host>>> Invoke(IEnumerable<string> keys) => 
-                this.objectArg.GetAll<Host>(keys);
+                this.store.GetAll<Host>(keys);
         }
 
         [Serializable]
@@ -330,22 +330,22 @@ namespace App.RedisHelpers
         internal sealed class GetHostListFunc : FSharpFunc<IEnumerable<Guid>, Host[]>
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public HostPersistence objectArg;
+            public HostPersistence persistence;
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
             public FSharpFunc<Guid, IEnumerable<string>> getHostIdsInGroup;
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
             public FSharpFunc<IEnumerable<Guid>, IEnumerable<Tuple<string, FSharpOption<Host>>>> getHosts;
 
             [DebuggerNonUserCode]
-            internal GetHostListFunc(HostPersistence objectArg, FSharpFunc<Guid, IEnumerable<string>> getHostIdsInGroup, FSharpFunc<IEnumerable<Guid>, IEnumerable<Tuple<string, FSharpOption<Host>>>> getHosts)
+            internal GetHostListFunc(HostPersistence persistence, FSharpFunc<Guid, IEnumerable<string>> getHostIdsInGroup, FSharpFunc<IEnumerable<Guid>, IEnumerable<Tuple<string, FSharpOption<Host>>>> getHosts)
             {
-                this.objectArg = objectArg;
+                this.persistence = persistence;
                 this.getHostIdsInGroup = getHostIdsInGroup;
                 this.getHosts = getHosts;
             }
 
             public override Host[] Invoke(IEnumerable<Guid> groupIds) => 
-                this.objectArg.GetHostList(this.getHostIdsInGroup, this.getHosts, groupIds);
+                this.persistence.GetHostList(this.getHostIdsInGroup, this.getHosts, groupIds);
         }
 
         [Serializable]
@@ -420,23 +420,23 @@ namespace App.RedisHelpers
         internal sealed class AddHostDelegate : FSharpFunc<Host, Unit>
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public HostPersistence objectArg;
+            public HostPersistence persistence;
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
             public FSharpFunc<Host, bool> addHost;
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
             public FSharpFunc<Guid, FSharpFunc<Guid, bool>> addGroup;
 
             [DebuggerNonUserCode]
-            internal AddHostDelegate(HostPersistence objectArg, FSharpFunc<Host, bool> addHost, FSharpFunc<Guid, FSharpFunc<Guid, bool>> addGroup)
+            internal AddHostDelegate(HostPersistence persistence, FSharpFunc<Host, bool> addHost, FSharpFunc<Guid, FSharpFunc<Guid, bool>> addGroup)
             {
-                this.objectArg = objectArg;
+                this.persistence = persistence;
                 this.addHost = addHost;
                 this.addGroup = addGroup;
             }
 
             public override Unit Invoke(Host host)
             {
-                this.objectArg.AddHost(this.addHost, this.addGroup, host);
+                this.persistence.AddHost(this.addHost, this.addGroup, host);
                 // F# stands for unit as null, so returning null is the expected unit value and not
                 // a missing result.
                 return null;
@@ -481,7 +481,7 @@ namespace App.RedisHelpers
         internal sealed class FindAndUpdateHostFunc : OptimizedClosures.FSharpFunc<Guid, FSharpFunc<Host, Host>, FSharpOption<Host>>
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public HostPersistence objectArg;
+            public HostPersistence persistence;
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
             public FSharpFunc<Guid, FSharpOption<Host>> getHostById;
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -490,16 +490,16 @@ namespace App.RedisHelpers
             public FSharpFunc<Guid, FSharpFunc<Guid, bool>> addGroup;
 
             [DebuggerNonUserCode]
-            internal FindAndUpdateHostFunc(HostPersistence objectArg, FSharpFunc<Guid, FSharpOption<Host>> getHostById, FSharpFunc<Host, bool> addHost, FSharpFunc<Guid, FSharpFunc<Guid, bool>> addGroup)
+            internal FindAndUpdateHostFunc(HostPersistence persistence, FSharpFunc<Guid, FSharpOption<Host>> getHostById, FSharpFunc<Host, bool> addHost, FSharpFunc<Guid, FSharpFunc<Guid, bool>> addGroup)
             {
-                this.objectArg = objectArg;
+                this.persistence = persistence;
                 this.getHostById = getHostById;
                 this.addHost = addHost;
                 this.addGroup = addGroup;
             }
 
             public override FSharpOption<Host> Invoke(Guid hostId, FSharpFunc<Host, Host> update) => 
-                this.objectArg.FindAndUpdateHost(this.getHostById, this.addHost, this.addGroup, hostId, update);
+                this.persistence.FindAndUpdateHost(this.getHostById, this.addHost, this.addGroup, hostId, update);
         }
 
         [Serializable]
@@ -540,7 +540,7 @@ namespace App.RedisHelpers
         internal sealed class DeleteHostFunc : FSharpFunc<Guid, bool>
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public HostPersistence objectArg;
+            public HostPersistence persistence;
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
             public FSharpFunc<Guid, FSharpOption<Host>> getHostById;
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -549,16 +549,16 @@ namespace App.RedisHelpers
             public FSharpFunc<Guid, FSharpFunc<Guid, bool>> removeFromGroup;
 
             [DebuggerNonUserCode]
-            internal DeleteHostFunc(HostPersistence objectArg, FSharpFunc<Guid, FSharpOption<Host>> getHostById, FSharpFunc<Guid, bool> removeHost, FSharpFunc<Guid, FSharpFunc<Guid, bool>> removeFromGroup)
+            internal DeleteHostFunc(HostPersistence persistence, FSharpFunc<Guid, FSharpOption<Host>> getHostById, FSharpFunc<Guid, bool> removeHost, FSharpFunc<Guid, FSharpFunc<Guid, bool>> removeFromGroup)
             {
-                this.objectArg = objectArg;
+                this.persistence = persistence;
                 this.getHostById = getHostById;
                 this.removeHost = removeHost;
                 this.removeFromGroup = removeFromGroup;
             }
 
             public override bool Invoke(Guid hostId) => 
-                this.objectArg.DeleteHost(this.getHostById, this.removeHost, this.removeFromGroup, hostId);
+                this.persistence.DeleteHost(this.getHostById, this.removeHost, this.removeFromGroup, hostId);
         }
 
         [Serializable]
@@ -614,7 +614,7 @@ namespace App.RedisHelpers
         internal sealed class RegisterDeviceDelegate : OptimizedClosures.FSharpFunc<Guid, DeviceToken, Unit>
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public HostPersistence objectArg;
+            public HostPersistence persistence;
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
             public FSharpFunc<Guid, FSharpOption<Host>> getHostById;
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -627,9 +627,9 @@ namespace App.RedisHelpers
             public FSharpFunc<Guid, bool> deleteHost;
 
             [DebuggerNonUserCode]
-            internal RegisterDeviceDelegate(HostPersistence objectArg, FSharpFunc<Guid, FSharpOption<Host>> getHostById, FSharpFunc<Host, bool> addHost, FSharpFunc<Guid, FSharpFunc<Guid, bool>> addGroup, FSharpFunc<DeviceToken.DeviceOS, FSharpFunc<byte[], FSharpOption<Guid>>> findDeviceHost, FSharpFunc<Guid, bool> deleteHost)
+            internal RegisterDeviceDelegate(HostPersistence persistence, FSharpFunc<Guid, FSharpOption<Host>> getHostById, FSharpFunc<Host, bool> addHost, FSharpFunc<Guid, FSharpFunc<Guid, bool>> addGroup, FSharpFunc<DeviceToken.DeviceOS, FSharpFunc<byte[], FSharpOption<Guid>>> findDeviceHost, FSharpFunc<Guid, bool> deleteHost)
             {
-                this.objectArg = objectArg;
+                this.persistence = persistence;
                 this.getHostById = getHostById;
                 this.addHost = addHost;
                 this.addGroup = addGroup;
@@ -639,7 +639,7 @@ namespace App.RedisHelpers
 
             public override Unit Invoke(Guid hostId, DeviceToken deviceToken)
             {
-                this.objectArg.RegisterDevice(this.getHostById, this.addHost, this.addGroup, this.findDeviceHost, this.deleteHost, hostId, deviceToken);
+                this.persistence.RegisterDevice(this.getHostById, this.addHost, this.addGroup, this.findDeviceHost, this.deleteHost, hostId, deviceToken);
                 // Gives back unit, which is null, once RegisterDevice has run. Callers get no
                 // success flag from here.
                 return null;
@@ -684,7 +684,7 @@ namespace App.RedisHelpers
         internal sealed class UnregisterDeviceDelegate : FSharpFunc<Guid, Unit>
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public HostPersistence objectArg;
+            public HostPersistence persistence;
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
             public FSharpFunc<Guid, FSharpOption<Host>> getHostById;
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -693,9 +693,9 @@ namespace App.RedisHelpers
             public FSharpFunc<Guid, FSharpFunc<Guid, bool>> addGroup;
 
             [DebuggerNonUserCode]
-            internal UnregisterDeviceDelegate(HostPersistence objectArg, FSharpFunc<Guid, FSharpOption<Host>> getHostById, FSharpFunc<Host, bool> addHost, FSharpFunc<Guid, FSharpFunc<Guid, bool>> addGroup)
+            internal UnregisterDeviceDelegate(HostPersistence persistence, FSharpFunc<Guid, FSharpOption<Host>> getHostById, FSharpFunc<Host, bool> addHost, FSharpFunc<Guid, FSharpFunc<Guid, bool>> addGroup)
             {
-                this.objectArg = objectArg;
+                this.persistence = persistence;
                 this.getHostById = getHostById;
                 this.addHost = addHost;
                 this.addGroup = addGroup;
@@ -703,7 +703,7 @@ namespace App.RedisHelpers
 
             public override Unit Invoke(Guid hostId)
             {
-                this.objectArg.UnregisterDevice(this.getHostById, this.addHost, this.addGroup, hostId);
+                this.persistence.UnregisterDevice(this.getHostById, this.addHost, this.addGroup, hostId);
                 // Gives back unit, which is null. Any result of UnregisterDevice is not passed on.
                 return null;
             }
@@ -713,16 +713,16 @@ namespace App.RedisHelpers
         internal sealed class GetHostIdByKeyFunc : FSharpFunc<string, FSharpOption<Guid>>
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public KeyValueStore objectArg;
+            public KeyValueStore store;
 
             [DebuggerNonUserCode]
-            internal GetHostIdByKeyFunc(KeyValueStore objectArg)
+            internal GetHostIdByKeyFunc(KeyValueStore store)
             {
-                this.objectArg = objectArg;
+                this.store = store;
             }
 
             public override FSharpOption<Guid> Invoke(string key) => 
-                this.objectArg.Get<Guid>(key);
+                this.store.Get<Guid>(key);
         }
 
         [Serializable]
@@ -749,17 +749,17 @@ namespace App.RedisHelpers
         {
             public FSharpFunc<DeviceToken.DeviceOS, FSharpFunc<byte[], FSharpOption<Guid>>> findDeviceHost;
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public HostPersistence objectArg;
+            public HostPersistence persistence;
 
             [DebuggerNonUserCode]
-            internal IsCurrentOwnerFunc(FSharpFunc<DeviceToken.DeviceOS, FSharpFunc<byte[], FSharpOption<Guid>>> findDeviceHost, HostPersistence objectArg)
+            internal IsCurrentOwnerFunc(FSharpFunc<DeviceToken.DeviceOS, FSharpFunc<byte[], FSharpOption<Guid>>> findDeviceHost, HostPersistence persistence)
             {
                 this.findDeviceHost = findDeviceHost;
-                this.objectArg = objectArg;
+                this.persistence = persistence;
             }
 
             public override bool Invoke(Host host) => 
-                this.objectArg.IsHostDeviceTokenCurrentOwner(this.findDeviceHost, host);
+                this.persistence.IsHostDeviceTokenCurrentOwner(this.findDeviceHost, host);
         }
 
         [Serializable]
@@ -801,32 +801,32 @@ namespace App.RedisHelpers
         internal sealed class SerializeStringFunc : FSharpFunc<string, byte[]>
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public StackExchange.Redis.Extensions.Core.ISerializer objectArg;
+            public StackExchange.Redis.Extensions.Core.ISerializer serializer;
 
             [DebuggerNonUserCode]
-            internal SerializeStringFunc(StackExchange.Redis.Extensions.Core.ISerializer objectArg)
+            internal SerializeStringFunc(StackExchange.Redis.Extensions.Core.ISerializer serializer)
             {
-                this.objectArg = objectArg;
+                this.serializer = serializer;
             }
 
             public override byte[] Invoke(string value) => 
-                this.objectArg.Serialize(value);
+                this.serializer.Serialize(value);
         }
 
         [Serializable]
         internal sealed class GetIdByKeyFunc : FSharpFunc<string, FSharpOption<Guid>>
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            public KeyValueStore objectArg;
+            public KeyValueStore store;
 
             [DebuggerNonUserCode]
-            internal GetIdByKeyFunc(KeyValueStore objectArg)
+            internal GetIdByKeyFunc(KeyValueStore store)
             {
-                this.objectArg = objectArg;
+                this.store = store;
             }
 
             public override FSharpOption<Guid> Invoke(string key) => 
-                this.objectArg.Get<Guid>(key);
+                this.store.Get<Guid>(key);
         }
 
         [Serializable]
